@@ -1,0 +1,67 @@
+using System;
+using IBM.XMS.Admin;
+using IBM.XMS.Client.Impl;
+using IBM.XMS.Util;
+
+namespace IBM.XMS.Admin.Objects
+{
+    /// <summary>
+    /// Implementation of the topic class in the WebSphere MQ provider.
+    /// This extends <see cref="MQDestination"/>.
+    /// </summary>
+    class MQTopic : MQDestination, XmsTopic
+    {
+        private static readonly TraceComponent tc = Tr.Register(typeof(MQTopic), "WMQClient", "amqmxmsstd.NLS.CWSMQMessages");
+
+        /// <summary>
+        /// Default constructor of the class. 
+        /// </summary>
+        public MQTopic()
+            : base()
+        {
+            if (tc.EntryEnabled)
+                Tr.Entry(tc, "MQTopic_ctor()");
+
+            if (tc.EntryEnabled)
+                Tr.Exit(tc, "MQTopic_ctor()");
+        }
+
+        /// <summary>
+        /// Constructor of the class.
+        /// </summary>
+        /// <param name="name">The name of the destination</param>
+        public MQTopic(string name)
+            : base(name)
+        {
+            if (tc.EntryEnabled)
+                Tr.Entry(tc, "MQTopic_ctor(String)");
+
+            if (tc.EntryEnabled)
+                Tr.Exit(tc, "MQTopic_ctor(String)");
+        }
+
+        /// <summary>
+        /// Constructor of the class.
+        /// </summary>
+        /// <param name="wmqLibName">The connection type library</param>
+        /// <param name="name">The name of the destination</param>
+        public MQTopic(string wmqLibName, string name)
+            : base(wmqLibName, name)
+        {
+            if (tc.EntryEnabled)
+                Tr.Entry(tc, "MQTopic_ctor(String,String)");
+
+            if (tc.EntryEnabled)
+                Tr.Exit(tc, "MQTopic_ctor(String,String)");
+        }
+
+        // XMS API method.
+        public override String ToString()
+        {
+            string uri = ToURI();
+            string result = ((uri == null) ? "topic:///" : uri);
+            if (tc.DebugEnabled) Tr.Debug(tc, "ToString = " + result);
+            return result;
+        }
+    }
+}

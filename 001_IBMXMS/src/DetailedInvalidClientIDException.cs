@@ -1,0 +1,74 @@
+using System;
+using System.Collections;
+namespace IBM.XMS
+{
+	/// <summary>
+	/// Adds an explanation, a user action and string inserts to InvalidClientIDException. The id is
+	/// passed to the base class as the error code.
+	/// </summary>
+	[Serializable] public  class DetailedInvalidClientIDException : InvalidClientIDException, IExceptionDetail
+	{
+		private String explanation_;
+		private String useraction_;
+		private IDictionary inserts_;
+
+		  public virtual String Explanation
+		  {
+		      get {return explanation_;}
+		  }
+
+		  public virtual String UserAction
+		  {
+		      get {return useraction_;}
+		  }
+
+		  public virtual IEnumerator Keys
+		  {
+		      get
+		      {
+		          // This returns null, not an empty enumerator, when no inserts map was supplied.
+		          if (inserts_ == null)
+		              return null;
+		          else
+		              return inserts_.Keys.GetEnumerator();
+
+		      }
+		  }
+				
+		public DetailedInvalidClientIDException(String message, String id, String explanation, String useraction,
+				IDictionary inserts) : base(message, id)
+		{
+			explanation_ =  explanation;
+			useraction_ = useraction;
+			inserts_ = inserts;
+		}
+
+	    public virtual String GetValue(String insertKey)
+	    {
+	        if (inserts_ == null)
+	            return null;
+	        else
+	            return (String)inserts_[insertKey];
+	    }
+
+		public override Exception LinkedException
+		{
+			get {return base.LinkedException;}
+			set {base.LinkedException = value;}
+		}
+
+		/// <summary>
+		/// The explanation and user action follow the base text, each on its own new line, and are
+		/// skipped when null.
+		/// </summary>
+		public override String ToString()
+		{
+			String description = base.ToString();
+			if (explanation_ != null)
+				description += Environment.NewLine + explanation_;
+			if (useraction_ != null)
+				description += Environment.NewLine + useraction_;
+			return description;
+		}
+	}
+}

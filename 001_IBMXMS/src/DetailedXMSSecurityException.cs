@@ -1,0 +1,74 @@
+using System;
+using System.Collections;
+namespace IBM.XMS
+{
+	/// <summary>
+	/// Adds an explanation, a user action and string inserts to SecurityException. The id becomes
+	/// the base error code.
+	/// </summary>
+	[Serializable] public  class DetailedXMSSecurityException : SecurityException, IExceptionDetail
+	{
+		private String explanation_;
+		private String useraction_;
+		private IDictionary inserts_;
+
+		  public virtual String Explanation
+		  {
+		      get {return explanation_;}
+		  }
+
+		  public virtual String UserAction
+		  {
+		      get {return useraction_;}
+		  }
+
+		  public virtual IEnumerator Keys
+		  {
+		      get
+		      {
+		          // A missing inserts map yields null here rather than an empty enumerator.
+		          if (inserts_ == null)
+		              return null;
+		          else
+		              return inserts_.Keys.GetEnumerator();
+
+		      }
+		  }
+				
+		public DetailedXMSSecurityException(String message, String id, String explanation, String useraction,
+				IDictionary inserts) : base(message, id)
+		{
+			explanation_ =  explanation;
+			useraction_ = useraction;
+			inserts_ = inserts;
+		}
+
+	    public virtual String GetValue(String insertKey)
+	    {
+	        if (inserts_ == null)
+	            return null;
+	        else
+	            return (String)inserts_[insertKey];
+	    }
+
+		public override Exception LinkedException
+		{
+			get {return base.LinkedException;}
+			set {base.LinkedException = value;}
+		}
+
+		/// <summary>
+		/// The base text, including any linked exception, comes first, followed by the non-null
+		/// explanation and user action.
+		/// </summary>
+		public override String ToString()
+		{
+			String description = base.ToString();
+			if (explanation_ != null)
+				description += Environment.NewLine + explanation_;
+			if (useraction_ != null)
+				description += Environment.NewLine + useraction_;
+			return description;
+		}
+	}
+}

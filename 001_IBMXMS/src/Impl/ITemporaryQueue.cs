@@ -1,0 +1,13 @@
+namespace IBM.XMS.Impl
+{
+	/// <summary>
+	/// Represents temporary queues
+	/// </summary>
+	internal interface ITemporaryQueue : IQueue
+	{
+		/// <summary>
+		/// Deletes the temporary queue.
+		/// </summary>
+		void Delete();
+	}
+}

@@ -1,0 +1,10 @@
+namespace IBM.XMS.Provider
+{
+        public interface ProviderTextMessage : ProviderMessage
+        {
+                string Text
+                {
+                        get;set;
+                }
+        }
+}

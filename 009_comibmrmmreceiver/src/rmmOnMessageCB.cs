@@ -1,0 +1,5 @@
+namespace com_ibm_rmm_receiver
+{
+    //global delegate
+    delegate void rmmOnMessageCB(Message msg);
+}

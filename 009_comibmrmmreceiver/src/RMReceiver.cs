@@ -301,6 +301,7 @@ namespace com_ibm_rmm_receiver
                 if (rInfo.rConfig.Protocol == (int)protoRMM.PROTO_PGM_IP)
                 {
                     rInfo.rSockfd = new Socket(AddressFamily.InterNetwork,  SocketType.Raw, ProtocolType.IP);
+                    pgm_raw_socket(rInfo.rSockfd);
                 }
                 else
                 {
@@ -382,6 +383,7 @@ namespace com_ibm_rmm_receiver
                 if (rInfo.rConfig.Protocol == (int)protoRMM.PROTO_PGM_IP)
                 {
                     rInfo.tSockfd = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.IP);
+                    pgm_raw_socket(rInfo.tSockfd);
                 }
                 else
                 {
@@ -1128,6 +1130,7 @@ namespace com_ibm_rmm_receiver
             Event ev = new Event();
             ev.type = 6; //EVENT_CLOSING
             ev.source = new IPEndPoint(rInfo.HostIP, 0);
+            ev.nparams = 1;
             ev.event_params = new String[1];
             ev.event_params[0] = String.Format(" Receiver is closing...");
             n = 0;
@@ -1453,7 +1456,7 @@ namespace com_ibm_rmm_receiver
                     {
                         ba.SetPos(4);
                         src_ip = new IPAddress((long)ba.GetUInt64(packet));
-                        src_port = ba.nGetUInt16(packet);
+                        src_port = ba.GetUInt16(packet);
 
                         ptp = find_streamset(topic_name, topic_name_len, last_session, src_ip, src_port);
                     }
@@ -1810,7 +1813,7 @@ namespace com_ibm_rmm_receiver
                     {
                         ba.SetPos(4);
                         src_ip = new IPAddress((long)ba.GetUInt64(packet));
-                        src_port = ba.nGetUInt16(packet);
+                        src_port = ba.GetUInt16(packet);
 
                         ptp = find_streamset(topic_name, topic_name_len, last_session, src_ip, src_port);
                     }
@@ -3907,6 +3910,28 @@ namespace com_ibm_rmm_receiver
             return false;
         }
 
+        // Mono on Linux: raw protocol 0 is refused by the kernel (Mono falls back to IP-in-IP) and Mono
+        // refuses protocol 113, so a PGM raw socket from libc is put on the socket's descriptor.
+        [System.Runtime.InteropServices.DllImport("libc", EntryPoint = "socket", SetLastError = true)]
+        static extern int libc_socket(int domain, int type, int protocol);
+        [System.Runtime.InteropServices.DllImport("libc", EntryPoint = "dup2", SetLastError = true)]
+        static extern int libc_dup2(int oldfd, int newfd);
+        [System.Runtime.InteropServices.DllImport("libc", EntryPoint = "close")]
+        static extern int libc_close(int fd);
+
+        internal static void pgm_raw_socket(Socket s)
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Unix) return;
+            int fd = libc_socket(2 /* AF_INET */, 3 /* SOCK_RAW */, 113);
+            if (fd < 0 || libc_dup2(fd, (int)s.Handle) < 0)
+            {
+                int err = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
+                if (fd >= 0) libc_close(fd);
+                throw new Exception(String.Format("PGM raw socket (errno={0})", err));
+            }
+            libc_close(fd);
+        }
+
         internal bool get_local_if(String try_this, out IPAddress addr, out String name)
         {
             IPAddress mif = IPAddress.None;
@@ -3942,7 +3967,7 @@ namespace com_ibm_rmm_receiver
                 foreach (String s in ipPropertyArray)
                 {
                     addr = IPAddress.Parse(s);
-                    if (!IPAddress.IsLoopback(addr))
+                    if (addr.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(addr))
                     {
                         if (mif.Address == IPAddress.None.Address) found = true;
                         else found = mif.Address == addr.Address;

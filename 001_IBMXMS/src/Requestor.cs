@@ -15,7 +15,7 @@ namespace IBM.XMS
 
       // We will create a temporary queue if destination is a queue
       // but we create a temporary topic if destination is topic.
-      if (destination.TypeId == DestinationType.QUEUE)
+      if (destination.TypeId == DestinationType.Queue)
         tempDest_ = session.CreateTemporaryQueue();
       else
         tempDest_ = session.CreateTemporaryTopic();

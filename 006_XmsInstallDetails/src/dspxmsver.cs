@@ -23,7 +23,7 @@ namespace XmsInstallDetails
         private static int DEFAULT_FIELDS = 15;
 
 
-        private const string XMS_MAIN_ASSEMBLY_NAME = "IBM.XMS";
+        private const string XMS_MAIN_ASSEMBLY_NAME = "amqmxmsstd";
 
         protected static int fields = DEFAULT_FIELDS;
         protected static string[] TITLES =

@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using IBM.XMS.Client.Impl;
 using IBM.XMS.Impl;
+using WmqFactoryFactoryImpl = IBM.XMS.Client.Impl.WmqFactoryFactoryImpl;
 using IBM.XMS.Util;
 
 namespace IBM.XMS.Admin

@@ -1,6 +1,5 @@
 using IBM.XMS.Core;
 using System.Collections.Generic;
-using IBM.XMS.Components;
 using IBM.XMS.Client;
 
 namespace IBM.XMS.Core

@@ -46,11 +46,11 @@ namespace IBM.XMS.Impl
                 // the core factory.
                 if (connType == ConnectionType.WPM)
                 {
-                    this.properties_[XMSC.XMSC_CONNECTION_TYPE] = 3;
+                    this.properties_[XMSC.CONNECTION_TYPE] = 3;
                 }
                 else if (connType == ConnectionType.WMQI)
                 {
-                    this.properties_[XMSC.XMSC_CONNECTION_TYPE] = 2;
+                    this.properties_[XMSC.CONNECTION_TYPE] = 2;
                 }
                 
                 // These three mappings apply to every connection type. Each mapping sends generic
@@ -58,17 +58,17 @@ namespace IBM.XMS.Impl
                 // read or written with the stated type.
                 propAccessors.AddMapping(
                     this,
-                    XMSC.XMSC_CLIENT_ID,
+                    XMSC.CLIENT_ID,
                     "ClientID",
                     typeof (string));
                 propAccessors.AddMapping(
                     this,
-                    XMSC.XMSC_USERID,
+                    XMSC.USERID,
                     "UserName",
                     typeof (string));
                 propAccessors.AddMapping(
                     this,
-                    XMSC.XMSC_PASSWORD,
+                    XMSC.PASSWORD,
                     "Password",
                     typeof (string));
 
@@ -78,107 +78,107 @@ namespace IBM.XMS.Impl
                 {
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_READ_AHEAD,
+                        XMSC.WPM_READ_AHEAD,
                         "ReadAhead",
                         typeof (int));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_TEMP_Q_PREFIX,
+                        XMSC.WPM_TEMP_Q_PREFIX,
                         "TempQueueNamePrefix",
                         typeof (string));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_TEMP_TOPIC_PREFIX,
+                        XMSC.WPM_TEMP_TOPIC_PREFIX,
                         "TempTopicNamePrefix",
                         typeof (string));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.durableSubscriptionHome,
+                        XMSC.WPM_DUR_SUB_HOME,
                         "WpmDurableSubscriptionHome",
                         typeof (string));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_NON_PERSISTENT_MAP,
+                        XMSC.WPM_NON_PERSISTENT_MAP,
                         "NonPersistentMapping",
                         typeof (int));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_PERSISTENT_MAP,
+                        XMSC.WPM_PERSISTENT_MAP,
                         "PersistentMapping",
                         typeof (int));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_TARGET_GROUP,
+                        XMSC.WPM_TARGET_GROUP,
                         "Target",
                         typeof (string));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_TARGET_TYPE,
+                        XMSC.WPM_TARGET_TYPE,
                         "TargetType",
                         typeof (string));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_TARGET_SIGNIFICANCE,
+                        XMSC.WPM_TARGET_SIGNIFICANCE,
                         "TargetSignificance",
                         typeof (string));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_TARGET_TRANSPORT_CHAIN,
+                        XMSC.WPM_TARGET_TRANSPORT_CHAIN,
                         "TargetTransportChain",
                         typeof (string));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_PROVIDER_ENDPOINTS,
+                        XMSC.WPM_PROVIDER_ENDPOINTS,
                         "ProviderEndpoints",
                         typeof (string));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_CONNECTION_PROXIMITY,
+                        XMSC.WPM_CONNECTION_PROXIMITY,
                         "ConnectionProximity",
                         typeof (string));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.busName,
+                        XMSC.WPM_BUS_NAME,
                         "BusName",
                         typeof (string));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.multicast,
+                        XMSC.WPM_MULTICAST,
                         "Multicast",
                         typeof (int));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_MULTICAST_INTERFACE,
+                        XMSC.WPM_MULTICAST_INTERFACE,
                         "MulticastInterface",
                         typeof (string));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_SSL_CIPHER_SUITE,
+                        XMSC.WPM_SSL_CIPHER_SUITE,
                         "SslCipherSpec",
                         typeof (string));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_SSL_KEY_REPOSITORY,
+                        XMSC.WPM_SSL_KEY_REPOSITORY,
                         "SslKeyRepository",
                         typeof (string));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_SSL_KEYRING_PW,
+                        XMSC.WPM_SSL_KEYRING_PW,
                         "SslKeyringPw",
                         typeof (string));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_SSL_KEYRING_STASH_FILE,
+                        XMSC.WPM_SSL_KEYRING_STASH_FILE,
                         "SslKeyringStashFile",
                         typeof (string));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_SSL_KEYRING_LABEL,
+                        XMSC.WPM_SSL_KEYRING_LABEL,
                         "SslKeyringLabel",
                         typeof (string));
                     propAccessors.AddMapping(
                         this,
-                        XMSC.XMSC_WPM_SSL_FIPS_REQUIRED,
+                        XMSC.WPM_SSL_FIPS_REQUIRED,
                         "SslFipsRequired",
                         typeof (bool));
                 }
@@ -204,11 +204,11 @@ namespace IBM.XMS.Impl
                         "XMSC_RTT_LOCAL_ADDRESS",
                         "LocalAddress",
                         typeof (string));
-                    // WMQI maps Multicast to the same XMSC.multicast key as WPM. The setter
+                    // WMQI maps Multicast to the same XMSC.WPM_MULTICAST key as WPM. The setter
                     // accepts a different set of values for each type.
                     propAccessors.AddMapping(
                         this,
-                        XMSC.multicast,
+                        XMSC.WPM_MULTICAST,
                         "Multicast",
                         typeof (int));
                     propAccessors.AddMapping(
@@ -230,7 +230,7 @@ namespace IBM.XMS.Impl
         /// </summary>
         private static bool IsSecretProperty(String name)
         {
-            return name == XMSC.XMSC_PASSWORD || name == XMSC.XMSC_WPM_SSL_KEYRING_PW;
+            return name == XMSC.PASSWORD || name == XMSC.WPM_SSL_KEYRING_PW;
         }
 
         /// <summary>
@@ -279,7 +279,7 @@ namespace IBM.XMS.Impl
                 // The connection type is fixed when the factory is built and cannot be written
                 // through the generic setter. This check runs before CheckPropName, so this name
                 // is always refused whatever CheckPropName would say.
-                if (name.Equals(XMSC.XMSC_CONNECTION_TYPE))
+                if (name.Equals(XMSC.CONNECTION_TYPE))
                 {
                     if (tc.EntryEnabled) Tr.Exit(tc, "SetObjectProperty Via Exception, invalid property ");
                     throw XMSErrUtils.NewException(
@@ -374,7 +374,7 @@ namespace IBM.XMS.Impl
                 /* This will look at the hashmap to detemine if it 
                 is a WMQI ot WPM request and return the correct factory */
 
-                factoryObj = ConnectionFactoryFactory.GetFactory(GetIntProperty(XMSC.XMSC_CONNECTION_TYPE));
+                factoryObj = ConnectionFactoryFactory.GetFactory(GetIntProperty(XMSC.CONNECTION_TYPE));
 
                 try
                 {
@@ -514,7 +514,7 @@ namespace IBM.XMS.Impl
             {
                 // If no client ID has been set, this returns null. An empty string is never
                 // stored, because the setter turns it into null.
-                return (string)this.properties_[XMSC.XMSC_CLIENT_ID];
+                return (string)this.properties_[XMSC.CLIENT_ID];
             }
             set 
             {
@@ -526,7 +526,7 @@ namespace IBM.XMS.Impl
                     // Setting an empty client ID is treated as clearing it.
                     if (value == "") value = null;
 
-                    this.properties_[XMSC.XMSC_CLIENT_ID] = value;
+                    this.properties_[XMSC.CLIENT_ID] = value;
                 }
                 finally
                 {
@@ -539,7 +539,7 @@ namespace IBM.XMS.Impl
         {
             get
             {
-                return (String)this.properties_[XMSC.busName];
+                return (String)this.properties_[XMSC.WPM_BUS_NAME];
             }
             set
             {
@@ -557,7 +557,7 @@ namespace IBM.XMS.Impl
                     }
                     else
                     {
-                        this.properties_[XMSC.busName] = value;
+                        this.properties_[XMSC.WPM_BUS_NAME] = value;
                     }
                 }
                 finally
@@ -717,7 +717,7 @@ namespace IBM.XMS.Impl
         {
             get
             {
-                return (string)this.properties_[XMSC.XMSC_USERID];
+                return (string)this.properties_[XMSC.USERID];
             }
             set
             {
@@ -726,7 +726,7 @@ namespace IBM.XMS.Impl
                     if (tc.EntryEnabled) Tr.Entry(tc, "UserName.set()");
                     if (tc.DebugEnabled) Tr.Debug(tc, "UserName.set(): value = " + value);
 
-                    this.properties_[XMSC.XMSC_USERID] = value;
+                    this.properties_[XMSC.USERID] = value;
                 }
                 finally
                 {
@@ -741,7 +741,7 @@ namespace IBM.XMS.Impl
         {
             get 
             { 
-                return (int)this.properties_[XMSC.XMSC_WPM_READ_AHEAD];
+                return (int)this.properties_[XMSC.WPM_READ_AHEAD];
             }
             set
             {
@@ -763,7 +763,7 @@ namespace IBM.XMS.Impl
                             tc);
                     }
                 
-                    this.properties_[XMSC.XMSC_WPM_READ_AHEAD] = value;
+                    this.properties_[XMSC.WPM_READ_AHEAD] = value;
                 }
                 finally
                 {
@@ -779,7 +779,7 @@ namespace IBM.XMS.Impl
         {
             get 
             { 
-                return (string)this.properties_[XMSC.XMSC_WPM_TEMP_Q_PREFIX];
+                return (string)this.properties_[XMSC.WPM_TEMP_Q_PREFIX];
             }
             set
             {
@@ -804,12 +804,12 @@ namespace IBM.XMS.Impl
                                 tc);
                         }
                 
-                        this.properties_[XMSC.XMSC_WPM_TEMP_Q_PREFIX] = value;
+                        this.properties_[XMSC.WPM_TEMP_Q_PREFIX] = value;
                         if (tc.DebugEnabled) Tr.Debug(tc, "TempQueueNamePrefix.set_():  Set to " + value);
                     }
                     else
                     {
-                        this.properties_[XMSC.XMSC_WPM_TEMP_Q_PREFIX] = null;
+                        this.properties_[XMSC.WPM_TEMP_Q_PREFIX] = null;
                         if (tc.DebugEnabled) Tr.Debug(tc, "TempQueueNamePrefix.set_():  Set to null.");
                     }
                 }            
@@ -827,7 +827,7 @@ namespace IBM.XMS.Impl
         {
             get 
             { 
-                return (string)this.properties_[XMSC.XMSC_WPM_TEMP_TOPIC_PREFIX];
+                return (string)this.properties_[XMSC.WPM_TEMP_TOPIC_PREFIX];
             }
             set
             {
@@ -851,12 +851,12 @@ namespace IBM.XMS.Impl
                                 tc);
                         }
                 
-                        this.properties_[XMSC.XMSC_WPM_TEMP_TOPIC_PREFIX] = value;
+                        this.properties_[XMSC.WPM_TEMP_TOPIC_PREFIX] = value;
                         if (tc.DebugEnabled) Tr.Debug(tc, "TempTopicNamePrefix.set_(): Set to " + value);
                     }
                     else
                     {
-                        this.properties_[XMSC.XMSC_WPM_TEMP_TOPIC_PREFIX] = null;
+                        this.properties_[XMSC.WPM_TEMP_TOPIC_PREFIX] = null;
                         if (tc.DebugEnabled) Tr.Debug(tc, "TempTopicNamePrefix.set_(): Set to null.");
                     }
                 }            
@@ -874,7 +874,7 @@ namespace IBM.XMS.Impl
         {
             get 
             { 
-                return (string)this.properties_[XMSC.durableSubscriptionHome];
+                return (string)this.properties_[XMSC.WPM_DUR_SUB_HOME];
             }
             set
             {
@@ -883,7 +883,7 @@ namespace IBM.XMS.Impl
                     if (tc.EntryEnabled) Tr.Entry(tc, "DurableSubscriptionHome.set()");
                     if (tc.DebugEnabled) Tr.Debug(tc, "DurableSubscriptionHome.set(): value = " + value);
 
-                    this.properties_[XMSC.durableSubscriptionHome] = value;
+                    this.properties_[XMSC.WPM_DUR_SUB_HOME] = value;
                 }
                 finally
                 {
@@ -899,7 +899,7 @@ namespace IBM.XMS.Impl
         {
             get 
             { 
-                return (int)this.properties_[XMSC.XMSC_WPM_NON_PERSISTENT_MAP];
+                return (int)this.properties_[XMSC.WPM_NON_PERSISTENT_MAP];
             }
             set
             {
@@ -928,7 +928,7 @@ namespace IBM.XMS.Impl
                                 tc);
                     }
 
-                    this.properties_[XMSC.XMSC_WPM_NON_PERSISTENT_MAP] = value;
+                    this.properties_[XMSC.WPM_NON_PERSISTENT_MAP] = value;
                 }
                 finally
                 {
@@ -944,7 +944,7 @@ namespace IBM.XMS.Impl
         {
             get 
             { 
-                return (int)this.properties_[XMSC.XMSC_WPM_PERSISTENT_MAP];
+                return (int)this.properties_[XMSC.WPM_PERSISTENT_MAP];
             }
             set
             {
@@ -973,7 +973,7 @@ namespace IBM.XMS.Impl
                                 tc);
                     }
 
-                    this.properties_[XMSC.XMSC_WPM_PERSISTENT_MAP] = value;
+                    this.properties_[XMSC.WPM_PERSISTENT_MAP] = value;
                 }
                 finally
                 {
@@ -989,7 +989,7 @@ namespace IBM.XMS.Impl
         {
             get 
             { 
-                return (string)this.properties_[XMSC.XMSC_PASSWORD];
+                return (string)this.properties_[XMSC.PASSWORD];
             }
             set
             {
@@ -1001,7 +1001,7 @@ namespace IBM.XMS.Impl
                         if (value == null) Tr.Debug(tc, "Password.set(): value = <null>");
                         else Tr.Debug(tc, "Password.set(): value = <non-null>");
                     }
-                    this.properties_[XMSC.XMSC_PASSWORD] = value;
+                    this.properties_[XMSC.PASSWORD] = value;
                 }
                 finally
                 {
@@ -1017,7 +1017,7 @@ namespace IBM.XMS.Impl
         {
             get
             {
-                return (string)this.properties_[XMSC.XMSC_WPM_TARGET_GROUP];
+                return (string)this.properties_[XMSC.WPM_TARGET_GROUP];
             }
             set
             {
@@ -1026,7 +1026,7 @@ namespace IBM.XMS.Impl
                     if (tc.EntryEnabled) Tr.Entry(tc, "Target.set()");
                     if (tc.DebugEnabled) Tr.Debug(tc, "Target.set(): value = " + value);
 
-                    this.properties_[XMSC.XMSC_WPM_TARGET_GROUP] = value;
+                    this.properties_[XMSC.WPM_TARGET_GROUP] = value;
                 }
                 finally
                 {
@@ -1042,7 +1042,7 @@ namespace IBM.XMS.Impl
         {
             get
             {
-                return (string)this.properties_[XMSC.XMSC_WPM_TARGET_TYPE];
+                return (string)this.properties_[XMSC.WPM_TARGET_TYPE];
             }
             set
             {
@@ -1068,7 +1068,7 @@ namespace IBM.XMS.Impl
                                 this,
                                 tc);
                     }
-                    this.properties_[XMSC.XMSC_WPM_TARGET_TYPE] = value;
+                    this.properties_[XMSC.WPM_TARGET_TYPE] = value;
                 }
                 finally
                 {
@@ -1084,7 +1084,7 @@ namespace IBM.XMS.Impl
         {
             get
             {
-                return (string)this.properties_[XMSC.XMSC_WPM_TARGET_SIGNIFICANCE];
+                return (string)this.properties_[XMSC.WPM_TARGET_SIGNIFICANCE];
             }
             set
             {
@@ -1108,7 +1108,7 @@ namespace IBM.XMS.Impl
                                 this,
                                 tc);
                     }
-                    this.properties_[XMSC.XMSC_WPM_TARGET_SIGNIFICANCE] = value;
+                    this.properties_[XMSC.WPM_TARGET_SIGNIFICANCE] = value;
                 }
                 finally
                 {
@@ -1124,7 +1124,7 @@ namespace IBM.XMS.Impl
         {
             get
             {
-                return (string)this.properties_[XMSC.XMSC_WPM_TARGET_TRANSPORT_CHAIN];
+                return (string)this.properties_[XMSC.WPM_TARGET_TRANSPORT_CHAIN];
             }
             set
             {
@@ -1133,7 +1133,7 @@ namespace IBM.XMS.Impl
                     if (tc.EntryEnabled) Tr.Entry(tc, "TargetTransportChain.set()");
                     if (tc.DebugEnabled) Tr.Debug(tc, "TargetTransportChain.set(): value = " + value);
 
-                    this.properties_[XMSC.XMSC_WPM_TARGET_TRANSPORT_CHAIN] = value;
+                    this.properties_[XMSC.WPM_TARGET_TRANSPORT_CHAIN] = value;
                 }
                 finally
                 {
@@ -1149,7 +1149,7 @@ namespace IBM.XMS.Impl
         {
             get
             {
-                return (string)this.properties_[XMSC.XMSC_WPM_PROVIDER_ENDPOINTS];
+                return (string)this.properties_[XMSC.WPM_PROVIDER_ENDPOINTS];
             }
             set
             {
@@ -1159,7 +1159,7 @@ namespace IBM.XMS.Impl
                     if (tc.DebugEnabled) Tr.Debug(tc, "ProviderEndpoints.set(): value = " + value);
                     // The value is stored in the form WpmEndpoints.Canonicalize returns, so
                     // reading it back can give a different string than the one set.
-                    this.properties_[XMSC.XMSC_WPM_PROVIDER_ENDPOINTS] = WpmEndpoints.Canonicalize(value);
+                    this.properties_[XMSC.WPM_PROVIDER_ENDPOINTS] = WpmEndpoints.Canonicalize(value);
                 }
                 finally
                 {
@@ -1175,7 +1175,7 @@ namespace IBM.XMS.Impl
         {
             get
             {
-                return (string)this.properties_[XMSC.XMSC_WPM_CONNECTION_PROXIMITY];
+                return (string)this.properties_[XMSC.WPM_CONNECTION_PROXIMITY];
             }
             set
             {
@@ -1201,7 +1201,7 @@ namespace IBM.XMS.Impl
                                 this,
                                 tc);
                     }
-                    this.properties_[XMSC.XMSC_WPM_CONNECTION_PROXIMITY] = value;
+                    this.properties_[XMSC.WPM_CONNECTION_PROXIMITY] = value;
                 }
                 finally
                 {
@@ -1315,10 +1315,10 @@ namespace IBM.XMS.Impl
                 switch (this.connectionType_)
                 {
                     case ConnectionType.WPM:
-                        port_key = XMSC.multicast;
+                        port_key = XMSC.WPM_MULTICAST;
                         break;
                     case ConnectionType.WMQI:
-                        port_key = XMSC.multicast;
+                        port_key = XMSC.WPM_MULTICAST;
                         break;
                 }
 
@@ -1343,7 +1343,7 @@ namespace IBM.XMS.Impl
                             case 0:
                             case 1:
                             case 2:
-                                this.properties_[XMSC.multicast] = value;
+                                this.properties_[XMSC.WPM_MULTICAST] = value;
                                 break;
                             default:
                                 throw XMSErrUtils.NewException(
@@ -1364,7 +1364,7 @@ namespace IBM.XMS.Impl
                             case 3:
                             case 5:
                             case 7:
-                                this.properties_[XMSC.multicast] = value;
+                                this.properties_[XMSC.WPM_MULTICAST] = value;
                                 break;
                             default:
                                 throw XMSErrUtils.NewException(
@@ -1389,7 +1389,7 @@ namespace IBM.XMS.Impl
             get
             {
                 if (this.connectionType_ != ConnectionType.WPM) throw new System.NotSupportedException("MulticastInterface.get");
-                return (string)this.properties_[XMSC.XMSC_WPM_MULTICAST_INTERFACE];
+                return (string)this.properties_[XMSC.WPM_MULTICAST_INTERFACE];
             }
 
             set
@@ -1400,7 +1400,7 @@ namespace IBM.XMS.Impl
                     if (tc.DebugEnabled) Tr.Debug(tc, "MulticastInterface.set(): value = " + value);
 
                     if (this.connectionType_ != ConnectionType.WPM) throw new System.NotSupportedException("MulticastInterface.set");
-                    this.properties_[XMSC.XMSC_WPM_MULTICAST_INTERFACE] = value;
+                    this.properties_[XMSC.WPM_MULTICAST_INTERFACE] = value;
                 }
                 finally
                 {
@@ -1428,7 +1428,7 @@ namespace IBM.XMS.Impl
         {
             get
             {
-                return (string)properties_[XMSC.XMSC_WPM_SSL_CIPHER_SUITE];
+                return (string)properties_[XMSC.WPM_SSL_CIPHER_SUITE];
             }
             set
             {
@@ -1436,7 +1436,7 @@ namespace IBM.XMS.Impl
                 {
                     if (tc.EntryEnabled) Tr.Entry(tc, "SslCipherSpec.set()");
                     if (tc.DebugEnabled) Tr.Debug(tc, "SslCipherSpec.set(): value = " + value);
-                    properties_[XMSC.XMSC_WPM_SSL_CIPHER_SUITE] = value;
+                    properties_[XMSC.WPM_SSL_CIPHER_SUITE] = value;
                 }
                 finally
                 {
@@ -1449,7 +1449,7 @@ namespace IBM.XMS.Impl
         {
             get 
             {
-                return (string)properties_[XMSC.XMSC_WPM_SSL_KEY_REPOSITORY];
+                return (string)properties_[XMSC.WPM_SSL_KEY_REPOSITORY];
             }
             set
             {
@@ -1460,7 +1460,7 @@ namespace IBM.XMS.Impl
                     // Only null can be stored, so the property can only be cleared.
                     if (value != null)
                         throw new System.NotSupportedException("XMSC.WPM_SSL_KEY_REPOSITORY");
-                    properties_[XMSC.XMSC_WPM_SSL_KEY_REPOSITORY] = value;
+                    properties_[XMSC.WPM_SSL_KEY_REPOSITORY] = value;
                 }
                 finally
                 {
@@ -1473,7 +1473,7 @@ namespace IBM.XMS.Impl
         {
             get
             {
-                return (string)properties_[XMSC.XMSC_WPM_SSL_KEYRING_PW];
+                return (string)properties_[XMSC.WPM_SSL_KEYRING_PW];
             }
             set
             {
@@ -1485,7 +1485,7 @@ namespace IBM.XMS.Impl
                     // stored.
                     if (value != null)
                         throw new System.NotSupportedException("XMSC.WPM_SSL_KEYRING_PW");
-                    properties_[XMSC.XMSC_WPM_SSL_KEYRING_PW] = value;
+                    properties_[XMSC.WPM_SSL_KEYRING_PW] = value;
                 }
                 finally
                 {
@@ -1498,7 +1498,7 @@ namespace IBM.XMS.Impl
         {
             get
             {
-                return (string)properties_[XMSC.XMSC_WPM_SSL_KEYRING_STASH_FILE];
+                return (string)properties_[XMSC.WPM_SSL_KEYRING_STASH_FILE];
             }
             set
             {
@@ -1509,7 +1509,7 @@ namespace IBM.XMS.Impl
                     // Only null is accepted here.
                     if (value != null)
                         throw new System.NotSupportedException("XMSC.WPM_SSL_KEYRING_STASH_FILE");
-                    properties_[XMSC.XMSC_WPM_SSL_KEYRING_STASH_FILE] = value;
+                    properties_[XMSC.WPM_SSL_KEYRING_STASH_FILE] = value;
                 }
                 finally
                 {
@@ -1522,7 +1522,7 @@ namespace IBM.XMS.Impl
         {
             get
             {
-                return (string)properties_[XMSC.XMSC_WPM_SSL_KEYRING_LABEL];
+                return (string)properties_[XMSC.WPM_SSL_KEYRING_LABEL];
             }
             set
             {
@@ -1530,7 +1530,7 @@ namespace IBM.XMS.Impl
                 {
                     if (tc.EntryEnabled) Tr.Entry(tc, "SslKeyringLabel.set()");
                     if (tc.DebugEnabled) Tr.Debug(tc, "SslKeyringLabel.set(): value = " + value);
-                    properties_[XMSC.XMSC_WPM_SSL_KEYRING_LABEL] = value;
+                    properties_[XMSC.WPM_SSL_KEYRING_LABEL] = value;
                 }
                 finally
                 {
@@ -1546,7 +1546,7 @@ namespace IBM.XMS.Impl
             {
                 // If nothing has been stored yet, unboxing the null throws. The defaults hold no
                 // entry for this key.
-                return (Boolean)properties_[XMSC.XMSC_WPM_SSL_FIPS_REQUIRED];
+                return (Boolean)properties_[XMSC.WPM_SSL_FIPS_REQUIRED];
             }
             set
             {
@@ -1557,7 +1557,7 @@ namespace IBM.XMS.Impl
                     // Only false can be stored.
                     if (value)
                         throw new System.NotSupportedException("XMSC.WPM_SSL_FIPS_REQUIRED");
-                    properties_[XMSC.XMSC_WPM_SSL_FIPS_REQUIRED] = value;
+                    properties_[XMSC.WPM_SSL_FIPS_REQUIRED] = value;
                 }
                 finally
                 {
@@ -1576,19 +1576,19 @@ namespace IBM.XMS.Impl
             Hashtable retval = new System.Collections.Hashtable();
             if (connType == ConnectionType.WPM)
             {
-                retval[XMSC.XMSC_WPM_PROVIDER_ENDPOINTS] = WpmEndpoints.DefaultEndpointAsString;
-                retval[XMSC.XMSC_WPM_NON_PERSISTENT_MAP] = 15;
-                retval[XMSC.XMSC_WPM_PERSISTENT_MAP] = 35;
-                retval[XMSC.XMSC_WPM_READ_AHEAD] = -2;
+                retval[XMSC.WPM_PROVIDER_ENDPOINTS] = WpmEndpoints.DefaultEndpointAsString;
+                retval[XMSC.WPM_NON_PERSISTENT_MAP] = 15;
+                retval[XMSC.WPM_PERSISTENT_MAP] = 35;
+                retval[XMSC.WPM_READ_AHEAD] = -2;
                 // The key is present with a null value. When nothing is set, the mapper receives
                 // the key holding null.
-                retval[XMSC.XMSC_WPM_TEMP_Q_PREFIX] = null;
-                retval[XMSC.XMSC_WPM_TEMP_TOPIC_PREFIX] = null;
-                retval[XMSC.multicast] = 0;
-                retval[XMSC.XMSC_WPM_TARGET_TRANSPORT_CHAIN] = "InboundBasicMessaging";
-                retval[XMSC.XMSC_WPM_CONNECTION_PROXIMITY] = "Bus";
-                retval[XMSC.XMSC_WPM_TARGET_TYPE] = "BusMember";
-                retval[XMSC.XMSC_WPM_TARGET_SIGNIFICANCE] = "Preferred";
+                retval[XMSC.WPM_TEMP_Q_PREFIX] = null;
+                retval[XMSC.WPM_TEMP_TOPIC_PREFIX] = null;
+                retval[XMSC.WPM_MULTICAST] = 0;
+                retval[XMSC.WPM_TARGET_TRANSPORT_CHAIN] = "InboundBasicMessaging";
+                retval[XMSC.WPM_CONNECTION_PROXIMITY] = "Bus";
+                retval[XMSC.WPM_TARGET_TYPE] = "BusMember";
+                retval[XMSC.WPM_TARGET_SIGNIFICANCE] = "Preferred";
             }
             else if (connType == ConnectionType.WMQI)
             {
@@ -1596,7 +1596,7 @@ namespace IBM.XMS.Impl
                 // This is the WMQI port used when PortNumber was never set.
                 retval["XMSC_RTT_PORT"] = 1506;
                 retval["XMSC_RTT_CONNECTION_PROTOCOL"] = 1;
-                retval[XMSC.multicast] = 0;
+                retval[XMSC.WPM_MULTICAST] = 0;
             }
             if (tc.EntryEnabled) Tr.Exit(tc, "GetConnectionDefaultPropValues()");
             return retval;

@@ -1149,9 +1149,9 @@ namespace IBM.XMS.Impl
                 // guess below.
                 if (session_ != null) {
                   try {
-                    DestinationConfiguration configuration =
+                    IDestinationConfiguration configuration =
                     session_.CoreConnection.GetDestinationConfiguration(dest);
-                    if (configuration.DestinationType == SIDestinationType.Queue) {
+                    if (configuration.DestinationType == CoreDestinationType.Queue) {
                       localDest = new Queue(connectionType_);
                     }
                     else {
@@ -1338,8 +1338,8 @@ namespace IBM.XMS.Impl
           jmsDeliveryMode = DeliveryMode.Persistent;
         else if (xmsDeliveryMode == PersistenceType.NonPersistent)
           jmsDeliveryMode = DeliveryMode.NonPersistent;
-        else if (xmsDeliveryMode == PersistenceType.Default) {
-          // A Default persistence value in the message is reported as NonPersistent.
+        else if (xmsDeliveryMode == PersistenceType.Unknown) {
+          // A message with no persistence set is reported as NonPersistent.
           jmsDeliveryMode = DeliveryMode.NonPersistent;
         }
         else {
@@ -1370,10 +1370,10 @@ namespace IBM.XMS.Impl
                                            null);
         switch(value) {
           case DeliveryMode.NonPersistent:
-            msg_.JmsDeliveryMode = PersistenceType.NonPersistent;
+            msg_.JmsDeliveryMode = Formats.MFP.PersistenceType.NonPersistent;
             break;
           case DeliveryMode.Persistent:
-            msg_.JmsDeliveryMode = PersistenceType.Persistent;
+            msg_.JmsDeliveryMode = Formats.MFP.PersistenceType.Persistent;
             break;
           // Any value other than Persistent or NonPersistent is rejected, and the value is shown
           // in hexadecimal.

@@ -718,7 +718,7 @@ internal class MsgConsumer : PropertyContext, IMessageConsumer
                 throw XMSErrUtils.NewException(typeof(XMSException), "EXCEPTION_RECEIVED_CWSIA0085", null, siee, this, tc, "XMS_IMPL_8");
             }
 
-            Boolean unrecoverableReliability = props.UnrecoverableReliability;
+            Reliability unrecoverableReliability = props.UnrecoverableReliability;
 
             // Create the consumer session
             IConsumerSession conSess = null;
@@ -735,7 +735,7 @@ internal class MsgConsumer : PropertyContext, IMessageConsumer
                                                          props.NoLocal,
                                                          unrecoverableReliability,
                                                          false,
-                                                         siTrans);
+                                                         null);
                                                       
                 // Set the multicast properties.
                 props_["XMSC_IS_SUBSCRIPTION_MULTICAST"]           = (Boolean) conSess.MulticastEnabled;

@@ -59,8 +59,8 @@ namespace IBM.XMS.Impl
     private readonly object closedLock_ = new object();
     private ProducerProperties producerProperties_;
 
-    private Reliability nonPersistentReliability_ = null;
-    private Reliability persistentReliability_ = null;
+    private Reliability nonPersistentReliability_ = Reliability.NotSpecified;
+    private Reliability persistentReliability_ = Reliability.NotSpecified;
 
     /// <summary>
     /// Set after a send with explicit values has written them into producerProperties_. The next

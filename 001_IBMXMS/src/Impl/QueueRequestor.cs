@@ -46,7 +46,7 @@ namespace IBM.XMS.Impl
 			// The creation order matters because the receiver listens on the temporary queue. A
 			// failure partway through leaves earlier objects unreleased, since there is no handle
 			// to dispose them.
-			tempQueue_ = session.CreateTemporaryQueue();
+			tempQueue_ = (ITemporaryQueue)session.CreateTemporaryQueue();
 			sender_ = session.CreateSender(queue_);
 			receiver_ = session.CreateReceiver(tempQueue_);
 

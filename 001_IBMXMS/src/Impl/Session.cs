@@ -5,7 +5,6 @@ using System.Diagnostics;
 using IBM.XMS;
 using IBM.XMS.Util;
 using IBM.XMS.Core;
-using IBM.XMS.Impl.Internal;
 
 
 namespace IBM.XMS.Impl

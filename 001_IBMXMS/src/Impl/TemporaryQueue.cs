@@ -4,7 +4,6 @@ using IBM.XMS;
 using IBM.XMS.Util;
 using IBM.XMS.Core;
 using IBM.XMS.Formats.MFP;
-using XCF  = IBM.XMS.Client.Filters;
 
 
 namespace IBM.XMS.Impl 
@@ -13,7 +12,7 @@ namespace IBM.XMS.Impl
   /// A queue the session created for this client; calling Delete, or disposing it, asks that
   /// session to remove it.
   /// </summary>
-  internal class TemporaryQueue : Queue, ITemporaryQueue 
+  internal class TemporaryQueue : Queue, ITemporaryQueue, ITemporaryDestinationInternal
   {
     private static readonly TraceComponent tc = Tr.Register(typeof(TemporaryQueue), "XmsExternal", "amqmxmsstd.NLS.CWSIAXMSMessages"); 
         

@@ -1,7 +1,6 @@
 using IBM.XMS;
 using IBM.XMS.Util;
 using IBM.XMS.Core;
-using XCF  = IBM.XMS.Client.Filters;
 
 namespace IBM.XMS.Impl 
 {
@@ -9,7 +8,7 @@ namespace IBM.XMS.Impl
   /// A topic the session created for this client; calling Delete, or disposing it, asks that
   /// session to remove it.
   /// </summary>
-  internal class TemporaryTopic : Topic, ITemporaryTopic 
+  internal class TemporaryTopic : Topic, ITemporaryTopic, ITemporaryDestinationInternal
   {
     private static readonly TraceComponent tc = Tr.Register(typeof(TemporaryTopic), "XmsExternal", "amqmxmsstd.NLS.CWSIAXMSMessages"); 
         

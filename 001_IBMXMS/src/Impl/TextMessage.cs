@@ -4,7 +4,6 @@ using IBM.XMS;
 using IBM.XMS.Util;
 using IBM.XMS.Core;
 using IBM.XMS.Formats.MFP;
-using XCF  = IBM.XMS.Client.Filters;
 
 namespace IBM.XMS.Impl 
 {

@@ -4,7 +4,6 @@ using System.Collections;
 using IBM.XMS;
 using IBM.XMS.Util;
 using IBM.XMS.Core;
-using XCF  = IBM.XMS.Client.Filters;
 
 namespace IBM.XMS.Impl 
 {

@@ -3,7 +3,6 @@ using System;
 using IBM.XMS;
 using IBM.XMS.Util;
 using IBM.XMS.Core;
-using XCF  = IBM.XMS.Client.Filters;
 
 namespace IBM.XMS.Impl 
 {

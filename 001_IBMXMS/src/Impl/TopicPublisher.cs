@@ -5,8 +5,6 @@ using IBM.XMS.Util;
 
 
 using DeliveryMode = IBM.XMS.DeliveryMode;
-using ITopic = IBM.XMS.ITopic;
-using ITopicPublisher = IBM.XMS.ITopicPublisher;
 using IMessage = IBM.XMS.IMessage;
 
 

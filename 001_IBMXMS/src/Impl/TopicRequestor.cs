@@ -35,7 +35,7 @@ namespace IBM.XMS.Impl
 			topic_ = topic;
 			// The subscriber is attached to the temporary topic, so replies published there reach
 			// this requestor. A failure after this line leaves the temporary topic in place.
-			tempTopic_ = session.CreateTemporaryTopic();
+			tempTopic_ = (ITemporaryTopic)session.CreateTemporaryTopic();
 			publisher_ = session.CreatePublisher(topic_);
 			subscriber_ = session.CreateSubscriber(tempTopic_);
 

@@ -5,8 +5,6 @@ using IBM.XMS.Core;
 using IBM.XMS.Util;
 
 
-using ITopic = IBM.XMS.ITopic;
-using ITopicSubscriber = IBM.XMS.ITopicSubscriber;
 
 
 namespace IBM.XMS.Impl

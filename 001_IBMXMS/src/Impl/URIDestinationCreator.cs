@@ -292,7 +292,7 @@ namespace IBM.XMS.Impl
 
             // String for Topic/Queue Name portion of the URI
             String name = splitString[0];
-            if ((name == null) || ((name.Trim()).Equals(XMSC.EMPTY_STRING))) //MIG (.NET specific)
+            if ((name == null) || ((name.Trim()).Equals(String.Empty))) //MIG (.NET specific)
             {
                 throw XMSErrUtils.NewException(typeof(InvalidDestinationException),
                   "INVALID_VALUE_CWSIA0003",
@@ -322,7 +322,7 @@ namespace IBM.XMS.Impl
                     qm = splitString[0];
                     qName = splitString[1];
 
-                    if ((qm.Trim()).Equals(XMSC.EMPTY_STRING)) //MIG (.NET specific)
+                    if ((qm.Trim()).Equals(String.Empty)) //MIG (.NET specific)
                     {
                         qm = null;
                     }
@@ -409,7 +409,7 @@ namespace IBM.XMS.Impl
 
             // A null or empty parameter string still reaches ConfigureDestinationFromMap with an
             // empty map.
-            if (nvps != null && !(nvps.Equals(XMSC.EMPTY_STRING))) //MIG (.NET specific)
+            if (nvps != null && !(nvps.Equals(String.Empty))) //MIG (.NET specific)
             {
                 // Break down the NVPS into individual pairs. e.g. NVP1=value1&NVP2=value2&NVP3=value3
                 String[] components = pSplitNonEscapedAmpersand.Split(nvps);

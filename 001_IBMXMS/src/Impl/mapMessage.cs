@@ -4,7 +4,6 @@ using System.Collections;
 using IBM.XMS.Core;
 using IBM.XMS.Util;
 using IBM.XMS.Formats.MFP;
-using IBM.XMS.Formats.XML;
 
 namespace IBM.XMS.Impl
 {

@@ -214,6 +214,23 @@ namespace IBM.XMS.Util
     }
 
     /// <summary>
+    /// Read a 2-byte big-endian char from the specified array starting at offset.
+    /// </summary>
+    public static char ReadChar(byte[] b, int offset)
+    {
+      return (char)((b[offset] << 8) | b[offset + 1]);
+    }
+
+    /// <summary>
+    /// Write the given char to the array starting at offset, big-endian.
+    /// </summary>
+    public static void WriteChar(byte[] b, int offset, char value)
+    {
+      b[offset++] = (byte)(value >> 8);
+      b[offset] = (byte)value;
+    }
+
+    /// <summary>
     /// Read a 2-byte unsigned short from the specified array starting at offset, 
     /// returning the equivalent .NET UInt16.
     /// </summary>

@@ -3,7 +3,7 @@ namespace IBM.XMS.Util
    using System; 
    using System.Text;
 
-   using IBM.XMS.XMSC;
+   using static IBM.XMS.XMSC;
 
    /// <summary>
    /// A wrapper class for .Net strings, which 

@@ -52,6 +52,19 @@ namespace IBM.XMS.Util
         /// <param name="messageName">Message name</param>
         /// <param name="messageParams">Message parameters</param>
         /// <param name="nlsHelper">NLS helper used to look up the message text</param>
+        /// <returns>XMSException</returns>
+        public static Exception Create(Type classType, String messageName, Object[] messageParams, NLSHelper nlsHelper)
+        {
+            return Create(classType, messageName, messageParams, nlsHelper, null, null, null);
+        }
+
+        /// <summary>
+        /// Create XMSException.
+        /// </summary>
+        /// <param name="classType">Exception class to be created</param>
+        /// <param name="messageName">Message name</param>
+        /// <param name="messageParams">Message parameters</param>
+        /// <param name="nlsHelper">NLS helper used to look up the message text</param>
         /// <param name="caller">The object that called this</param>
         /// <returns>XMSException</returns>
         public static Exception Create(Type classType, String messageName, Object[] messageParams, NLSHelper nlsHelper, Object caller)

@@ -742,6 +742,22 @@ namespace IBM.XMS.Util
 			}
 		}
 
+		/// <summary>
+		/// The same as tc.DebugEnabled.
+		/// </summary>
+		public static bool IsDebugEnabled(TraceComponent tc)
+		{
+			return tc.DebugEnabled;
+		}
+
+		/// <summary>
+		/// The same as tc.EntryEnabled.
+		/// </summary>
+		public static bool IsEntryEnabled(TraceComponent tc)
+		{
+			return tc.EntryEnabled;
+		}
+
 		public static void Debug(TraceComponent tc,
 			String msg,
 			params Object[] objs)

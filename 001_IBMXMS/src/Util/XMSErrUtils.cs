@@ -35,6 +35,38 @@ namespace IBM.XMS.Util
     }
 
     /// <summary>
+    /// <p>Method to create an exception with no message parameters.</p>
+    /// </summary>
+    public static Exception NewException(Type classType, string messageName)
+    {
+        return XMSErrUtils.NewException(classType, messageName, null, null, null, null, null);
+    }
+
+    /// <summary>
+    /// <p>Method to create an exception with no caught exception.</p>
+    /// </summary>
+    public static Exception NewException(Type classType, string messageName, object[] messageParams)
+    {
+        return XMSErrUtils.NewException(classType, messageName, messageParams, null, null, null, null);
+    }
+
+    /// <summary>
+    /// <p>Method to create an exception that links the caught exception.</p>
+    /// </summary>
+    public static Exception NewException(Type classType, string messageName, object[] messageParams, Exception caughtException)
+    {
+        return XMSErrUtils.NewException(classType, messageName, messageParams, caughtException, null, null, null);
+    }
+
+    /// <summary>
+    /// <p>Method to create an exception, traced to the caller's trace component.</p>
+    /// </summary>
+    public static Exception NewException(Type classType, string messageName, object[] messageParams, Exception caughtException, object caller, TraceComponent theirTc)
+    {
+        return XMSErrUtils.NewException(classType, messageName, messageParams, caughtException, caller, theirTc, null);
+    }
+
+    /// <summary>
     /// <p>Method to create an exception.</p>
     /// </summary>
     /// <param name="classType">XMSException class type</param>

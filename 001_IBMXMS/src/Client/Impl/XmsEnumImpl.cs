@@ -137,10 +137,8 @@ namespace IBM.XMS.Client.Impl
             {
                 lock (enclosingInstance_.sessionSyncLock_)
                 {
-                    // A closing or closed browser reports the end of enumeration instead of
-                    // throwing.
-                    if (state_.GetState() == State.CLOSING ||
-                        state_.GetState() == State.CLOSED)
+                    // A closed browser reports the end of enumeration instead of throwing.
+                    if (state_.GetState() == State.CLOSED)
                         return false;
                     else
                         return providerEnum_.MoveNext();

@@ -82,7 +82,7 @@ namespace IBM.XMS.Client.Impl
 
             // providerConsumer_ is still null here. Start then does nothing, while Stop only sets
             // the state to STOPPED.
-            if (session.State == Session.STARTED)
+            if (session.State == State.STARTED)
             {
                 Start();
             }
@@ -390,7 +390,7 @@ namespace IBM.XMS.Client.Impl
              // Let the session reverse the stop transition
              // if we made one while closing the consumer.
              // Do this in a catch-all finally-block to cover isXXX exceptions too.
-             if (session_.State == Session.STOPPED && asyncStopped == true)
+             if (session_.State == State.STOPPED && asyncStopped == true)
              {
                  session_.Start();
              }
@@ -418,7 +418,7 @@ namespace IBM.XMS.Client.Impl
          state_.CheckNotClosed("XMSCC0032");
 
          // Block until we advance to receive enabled state.
-         while(Session.STOPPED == session_.State) {
+         while(State.STOPPED == session_.State) {
 
             try {
                  lock (state_)
@@ -432,7 +432,7 @@ namespace IBM.XMS.Client.Impl
         }
 
          // A session that closes while this thread waits gives null, not an exception.
-         if (Session.CLOSED == session_.State)
+         if (State.CLOSED == session_.State)
             return null;
          else
             return ReceiveInboundMessage(0L);
@@ -472,7 +472,7 @@ namespace IBM.XMS.Client.Impl
          if(0 > millis)
             throw (XMSException)XMSErrUtils.NewException(typeof(XMSException), "XMSCC0107", new Object[] { millis});
 
-         if (Session.STOPPED == session_.State)
+         if (State.STOPPED == session_.State)
          {
             DateTime preReceive = DateTime.Now;
             // Converts milliseconds to 100-nanosecond ticks: 1 ms is 10,000 ticks, so a millis of
@@ -483,7 +483,7 @@ namespace IBM.XMS.Client.Impl
 
             DateTime todayTime = DateTime.Now;
 
-            while (Session.STOPPED == session_.State && todayTime < preReceive)
+            while (State.STOPPED == session_.State && todayTime < preReceive)
             {
                try
                {
@@ -499,10 +499,10 @@ namespace IBM.XMS.Client.Impl
                todayTime = DateTime.Now;
             }
 
-            if (Session.STARTED == session_.State)
+            if (State.STARTED == session_.State)
                millis = Math.Max(0, Convert.ToInt64(preReceive.Subtract(todayTime).TotalMilliseconds));
             else
-            if (Session.STOPPED == session_.State)
+            if (State.STOPPED == session_.State)
                return null;
 
             // A zero here means the whole budget was used up waiting for the start. It has to be
@@ -515,7 +515,7 @@ namespace IBM.XMS.Client.Impl
             }
          }
 
-         if(Session.CLOSED == session_.State)
+         if(State.CLOSED == session_.State)
             return null;
          else
             return ReceiveInboundMessage(millis);
@@ -543,7 +543,7 @@ namespace IBM.XMS.Client.Impl
        try {
 
        // Do receive without setting a wait.
-       if (Session.STARTED == session_.State)
+       if (State.STARTED == session_.State)
           return ReceiveInboundMessage(-1L);
        else
           return null;
@@ -687,7 +687,7 @@ namespace IBM.XMS.Client.Impl
       {
          providerConsumer_.MessageListener = null;
 
-                    if (session_.State == Session.STARTED)
+                    if (session_.State == State.STARTED)
             providerConsumer_.Start(false);
       }
       }

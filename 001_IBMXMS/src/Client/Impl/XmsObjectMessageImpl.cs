@@ -3,7 +3,6 @@ using System;
 using IBM.XMS;
 using IBM.XMS.Util;
 using IBM.XMS.Client;
-using IBM.XMS.Client.Stream.Message;
 using IBM.XMS.Provider;
 using IBM.XMS.Client.Impl;
 

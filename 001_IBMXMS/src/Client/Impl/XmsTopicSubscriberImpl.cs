@@ -10,7 +10,7 @@ namespace IBM.XMS.Client.Impl
   /// Topic subscriber that keeps the topic and an optional subscription name; null name for a
   /// non-durable subscriber.
   /// </summary>
-  internal class XmsTopicSubscriberImpl : XmsMessageConsumerImpl, IBM.XMS.ITopicSubscriber, IBM.XMS.IMessageConsumer, IBM.XMS.IPropertyContext, IDisposable
+  internal class XmsTopicSubscriberImpl : XmsMessageConsumerImpl, ITopicSubscriber, IBM.XMS.IMessageConsumer, IBM.XMS.IPropertyContext, IDisposable
   {
     private string subscriptionName_ = null;
     private IDestination topic_ = null;

@@ -6,9 +6,7 @@ using IBM.XMS;
 using IBM.XMS.Util;
 using IBM.XMS.Client.WMQ.Common;
 using IBM.XMS.Client.WMQ.Messages;
-using IBM.XMS.Client.WMQ.Qmgr;
 
-using com.ibm.wmq.headers;
 
 using IBM.WMQ.Nmqi;
 
@@ -300,7 +298,7 @@ namespace IBM.XMS.Client.WMQ
             // A response-as-definition put has neither flag set, so it is reported as Async.
             bool reliabilitySync = (options & MQC.MQPMO_SYNC_RESPONSE) == MQC.MQPMO_SYNC_RESPONSE;
 
-            session.OperationPerformed(reliabilitySync ? Operation.Sync : Operation.Async, sync);
+            session.OperationPerformed(reliabilitySync ? Operation.SYNCPUT : Operation.ASYNCPUT, sync);
 
             if (tc.DebugEnabled)
             {

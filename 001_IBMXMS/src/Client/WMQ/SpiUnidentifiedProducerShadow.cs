@@ -3,9 +3,7 @@ using IBM.XMS;
 using IBM.XMS.Util;
 using IBM.XMS.Client.WMQ.Common;
 using IBM.XMS.Client.WMQ.Messages;
-using IBM.XMS.Client.WMQ.Qmgr;
 
-using com.ibm.wmq.headers;
 
 using IBM.WMQ.Nmqi;
 

@@ -8,7 +8,6 @@ using IBM.XMS;
 using IBM.XMS.Client.WMQ.Common;
 using IBM.XMS.Util;
 using IBM.XMS.Provider;
-using IBM.XMS.Client.WMQ.Provider;
 using IBM.WMQ.Nmqi;
 using IBM.WMQ;
 
@@ -632,7 +631,7 @@ namespace IBM.XMS.Client.WMQ
 
 			// Async service is suspended under the connection lock because callbacks cannot be
 			// changed while it is delivering on this connection.
-			lock (helper.HconnLock())
+			lock (helper.HconnLock)
 			{
 				helper.SuspendAsyncService();
 
@@ -770,7 +769,7 @@ namespace IBM.XMS.Client.WMQ
 			// The wait interval is zero because ComputeGMO always forces no-wait.
 			MQGetMessageOptions newGMO = ComputeGMO(0);
 
-			lock (helper.HconnLock())
+			lock (helper.HconnLock)
 			{
 				helper.SuspendAsyncService();
 

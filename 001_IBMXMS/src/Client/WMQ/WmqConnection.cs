@@ -10,12 +10,10 @@ using IBM.WMQ;
 using IBM.WMQ.PCF;
 using IBM.XMS;
 using IBM.XMS.Client.WMQ.Common;
-using IBM.XMS.Client.WMQ.Config;
 using IBM.XMS.Client.WMQ.Factories;
 using IBM.XMS.Util;
 using IBM.XMS.Provider;
 using IBM.WMQ.Nmqi;
-using IBM.WMQ.MQBase.Internal;
 using MQException = IBM.WMQ.MQException;
 
 namespace IBM.XMS.Client.WMQ

@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using IBM.WMQ;
 using IBM.XMS.Client.WMQ.Common;

@@ -1,3 +1,4 @@
+using System;
 using IBM.WMQ;
 using IBM.XMS.Client.WMQ.Common;
 using IBM.XMS.Util;

@@ -9,9 +9,7 @@ using IBM.WMQ.Nmqi;
 using IBM.XMS;
 using IBM.XMS.Client.WMQ.Messages;
 using IBM.XMS.Client.WMQ.Common;
-using IBM.XMS.Client.WMQ.Internal;
 using IBM.XMS.Util;
-using IBM.XMS.Client.WMQ.Admin;
 
 namespace IBM.XMS.Client.WMQ
 {

@@ -17,6 +17,7 @@ namespace IBM.XMS.Client.WMQ
 	using IBM.WMQ.Nmqi;
 
 	using IBM.XMS;
+	using MQC = IBM.XMS.MQC;
 	using IBM.XMS.Client;
 	using IBM.XMS.Client.WMQ;
 	using IBM.XMS.Client.WMQ.Common;

@@ -1,3 +1,4 @@
+using System;
 using IBM.WMQ;
 using IBM.WMQ.Nmqi;
 using IBM.XMS.Client.WMQ.Common;

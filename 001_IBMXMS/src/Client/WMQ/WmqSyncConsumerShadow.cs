@@ -2,11 +2,9 @@ namespace IBM.XMS.Client.WMQ
 {
     using System;
     using IBM.XMS;
+    using MQC = IBM.XMS.MQC;
     using IBM.XMS.Client.WMQ.Common;
-    using IBM.XMS.Client.WMQ.Impl;
-    using IBM.XMS.Impl;
     using IBM.XMS.Provider;
-    using IBM.XMS.Security;
     using IBM.XMS.Util;
     using IBM.WMQ;
     using IBM.WMQ.Nmqi;

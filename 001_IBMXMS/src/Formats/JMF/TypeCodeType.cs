@@ -6,6 +6,10 @@ namespace IBM.XMS.Formats.JMF
     public enum TypeCodeType
     {
         /// <summary>
+        /// No type code: the name is not a primitive type.
+        /// </summary>
+        UNDEFINED = 0,
+        /// <summary>
         /// Values are stored in encodings and mirrored by DMFTypeCodeType, so never renumber them.
         /// </summary>
         BOOLEAN = 1,

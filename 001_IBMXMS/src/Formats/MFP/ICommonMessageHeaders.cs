@@ -1,4 +1,3 @@
-using IBM.XMS.Components;
 using Uuid = IBM.XMS.Util.SIBUuid8;
 using Uuid12 = IBM.XMS.Util.SIBUuid12;
 using IBM.XMS.Util;

@@ -1,5 +1,4 @@
 using System;
-using IBM.XMS.Components;
 using IBM.XMS.Core;
 using IBM.XMS.Util;
 

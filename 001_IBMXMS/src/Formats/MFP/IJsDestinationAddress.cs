@@ -1,4 +1,3 @@
-using IBM.XMS.Components;
 using IBM.XMS.Core;
 namespace IBM.XMS.Formats.MFP
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using IBM.XMS.Util;
 using System.Collections;
-using IBM.XMS.Components;
 using IBM.XMS.Core;
 
 namespace IBM.XMS.Formats.MFP

@@ -3,7 +3,6 @@ using System.Text ;
 using IBM.XMS.Core ;
 using IBM.XMS.Util ;
 using IBM.XMS.Formats.MFP ;
-using com.ibm.XMS.Impl ;
 
 namespace IBM.XMS.Formats.MFP
 {

@@ -94,13 +94,13 @@ namespace IBM.XMS.Match.Impl
             ContentMatcher child;
             // Only TRUE and FALSE tests can reach a boolean node; any other kind falls through to
             // the exception below.
-            if (test.Kind == SimpleTestKinds.TRUE)
+            if (test.Kind == SimpleTestConstants.ID)
             {
                 // NextMatcher may return a new or different matcher, so the field must take the
                 // returned child rather than keep the old reference.
                 child = trueChild = NextMatcher(selector, trueChild);
             }
-            else if (test.Kind == SimpleTestKinds.FALSE)
+            else if (test.Kind == SimpleTestConstants.NOTID)
             {
                 child = falseChild = NextMatcher(selector, falseChild);
             }
@@ -157,14 +157,14 @@ namespace IBM.XMS.Match.Impl
         {
             if (tc.EntryEnabled)
                 Tr.Entry(tc, "HandleRemove", "test: " + test + ",selector: " + selector + ", object: " + obj);
-            if (test.Kind == SimpleTestKinds.TRUE)
+            if (test.Kind == SimpleTestConstants.ID)
             {
                 // Assumes a prior put created this branch; removing with no TRUE child would
                 // dereference null. Remove may return null, which clears the branch and lets
                 // IsEmpty become true.
                 trueChild = trueChild.Remove(selector, obj, subExpr, ordinalPosition);
             }
-            else if (test.Kind == SimpleTestKinds.FALSE)
+            else if (test.Kind == SimpleTestConstants.NOTID)
             {
                 // Same rule as the TRUE branch: the field takes whatever Remove returns, possibly
                 // null.

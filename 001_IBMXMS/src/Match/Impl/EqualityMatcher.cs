@@ -3,7 +3,6 @@ namespace IBM.XMS.Match.Impl
     using System;
     using System.Collections;
     
-    using IBM.XMS.Impl;
     using IBM.XMS.Util;
 
     using IBM.XMS.Match;

@@ -14,6 +14,19 @@ namespace IBM.XMS.Match.Impl
 
         private Factory() {}
 
+        /// <summary>
+        /// The identifier type codes (SelectorConstants) that pick the kind of matcher: a topic
+        /// identifier goes to the StringMatcher, which tells topics from plain strings.
+        /// </summary>
+        private static class ValueType
+        {
+            internal const int BOOLEAN = SelectorConstants.BOOLEAN;
+            internal const int LITERAL = SelectorConstants.OBJECT;
+            internal const int NULL = SelectorConstants.UNKNOWN;
+            internal const int NULLSTRING = SelectorConstants.TOPIC;
+            internal const int STRING = SelectorConstants.STRING;
+        }
+
         /// <param name="oldMatcher">
         /// If lastOrdinalPosition was never referenced (sometimes true for
         /// anonymous plates), cacheMatcher must be non-null, and will be

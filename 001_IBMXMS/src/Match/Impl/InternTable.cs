@@ -8,7 +8,7 @@ namespace IBM.XMS.Match.Impl
     /// cache.
     /// </summary>
     [Serializable]
-    internal sealed class InternTable : System.Collections.Hashtable, IInternTable
+    internal sealed class InternTable : System.Collections.Hashtable, IInternTable, IBM.XMS.Match.IInternTable
     {
         const int COUNTER_LIMIT = 10000;
         const int MIN_REDUCE = 2000;

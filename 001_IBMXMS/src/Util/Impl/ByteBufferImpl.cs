@@ -964,7 +964,7 @@ namespace IBM.XMS.Util.Impl
 
             // Any order other than BIG_ENDIAN takes the little-endian path, including an order
             // that was never set.
-            if (order_ == ByteOrder.BIG_ENDIAN)
+            if (order_ == ByteOrder.BigEndian)
             {
                 // Byte swap
                 ret = ArrayUtil.ReadChar(array_, index);
@@ -1007,7 +1007,7 @@ namespace IBM.XMS.Util.Impl
             }
 
             // The indexed write leaves the position alone; only the relative overload advances it.
-            if (order_ == ByteOrder.BIG_ENDIAN)
+            if (order_ == ByteOrder.BigEndian)
             {
                 // Write big endian
                 ArrayUtil.WriteChar(array_, index, val);
@@ -1073,7 +1073,7 @@ namespace IBM.XMS.Util.Impl
             // write that is too large writes nothing.
             ValidateTransferParams(val, offset, length, sizeOfChar);
 
-            if (order_ == ByteOrder.BIG_ENDIAN)
+            if (order_ == ByteOrder.BigEndian)
             {
                 // Each element is written at the current position, which advances by 2 per char; i
                 // walks val from offset for length elements.
@@ -1136,7 +1136,7 @@ namespace IBM.XMS.Util.Impl
 
             Int32 ret;
 
-            if (order_ == ByteOrder.BIG_ENDIAN)
+            if (order_ == ByteOrder.BigEndian)
             {
                 // Byte swap
                 ret = ArrayUtil.ReadInt(array_, index);
@@ -1178,7 +1178,7 @@ namespace IBM.XMS.Util.Impl
                   ("Buffer too small.");
             }
 
-            if (order_ == ByteOrder.BIG_ENDIAN)
+            if (order_ == ByteOrder.BigEndian)
             {
                 // Write big endian
                 ArrayUtil.WriteInt(array_, index, val);
@@ -1243,7 +1243,7 @@ namespace IBM.XMS.Util.Impl
             // Checks length * 4 bytes against the remaining space before anything is written.
             ValidateTransferParams(val, offset, length, sizeOfInt);
 
-            if (order_ == ByteOrder.BIG_ENDIAN)
+            if (order_ == ByteOrder.BigEndian)
             {
                 int i = offset;
                 int end = offset + length;
@@ -1303,7 +1303,7 @@ namespace IBM.XMS.Util.Impl
 
             long ret;
 
-            if (order_ == ByteOrder.BIG_ENDIAN)
+            if (order_ == ByteOrder.BigEndian)
             {
                 // Byte swap
                 ret = ArrayUtil.ReadLong(array_, index);
@@ -1345,7 +1345,7 @@ namespace IBM.XMS.Util.Impl
                   ("Buffer too small.");
             }
 
-            if (this.order_ == ByteOrder.BIG_ENDIAN)
+            if (this.order_ == ByteOrder.BigEndian)
             {
                 // Write big endian
                 ArrayUtil.WriteLong(array_, index, val);
@@ -1410,7 +1410,7 @@ namespace IBM.XMS.Util.Impl
             // Checks length * 8 bytes against the remaining space before anything is written.
             ValidateTransferParams(val, offset, length, sizeOfLong);
 
-            if (order_ == ByteOrder.BIG_ENDIAN)
+            if (order_ == ByteOrder.BigEndian)
             {
                 int i = offset;
                 int end = offset + length;
@@ -1468,7 +1468,7 @@ namespace IBM.XMS.Util.Impl
 
             short ret;
 
-            if (order_ == ByteOrder.BIG_ENDIAN)
+            if (order_ == ByteOrder.BigEndian)
             {
                 // Byte swap
                 ret = ArrayUtil.ReadShort(array_, index);
@@ -1510,7 +1510,7 @@ namespace IBM.XMS.Util.Impl
                   ("Buffer too small.");
             }
 
-            if (this.order_ == ByteOrder.BIG_ENDIAN)
+            if (this.order_ == ByteOrder.BigEndian)
             {
                 // Write big endian
                 ArrayUtil.WriteShort(array_, index, val);
@@ -1574,7 +1574,7 @@ namespace IBM.XMS.Util.Impl
 
             ValidateTransferParams(val, offset, length, sizeOfShort);
 
-            if (order_ == ByteOrder.BIG_ENDIAN)
+            if (order_ == ByteOrder.BigEndian)
             {
                 int i = offset;
                 int end = offset + length;
@@ -1634,7 +1634,7 @@ namespace IBM.XMS.Util.Impl
 
             ushort ret;
 
-            if (order_ == ByteOrder.BIG_ENDIAN)
+            if (order_ == ByteOrder.BigEndian)
             {
                 // Byte swap
                 ret = ArrayUtil.ReadUShort(array_, index);
@@ -1675,7 +1675,7 @@ namespace IBM.XMS.Util.Impl
                   ("Buffer too small.");
             }
 
-            if (this.order_ == ByteOrder.BIG_ENDIAN)
+            if (this.order_ == ByteOrder.BigEndian)
             {
                 // Write big endian
                 ArrayUtil.WriteUShort(array_, index, val);
@@ -1739,7 +1739,7 @@ namespace IBM.XMS.Util.Impl
 
             ValidateTransferParams(val, offset, length, sizeOfShort);
 
-            if (order_ == ByteOrder.BIG_ENDIAN)
+            if (order_ == ByteOrder.BigEndian)
             {
                 int i = offset;
                 int end = offset + length;

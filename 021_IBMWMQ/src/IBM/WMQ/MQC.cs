@@ -251,7 +251,10 @@ namespace IBM.WMQ
         public const int MQCNO_NONE = 0x0;
         public const int MQCNO_STANDARD_BINDING = 0x0;
         public const int MQCNO_FASTPATH_BINDING = 0x1;
-        public const int MQCNO_SERIALIZE_CONN_TAG_Q_MGR = 0x2;
+        public const int MQCNO_SERIALIZE_CONN_TAG_QMGR = 0x2;
+        public const int MQCNO_SERIALIZE_CONN_TAG_QSG = 0x4;
+        public const int MQCNO_RESTRICT_CONN_TAG_QMGR = 0x8;
+        public const int MQCNO_RESTRICT_CONN_TAG_QSG = 0x10;
         public const int MQCNO_HANDLE_SHARE_NONE = 0x20;
         public const int MQCNO_HANDLE_SHARE_BLOCK = 0x40;
         public const int MQCNO_HANDLE_SHARE_NO_BLOCK = 0x80;
@@ -442,6 +445,21 @@ namespace IBM.WMQ
         public const int MQRFH_VERSION_2 = 2;
         public const int MQCMDL_LEVEL_700 = 700;
         public const int MQCMD_INQUIRE_Q_NAMES = 18;
+        public const int MQCMDL_CURRENT_LEVEL = 700;
+
+        // PCF structures (MQCFH header, then parameters: integer, string, string list).
+        public const int MQCFT_COMMAND = 1;
+        public const int MQCFT_RESPONSE = 2;
+        public const int MQCFT_INTEGER = 3;
+        public const int MQCFT_STRING = 4;
+        public const int MQCFT_STRING_LIST = 6;
+        public const int MQCFH_STRUC_LENGTH = 36;
+        public const int MQCFH_VERSION_1 = 1;
+        public const int MQCFC_LAST = 1;
+        public const int MQCFIN_STRUC_LENGTH = 16;
+        public const int MQCFST_STRUC_LENGTH_FIXED = 20;
+        public const int MQCFSL_STRUC_LENGTH_FIXED = 24;
+        public const int MQCACF_Q_NAMES = 3011;
 
         // Lengths (the wire carries 24-byte message, correlation, group and connection ids, a 32-byte
         // accounting token, "yyyyMMdd" dates and "HHmmssff" times).

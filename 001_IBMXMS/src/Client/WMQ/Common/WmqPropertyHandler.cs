@@ -3,10 +3,7 @@ using System.Collections;
 using IBM.WMQ;
 using IBM.WMQ.Nmqi;
 using IBM.XMS;
-using IBM.XMS.Api.Msg;
-using IBM.XMS.Api.Native;
 using IBM.XMS.Client.Impl;
-using IBM.XMS.Config;
 using IBM.XMS.Util;
 
 namespace IBM.XMS.Client.WMQ.Common

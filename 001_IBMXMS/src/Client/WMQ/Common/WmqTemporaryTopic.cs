@@ -1,5 +1,4 @@
 using System;
-using IBM.XMS.Api.Msg;
 using IBM.XMS.Client;
 using IBM.XMS.Provider;
 using IBM.XMS.Util;

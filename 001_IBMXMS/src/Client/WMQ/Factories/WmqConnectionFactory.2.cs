@@ -3,11 +3,8 @@ using System.Collections;
 
 using IBM.XMS;
 using IBM.XMS.Client.WMQ.Common;
-using IBM.XMS.Client.WMQ.Connections;
-using IBM.XMS.Impl;
 using IBM.XMS.Util;
 using IBM.XMS.Provider;
-using IBM.XMS.Client.WMQ.Impl;
 
 namespace IBM.XMS.Client.WMQ.Factories
 {
@@ -17,7 +14,7 @@ namespace IBM.XMS.Client.WMQ.Factories
         /// The tracer is created by a static field initialiser, which runs before the static
         /// constructor body. This is why the constructor can test its flags on its first line.
         /// </summary>
-        private static Tr tc = Tr.Register(typeof(WmqConnectionFactory),
+        private static TraceComponent tc = Tr.Register(typeof(WmqConnectionFactory),
                           "XmsFactories", "amqmxmsstd.NLS.CWSMQMessages");
 
         #region PropertyValidators
@@ -31,11 +28,6 @@ namespace IBM.XMS.Client.WMQ.Factories
         /// </summary>
         static private Hashtable propertyValidators = new Hashtable();
         #endregion
-
-        /// <summary>
-        /// This field starts as null; nothing in this constructor populates it.
-        /// </summary>
-        static private Hashtable propertyStore = null;
 
         /// <summary>
         /// This field holds the simple name of the base messaging assembly as a plain string.

@@ -12,12 +12,8 @@ using IBM.WMQ;
 using IBM.WMQ.Nmqi;
 using IBM.XMS.Util;
 using IBM.XMS.Client.WMQ.Common;
-using IBM.XMS.Client.WMQ.Config;
-using IBM.XMS.Client.WMQ.Commonservices;
-using IBM.XMS.Client.WMQ.Admin;
 using IBM.XMS.Client.WMQ.Messages;
 using IBM.XMS.Provider;
-using IBM.XMS.Client.WMQ.Message.Util;
 
 namespace IBM.XMS.Client.WMQ.Factories
 {

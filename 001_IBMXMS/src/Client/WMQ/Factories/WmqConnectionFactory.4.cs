@@ -3,15 +3,11 @@ using System.Collections;
 using System.Reflection;
 using System.Diagnostics;
 using IBM.XMS.Client.WMQ.Common;
-using IBM.XMS.Client.WMQ.Common.WmqStandardValidators;
-using IBM.XMS.Client.WMQ.Queues;
-using IBM.XMS.Client.WMQ.Topics;
-using IBM.XMS.Core;
+using static IBM.XMS.Client.WMQ.Common.WmqStandardValidators;
 using IBM.XMS.Util;
 using IBM.XMS.Provider;
 using IBM.WMQ.Nmqi;
 
-using static IBM.XMS.Client.WMQ.Factories.Properties;
 
 
 namespace IBM.XMS.Client.WMQ.Factories{

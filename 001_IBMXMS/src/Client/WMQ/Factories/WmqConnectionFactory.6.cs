@@ -4,7 +4,6 @@ using IBM.XMS;
 using IBM.XMS.Util;
 using IBM.XMS.Provider;
 using IBM.XMS.Client.WMQ.Common;
-using IBM.XMS.Client.WMQ.Transports;
 
 namespace IBM.XMS.Client.WMQ.Factories
 {
@@ -20,7 +19,7 @@ namespace IBM.XMS.Client.WMQ.Factories
         /// <summary>
         /// WMQConnTagPropertyValidator
         /// </summary>
-        internal class WMQConnTagPropertyValidator : WmqStandardValidators.WmqPropertyValidator
+        internal partial class WMQConnTagPropertyValidator : WmqStandardValidators.WmqPropertyValidator
         {
             /// <summary>
             /// toCanonical
@@ -698,7 +697,7 @@ namespace IBM.XMS.Client.WMQ.Factories
         /// <summary>
         /// WMQConnectionOptionsPropertyValidator
         /// </summary>
-        internal class WMQConnectionOptionsPropertyValidator : WmqStandardValidators.WmqPropertyValidator
+        internal partial class WMQConnectionOptionsPropertyValidator : WmqStandardValidators.WmqPropertyValidator
         {
             /// <summary>
             /// Initializes a new instance of the <see cref="WMQConnectionOptionsPropertyValidator"/> class.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using IBM.XMS.Client.WMQ.Common;
-using IBM.XMS.Client.WMQ.Common.WmqStandardValidators;
+using static IBM.XMS.Client.WMQ.Common.WmqStandardValidators;
 using IBM.XMS.Provider;
 using IBM.XMS.Util;
 

@@ -73,7 +73,7 @@ namespace IBM.XMS.Client.WMQ.Factories
           // non-numeric text returns false.
           if (intValue < 0)
           {
-            XMSException exception = XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new Object[] { "XMSC_WMQ_RESCAN_INTERVAL", intValue }, null, null);
+            XMSException exception = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new Object[] { "XMSC_WMQ_RESCAN_INTERVAL", intValue }, null, null);
             if (tc.DebugEnabled)
             {
               Tr.Exception(tc, exception);
@@ -166,7 +166,7 @@ namespace IBM.XMS.Client.WMQ.Factories
           // value throws.
           if (intValue < 0)
           {
-            XMSException exception = XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new Object[] { "XMSC_WMQ_SEND_CHECK_COUNT", intValue }, null, null);
+            XMSException exception = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new Object[] { "XMSC_WMQ_SEND_CHECK_COUNT", intValue }, null, null);
             if (tc.DebugEnabled)
             {
               Tr.Exception(tc, exception);
@@ -293,7 +293,7 @@ namespace IBM.XMS.Client.WMQ.Factories
           // see an exception for a well-formed but out-of-range number.
           if (intValue < 0 || intValue > 1)
           {
-            XMSException exception = XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new Object[] { "XMSC_WMQ_SHARE_CONV_ALLOWED", intValue }, null, null);
+            XMSException exception = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new Object[] { "XMSC_WMQ_SHARE_CONV_ALLOWED", intValue }, null, null);
             if (tc.DebugEnabled)
             {
               Tr.Exception(tc, exception);

@@ -639,7 +639,7 @@ namespace IBM.XMS.Client.WMQ.Factories
     /// <summary>
     /// Only names and value mappings are registered. Validation uses the base class.
     /// </summary>
-    internal class WMQConnectionModePropertyValidator : WmqStandardValidators.WmqPropertyValidator
+    internal partial class WMQConnectionModePropertyValidator : WmqStandardValidators.WmqPropertyValidator
     {
       public WMQConnectionModePropertyValidator(int domain) : base(domain)
       {

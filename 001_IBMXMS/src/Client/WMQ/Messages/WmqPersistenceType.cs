@@ -10,5 +10,13 @@ namespace IBM.XMS.Client.WMQ.Messages
     NonPersistent = 0,
     Persistent = 1,
     AS_Q_DEF = 2,
+    /// <summary>
+    /// Persistence as the queue defines it, the form a message with no delivery mode is put with.
+    /// </summary>
+    NORMAL = AS_Q_DEF,
+    /// <summary>
+    /// High non-persistent class (WMQConstants.WMQ_PER_NPHIGH).
+    /// </summary>
+    HIGH = 3,
   }
 }

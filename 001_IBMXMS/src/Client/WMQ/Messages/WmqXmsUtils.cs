@@ -3,16 +3,11 @@ using System;
 using System.Text;
 using System.Collections;
 
-using com.ibm.mq.connector.impl;
-using com.ibm.mq.jmqi;
 
 using IBM.WMQ;
 
 using IBM.XMS;
-using IBM.XMS.Util.Collections;
 using IBM.XMS.Client.WMQ;
-using IBM.XMS.Client.WMQ.Base;
-using IBM.XMS.Client.WMQ.Messaging;
 using IBM.XMS.Client.WMQ.Common;
 
 using IBM.WMQ.Nmqi;

@@ -269,7 +269,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 					if (tc.DebugEnabled)
 						Tr.Debug(tc, "AddCleanupHandle() : Starting Cleanup");
 
-					Thread thread = WmqV6XMSUtil.CreateThread(ch.cleanupInstance_,
+					WmqThread thread = WmqV6XMSUtil.CreateThread(ch.cleanupInstance_,
 						"Cleanup(" + ch.queueManagerName_ + ")", true);
 					thread.Start();
 				}

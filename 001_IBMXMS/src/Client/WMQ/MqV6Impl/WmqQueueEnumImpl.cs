@@ -2,7 +2,6 @@ using IBM.WMQ;
 using IBM.XMS.Util;
 using IBM.XMS.Client;
 using IBM.XMS.Client.WMQ;
-using IBM.XMS.Client.WMQ.Config;
 using IBM.XMS.Client.WMQ.Common;
 using IBM.XMS.Client.WMQ.Messages;
 using IBM.XMS.Provider;

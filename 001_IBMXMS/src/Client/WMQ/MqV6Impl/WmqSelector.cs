@@ -3,9 +3,7 @@ using IBM.WMQ;
 using IBM.XMS;
 using IBM.XMS.Util;
 using IBM.XMS.Match;
-using IBM.XMS.Client.WMQ.Commands;
 using IBM.XMS.Client.WMQ.Messages;
-using IBM.XMS.Client.WMQ.Transport.Wmq;
 using IBM.XMS.Client.WMQ.Common;
 
 namespace IBM.XMS.Client.WMQ.MqV6Impl

@@ -4,8 +4,6 @@ using IBM.WMQ;
 using IBM.XMS;
 using IBM.XMS.Util;
 using IBM.XMS.Match;
-using IBM.XMS.Client.WMQ.Commands;
-using IBM.XMS.Client.WMQ.Controls;
 using IBM.XMS.Client.WMQ.Common;
 
 namespace IBM.XMS.Client.WMQ.MqV6Impl

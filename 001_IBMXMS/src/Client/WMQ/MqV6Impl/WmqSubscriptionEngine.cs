@@ -904,7 +904,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 
 				try
 				{
-					string sessionName = sub.Session.SessionName;
+					byte[] sessionName = sub.Session.SessionName;
 
 					//  Only unregister the old subscription if we're not recovering a broken subscription
 					if (!recover)

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using IBM.XMS.Util;
-using IBM.XMS.Client.WMQ.Impl.Base;
 
 namespace IBM.XMS.Client.WMQ.MqV6Impl
 {

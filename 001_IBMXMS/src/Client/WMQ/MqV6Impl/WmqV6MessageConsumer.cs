@@ -7,11 +7,8 @@ using System.Collections;
 using IBM.WMQ;
 using IBM.XMS.Util;
 using IBM.XMS.Provider;
-using IBM.XMS.ClientException;
 using IBM.XMS.Client.WMQ.Common;
 using IBM.XMS.Client.WMQ.Messages;
-using IBM.XMS.Client.WMQ.SelectorParser;
-using IBM.XMS.Client.WMQ.SetterGetterUtils;
 
 namespace IBM.XMS.Client.WMQ.MqV6Impl
 {

@@ -1166,7 +1166,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
             // asynchronous and started.
             if (!session_.CallingFromOnMessage())
             {
-                if (session_.IsAsynchronous && (session_.State == WmqV6SessionState.Started))
+                if (session_.IsAsynchronous && (session_.State == WmqSessionState.Started))
                 {
                     if (tc.DebugEnabled)
                         Tr.Debug(tc, methodName + " : Can't send because the session is Asynchronous");

@@ -10,7 +10,6 @@ using IBM.XMS.Client.WMQ.Common;
 using IBM.XMS.Client.WMQ.Messages;
 using IBM.WMQ;
 // Section 7
-using IBM.XMS.Client.WMQ.Multicast;
 
 namespace IBM.XMS.Client.WMQ.MqV6Impl {
 
@@ -38,7 +37,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl {
     private const int DEFAULT_BROKER_TIMEOUT = 120000;
     private int brokerTimeout_ = DEFAULT_BROKER_TIMEOUT;
 
-    private BrokerConnectionInfo brokerInfo_ = null;
+    private BrokerConnectionInfo brokerInfo_;
 
     private string deadLetterQueue_ = null;
 
@@ -75,8 +74,8 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl {
 				Tr.Entry(tc, "ctor()");
 			}
 
-      bool transacted = propertyContext.GetBooleanProperty(XMSC.XMSC_TRANSACTED);
-      int acknowledgeMode= propertyContext.GetIntProperty(XMSC.XMSC_ACKNOWLEDGE_MODE);
+      bool transacted = propertyContext.GetBooleanProperty(XMSC.TRANSACTED);
+      int acknowledgeMode= propertyContext.GetIntProperty(XMSC.ACKNOWLEDGE_MODE);
 			if (tc.DebugEnabled) {
 				Tr.Debug(tc, "ctor() : conn = "      + ((conn != null) ? "<non-null>" : "<null>")
 				                 + ", qm = "         + ((qm   != null) ? "<non-null>" : "<null>"));

@@ -29,6 +29,12 @@ namespace IBM.XMS.Formats.JMF.Impl
         internal int length;
         internal JSCoder coder;
 
+        // Encoded sizes: the int length prefix of strings and byte arrays, and a long.
+        internal const int len_ByteArrayLength = 4;
+        internal const int len_Long = 8;
+        // The length prefix of a null value; no real length is negative, so null and empty differ.
+        internal const int NULL_SIGNATURE = -1;
+
         static JSCoder StringCoder = new JSStringCoder( null );
         static JSCoder ByteArrayCoder = new JSByteArrayCoder( null );
         static JSCoder DecimalCoder = new JSBigDecimalCoder( null );

@@ -1,29 +1,5 @@
 namespace IBM.XMS.Formats.JMF.Impl
 {
-    /// <summary>
-    /// Encodes and decodes one field value. indirect is the number of list levels wrapping the
-    /// value.
-    /// </summary>
-    public interface JSCoder
-    {
-        public int GetEncodedLength(object val,
-                                    int indirect,
-                                    JMFMessage message);
-        public int Encode(byte[] frame,
-                            int offset,
-                            object val,
-                            int indirect,
-                            JMFMessage message);
-        public object Decode(byte[] frame,
-                                int offset,
-                                int indirect,
-                                JMFMessage message);
-        public object Validate(object val,
-                                int indirect);
-        public object Copy(object val,
-                           int indirect);
-    }
-
     internal struct JSCoder_Fields
     {
         internal static JSCoder BOOLEAN;

@@ -107,7 +107,7 @@ namespace IBM.XMS.Formats.JMF.Impl
         }
         private void RegisterInternal(JMFSchema schema)
         {
-            schemaTable.Set(schema);
+            schemaTable.Set((HashedArray.Element)schema);
             object a = schema.JMFType.Association;
             if (a != null)
             {

@@ -2,7 +2,6 @@ using System;
 using IBM.XMS.Util;
 using IBM.XMS.Impl;
 
-using IBM.XMS.Formats.MFP.WMQI;
 using IBM.XMS.Formats.MFP;
 
 namespace IBM.XMS.Formats.MFP.SIB

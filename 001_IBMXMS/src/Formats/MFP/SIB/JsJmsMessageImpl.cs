@@ -35,10 +35,10 @@ namespace IBM.XMS.Formats.MFP.SIB
       if (tc.DebugEnabled)
         Tr.Debug(tc, "ctor(flag) : " + flag.ToString());
 
-      // Every JMS message starts as type JMS with body subtype Message; body-type subclasses
-      // overwrite the subtype after this base constructor runs.
+      // Every JMS message starts as type JMS with the body subtype of a plain Message (Null);
+      // body-type subclasses overwrite the subtype after this base constructor runs.
       JsMessageType =  MessageType.JMS;
-      Subtype = (byte)JmsBodyType.Message;
+      Subtype = (byte)JmsBodyType.Null;
       
       //Set default fields
       if (flag != 1)

@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Diagnostics;
 using IBM.XMS;
 using IBM.XMS.Formats.JMF;
-using IBM.XMS.Formats.JMF.Schema;
 using IBM.XMS.Formats.MFP.Schema;
 using IBM.XMS.Core;
 using IBM.XMS.Util;

@@ -71,7 +71,7 @@ namespace IBM.XMS.Formats.MFP.SIB
 				Tr.Entry(tc, "ctor() ");
 		    }
 			// need to create a new JsMessageObject.
-			Jmo = new XMS.Formats.MFP.JsMsgObject(XMS.Formats.MFP.Schema.TrmFirstContactAccess.schema);
+			Jmo = new XMS.Formats.MFP.SIB.JsMsgObject(XMS.Formats.MFP.Schema.TrmFirstContactAccess.schema);
 
 			// Selects choice 0 in variant 83 of the new message so the empty jmo starts with a
 			// defined variant. Inbound messages skip this step and keep their decoded choice.

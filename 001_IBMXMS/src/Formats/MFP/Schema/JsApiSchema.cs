@@ -12,7 +12,7 @@ namespace IBM.XMS.Formats.MFP.Schema
 		/// The schema text is parsed on every construction, so a syntax error in it surfaces as an
 		/// exception here.
 		/// </summary>
-		public JsApiSchema():base(IBM.XMS.Formats.JMF.Tools.JSParser.Parse(new System.IO.StringReader(schemaStr_)), false)
+		public JsApiSchema():base((IBM.XMS.Formats.JMF.Impl.JSType)IBM.XMS.Formats.JMF.Tools.JSParser.Parse(new System.IO.StringReader(schemaStr_)), false)
 		{}
 		
 		

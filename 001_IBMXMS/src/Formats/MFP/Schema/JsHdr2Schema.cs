@@ -7,7 +7,7 @@ namespace IBM.XMS.Formats.MFP.Schema
 	/// </summary>
 	internal sealed class JsHdr2Schema:IBM.XMS.Formats.JMF.Impl.JSchema
 	{
-		public JsHdr2Schema():base(IBM.XMS.Formats.JMF.Tools.JSParser.Parse(new System.IO.StringReader(schemaStr_)), false)
+		public JsHdr2Schema():base((IBM.XMS.Formats.JMF.Impl.JSType)IBM.XMS.Formats.JMF.Tools.JSParser.Parse(new System.IO.StringReader(schemaStr_)), false)
 		{}
 		
 		

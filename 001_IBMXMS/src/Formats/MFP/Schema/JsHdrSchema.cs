@@ -7,7 +7,7 @@ namespace IBM.XMS.Formats.MFP.Schema
 	/// </summary>
 	internal sealed class JsHdrSchema:IBM.XMS.Formats.JMF.Impl.JSchema
 	{
-		public JsHdrSchema():base(IBM.XMS.Formats.JMF.Tools.JSParser.Parse(new System.IO.StringReader(schemaStr_)), false)
+		public JsHdrSchema():base((IBM.XMS.Formats.JMF.Impl.JSType)IBM.XMS.Formats.JMF.Tools.JSParser.Parse(new System.IO.StringReader(schemaStr_)), false)
 		{}
 		
 		

@@ -7,7 +7,7 @@ namespace IBM.XMS.Formats.MFP.Schema
 	/// </summary>
 	internal sealed class JsPayloadSchema:IBM.XMS.Formats.JMF.Impl.JSchema
 	{
-		public JsPayloadSchema():base(IBM.XMS.Formats.JMF.Tools.JSParser.Parse(new System.IO.StringReader(schemaStr_)), false)
+		public JsPayloadSchema():base((IBM.XMS.Formats.JMF.Impl.JSType)IBM.XMS.Formats.JMF.Tools.JSParser.Parse(new System.IO.StringReader(schemaStr_)), false)
 		{}
 		
 		

@@ -7,7 +7,7 @@ namespace IBM.XMS.Formats.MFP.Schema
 	/// </summary>
 	internal sealed class SubscriptionSchema:IBM.XMS.Formats.JMF.Impl.JSchema
 	{
-		public SubscriptionSchema():base(IBM.XMS.Formats.JMF.Tools.JSParser.Parse(new System.IO.StringReader(schemaStr_)), false)
+		public SubscriptionSchema():base((IBM.XMS.Formats.JMF.Impl.JSType)IBM.XMS.Formats.JMF.Tools.JSParser.Parse(new System.IO.StringReader(schemaStr_)), false)
 		{}
 		
 		

@@ -141,7 +141,7 @@ namespace IBM.XMS.Formats.MFP.Schema
     /// </summary>
     public TrmFirstContactSchema() : 
       base(
-        JSParser.Parse(
+        (JSType)JSParser.Parse(
           new StringReader(schemaStr_)),
         false )
     {

@@ -29,7 +29,7 @@ namespace IBM.XMS.Formats.MFP.Schema
     /// </summary>
     public TrmSchema() : 
       base(
-        JSParser.Parse(
+        (JSType)JSParser.Parse(
           new StringReader(schemaStr_)),
         false )
     {

@@ -43,7 +43,7 @@ namespace IBM.XMS.Formats.MFP.Schema
   {
     // Constructs a copy of the TextBodySchema schema.
     public JmsTextBodySchema()
-					: base(XMS.Formats.JMF.Tools.JSParser.Parse(new System.IO.StringReader(schemaStr_)),
+					: base((XMS.Formats.JMF.Impl.JSType)XMS.Formats.JMF.Tools.JSParser.Parse(new System.IO.StringReader(schemaStr_)),
 												false) // We know this is valid
     {
     }

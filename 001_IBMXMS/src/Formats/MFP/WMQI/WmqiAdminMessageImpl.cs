@@ -1,4 +1,3 @@
-using IBM.XMS.MQSeries;
 using IBM.XMS.Util;
 using WmqiMsgObject = IBM.XMS.Formats.MFP.WMQI.WmqiMsgObject;
 using WmqiEnvelopAccess = IBM.XMS.Formats.MFP.Schema.WmqiEnvelopAccess;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 
 using IBM.XMS.Core;
-using IBM.XMS.JMS;
 
 using IBM.XMS.Util;
 

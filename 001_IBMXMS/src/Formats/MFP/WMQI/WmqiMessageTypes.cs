@@ -1081,4 +1081,18 @@ namespace IBM.XMS.Formats.MFP.WMQI
       get; set;
     }
   }
+
+  /// <summary>
+  /// Messages that carry no data beyond their type: the ping, delivery start/stop and disconnect
+  /// exchanges and the reply to a control message that was not understood.
+  /// </summary>
+  public interface IWmqiPingRequest : IWmqiAdminMessage {}
+  public interface IWmqiPingReply : IWmqiAdminMessage {}
+  public interface IWmqiStartDeliveryRequest : IWmqiControlMessage {}
+  public interface IWmqiStartDeliveryReply : IWmqiControlMessage {}
+  public interface IWmqiStopDeliveryRequest : IWmqiControlMessage {}
+  public interface IWmqiStopDeliveryReply : IWmqiControlMessage {}
+  public interface IWmqiDisconnectRequest : IWmqiControlMessage {}
+  public interface IWmqiDisconnectReply : IWmqiControlMessage {}
+  public interface IWmqiControlNotUnderstood : IWmqiControlMessage {}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Native = IBM.XMS.Impl.Native;
 using System.Diagnostics;
 
 
@@ -9,14 +8,13 @@ using IBM;
 
 using IBM.XMS.Util;
 using IBM.XMS.Core;
-using SIB.Exceptions;
 using IBM.XMS.Formats.MFP.SIB;
 using IBM.XMS.Formats.MFP;
 using MFP = IBM.XMS.Formats.MFP;
 
 namespace IBM.XMS.Formats.MFP.WMQI
 {
-    internal abstract class WmqiNormalMessageImpl : WmqiMessageImpl, IWmqiNormalMessage, IJsApiMessage, IBM.XMS.Formats.MFP.SIB.IJsMessage, IBM.XMS.Core.ISIBusMessage, ICommonMessageHeaders
+    internal abstract class WmqiNormalMessageImpl : WmqiMessageImpl, IWmqiNormalMessage, IJsApiMessage, IBM.XMS.Formats.MFP.IJsMessage, IBM.XMS.Core.ISIBusMessage, ICommonMessageHeaders
     {
         private const long serialVersionUID = 1L;
         private static readonly TraceComponent tc = Tr.Register(typeof(WmqiNormalMessageImpl), "XmsFormats", "amqmxmsstd.NLS.CWSIFMessages");

@@ -3,10 +3,6 @@ using System.Collections;
 using System.ServiceModel.Channels;
 using System.Text;
 using IBM.XMS;
-using IBM.WMQ.Nmqi;
-using IBM.WMQ.Nmqi.Security;
-using IBM.XMS.Config;
-using IBM.XMS.Variants;
 using IBM.XMS.WCF.NLS;
 using IBM.XMS.Util;
 

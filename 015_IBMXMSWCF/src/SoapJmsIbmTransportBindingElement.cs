@@ -89,7 +89,7 @@ namespace IBM.XMS.WCF
                 {
                     throw ExceptionHelper.Create(typeof(ArgumentException),
                                                  "INVALID_PROP_WCFCH0501",
-                                                 "clientConnectionMode", value,
+                                                 new object[] { "clientConnectionMode", value },
                                                  trace_, this);
                 }
                 clientConnectionMode_ = value;
@@ -109,7 +109,7 @@ namespace IBM.XMS.WCF
                 {
                     throw ExceptionHelper.Create(typeof(ArgumentException),
                                                  "INVALID_PROP_WCFCH0501",
-                                                 "maxConcurrentCalls", value,
+                                                 new object[] { "maxConcurrentCalls", value },
                                                  trace_, this);
                 }
                 maxConcurrentCalls_ = value;
@@ -189,7 +189,7 @@ namespace IBM.XMS.WCF
             {
                 Exception ex = ExceptionHelper.Create(typeof(ArgumentException),
                                                       "INVALID_CHANNEL_TYPE_WCFCH0402",
-                                                      typeof(TChannel).Name,
+                                                      new object[] { typeof(TChannel).Name },
                                                       trace_, this);
                 if (trace_.EntryEnabled)
                 {
@@ -232,7 +232,7 @@ namespace IBM.XMS.WCF
             {
                 Exception ex = ExceptionHelper.Create(typeof(ArgumentException),
                                                       "INVALID_CHANNEL_TYPE_WCFCH0402",
-                                                      typeof(TChannel).Name,
+                                                      new object[] { typeof(TChannel).Name },
                                                       trace_, this);
                 if (trace_.EntryEnabled)
                 {
@@ -409,7 +409,7 @@ namespace IBM.XMS.WCF
             {
                 Exception ex = ExceptionHelper.Create(typeof(InvalidOperationException),
                                                       "INVALID_ADDRESSING_WCFCH0404",
-                                                      addressing,
+                                                      new object[] { addressing },
                                                       trace_, null);
                 if (trace_.EntryEnabled)
                 {
@@ -512,7 +512,7 @@ namespace IBM.XMS.WCF
             {
                 Exception ex = ExceptionHelper.Create(typeof(InvalidOperationException),
                                                       "INVALID_ADDRESSING_WCFCH0404",
-                                                      addressing,
+                                                      new object[] { addressing },
                                                       trace_, null);
                 if (trace_.EntryEnabled)
                 {

@@ -190,7 +190,7 @@ namespace IBM.XMS.WCF
     /// Same as Entry(String) but also records the arguments. They are written as a separate
     /// Information data record.
     /// </summary>
-    public void Entry(String methodSignature, Object[] objs)
+    public void Entry(String methodSignature, params Object[] objs)
     {
       if (tc_.EntryEnabled)
       {

@@ -44,6 +44,8 @@ namespace IBM.XMS.WCF
 
             Collection<MessageEncodingBindingElement> messageEncoderBindingElements =
                     context.BindingParameters.FindAll<MessageEncodingBindingElement>();
+            // Mono: the encoding element does not add itself to BindingParameters; take it from the binding.
+            if (messageEncoderBindingElements.Count == 0) messageEncoderBindingElements = context.Binding.Elements.FindAll<MessageEncodingBindingElement>();
 
             // More than one encoder in the binding is ambiguous, so it is an error rather than
             // picking the first.

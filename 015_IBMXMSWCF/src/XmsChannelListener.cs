@@ -6,14 +6,11 @@ using System.ServiceModel.Description;
 using System.Collections.ObjectModel;
 
 using IBM.XMS;
-using IBM.XMS.WCF.Internal;
-using IBM.XMS.WCF.Properties;
 /**
  * Channel shape specific implementation of Listener.
  * @see ChannelListenerBase
  */
 
-using IBM.XMS.WCF.Configuration;
 
 namespace IBM.XMS.WCF {
 	/// <summary>
@@ -71,6 +68,8 @@ namespace IBM.XMS.WCF {
 			scheme_ = bindingElement_.Scheme;
 			Collection<MessageEncodingBindingElement> messageEncoderBindingElements =
 				context.BindingParameters.FindAll<MessageEncodingBindingElement>();
+			// Mono: the encoding element does not add itself to BindingParameters; take it from the binding.
+			if (messageEncoderBindingElements.Count == 0) messageEncoderBindingElements = context.Binding.Elements.FindAll<MessageEncodingBindingElement>();
 			// At most one encoding element is accepted. With none, the default encoder factory is
 			// used.
 			if (messageEncoderBindingElements.Count > 1) {
@@ -127,7 +126,7 @@ namespace IBM.XMS.WCF {
 			// Input listeners only receive. Reply listeners need a duplex connection to send
 			// replies.
 			XmsConnectionManager.Role role = (typeof(TShape) == typeof(IInputChannel)) ?
-				XmsConnectionManager.Role.Receiver : XmsConnectionManager.Role.Duplex;
+				XmsConnectionManager.Role.INPUT : XmsConnectionManager.Role.REPLY;
 			xmsConnectionManager_ = new XmsConnectionManager(role, jmsUri_, bindingElement_,
 				messageEncoderFactory_.Encoder, bufferManager_,
 				transactionManager_.IsEnabled, null, uri_.OriginalString, null);
@@ -208,7 +207,9 @@ namespace IBM.XMS.WCF {
 				if (trace_.EntryEnabled) trace_.Exit("GetProperty<T>()", returnValue, 1);
 				return returnValue;
 			}
-			T iface = MessageEncoderFactory.Encoder.GetProperty<T>();
+			T iface = null;
+			// Mono: MessageEncoder.GetProperty is not implemented; no encoder property then.
+			try { iface = MessageEncoderFactory.Encoder.GetProperty<T>(); } catch (NotImplementedException) { }
 			if (iface != null) {
 				if (trace_.EntryEnabled) trace_.Exit("GetProperty<T>()", iface, 2);
 				return iface;
@@ -380,6 +381,7 @@ namespace IBM.XMS.WCF {
 					channelIsAccepted = true;
 				} else if (!CanCreateChannel()) {
 					asyncResult = asyncIOHelper_.BeginAsync(timeout, callback, state);
+					pendingAcceptResults_.Enqueue(asyncResult);
 					channelIsAccepted = false;
 				} else if (channelOpenPending_) {
 					asyncResult = asyncIOHelper_.BeginAsync(timeout, callback, state);
@@ -491,6 +493,10 @@ namespace IBM.XMS.WCF {
 				new object[2] {
 					sender, args
 				});
+			// The closed channel frees its place (Mono's dispatcher closes the reply channel after
+			// every request): a queued accept gets a new channel, as when a channel opens.
+			lock (thisLock_) { numChannels--; channelOpenPending_ = true; }
+			OnChannelOpened(sender, args);
 			if (trace_.EntryEnabled) trace_.Exit("OnChannelClosed(object,EventArgs)");
 		}
 
@@ -583,8 +589,7 @@ namespace IBM.XMS.WCF {
 					channel.Closed  += new EventHandler(OnChannelClosed);
 					channel.Faulted += new EventHandler(OnChannelFaulted);
 					channel.Opened  += new EventHandler(OnChannelOpened);
-					// numChannels is never decremented in this class, because OnChannelClosed does
-					// nothing. Once the cap is reached, CanCreateChannel stays false.
+					// OnChannelClosed gives the place back.
 					numChannels++;
 					channelCreated = true;
 				}

@@ -40,4 +40,12 @@ namespace IBM.XMS.WCF
             get { return messageEncoderFactory; }
         }
     }
+
+    /// <summary>
+    /// Base of every jms URI; JmsUri requires the query to follow it directly.
+    /// </summary>
+    internal static class Constants
+    {
+        internal const string BaseURI = "jms:/queue";
+    }
 }

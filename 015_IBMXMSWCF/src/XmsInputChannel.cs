@@ -64,12 +64,12 @@ namespace IBM.XMS.WCF {
                 throw e;
             }
 
-            asyncIOHelper_ = new AsyncIOHelper();
+            asyncIOHelper_ = new AsyncIOHelper(0);
             asyncIOHelper_.Open();
-            // When local transactions are enabled, opening and receiving run on an IO thread.
-            // Otherwise they run on the calling thread. This mode is fixed for the life of the
-            // channel.
-            asyncIORunMode_ = (listener_.LocalTransactionManager.IsEnabled) ? AsyncIOHelper.RunMode.RUNS_ON_IOTHREAD : AsyncIOHelper.RunMode.RUNS_ON_CALLING_THREAD;
+            // When local transactions are enabled, opening and receiving run in turn on the helper's
+            // one worker thread. Otherwise they run concurrently on pool threads. This mode is fixed
+            // for the life of the channel.
+            asyncIORunMode_ = (listener_.LocalTransactionManager.IsEnabled) ? AsyncIOHelper.RunMode.Sequential : AsyncIOHelper.RunMode.Concurrent;
 
             // Hook the Faulted events from this channel and its listener,
             // in case the channel is faulted for any reason.

@@ -214,7 +214,13 @@ namespace IBM.XMS.WCF
                 {
                     if (remoteAddress != null)
                     {
-                        remoteAddress.ApplyTo(message);
+                        try { remoteAddress.ApplyTo(message); }
+                        catch (NotImplementedException)
+                        {
+                            // Mono: EndpointAddress.ApplyTo is not implemented; write its To and headers.
+                            message.Headers.To = remoteAddress.Uri;
+                            foreach (AddressHeader header in remoteAddress.Headers) message.Headers.Add(header.ToMessageHeader());
+                        }
                     }
                 }
                 else
@@ -222,7 +228,13 @@ namespace IBM.XMS.WCF
                     message.Headers.Action = null;
                 }
 
-                return encoder.WriteMessage(message, Int32.MaxValue, bufferManager);
+                // Mono's WriteMessage(message, max, bufferManager) returns a buffer of max bytes, so the
+                // message is written to a stream and copied into a pooled buffer of its own length.
+                System.IO.MemoryStream stream = new System.IO.MemoryStream();
+                encoder.WriteMessage(message, stream);
+                byte[] buffer = bufferManager.TakeBuffer((int)stream.Length);
+                Buffer.BlockCopy(stream.GetBuffer(), 0, buffer, 0, (int)stream.Length);
+                return new ArraySegment<byte>(buffer, 0, (int)stream.Length);
             }
             finally
             {

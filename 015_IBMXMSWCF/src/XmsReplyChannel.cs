@@ -95,7 +95,8 @@ namespace IBM.XMS.WCF
                 return retValue;
             }
 
-            retValue = encoder_.GetProperty<T>();
+            // Mono: MessageEncoder.GetProperty is not implemented; no encoder property then.
+            try { retValue = encoder_.GetProperty<T>(); } catch (NotImplementedException) { retValue = null; }
             // A non-null property from the encoder wins, so an encoder exposing a type that
             // ChannelBase also answers hides the base value.
             if (retValue != null)
@@ -104,7 +105,8 @@ namespace IBM.XMS.WCF
                 return retValue;
             }
 
-            retValue = base.GetProperty<T>();
+            // Mono: ChannelBase.GetProperty does not ask the listener; ask it here.
+            retValue = base.GetProperty<T>() ?? listener_.GetProperty<T>();
             if (trace_.EntryEnabled) trace_.Exit("GetProperty<T>()", retValue, 3);
             return retValue;
         }
@@ -405,8 +407,7 @@ namespace IBM.XMS.WCF
                     }
                 }
             };
-            // Opening runs on the helper's threads; the run mode chosen in the constructor adds a
-            // timer only when local transactions are enabled.
+            // Opening runs on the helper's threads, in the run mode chosen in the constructor.
             IAsyncResult retVal = asyncIOHelper_.BeginAsync(op, asyncIORunMode_, timeout, callback, state);
             if (trace_.EntryEnabled) trace_.Exit("OnBeginOpen(TimeSpan,AsyncCallback,object)", retVal);
             return retVal;
@@ -1019,10 +1020,10 @@ namespace IBM.XMS.WCF
                                      new object[] { via_, bufferManager_, encoder_ });
             }
 
-            // With local transactions the helper also runs a timer, so the open can time out while
-            // connecting.
-            asyncIORunMode_ = listener_.LocalTransactionManager.IsEnabled ? AsyncIOHelper.RunMode.WITH_THREADS_AND_TIMER
-                 : AsyncIOHelper.RunMode.WITH_THREADS;
+            // With local transactions the operations run in turn on the helper's one worker thread;
+            // otherwise concurrently on pool threads.
+            asyncIORunMode_ = listener_.LocalTransactionManager.IsEnabled ? AsyncIOHelper.RunMode.Sequential
+                 : AsyncIOHelper.RunMode.Concurrent;
 
             Faulted += new EventHandler(OnFault);
             // Subscribing to the listener's Faulted event makes a listener fault also fault this

@@ -44,6 +44,8 @@ namespace IBM.WMQ.WCF
                 clientConnectionTechnique, connectionName, channelName, channelTableName, channelTableLib,
                 connectionProperties, endpointUri });
 
+         // MQ trace goes to this channel's trace: the class is named before the MQ classes load it.
+         CommonServices.CommonServicesClass = typeof(MqWcfManagedCommonServices);
          nmqiEnvironment = NmqiFactory.GetInstance((NmqiPropertyHandler)null);
          wcfNmqi = new WcfNmqiBridge();
 

@@ -251,7 +251,7 @@ namespace IBM.WMQ.WCF
                         }
                         if (wmqRequestChannel_ != null)
                         {
-                            CommunicationException ex = (CommunicationException)WcfMQExceptionHelper.Create(typeof(CommunicationException), "BAD_REPLY_MSG_WCFCH0318", new Object[] { wmqRequestChannel_.Via.OriginalString }, this, reportedException, null);
+                            CommunicationException ex = (CommunicationException)WcfMQExceptionHelper.Create(typeof(CommunicationException), "BAD_REPLY_MSG_WCFCH0318", new Object[] { ((IRequestChannel)wmqRequestChannel_).Via.OriginalString }, this, reportedException, null);
                             requestor.SetCompletedAsFailure(ex, false);
                             // The error is cleared once delivered to its requester so the loop
                             // continues and the final cleanup does not treat the thread as failed.
@@ -259,7 +259,7 @@ namespace IBM.WMQ.WCF
                         }
                         else if (xmsRequestChannel_ != null)
                         {
-                            CommunicationException ex = (CommunicationException)WcfMQExceptionHelper.Create(typeof(CommunicationException), "BAD_REPLY_MSG_WCFCH0318", new Object[] { xmsRequestChannel_.Via.OriginalString }, this, reportedException, null);
+                            CommunicationException ex = (CommunicationException)WcfMQExceptionHelper.Create(typeof(CommunicationException), "BAD_REPLY_MSG_WCFCH0318", new Object[] { ((IRequestChannel)xmsRequestChannel_).Via.OriginalString }, this, reportedException, null);
                             requestor.SetCompletedAsFailure(ex, false);
                             reportedException = null;
                         }

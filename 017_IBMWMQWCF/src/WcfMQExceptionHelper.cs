@@ -51,7 +51,7 @@ namespace IBM.WMQ.WCF
         /// <summary>
         /// Creator for exceptions ( No Source )       
         /// </summary>
-        internal static System.Exception Create(Type classType, string messageName, object[] messageParams, object caller, System.Exception caughtException, string probeId)
+        internal static System.Exception Create(Type classType, string messageName, object[] messageParams, object caller = null, System.Exception caughtException = null, string probeId = null)
         {
             string parsedMessage = null;
 

@@ -574,7 +574,7 @@ namespace IBM.WMQ.WCF
             SpiOpenOptions sspiopenoptions = new SpiOpenOptions();
             sspiopenoptions.Options = openOptions;
 
-            ((NmqiSP)mqi).SpiOpen(hConn, ref mqod, ref sspiopenoptions, pHobj, out compcode, out reascode);
+            ((NmqiSP)mqi).SpiOpen(hConn, ref mqod, ref sspiopenoptions, pHobj, ref compcode, ref reascode);
 
             // A completion code of 2 means the open failed. Any other code records the
             // property-control value returned for this handle, even a warning that is thrown just
@@ -622,7 +622,7 @@ namespace IBM.WMQ.WCF
             SpiOpenOptions sspiopenoptions = new SpiOpenOptions();
             sspiopenoptions.Options = openOptions;
 
-            ((NmqiSP)mqi).SpiOpen(hConn, ref mqod, ref sspiopenoptions, pHobj, out compcode, out reascode);
+            ((NmqiSP)mqi).SpiOpen(hConn, ref mqod, ref sspiopenoptions, pHobj, ref compcode, ref reascode);
 
             if (compcode != 2)
             {
@@ -712,7 +712,7 @@ namespace IBM.WMQ.WCF
 
             int compcode = 0;
             int reascode = 0;
-            mqi.MQCMIT(hConn, out compcode, out reascode);
+            mqi.MQCMIT(hConn, ref compcode, ref reascode);
 
             if (compcode != 0)
             {
@@ -730,7 +730,7 @@ namespace IBM.WMQ.WCF
 
             int compcode = 0;
             int reascode = 0;
-            mqi.MQBACK(hConn, out compcode, out reascode);
+            mqi.MQBACK(hConn, ref compcode, ref reascode);
 
             if (compcode != 0)
             {

@@ -209,11 +209,11 @@ namespace IBM.WMQ.WCF
 
             // We create a handle for both input and reply channels. How the
             // connection handler is created depends on the Role, and isn't
-            // as simple as just checking the type. The enum type is Role.Input 
-            // and Role.Listen.
+            // as simple as just checking the type. The enum type is Role.INPUT 
+            // and Role.REPLY.
             role = (typeof(TShape) == typeof(IInputChannel)) ?
-                    WmqConnectionManager.Role.Input :
-                    WmqConnectionManager.Role.Listen;
+                    WmqConnectionManager.Role.INPUT :
+                    WmqConnectionManager.Role.REPLY;
 
             wmqConnectionManager_ = new WmqConnectionManager(
                 role,
@@ -223,7 +223,8 @@ namespace IBM.WMQ.WCF
                 bufferManager_,
                 transactionManager_.IsEnabled,
                 null,
-                uri_.OriginalString);
+                uri_.OriginalString,
+                null);
 
             if (trace_.EntryEnabled) trace_.Exit("<init>WmqChannelListener(WmqIbmTransportBindingElement,BindingContext)");
         }

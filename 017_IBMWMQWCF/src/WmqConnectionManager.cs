@@ -380,7 +380,7 @@ namespace IBM.WMQ.WCF
 
 				mqFaultMsg.SetStringProperty("soapAction", soapAction);
 				mqFaultMsg.SetStringProperty("endpointURL", endpointUri_);
-				mqFaultMsg.SetIntProperty("MSG_PAYLOAD_TYPE", (int)PayloadType.NA);
+				mqFaultMsg.SetIntProperty("MSG_PAYLOAD_TYPE", (int)PayloadType.None);
 				if (role_ == Role.REPLY)
 					mqFaultMsg.MessageType = MQC.MQMT_REPLY;
 				else if (role_ == Role.REQUEST)
@@ -400,6 +400,7 @@ namespace IBM.WMQ.WCF
 			// The body root name decides the payload type. Any other root is rejected before
 			// anything is put.
 			XmlDictionaryReader reader = wcfMessage.GetReaderAtBodyContents();
+			reader.MoveToContent(); // Mono returns the reader before the body's first element
 			
 			if(reader.LocalName == "WmqXmlMessage")
 				payloadType = PayloadType.XML;

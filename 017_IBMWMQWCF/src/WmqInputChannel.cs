@@ -3,9 +3,7 @@ using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using IBM.WMQ;
-using IBM.Msg.Client.Provider;
-using IBM.Msg.Client.Provider.Nls;
-using IBM.Msg.Client.Wmq.Nls;
+using NlsStrings = IBM.WMQ.WCF.WCFCHMessages;
 using IBM.WMQ.WCF;
 
 namespace IBM.WMQ.WCF
@@ -116,11 +114,11 @@ namespace IBM.WMQ.WCF
       // channel opens.
       asyncIOHelper_ = new AsyncIOHelper(0);
       asyncIOHelper_.Open();
-      // With local transactions on, the run mode is BEGIN_ASYNC_END_SYNC, otherwise
-      // BEGIN_ASYNC_END_ASYNC. Open, receive and wait all use this mode.
+      // With local transactions on, the run mode is Sequential (one worker thread),
+      // otherwise Concurrent. Open, receive and wait all use this mode.
       asyncIORunMode_ = (listener_.LocalTransactionManager.IsEnabled)
-                        ? AsyncIOHelper.RunMode.BEGIN_ASYNC_END_SYNC
-                        : AsyncIOHelper.RunMode.BEGIN_ASYNC_END_ASYNC;
+                        ? AsyncIOHelper.RunMode.Sequential
+                        : AsyncIOHelper.RunMode.Concurrent;
       // Faulting of either this channel or its listener ends in this channel being faulted.
       this.Faulted += new EventHandler(OnFault);
       listener_.Faulted += new EventHandler(OnFault);

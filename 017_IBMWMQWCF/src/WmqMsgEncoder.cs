@@ -33,6 +33,12 @@ namespace IBM.WMQ.WCF
             get { return MessageVersion.None; }
         }
 
+        // Mono's MessageEncoder.GetProperty<T> throws NotImplementedException; the channels and Mono's dispatcher ask it.
+        public override T GetProperty<T>()
+        {
+            return typeof(T) == typeof(MessageVersion) ? (T)(object)MessageVersion : null;
+        }
+
         /// <summary>
         /// Must be called before ReadMessage; otherwise the message is built with a null action and
         /// a null body.

@@ -51,7 +51,7 @@ namespace IBM.WMQ.WCF
         internal const string URI_WMQ_FORMAT = "format";
         internal const string URI_WMQ_PRIORITY = "priority";
         internal const string URI_WMQ_PERSISTENCE = "persistence";
-        internal const string URI_WMQ_MSG_ID = "msgId";
+        internal const string URI_WMQ_MSG_ID = "msgid";
         internal const string URI_WMQ_CORREL_ID = "correlid";
         internal const string URI_WMQ_REPLY_TO = "replyto";
         internal const string URI_WMQ_REPLY_TO_Q = "replytoq";
@@ -215,9 +215,12 @@ namespace IBM.WMQ.WCF
                     // only trimmed, so the checks on it below are case-sensitive unless they
                     // lowercase it themselves.
                     String[] s = parameter.Split(new char[] { '=' }, 2);
-                    if (s.Length==0)
+                    // A segment without '=' rejects the whole uri as well.
+                    if (s.Length < 2)
                     {
-                        continue;
+                        Exception ae = WcfMQExceptionHelper.Create(typeof(ArgumentException), "BAD_WMQ_URI_FORMAT_WCFCH0112", new object[] { "Parameter section that caused exception= " + parameter }, this, null);
+                        if (trace_.EntryEnabled) trace_.throwBlock("ParseWmqUri(String)", ae, 2);
+                        throw ae;
                     }
 
                     string name = s[0].Trim().ToLower();
@@ -479,7 +482,7 @@ namespace IBM.WMQ.WCF
                             }
                         case URI_WMQ_SSLFIPSREQUIRED:
                             {
-                                connectionProperties.Add("SSL Fips Required", value);
+                                connectionProperties.Add("fipsRequired", String.Compare(value, URI_WMQ_SSLFIPSREQUIRED_YES, true) == 0 ? 1 : 0);
                                 if (trace_.DebugEnabled) trace_.Debug("Setting URI_WMQ_SSLFIPSREQUIRED to " + value);
                                 break;
                             }

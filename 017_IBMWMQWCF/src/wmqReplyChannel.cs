@@ -10,7 +10,6 @@ using IBM.WMQ;
 
 //Begin NewAPI
 
-using IBM.WMQ.Common;
 
 //End NewAPI
 
@@ -99,9 +98,9 @@ namespace IBM.WMQ.WCF
             }
 
             // The run mode is fixed here for the channel's lifetime. Open and every receive use
-            // SYNCHRONOUS when local transactions are enabled and NON_BLOCKING otherwise.
-            asyncIORunMode_ = listener_.LocalTransactionManager.IsEnabled ? AsyncIOHelper.RunMode.SYNCHRONOUS :
-                                                                            AsyncIOHelper.RunMode.NON_BLOCKING;
+            // Sequential when local transactions are enabled and Concurrent otherwise.
+            asyncIORunMode_ = listener_.LocalTransactionManager.IsEnabled ? AsyncIOHelper.RunMode.Sequential :
+                                                                            AsyncIOHelper.RunMode.Concurrent;
 
             // Both the channel's own Faulted event and the listener's go to OnFault, so a listener
             // fault also faults this channel.

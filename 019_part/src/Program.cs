@@ -55,6 +55,7 @@ public class Rundotnetcred
                 if (plaintextPwd != reenterplaintextPwd)
                 {
                     Console.WriteLine("The passwords doesn't match!");
+                    return;
                 }
 
             }
@@ -83,14 +84,14 @@ public class Rundotnetcred
                                 if (IsBase64(key))
                                 {
                                     Console.WriteLine("Encryption Key: " + key);
-                                    keysize = key.Length;
+                                    keysize = System.Convert.FromBase64String(key).Length;
 
 
-                                    if (keysize == 24 || keysize == 16)
+                                    if (keysize == 16)
                                     {
                                         Console.WriteLine("Key length: 128-bits, hence AES-128 has been enabled.");
                                     }
-                                    else if (keysize == 44 || keysize == 32)
+                                    else if (keysize == 32)
                                     {
                                         Console.WriteLine("Key length: 256-bits, hence AES-256 has been enabled.");
                                     }
@@ -152,7 +153,7 @@ public class Rundotnetcred
                 }
                 else
                 {
-                    Console.WriteLine("Please add a plain-text password, with a minimum of 8 characters and a maximum of 32 characters.");
+                    Console.WriteLine("Please add a plain-text password, with a minimum of 6 characters and a maximum of 32 characters.");
                     return;
                 }
             }
@@ -212,7 +213,7 @@ public class Rundotnetcred
     {
         var randomBytes = new byte[16]; // 16 Bytes will give us 128 bits.
         // Fill the array with cryptographically secure random bytes.
-        RandomNumberGenerator.Fill(randomBytes);
+        RandomNumberGenerator.Create().GetBytes(randomBytes);
         return randomBytes;
     }
 

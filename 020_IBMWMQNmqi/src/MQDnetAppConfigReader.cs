@@ -45,19 +45,18 @@ namespace IBM.WMQ.Nmqi
                 return ht;
 
             //Get all dnetxa sectiongroups
-            foreach (ConfigurationSection sec in dotnetGroup.Sections)
+            foreach (string secName in dotnetGroup.Sections.Keys)
             {
-                if (sec.SectionInformation.Name == "dnetxa")
+                if (secName == "dnetxa")
                 {
                     // The raw XML is parsed by hand through NameValueSectionHandler, so the
                     // section's add elements become a name/value collection.
-                    string cfsec = sec.SectionInformation.GetRawXml();
-
                     XmlDocument doc = new XmlDocument();
-                    doc.Load(new StringReader(cfsec));
+                    // Mono gives the group's sections no name and no raw XML: the section is read from the file.
+                    doc.Load(configFile.FilePath);
 
                     NameValueSectionHandler section = new NameValueSectionHandler();
-                    ibmConfigurationsHt = (NameValueCollection)section.Create(null, null, doc.DocumentElement);
+                    ibmConfigurationsHt = (NameValueCollection)section.Create(null, null, doc.SelectSingleNode("/configuration/IBM.WMQ/dnetxa"));
                     // Only the first section named "dnetxa" is read; any later one is ignored.
                     break;
                 }

@@ -96,6 +96,8 @@ namespace IBM.WMQ.Nmqi
             // Copies are matched only by process name, so an executable that has been renamed is
             // not detected.
             Process[] runningProcessName = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName);
+            // Mono names other Mono processes "mono-sgen": there, copies of this program are found by their command line.
+            if (runningProcessName.Length <= 1) runningProcessName = Array.FindAll(Process.GetProcesses(), p => RunsThisProgram(p.Id));
             if (runningProcessName != null && runningProcessName.Length > 1)
             {
                 StringBuilder procIdBuilder = new StringBuilder();
@@ -111,6 +113,20 @@ namespace IBM.WMQ.Nmqi
                 throw new WmqDotnetXAMonitorException(MQDotnetXAMonitorTools.xadmRC_MONITOR_ALREADY_RUNNING, procIdBuilder.ToString());
             }
 
+        }
+
+        // Whether a process is mono running this program (its Linux /proc command line).
+        private static bool RunsThisProgram(int pid)
+        {
+            try
+            {
+                string[] argv = System.IO.File.ReadAllText("/proc/" + pid + "/cmdline").Split('\0');
+                return argv[0].Contains("mono") && Array.Exists(argv, a => a.EndsWith(System.IO.Path.GetFileName(typeof(MQMonitor).Assembly.Location)));
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         // Get header

@@ -199,6 +199,7 @@ namespace QueueManager
                 case MQC.MQCA_DEAD_LETTER_Q_NAME: return DeadLetterQueue;
                 case MQC.MQCA_QSG_NAME: return "";
                 case MQC.MQIA_COMMAND_LEVEL: return CommandLevel;
+                case MQC.MQIA_CODED_CHAR_SET_ID: return 1208;
                 case MQC.MQIA_PUBSUB_MODE: return PubSubMode;
             }
             return null;

@@ -103,7 +103,7 @@ namespace IBM.XMS.Client.Impl
 		/// Returns null when the class name is unmapped, when the type cannot be loaded or lacks
 		/// the property context interface, or when a connection factory has transport type 2.
 		/// </summary>
-		public static object GetObject(Reference refObj)
+		public static object GetObject(IBM.XMS.Admin.Reference refObj)
 		{
 			if (tc.EntryEnabled)
 			{

@@ -48,7 +48,35 @@ namespace Tests
             return file;
         }
 
-        // ---- job 3: exception listener ----
+        // ---- job 3: asynchronous delivery, exception listener ----
+
+        [Fact]
+        public void MessageListener_ReceivesSentMessagesInOrder()
+        {
+            using (IConnection conn = Factory(qm).CreateConnection())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination queue = session.CreateQueue("Q2");
+                var got = new System.Collections.Concurrent.BlockingCollection<string>();
+                session.CreateConsumer(queue).MessageListener = m => got.Add(((ITextMessage)m).Text + "/" + m.GetStringProperty("colour"));
+                conn.Start();
+                // A session with a running listener is its delivery thread's; the program sends on another.
+                ISession sender = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IMessageProducer producer = sender.CreateProducer(queue);
+                foreach (string text in new[] { "one", "two", "three" })
+                {
+                    ITextMessage m = sender.CreateTextMessage(text);
+                    m.SetStringProperty("colour", "red");
+                    producer.Send(m);
+                }
+                string item;
+                foreach (string expected in new[] { "one/red", "two/red", "three/red" })
+                {
+                    Assert.True(got.TryTake(out item, 10000), "no message for " + expected);
+                    Assert.Equal(expected, item);
+                }
+            }
+        }
 
         [Fact]
         public void ExceptionListener_HearsBrokenConnection()
@@ -70,6 +98,35 @@ namespace Tests
         }
 
         [Fact]
+        public void ListenerFailure_ReportedToExceptionListener_AndMessageRedelivered()
+        {
+            using (IConnection conn = Factory(qm).CreateConnection())
+            {
+                Exception reported = null;
+                conn.ExceptionListener = e => reported = e;
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination queue = session.CreateQueue("Q2");
+                var failure = new XMSException("listener failed");
+                var deliveries = new System.Collections.Concurrent.BlockingCollection<bool>();
+                session.CreateConsumer(queue).MessageListener = m =>
+                {
+                    deliveries.Add(m.JMSRedelivered);
+                    if (!m.JMSRedelivered) throw failure;
+                };
+                ISession sender = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                sender.CreateProducer(queue).Send(sender.CreateTextMessage("fragile"));
+                conn.Start();
+                bool redelivered;
+                Assert.True(deliveries.TryTake(out redelivered, 10000));
+                Assert.False(redelivered);
+                Assert.True(deliveries.TryTake(out redelivered, 10000), "not redelivered");
+                Assert.True(redelivered);
+                Assert.Same(failure, reported);
+                Assert.False(deliveries.TryTake(out redelivered, 500));
+            }
+        }
+
+        [Fact]
         public void ExceptionListener_NotToldOfAnOrderlyClose()
         {
             IConnection conn = Factory(qm).CreateConnection();
@@ -83,7 +140,34 @@ namespace Tests
             Assert.Equal(0, heard);
         }
 
-        // ---- job 6: temporary queues ----
+        // ---- job 6: temporary queues and the Requestor ----
+
+        [Fact]
+        public void Requestor_GetsTheReplyOnItsTemporaryQueue()
+        {
+            using (IConnection server = Factory(qm).CreateConnection())
+            using (IConnection client = Factory(qm).CreateConnection())
+            {
+                ISession serverSession = server.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IMessageProducer replies = serverSession.CreateProducer(null);
+                serverSession.CreateConsumer(serverSession.CreateQueue("Q1")).MessageListener = request =>
+                {
+                    ITextMessage reply = serverSession.CreateTextMessage("re: " + ((ITextMessage)request).Text);
+                    reply.JMSCorrelationID = request.JMSMessageID;
+                    replies.Send(request.JMSReplyTo, reply);
+                };
+                server.Start();
+                ISession session = client.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                client.Start();
+                using (var requestor = new Requestor(session, session.CreateQueue("Q1")))
+                {
+                    ITextMessage request = session.CreateTextMessage("ping");
+                    var reply = (ITextMessage)requestor.Request(request);
+                    Assert.Equal("re: ping", reply.Text);
+                    Assert.Equal(request.JMSMessageID, reply.JMSCorrelationID);
+                }
+            }
+        }
 
         [Fact]
         public void TemporaryQueue_NotDeletedWhileConsumed_ThenGone()
@@ -101,7 +185,77 @@ namespace Tests
             }
         }
 
-        // ---- job 7: durable subscriptions ----
+        // ---- job 7: publish/subscribe ----
+
+        [Fact]
+        public void PubSub_NonDurableAndDurableAcrossReconnect_ThenUnsubscribe()
+        {
+            IConnectionFactory cf = Factory(qm);
+            using (IConnection conn = cf.CreateConnection())
+            {
+                conn.ClientID = "pubsub";
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination topic = session.CreateTopic("news/weather");
+                IMessageConsumer first = session.CreateConsumer(topic);
+                IMessageConsumer second = session.CreateConsumer(topic);
+                IMessageConsumer durable = session.CreateDurableSubscriber(topic, "weather");
+                conn.Start();
+                session.CreateProducer(topic).Send(session.CreateTextMessage("sunny"));
+                Assert.Equal("sunny", ((ITextMessage)first.Receive(5000)).Text);
+                Assert.Equal("sunny", ((ITextMessage)second.Receive(5000)).Text);
+                Assert.Equal("sunny", ((ITextMessage)durable.Receive(5000)).Text);
+            }
+            using (IConnection publisher = cf.CreateConnection())
+            {
+                ISession session = publisher.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                session.CreateProducer(session.CreateTopic("news/weather")).Send(session.CreateTextMessage("rain"));
+            }
+            using (IConnection conn = cf.CreateConnection())
+            {
+                conn.ClientID = "pubsub";
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination topic = session.CreateTopic("news/weather");
+                IMessageConsumer durable = session.CreateDurableSubscriber(topic, "weather");
+                conn.Start();
+                Assert.Equal("rain", ((ITextMessage)durable.Receive(5000)).Text);
+                Assert.Null(durable.ReceiveNoWait());
+                durable.Close();
+                session.Unsubscribe("weather");
+                session.CreateProducer(topic).Send(session.CreateTextMessage("snow"));
+                IMessageConsumer again = session.CreateDurableSubscriber(topic, "weather");
+                Assert.Null(again.Receive(500));
+                again.Close();
+                session.Unsubscribe("weather");
+            }
+        }
+
+        [Fact]
+        public void DurableSubscription_ResumedWithAnotherSelector_StartsAfresh()
+        {
+            using (IConnection conn = Factory(qm).CreateConnection())
+            {
+                conn.ClientID = "selector";
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination topic = session.CreateTopic("news/traffic");
+                IMessageProducer producer = session.CreateProducer(topic);
+                session.CreateDurableSubscriber(topic, "traffic").Close();
+                ITextMessage kept = session.CreateTextMessage("jam");
+                kept.SetStringProperty("road", "A1");
+                producer.Send(kept);
+                IMessageConsumer resumed = session.CreateDurableSubscriber(topic, "traffic", "road = 'M4'", false);
+                conn.Start();
+                Assert.Null(resumed.Receive(500));
+                ITextMessage matching = session.CreateTextMessage("clear");
+                matching.SetStringProperty("road", "M4");
+                producer.Send(matching);
+                producer.Send(kept);
+                Assert.Equal("clear", ((ITextMessage)resumed.Receive(5000)).Text);
+                Assert.Null(resumed.Receive(500));
+                resumed.Close();
+                session.Unsubscribe("traffic");
+            }
+        }
+
 
         [Fact]
         public void Unsubscribe_RefusedWhileActive_AndForAnUnknownName()

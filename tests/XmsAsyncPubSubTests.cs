@@ -7,11 +7,24 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>One stand-in for the tests of the class.</summary>
+    /// <summary>One stand-in for the tests of the class, and a bindings file (tests/data/xms.bindings) whose connection factory names it.</summary>
     public sealed class XmsAsyncPubSubFixture : IDisposable
     {
         public readonly QueueManagerFixture Qm = new QueueManagerFixture();
-        public void Dispose() { Qm.Dispose(); }
+        public readonly string BindingsFile;
+
+        public XmsAsyncPubSubFixture()
+        {
+            BindingsFile = Path.Combine(Path.GetTempPath(), "xms-" + Qm.Port + ".bindings");
+            string text = File.ReadAllText(Path.Combine(ProgramRunner.BinDir, "..", "tests", "data", "xms.bindings"));
+            File.WriteAllText(BindingsFile, text.Replace("@HOST@", Qm.Host).Replace("@PORT@", Qm.Port.ToString()).Replace("@QMGR@", Qm.Name));
+        }
+
+        public void Dispose()
+        {
+            File.Delete(BindingsFile);
+            Qm.Dispose();
+        }
     }
 
     /// <summary>
@@ -22,10 +35,12 @@ namespace Tests
     public class XmsAsyncPubSubTests : IClassFixture<XmsAsyncPubSubFixture>
     {
         private readonly QueueManagerFixture qm;
+        private readonly string bindingsFile;
 
         public XmsAsyncPubSubTests(XmsAsyncPubSubFixture fixture)
         {
             qm = fixture.Qm;
+            bindingsFile = fixture.BindingsFile;
         }
 
         private static IConnectionFactory Factory(QueueManagerFixture qm)
@@ -36,16 +51,6 @@ namespace Tests
             cf.SetStringProperty(XMSC.WMQ_CHANNEL, "SYSTEM.DEF.SVRCONN");
             cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, qm.Name);
             return cf;
-        }
-
-        /// <summary>A JNDI file-context bindings file naming a connection factory for this stand-in, a queue and a topic.</summary>
-        private string BindingsFile()
-        {
-            string file = Path.Combine(Path.GetTempPath(), "xms-" + qm.Port + ".bindings");
-            string text = File.ReadAllText(Path.Combine(ProgramRunner.BinDir, "..", "tests", "data", "xms.bindings"))
-                .Replace("@HOST@", qm.Host).Replace("@PORT@", qm.Port.ToString()).Replace("@QMGR@", qm.Name);
-            File.WriteAllText(file, text);
-            return file;
         }
 
         // ---- job 3: asynchronous delivery, exception listener ----
@@ -279,7 +284,7 @@ namespace Tests
         [Fact]
         public void InitialContext_LooksUpFactoryQueueAndTopic()
         {
-            var ctx = new InitialContext(new Hashtable { { XMSC.IC_URL, "file://" + BindingsFile() } });
+            var ctx = new InitialContext(new Hashtable { { XMSC.IC_URL, "file://" + bindingsFile } });
             var cf = (IConnectionFactory)ctx.Lookup("SampleCF");
             var queue = (IDestination)ctx.Lookup("SampleQ");
             var topic = (IDestination)ctx.Lookup("SampleTopic");
@@ -297,7 +302,7 @@ namespace Tests
         [Fact]
         public void InitialContext_UnknownNameIsNull()
         {
-            var ctx = new InitialContext(new Hashtable { { XMSC.IC_URL, "file://" + BindingsFile() } });
+            var ctx = new InitialContext(new Hashtable { { XMSC.IC_URL, "file://" + bindingsFile } });
             Assert.Null(ctx.Lookup("NoSuchObject"));
         }
     }

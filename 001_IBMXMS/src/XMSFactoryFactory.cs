@@ -16,7 +16,7 @@ namespace IBM.XMS
 		private const string XMS_CLIENT_FACTORY_FACTORY = "IBM.XMS.Client.Impl.XmsFactoryFactoryImpl";
 		private const string XMS_IMPL_ASSEMBLY = "IBM.XMS.Impl";
 		private const string XMS_CLIENT_IMPL_ASSEMBLY = "IBM.XMS.Client.Impl";
-		private const string XMS_UTIL_ASSEMBLY = "IBM.XMS.Util";
+		private const string XMS_UTIL_ASSEMBLY = "amqmxmsstd";
 		private const string XMS_API_RESOURCE_BUNDLE = "IBM.XMS.XMSAPMessages";
 
 		/// <summary>
@@ -149,11 +149,8 @@ namespace IBM.XMS
 			try
 			{
 				// We use reflection here because the util may be in a different assembly.
-				Assembly assembly = Assembly.Load(
-					XMS_UTIL_ASSEMBLY +
-					",PublicKeyToken=" + "d2666ab12fca862b" +
-					",Version=" + "@#_VRMFDOT_#@" +
-					",Culture=Neutral");
+				// ExceptionHelper is built into amqmxmsstd (shared/DESIGN.md), which has no strong name or version.
+				Assembly assembly = Assembly.Load(XMS_UTIL_ASSEMBLY);
 
 				if (assembly == null)
 				{

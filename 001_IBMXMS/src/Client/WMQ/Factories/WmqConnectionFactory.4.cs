@@ -389,7 +389,7 @@ namespace IBM.XMS.Client.WMQ.Factories{
 			}
 			else
 			{
-				throw (XMSException)XMSErrUtils.NewException(typeof(global::IBM.XMS.XMSException), "INVALID_TRANSPORT\tMODE_CWSMQ0010", null);
+				throw (XMSException)XMSErrUtils.NewException(typeof(global::IBM.XMS.XMSException), "INVALID_TRANSPORT_MODE_CWSMQ0010", null);
 			}
 		}
 		

@@ -60,7 +60,7 @@ namespace QueueManager
         static string Hex(byte[] b)
         {
             var sb = new StringBuilder();
-            if (b != null) foreach (byte x in b) sb.Append(x.ToString("X2"));
+            if (b != null) foreach (byte x in b) sb.Append(x.ToString("x2")); // lower case, as XMS writes its ids
             return sb.ToString();
         }
 

@@ -23,7 +23,7 @@ namespace IBM.XMS.Client.WMQ.Common
         /// </summary>
         private static ArrayList XMSPropertyNames
                 = ArrayList.Synchronized(new ArrayList(10));
-        private static String providerTitle = null;
+        private static String providerTitle = XMSClasses.GetProviderTitle(XMSClasses.WMQ_FACTORY_ASSEMBLY);
 
         private int providerMajorVersion;
         private int providerMinorVersion;

@@ -358,6 +358,8 @@ namespace Tests
                 m.SetDoubleProperty("double", 1.0 / 3);
                 m.SetStringProperty("string", "<&>'\" \u00e9");
                 m.SetStringProperty("empty", "");
+                m.SetStringProperty("nothing", null);
+                m.SetStringProperty("JMS_IBM_ArmCorrelator", "arm-1");
                 m.JMSType = "order";
                 m.JMSCorrelationID = "ID:00112233445566778899aabbccddeeff0011223344556677";
                 m.JMSReplyTo = session.CreateQueue("P2P.BIG");
@@ -373,6 +375,9 @@ namespace Tests
                 Assert.Equal(1.0 / 3, got.GetDoubleProperty("double"));
                 Assert.Equal("<&>'\" \u00e9", got.GetStringProperty("string"));
                 Assert.Equal("", got.GetStringProperty("empty"));
+                Assert.True(got.PropertyExists("nothing"));
+                Assert.Null(got.GetStringProperty("nothing"));
+                Assert.Equal("arm-1", got.GetStringProperty("JMS_IBM_ArmCorrelator"));
                 Assert.Equal("order", got.JMSType);
                 Assert.Equal("ID:00112233445566778899aabbccddeeff0011223344556677", got.JMSCorrelationID);
                 Assert.Equal("P2P.BIG", got.JMSReplyTo.Name);
@@ -386,6 +391,14 @@ namespace Tests
                 var gotTyped = (ITextMessage)consumer.Receive(5000);
                 Assert.Equal("<x/>", gotTyped.Text);
                 Assert.Equal("mcd://xml/set1/type1?format=XML", gotTyped.JMSType);
+
+                // To an MQ target client the body goes without an MQRFH2: the text arrives, the properties do not.
+                ITextMessage plain = session.CreateTextMessage("plain");
+                plain.SetIntProperty("lost", 1);
+                session.CreateProducer(session.CreateQueue("queue:///P2P.FOLDERS?targetClient=1")).Send(plain);
+                var gotPlain = (ITextMessage)consumer.Receive(5000);
+                Assert.Equal("plain", gotPlain.Text);
+                Assert.False(gotPlain.PropertyExists("lost"));
             }
         }
 

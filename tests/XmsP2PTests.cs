@@ -72,7 +72,8 @@ namespace Tests
                 IBytesMessage bytes = session.CreateBytesMessage();
                 bytes.WriteInt(42);
                 bytes.WriteBytes(new byte[] { 1, 2, 3 });
-                producer.Send(bytes, DeliveryMode.NonPersistent, 2, 0);
+                // A producer with no destination of its own puts each message with MQPUT1.
+                session.CreateProducer(null).Send(q, bytes, DeliveryMode.NonPersistent, 2, 0);
 
                 IMapMessage map = session.CreateMapMessage();
                 map.SetString("name", "x<y");

@@ -90,7 +90,7 @@ namespace IBM.XMS.Client.WMQ.Messages
             }
         }
 
-        /// <summary>The elements of one RFH2 folder (or map/stream body) as name and typed value, in order.</summary>
+        /// <summary>The elements of one RFH2 folder as name and typed value, in order.</summary>
         private static ArrayList ReadFolder(string folder, string expectedName)
         {
             ArrayList entries = new ArrayList();

@@ -3,6 +3,7 @@ using System.ServiceModel;
 using System.Xml;
 using IBM.WMQ.WCF;
 
+namespace IBM.WMQ.WCF {
 
 [System.Diagnostics.DebuggerStepThroughAttribute()]
 [System.ServiceModel.MessageContractAttribute(WrapperName="WmqStringMessage", WrapperNamespace="http://schemas.datacontract.org/2004/07/IBM.WMQ.WCF", IsWrapped=true)]
@@ -405,4 +406,5 @@ public class WmqXmlMessage {
         this.Version = Version;
         this.Data = Data;
     }
+}
 }

@@ -674,6 +674,8 @@ namespace IBM.WMQ.WCF
                 {
                     // Wait until the concurrent call count goes down.
                     asyncResult = asyncIOHelper_.BeginAsync(timeout, callback, state);
+                    // Queued so that OnChannelClosed can hand this caller the next channel.
+                    this.pendingAcceptResults_.Enqueue(asyncResult);
                 }
                 else if (this.channelOpenPending_)
                 {
@@ -866,6 +868,9 @@ namespace IBM.WMQ.WCF
         private void OnChannelClosed(object sender, EventArgs args)
         {
             if (trace_.EntryEnabled) trace_.Entry("OnChannelClosed(object,EventArgs)", sender, args);
+            // A closed channel frees its place (Mono's dispatcher closes the reply channel after each request): a queued accept gets a new one.
+            lock (thisLock_) { --numChannels; channelOpenPending_ = true; }
+            OnChannelOpened(sender, args);
 
             if (trace_.EntryEnabled) trace_.Exit("OnChannelClosed(object,EventArgs)");
         }
@@ -1001,8 +1006,7 @@ namespace IBM.WMQ.WCF
                     channel.Closed += OnChannelClosed;
                     channel.Faulted += OnChannelFaulted;
                     channel.Opened += OnChannelOpened;
-                    // numChannels is only ever increased in the shown code; OnChannelClosed does
-                    // not decrease it.
+                    // OnChannelClosed decreases it again.
                     ++numChannels;
                     channelCreated = true;
                 }

@@ -809,6 +809,8 @@ namespace IBM.WMQ.WCF
 			{
 				int intVal = 0;
 				string ekey = Convert.ToString(element);
+				// An all-zero id in the body is the unset default (MQMI_NONE): it keeps the descriptor's id (the request's correlation id).
+				if ((ekey == "MessageId" || ekey == "CorrelationId") && Convert.ToString(mqmdFields[element]) == Convert.ToBase64String(MQC.MQMI_NONE)) continue;
 
 				switch (ekey)
 				{

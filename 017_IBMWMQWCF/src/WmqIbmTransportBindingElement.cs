@@ -602,7 +602,8 @@ namespace IBM.WMQ.WCF
                 : base()
                 {
                     if (trace_.EntryEnabled) { trace_.Entry("<init>WmqIbmTransportBindingElementConfig()"); }
-                    objectId = this.GetType().ToString() + "#" + this.GetHashCode().ToString("X8");
+                    // Mono's ConfigurationElement.GetHashCode throws while the element is being built: the identity hash instead.
+                    objectId = this.GetType().ToString() + "#" + System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this).ToString("X8");
                     if (trace_.EntryEnabled) { trace_.Exit("<init>WmqIbmTransportBindingElementConfig()"); }
                 }
 

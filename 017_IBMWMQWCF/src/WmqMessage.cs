@@ -460,8 +460,8 @@ namespace IBM.WMQ.WCF
 
         private string GetString(byte[] value) 
         { 
-            // Only trailing NULs are removed; trailing spaces stay.
-            return System.Text.Encoding.ASCII.GetString(value, 0, value.Length).TrimEnd('\0'); 
+            // Trailing NULs and blanks are removed: a blank field reads as empty, so Send does not copy it over the URI's MQMD.
+            return System.Text.Encoding.ASCII.GetString(value, 0, value.Length).TrimEnd('\0', ' '); 
         }
 
         private string GetString(byte[] value, int nBytes)

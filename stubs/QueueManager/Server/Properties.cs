@@ -57,10 +57,11 @@ namespace QueueManager
             return true;
         }
 
+        // Lowercase hex, as the callers write ids in their selectors (001 HexString, 017 RequestIdGenerator.Bin2Hex).
         static string Hex(byte[] b)
         {
             var sb = new StringBuilder();
-            if (b != null) foreach (byte x in b) sb.Append(x.ToString("X2"));
+            if (b != null) foreach (byte x in b) sb.Append(x.ToString("x2"));
             return sb.ToString();
         }
 

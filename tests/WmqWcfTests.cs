@@ -1,0 +1,162 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.Text;
+using System.Threading;
+using IBM.WMQ;
+using IBM.WMQ.WCF;
+using IBM.WMQ.WCF.Samples;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>One stand-in for the tests of the class (QueueManagerFixture has two constructors, which xunit refuses).</summary>
+    public sealed class WmqWcfFixture : IDisposable
+    {
+        public readonly QueueManagerFixture Qm = new QueueManagerFixture();
+        public void Dispose() => Qm.Dispose();
+    }
+
+    /// <summary>
+    /// 017's wmq:// transport under Mono's WCF against the stand-in: the samples' services (003 one-way, 010
+    /// request/reply) hosted in this process on the stand-in's port, clients over WmqBinding, a custom binding of the
+    /// binding/encoder elements, and 004's TestClient as a process with its config; then the URI parser's rules.
+    /// </summary>
+    public class WmqWcfTests : IClassFixture<WmqWcfFixture>
+    {
+        readonly QueueManagerFixture qm;
+        public WmqWcfTests(WmqWcfFixture f) { qm = f.Qm; }
+
+        string Uri(string queue, string parameters = "") =>
+            "wmq://" + qm.Host + ":" + qm.Port + "/msg/queue/" + queue + "?connectQueueManager=" + qm.Name + parameters;
+
+        static ServiceHost Host(string sampleType, Type contract, Binding binding, string uri)
+        {
+            var host = new ServiceHost(System.Type.GetType(sampleType, true));
+            host.AddServiceEndpoint(contract, binding, uri);
+            host.Open();
+            return host;
+        }
+
+        /// <summary>Runs body with Console.Out captured (the sample services print what they got) until want appears.</summary>
+        static string CaptureUntil(Action body, params string[] want) =>
+            CaptureUntil(body, o => Array.TrueForAll(want, w => o.Contains(w)));
+
+        static string CaptureUntil(Action body, Func<string, bool> done)
+        {
+            var old = Console.Out;
+            var sw = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(sw));
+            try
+            {
+                body();
+                var until = DateTime.Now.AddSeconds(30);
+                while (DateTime.Now < until && !done(sw.ToString())) Thread.Sleep(100);
+                return sw.ToString();
+            }
+            finally { Console.SetOut(old); }
+        }
+
+        [Fact]
+        public void OneWay_CustomBindingOfTheElements_ReachesThe003Service()
+        {
+            var binding = new CustomBinding(new WmqMsgEncodingBindingElement(), new WmqIbmTransportBindingElement());
+            string uri = Uri("Q1");
+            var host = Host("IBM.WMQ.WCF.Samples.TestService, TestService", typeof(IWMQSampleContract), binding, uri);
+            var cf = new ChannelFactory<IWMQSampleContract>(binding, new EndpointAddress(uri));
+            try
+            {
+                string output = CaptureUntil(() =>
+                {
+                    IWMQSampleContract client = cf.CreateChannel();
+                    client.printStringPayLoad(new WmqStringMessage { Data = "one way" });
+                    client.printBytePayLoad(new WmqBytesMessage { Data = Encoding.ASCII.GetBytes("some bytes") });
+                    ((IClientChannel)client).Close();
+                }, "printStrigPayLoad:one way", "printBytePayLoad is:some bytes");
+                Assert.Contains("printStrigPayLoad:one way", output);
+                Assert.Contains("printBytePayLoad is:some bytes", output);
+            }
+            finally { cf.Close(); host.Close(); }
+        }
+
+        [Fact]
+        public void RequestReply_WmqBinding_GetsThe010CalculatorsReplies()
+        {
+            string uri = Uri("Q1", "&replyTo=Q2");
+            var host = Host("IBM.WMQ.WCF.Samples.TestCalculatorService, TestCalculatorService", typeof(IWMQSampleCalculatorContract), new WmqBinding(), uri);
+            var cf = new ChannelFactory<IWMQSampleCalculatorContract>(new WmqBinding(), new EndpointAddress(uri));
+            try
+            {
+                IWMQSampleCalculatorContract client = cf.CreateChannel();
+                Assert.Equal("Hi", client.printWmqStringMessage(new WmqStringMessage { Data = "hello" }).Data);
+                Assert.Equal("Hi", Encoding.ASCII.GetString(client.printWmqBytesMessage(new WmqBytesMessage { Data = Encoding.ASCII.GetBytes("bytes") }).Data));
+                ((IClientChannel)client).Close();
+            }
+            finally { cf.Close(); host.Close(); }
+        }
+
+        [Fact]
+        public void SamplePair_004TestClient_SendsItsFifteenMessagesTo003()
+        {
+            // 004's config names localhost:1414; its copy here names the stand-in's port.
+            string dir = Path.Combine(Path.GetTempPath(), "wmqwcf-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.Copy(Path.Combine(ProgramRunner.BinDir, "TestClient.exe"), Path.Combine(dir, "TestClient.exe"));
+            File.WriteAllText(Path.Combine(dir, "TestClient.exe.config"),
+                File.ReadAllText(Path.Combine(ProgramRunner.BinDir, "TestClient.exe.config")).Replace("localhost:1414", qm.Host + ":" + qm.Port));
+            var host = Host("IBM.WMQ.WCF.Samples.TestService, TestService", typeof(IWMQSampleContract), new WmqBinding(), Uri("Q1"));
+            try
+            {
+                string clientOutput = null;
+                string output = CaptureUntil(() =>
+                {
+                    var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(dir, "TestClient.exe") + "\"")
+                    {
+                        UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = dir,
+                    };
+                    psi.EnvironmentVariables["MONO_PATH"] = ProgramRunner.BinDir;
+                    using (var p = Process.Start(psi))
+                    {
+                        p.StandardInput.WriteLine();
+                        var err = p.StandardError.ReadToEndAsync();
+                        clientOutput = p.StandardOutput.ReadToEnd() + err.Result;
+                        Assert.True(p.WaitForExit(60000));
+                    }
+                }, o => Count(o, "printXMLPayLoad:") == 5);
+                Assert.Contains("Calling service...", clientOutput);
+                Assert.DoesNotContain("Exception", clientOutput);
+                Assert.Equal(5, Count(output, "printStrigPayLoad:Hello World"));
+                Assert.Equal(5, Count(output, "printBytePayLoad is:Message in the form of bytes"));
+                Assert.Equal(5, Count(output, "printXMLPayLoad:child & content #1child & content #2"));
+            }
+            finally { host.Close(); Directory.Delete(dir, true); }
+        }
+
+        static int Count(string s, string what)
+        {
+            int n = 0;
+            for (int i = s.IndexOf(what); i >= 0; i = s.IndexOf(what, i + what.Length)) n++;
+            return n;
+        }
+
+        [Fact]
+        public void BadUri_UnknownParameter_FailsTheClientOpen()
+        {
+            var cf = new ChannelFactory<IWMQSampleContract>(new WmqBinding(), new EndpointAddress(Uri("Q1", "&noSuchParameter=1")));
+            var e = Assert.ThrowsAny<Exception>(() => { cf.CreateChannel().printStringPayLoad(new WmqStringMessage { Data = "x" }); });
+            Assert.Contains("BAD_WMQ_URI_FORMAT_WCFCH0112", e.ToString());
+            cf.Abort();
+        }
+
+        [Fact]
+        public void UnknownQueue_FailsTheClientOpenWithTheQueueManagersReason()
+        {
+            var cf = new ChannelFactory<IWMQSampleContract>(new WmqBinding(), new EndpointAddress(Uri("NO.SUCH.QUEUE")));
+            var e = Assert.ThrowsAny<Exception>(() => { cf.CreateChannel().printStringPayLoad(new WmqStringMessage { Data = "x" }); });
+            Assert.Contains("2085", e.ToString());
+            cf.Abort();
+        }
+    }
+}

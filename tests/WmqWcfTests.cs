@@ -158,5 +158,55 @@ namespace Tests
             Assert.Contains("2085", e.ToString());
             cf.Abort();
         }
+        static string Text(byte[] field) => Encoding.ASCII.GetString(field).TrimEnd('\0', ' ');
+
+        [Fact]
+        public void WmqUri_PathAndParameters_FillTheConnectionAndTheDescriptor()
+        {
+            var u = new WmqUri(new Uri("wmq://host1:1500/msg/queue/REQ.Q@QMA?connectQueueManager=QMB&replyTo=RQ&persistence=MQPER_PERSISTENT&priority=7&msgId=ABC&waitInterval=250"));
+            Assert.Equal("REQ.Q", u.Destination);
+            Assert.Equal(WmqUri.DestinationType_.Queue, u.DestinationType);
+            Assert.Equal("QMB", u.QueueManager);            // the parameter overrides the path's @QMA
+            Assert.Equal("host1(1500)", u.ConnectionName);
+            Assert.Equal("RQ", u.ReplyDestination);
+            Assert.Equal("RQ", Text(u.UriParsedMQMD.ReplyToQueue));
+            Assert.Equal(MQC.MQPER_PERSISTENT, u.UriParsedMQMD.Persistence);
+            Assert.Equal(7, u.UriParsedMQMD.Priority);
+            Assert.Equal("ABC", Text(u.UriParsedMQMD.MsgId)); // names match in any case
+            Assert.Equal(250, u.WaitInterval);
+        }
+
+        [Fact]
+        public void WmqUri_Defaults_NoHostAndTheSoapResponseQueue()
+        {
+            var u = new WmqUri(new Uri("wmq:/msg/topic/prices"));
+            Assert.Equal("prices", u.Destination);
+            Assert.Equal(WmqUri.DestinationType_.Topic, u.DestinationType);
+            Assert.Null(u.ConnectionName);
+            Assert.Equal("SYSTEM.SOAP.RESPONSE.QUEUE", u.ReplyDestination);
+            Assert.Equal("SYSTEM.SOAP.RESPONSE.QUEUE", Text(u.UriParsedMQMD.ReplyToQueue));
+        }
+
+        [Fact]
+        public void WmqUri_ReplyToWithQueueManager_SplitsQueueAndQueueManager()
+        {
+            var u = new WmqUri(new Uri("wmq://localhost:1414/msg/queue/Q1?replyTo=msg/queue/Q2@QM9"));
+            Assert.Equal("Q2", u.ReplyDestination);
+            Assert.Equal("Q2", Text(u.UriParsedMQMD.ReplyToQueue));
+            Assert.Equal("QM9", Text(u.UriParsedMQMD.ReplyToQueueMgr));
+        }
+
+        [Theory]
+        [InlineData("wmq://localhost:1414/msg/queue/Q1?noSuchParameter=1", "BAD_WMQ_URI_FORMAT_WCFCH0112")]
+        [InlineData("wmq://localhost:1414/msg/queue/Q1?priority=1&&expiry=2", "BAD_WMQ_URI_FORMAT_WCFCH0112")]
+        [InlineData("wmq://localhost:1414/msg/queue/Q1?persistence", "BAD_WMQ_URI_FORMAT_WCFCH0112")]
+        [InlineData("wmq://localhost:1414/msg/box/Q1", "BAD_WMQ_URI_FORMAT_WCFCH0112")]
+        [InlineData("wmq://localhost:1414/msg/queue/Q1?replyTo=msg/box/Q2@QM1", "BAD_WMQ_URI_FORMAT_WCFCH0112")]
+        [InlineData("jms:/queue?destination=Q1", "INVALID_START_STRING_WCFCH0101")]
+        public void WmqUri_Rejects(string uri, string key)
+        {
+            var e = Assert.ThrowsAny<ArgumentException>(() => new WmqUri(new Uri(uri)));
+            Assert.Contains(key, e.Message);
+        }
     }
 }

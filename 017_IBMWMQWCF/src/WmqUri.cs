@@ -351,13 +351,15 @@ namespace IBM.WMQ.WCF
                                         if (trace_.EntryEnabled) trace_.throwBlock("ParseWmqUri(String)", ae, 1);
                                         throw ae;
                                     }
-                                    GetBytes(tempReplyToQArray[1], ref tempReplyToQ);
-                                    if (trace_.DebugEnabled) trace_.Debug("Setting URI_WMQ_REPLY_TO_Q to " + tempReplyToQArray[1]);
+                                    // "msg/queue/Q@QM": the queue is the path's last part, the queue manager follows '@'.
+                                    replyTo = tempReplyToQArray2[2];
+                                    GetBytes(tempReplyToQArray2[2], ref tempReplyToQ);
+                                    if (trace_.DebugEnabled) trace_.Debug("Setting URI_WMQ_REPLY_TO_Q to " + tempReplyToQArray2[2]);
                                     tempReplyToQ.CopyTo(uriParsedMqmd.ReplyToQueue, 0);
 
                                     byte[] tempReplyToQMgrArray = new byte[uriParsedMqmd.ReplyToQueueMgr.Length];
-                                    if (trace_.DebugEnabled) trace_.Debug("Setting URI_WMQ_REPLY_TO_Q_MGR to " + tempReplyToQArray2[2]);
-                                    GetBytes(tempReplyToQArray2[2], ref tempReplyToQMgrArray);
+                                    if (trace_.DebugEnabled) trace_.Debug("Setting URI_WMQ_REPLY_TO_Q_MGR to " + tempReplyToQArray[1]);
+                                    GetBytes(tempReplyToQArray[1], ref tempReplyToQMgrArray);
                                     tempReplyToQMgrArray.CopyTo(uriParsedMqmd.ReplyToQueueMgr, 0);
                                 }
                                 else

@@ -146,7 +146,7 @@ namespace Tests
         {
             var cf = new ChannelFactory<IWMQSampleContract>(new WmqBinding(), new EndpointAddress(Uri("Q1", "&noSuchParameter=1")));
             var e = Assert.ThrowsAny<Exception>(() => { cf.CreateChannel().printStringPayLoad(new WmqStringMessage { Data = "x" }); });
-            Assert.Contains("BAD_WMQ_URI_FORMAT_WCFCH0112", e.ToString());
+            Assert.Contains("The wmq: URI is not in the expected format", e.ToString());
             cf.Abort();
         }
 
@@ -197,16 +197,16 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("wmq://localhost:1414/msg/queue/Q1?noSuchParameter=1", "BAD_WMQ_URI_FORMAT_WCFCH0112")]
-        [InlineData("wmq://localhost:1414/msg/queue/Q1?priority=1&&expiry=2", "BAD_WMQ_URI_FORMAT_WCFCH0112")]
-        [InlineData("wmq://localhost:1414/msg/queue/Q1?persistence", "BAD_WMQ_URI_FORMAT_WCFCH0112")]
-        [InlineData("wmq://localhost:1414/msg/box/Q1", "BAD_WMQ_URI_FORMAT_WCFCH0112")]
-        [InlineData("wmq://localhost:1414/msg/queue/Q1?replyTo=msg/box/Q2@QM1", "BAD_WMQ_URI_FORMAT_WCFCH0112")]
-        [InlineData("jms:/queue?destination=Q1", "INVALID_START_STRING_WCFCH0101")]
-        public void WmqUri_Rejects(string uri, string key)
+        [InlineData("wmq://localhost:1414/msg/queue/Q1?noSuchParameter=1", "The wmq: URI is not in the expected format")]
+        [InlineData("wmq://localhost:1414/msg/queue/Q1?priority=1&&expiry=2", "The wmq: URI is not in the expected format")]
+        [InlineData("wmq://localhost:1414/msg/queue/Q1?persistence", "The wmq: URI is not in the expected format")]
+        [InlineData("wmq://localhost:1414/msg/box/Q1", "The wmq: URI is not in the expected format")]
+        [InlineData("wmq://localhost:1414/msg/queue/Q1?replyTo=msg/box/Q2@QM1", "The wmq: URI is not in the expected format")]
+        [InlineData("jms:/queue?destination=Q1", "does not start with")]
+        public void WmqUri_Rejects(string uri, string text)
         {
             var e = Assert.ThrowsAny<ArgumentException>(() => new WmqUri(new Uri(uri)));
-            Assert.Contains(key, e.Message);
+            Assert.Contains(text, e.Message);
         }
     }
 }

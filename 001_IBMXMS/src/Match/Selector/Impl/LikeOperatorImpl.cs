@@ -41,5 +41,10 @@ namespace IBM.XMS.Match.Selector.Impl
         {
             get { return escape_; }
         }
+
+        public override string ToString()
+        {
+            return Wrap(operands_[0]) + " LIKE " + new LiteralImpl(pattern_) + (escaped_ ? " ESCAPE " + new LiteralImpl(escape_.ToString()) : "");
+        }
     }
 }

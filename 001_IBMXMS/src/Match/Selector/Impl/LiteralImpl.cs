@@ -28,7 +28,9 @@ namespace IBM.XMS.Match.Selector.Impl
 
         public override string ToString()
         {
-            return value_ is string ? "'" + value_ + "'" : Convert.ToString(value_);
+            return value_ is string ? "'" + ((string)value_).Replace("'", "''") + "'"
+                 : value_ is bool ? ((bool)value_ ? "TRUE" : "FALSE")
+                 : value_ == null ? "NULL" : Convert.ToString(value_, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }

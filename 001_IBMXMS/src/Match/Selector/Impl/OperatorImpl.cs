@@ -62,5 +62,27 @@ namespace IBM.XMS.Match.Selector.Impl
                     break;
             }
         }
+
+        /// <summary>
+        /// The selector text of this subtree, operands that are themselves operators in
+        /// parentheses.
+        /// </summary>
+        public override string ToString()
+        {
+            switch (op_)
+            {
+                case SelectorConstants.NOT: return "NOT " + Wrap(operands_[0]);
+                case SelectorConstants.NEG: return "-" + Wrap(operands_[0]);
+                case SelectorConstants.ISNULL: return Wrap(operands_[0]) + " IS NULL";
+            }
+            return Wrap(operands_[0]) + " " + OpText[op_ - SelectorConstants.FIRST_BINARY] + " " + Wrap(operands_[1]);
+        }
+
+        private static readonly string[] OpText = { "<>", ">", "<", ">=", "<=", "=", "AND", "OR", "+", "-", "*", "/" };
+
+        protected static string Wrap(ISelector operand)
+        {
+            return operand is IOperator ? "(" + operand + ")" : operand.ToString();
+        }
     }
 }

@@ -614,7 +614,8 @@ namespace IBM.XMS.Client.WMQ.Messages
                 }
 
                 // Convert the input using the CharacterSet.
-                string bodyString = WmqMessageBase.BytesToStringForDesiredCcsid(input, characterSet, offset, length);
+                // length is the end index of the body (-1: the end of input), as the receive marshal passes it.
+                string bodyString = WmqMessageBase.BytesToStringForDesiredCcsid(input, characterSet, offset, ((length == -1) ? input.Length : length) - offset);
                 // Surrounding whitespace is trimmed so that the start and end tag checks below are
                 // not defeated by padding.
                 bodyString = bodyString.Trim();
@@ -664,9 +665,9 @@ namespace IBM.XMS.Client.WMQ.Messages
                 // present, SetObject throws and the import stops partway.
                 while (xmlSchemaReader.Read())
                 {
-                    // Only elements at depth 2 are treated as entries; elements at every other
+                    // The entries are the children of <map> (depth 1); elements at every other
                     // depth are skipped.
-                    if ((xmlSchemaReader.NodeType == XmlNodeType.Element) && (xmlSchemaReader.Depth == 2))
+                    if ((xmlSchemaReader.NodeType == XmlNodeType.Element) && (xmlSchemaReader.Depth == 1))
                     {
                         if (tc.DebugEnabled && xmlSchemaReader != null)
                         {

@@ -763,12 +763,13 @@ namespace IBM.XMS.Client.WMQ.Messages
 			else if (value is float)
 			{
 				output.Append(DATATYPE_FLOAT);
-				output.Append((Single)value);
+				// Round-trip form in the invariant culture, so the receiver parses the same value.
+				output.Append(((Single)value).ToString("R", CultureInfo.InvariantCulture));
 			}
 			else if (value is double)
 			{
 				output.Append(DATATYPE_DOUBLE);
-				output.Append((double)value);
+				output.Append(((double)value).ToString("R", CultureInfo.InvariantCulture));
 			}
 			else if (value is byte[])
 			{

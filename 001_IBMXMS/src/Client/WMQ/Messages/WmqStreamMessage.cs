@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Text;
+using System.Xml;
 using IBM.XMS.Provider;
 using IBM.XMS.Util;
 
@@ -69,15 +71,45 @@ namespace IBM.XMS.Client.WMQ.Messages
             streamData_.Add(copy);
         }
 
+        /// <summary>
+        /// The values as a stream element of typed elt elements, in the order written, in the
+        /// character set given.
+        /// </summary>
         public override byte[] ExportBody(int encoding, int characterSet)
         {
-            // The jms_stream body format comes with the message jobs (next issue).
-            throw new NotImplementedException("WmqStreamMessage.ExportBody");
+            StringBuilder sb = new StringBuilder("<stream>");
+            foreach (object value in streamData_)
+            {
+                WmqMarshalUtils.WriteTriplet(sb, "elt", value);
+            }
+            return StringToBytesForDesiredCcsid(sb.Append("</stream>").ToString(), characterSet);
         }
 
         public override void ImportBody(byte[] input, int startIndex, int endIndex, int encoding, int cSet)
         {
-            throw new NotImplementedException("WmqStreamMessage.ImportBody");
+            int length = ((endIndex == -1) ? input.Length : endIndex) - startIndex;
+            XmlTextReader reader = CreateXmlTextReader(BytesToStringForDesiredCcsid(input, cSet, startIndex, length).Trim());
+            try
+            {
+                streamData_.Clear();
+                position_ = 0;
+                while (reader.Read())
+                {
+                    if (reader.NodeType == XmlNodeType.Element && reader.Depth == 1)
+                    {
+                        string name;
+                        streamData_.Add(ProcessXmlTextReaderNode(reader, out name, false));
+                    }
+                }
+            }
+            catch (XmlException e)
+            {
+                throw XMSErrUtils.NewException(typeof(MessageFormatException), "MALFORMED_FOLDER_CWSMQ0271", new object[] { "jms_stream", "ImportBody" }, e, this, tc, null);
+            }
+            finally
+            {
+                reader.Close();
+            }
         }
 
         public override void ClearBody()

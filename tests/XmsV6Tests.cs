@@ -61,5 +61,111 @@ namespace Tests
                 Assert.Null(consumer.ReceiveNoWait());
             }
         }
+
+        [Fact]
+        public void Selector_EvaluatedInTheClient()
+        {
+            using (IConnection conn = Connect())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination q = session.CreateQueue("Q2");
+                IMessageProducer producer = session.CreateProducer(q);
+                var ids = new System.Collections.Generic.List<string>();
+                foreach (string colour in new[] { "red", "blue", "green", "white" })
+                {
+                    ITextMessage m = session.CreateTextMessage(colour);
+                    m.SetStringProperty("colour", colour);
+                    m.SetIntProperty("size", colour.Length);
+                    producer.Send(m);
+                    ids.Add(m.JMSMessageID);
+                }
+                IMessageConsumer blue = session.CreateConsumer(q, "colour LIKE 'b%' AND size BETWEEN 3 AND 4");
+                conn.Start();
+                Assert.Equal("blue", ((ITextMessage)blue.Receive(5000)).Text);
+                Assert.Null(blue.ReceiveNoWait());
+                blue.Close();
+                IMessageConsumer rest = session.CreateConsumer(q, "colour IN ('red', 'green')");
+                Assert.Equal("red", ((ITextMessage)rest.Receive(5000)).Text);
+                Assert.Equal("green", ((ITextMessage)rest.Receive(5000)).Text);
+                Assert.Null(rest.ReceiveNoWait());
+                rest.Close();
+                // A selector on the message id alone is matched by the get itself.
+                IMessageConsumer byId = session.CreateConsumer(q, "JMSMessageID = '" + ids[3] + "'");
+                Assert.Equal("white", ((ITextMessage)byId.Receive(5000)).Text);
+                Assert.Throws<InvalidSelectorException>(() => session.CreateConsumer(q, "colour = "));
+            }
+        }
+
+        [Fact]
+        public void Browser_LeavesMessagesOnTheQueue()
+        {
+            using (IConnection conn = Connect())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination q = session.CreateQueue("Q2");
+                IMessageProducer producer = session.CreateProducer(q);
+                producer.Send(session.CreateTextMessage("one"));
+                producer.Send(session.CreateTextMessage("two"));
+                conn.Start();
+                var seen = new System.Collections.Generic.List<string>();
+                IQueueBrowser browser = session.CreateBrowser(q);
+                foreach (IMessage m in browser)
+                    seen.Add(((ITextMessage)m).Text);
+                browser.Close();
+                Assert.Equal(new[] { "one", "two" }, seen);
+                IMessageConsumer consumer = session.CreateConsumer(q);
+                Assert.Equal("one", ((ITextMessage)consumer.Receive(5000)).Text);
+                Assert.Equal("two", ((ITextMessage)consumer.Receive(5000)).Text);
+            }
+        }
+
+        [Fact]
+        public void Transactions_CommitAndRollback()
+        {
+            using (IConnection conn = Connect())
+            {
+                ISession tx = conn.CreateSession(true, AcknowledgeMode.SessionTransacted);
+                IDestination q = tx.CreateQueue("Q2");
+                IMessageProducer producer = tx.CreateProducer(q);
+                IMessageConsumer consumer = tx.CreateConsumer(q);
+                conn.Start();
+                producer.Send(tx.CreateTextMessage("rolled back"));
+                tx.Rollback();
+                Assert.Null(consumer.ReceiveNoWait());
+                producer.Send(tx.CreateTextMessage("kept"));
+                tx.Commit();
+                IMessage got = consumer.Receive(5000);
+                Assert.Equal("kept", ((ITextMessage)got).Text);
+                tx.Rollback();
+                got = consumer.Receive(5000);
+                Assert.Equal("kept", ((ITextMessage)got).Text);
+                Assert.True(got.JMSRedelivered);
+                tx.Commit();
+                Assert.Null(consumer.ReceiveNoWait());
+            }
+        }
+
+        [Fact]
+        public void TemporaryQueue_RequestReply()
+        {
+            using (IConnection conn = Connect())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination temp = session.CreateTemporaryQueue();
+                Assert.StartsWith("AMQ", temp.Name);
+                IMessageConsumer consumer = session.CreateConsumer(temp);
+                conn.Start();
+                ITextMessage request = session.CreateTextMessage("ping");
+                request.JMSReplyTo = temp;
+                session.CreateProducer(temp).Send(request);
+                IMessage got = consumer.Receive(5000);
+                Assert.Equal("ping", ((ITextMessage)got).Text);
+                Assert.Equal(temp.Name, got.JMSReplyTo.Name);
+                consumer.Close();
+                string name = temp.Name;
+                temp.Dispose();
+                Assert.ThrowsAny<XMSException>(() => session.CreateProducer(session.CreateQueue(name)).Send(session.CreateTextMessage("gone")));
+            }
+        }
     }
 }

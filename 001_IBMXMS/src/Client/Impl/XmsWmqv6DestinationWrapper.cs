@@ -37,7 +37,8 @@ namespace IBM.XMS.Client.Impl
         paramTypes[1] = typeof(System.String);
         try
         {
-            Assembly assembly = Assembly.Load(IBM.XMS.Util.XMSClasses.GetAssemblyFullName("IBM.XMS.Admin.Objects"));
+            // The admin objects are built into this assembly (amqmxmsstd).
+            Assembly assembly = typeof(XmsWmqv6DestinationWrapper).Assembly;
 
             
             string clsName = "IBM.XMS.Admin.Objects.WmqXmsFactory";

@@ -167,5 +167,36 @@ namespace Tests
                 Assert.ThrowsAny<XMSException>(() => session.CreateProducer(session.CreateQueue(name)).Send(session.CreateTextMessage("gone")));
             }
         }
+
+        [Fact]
+        public void PublishSubscribe_ThroughTheQueuedBroker()
+        {
+            using (IConnection conn = Connect())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination news = session.CreateTopic("news/sport");
+                IMessageConsumer all = session.CreateConsumer(session.CreateTopic("news/*"));
+                IMessageConsumer sport = session.CreateConsumer(news, "team = 'blue'");
+                conn.Start();
+                IMessageProducer producer = session.CreateProducer(news);
+                foreach (string team in new[] { "red", "blue" })
+                {
+                    ITextMessage m = session.CreateTextMessage("goal " + team);
+                    m.SetStringProperty("team", team);
+                    producer.Send(m);
+                }
+                session.CreateProducer(session.CreateTopic("weather")).Send(session.CreateTextMessage("rain"));
+                Assert.Equal("goal red", ((ITextMessage)all.Receive(5000)).Text);
+                Assert.Equal("goal blue", ((ITextMessage)all.Receive(5000)).Text);
+                Assert.Null(all.Receive(500));
+                Assert.Equal("goal blue", ((ITextMessage)sport.Receive(5000)).Text);
+                Assert.Null(sport.ReceiveNoWait());
+                sport.Close();
+                all.Close();
+                // Once closed, the subscribers are gone from the broker: a publication reaches no one.
+                producer.Send(session.CreateTextMessage("late"));
+                Assert.Null(session.CreateConsumer(session.CreateQueue("SYSTEM.JMS.ND.SUBSCRIBER.QUEUE")).Receive(500));
+            }
+        }
     }
 }

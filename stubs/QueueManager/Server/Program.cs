@@ -39,6 +39,7 @@ namespace QueueManager
                 return 1;
             }
             if (name != null) qm.Name = name;
+            qm.StartBroker();
             var listener = new TcpListener(IPAddress.Loopback, port);
             try
             {

@@ -444,6 +444,9 @@ namespace IBM.WMQ
             byte[] msgId = new byte[MQC.MQ_MSG_ID_LENGTH];
             Buffer.BlockCopy(id, 0, msgId, 0, id.Length);
             message.MessageId = msgId;
+            // A new correlation id is given now too, since the caller reads it back at once.
+            if (pmo != null && (pmo.Options & MQC.MQPMO_NEW_CORREL_ID) != 0)
+                message.CorrelationId = (byte[])msgId.Clone();
             MQQueue target = qMgr.AccessQueue(Name, MQC.MQOO_OUTPUT);
             qMgr.Defer(target, message);
         }

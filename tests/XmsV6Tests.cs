@@ -198,5 +198,30 @@ namespace Tests
                 Assert.Null(session.CreateConsumer(session.CreateQueue("SYSTEM.JMS.ND.SUBSCRIBER.QUEUE")).Receive(500));
             }
         }
+
+        [Fact]
+        public void DurableSubscription_KeepsPublicationsWhileClosed()
+        {
+            using (IConnection conn = Connect())
+            {
+                conn.ClientID = "v6client";
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination topic = session.CreateTopic("prices/gold");
+                IMessageConsumer durable = session.CreateDurableSubscriber(topic, "gold");
+                conn.Start();
+                IMessageProducer producer = session.CreateProducer(topic);
+                producer.Send(session.CreateTextMessage("100"));
+                Assert.Equal("100", ((ITextMessage)durable.Receive(5000)).Text);
+                durable.Close();
+                producer.Send(session.CreateTextMessage("101"));
+                durable = session.CreateDurableSubscriber(topic, "gold");
+                Assert.Equal("101", ((ITextMessage)durable.Receive(5000)).Text);
+                durable.Close();
+                session.Unsubscribe("gold");
+                producer.Send(session.CreateTextMessage("102"));
+                Assert.Null(session.CreateConsumer(session.CreateQueue("SYSTEM.JMS.D.SUBSCRIBER.QUEUE")).Receive(500));
+                Assert.ThrowsAny<XMSException>(() => session.Unsubscribe("gold"));
+            }
+        }
     }
 }

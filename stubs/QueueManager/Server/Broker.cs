@@ -18,12 +18,12 @@ namespace QueueManager
     {
         const string ControlQueue = "SYSTEM.BROKER.CONTROL.QUEUE", DefaultStream = "SYSTEM.BROKER.DEFAULT.STREAM";
         // Registration options (MQPSRegOpts bits, as the V6 code sets them).
-        const int CorrelAsId = 1, DeregAll = 64, NonPers = 1024, Pers = 2048, FullResp = 65536;
+        const int CorrelAsId = 1, DeregAll = 64, NonPers = 1024, Pers = 2048, NoAlter = 32768, FullResp = 65536, LeaveOnly = 524288;
         const int NotRegistered = 3073;
 
         sealed class BrokerSub
         {
-            public string Stream, Topic, QMgr, QName, SubName;
+            public string Stream, Topic, QMgr, QName, SubName, UserData;
             public byte[] CorrelId;     // set when the subscriber asked for CorrelAsId
             public int Options;
         }
@@ -78,14 +78,29 @@ namespace QueueManager
                 {
                     Stream = Field(f, "MQPSStreamName") ?? DefaultStream, Topic = Field(f, "MQPSTopic"),
                     QMgr = Field(f, "MQPSQMgrName") ?? Name, QName = Field(f, "MQPSQName") ?? md.ReplyToQ.Trim(),
-                    SubName = Field(f, "MQPSSubName"), Options = options,
+                    SubName = Field(f, "MQPSSubName"), UserData = Field(f, "MQPSSubUserData"), Options = options,
                     CorrelId = (options & CorrelAsId) != 0 ? md.CorrelId : null
                 };
                 List<BrokerSub> same = brokerSubs.Where(s => Same(s, sub, cmd == "DeregSub" && (options & DeregAll) != 0)).ToList();
-                if (cmd == "RegSub") brokerSubs.Add(sub);
-                else if (same.Count == 0) reason = NotRegistered;
-                brokerSubs.RemoveAll(same.Contains);
-                if (sub.CorrelId != null) f["MQPSCorrelId"] = BitConverter.ToString(sub.CorrelId).Replace("-", "");
+                BrokerSub known = same.FirstOrDefault();
+                if (cmd == "RegSub")
+                {
+                    // NoAlter keeps a subscription that stands as it is (a durable one being resumed).
+                    if (known == null || (options & NoAlter) == 0)
+                    {
+                        brokerSubs.RemoveAll(same.Contains);
+                        brokerSubs.Add(known = sub);
+                    }
+                    // The reply tells the registration as it now stands.
+                    f["MQPSTopic"] = known.Topic;
+                    f["MQPSQName"] = known.QName;
+                    f["MQPSQMgrName"] = known.QMgr;
+                    f["MQPSSubUserData"] = known.UserData ?? "";
+                    f["MQPSRegOpts"] = known.Options.ToString();
+                }
+                else if (known == null) reason = NotRegistered;
+                else if ((options & LeaveOnly) == 0) brokerSubs.RemoveAll(same.Contains);   // LeaveOnly: the registration stays
+                if (known != null && known.CorrelId != null) f["MQPSCorrelId"] = BitConverter.ToString(known.CorrelId).Replace("-", "");
             }
             else reason = MQC.MQRC_FUNCTION_NOT_SUPPORTED;
             // A request gets a reply; a message asking for action notifications (PAN/NAN) gets a report.
@@ -151,11 +166,20 @@ namespace QueueManager
             return f.TryGetValue(name, out v) ? v : null;
         }
 
-        // Option fields hold a number (RFH: the flags as decimal) or option names (RFH2 <RegOpt> elements).
-        static readonly Dictionary<string, int> OptionNames = new Dictionary<string, int>
+        // Option fields hold a number (the flags as decimal) or option names, one name a value; replies use the names.
+        static readonly string[] RegOptNames =
         {
-            { "CorrelAsId", CorrelAsId }, { "DeregAll", DeregAll }, { "NonPers", NonPers }, { "Pers", Pers }, { "FullResp", FullResp }
+            "CorrelAsId", "Anon", "Local", "DirectReq", "NewPubsOnly", "PubOnReqOnly", "DeregAll", "InclStreamName",
+            "InformIfRet", "DupsOK", "NonPers", "Pers", "PersAsPub", "PersAsQueue", "AddName", "NoAlter", "FullResp",
+            "JoinShared", "JoinExcl", "LeaveOnly", "VariableUserId", "Locked"
         };
+        static readonly Dictionary<string, int> OptionNames =
+            RegOptNames.Select((n, i) => new KeyValuePair<string, int>(n, 1 << i)).ToDictionary(kv => kv.Key, kv => kv.Value);
+
+        static IEnumerable<string> OptionNamesOf(int flags)
+        {
+            return RegOptNames.Where((n, i) => (flags & (1 << i)) != 0);
+        }
 
         static int Options(string value)
         {
@@ -230,13 +254,22 @@ namespace QueueManager
                 else while (i < s.Length && s[i] != ' ' && s[i] != '\0') t.Append(s[i++]);
                 tokens.Add(t.ToString());
             }
-            for (int i = 0; i + 1 < tokens.Count; i += 2) f[tokens[i]] = tokens[i + 1];
+            for (int i = 0; i + 1 < tokens.Count; i += 2)
+                f[tokens[i]] = f.ContainsKey(tokens[i]) ? f[tokens[i]] + " " + tokens[i + 1] : tokens[i + 1];
         }
 
         static byte[] Rfh1(int encoding, Dictionary<string, string> f)
         {
-            string nvs = string.Join(" ", f.Select(kv => kv.Key + " " + (kv.Value.Length == 0 || kv.Value.Contains(" ") || kv.Value.Contains("\"")
-                                                                             ? "\"" + kv.Value.Replace("\"", "\"\"") + "\"" : kv.Value)));
+            var pairs = new List<string>();
+            foreach (var kv in f)
+            {
+                if (kv.Key == "MQPSRegOpts")
+                    pairs.AddRange(OptionNamesOf(Options(kv.Value)).Select(n => kv.Key + " " + n));
+                else
+                    pairs.Add(kv.Key + " " + (kv.Value.Length == 0 || kv.Value.Contains(" ") || kv.Value.Contains("\"")
+                                              ? "\"" + kv.Value.Replace("\"", "\"\"") + "\"" : kv.Value));
+            }
+            string nvs = string.Join(" ", pairs);
             while (nvs.Length % 4 != 0) nvs += " ";
             var b = new List<byte>(Encoding.ASCII.GetBytes("RFH "));
             b.AddRange(Int(1, encoding));
@@ -251,20 +284,39 @@ namespace QueueManager
 
         static byte[] Rfh2(int encoding, Dictionary<string, string> f)
         {
-            var x = new StringBuilder("<pscr>");
-            x.Append(f["MQPSCompCode"] == "0" ? "<Completion>ok</Completion>" : "<Completion>error</Completion>");
-            x.Append("<Response><Reason>" + f["MQPSReason"] + "</Reason></Response></pscr>");
-            while (x.Length % 4 != 0) x.Append(' ');
+            var folders = new List<string>();
+            folders.Add("<pscr><Completion>" + (f["MQPSCompCode"] == "0" ? "ok" : "error") + "</Completion><Response><Reason>"
+                        + f["MQPSReason"] + "</Reason></Response></pscr>");
+            if (f.ContainsKey("MQPSCommand"))
+            {
+                // A full response: the command's fields again, in a <psc> folder.
+                var x = new StringBuilder("<psc>");
+                foreach (var kv in f.Where(kv => !kv.Key.StartsWith("MQPSComp") && !kv.Key.StartsWith("MQPSReason")))
+                {
+                    string name = kv.Key.StartsWith("MQPS") ? kv.Key.Substring(4) : kv.Key;
+                    if (kv.Key == "MQPSRegOpts")
+                        foreach (string n in OptionNamesOf(Options(kv.Value))) x.Append("<RegOpt>" + n + "</RegOpt>");
+                    else
+                        x.Append("<" + name + ">" + System.Security.SecurityElement.Escape(kv.Value) + "</" + name + ">");
+                }
+                folders.Add(x.Append("</psc>").ToString());
+            }
+            var data = new List<byte>();
+            foreach (string folder in folders)
+            {
+                string padded = folder.PadRight((folder.Length + 3) / 4 * 4);
+                data.AddRange(Int(padded.Length, encoding));
+                data.AddRange(Encoding.UTF8.GetBytes(padded));
+            }
             var b = new List<byte>(Encoding.ASCII.GetBytes("RFH "));
             b.AddRange(Int(2, encoding));
-            b.AddRange(Int(36 + 4 + x.Length, encoding));
+            b.AddRange(Int(36 + data.Count, encoding));
             b.AddRange(Int(encoding, encoding));
             b.AddRange(Int(819, encoding));
             b.AddRange(Encoding.ASCII.GetBytes("        "));
             b.AddRange(Int(0, encoding));
             b.AddRange(Int(1208, encoding));
-            b.AddRange(Int(x.Length, encoding));
-            b.AddRange(Encoding.UTF8.GetBytes(x.ToString()));
+            b.AddRange(data);
             return b.ToArray();
         }
     }

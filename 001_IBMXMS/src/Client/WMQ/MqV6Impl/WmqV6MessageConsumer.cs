@@ -676,7 +676,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                     Tr.Debug(tc, "PubSubInitialise() : Durable subscription required for subName " + subName);
 
                 // it's a durable subscription
-                durableSubQ_ = wmqTopic_.GetStringProperty("brokerDurSubQueue");
+                durableSubQ_ = wmqTopic_.GetStringProperty(XMSC.WMQ_BROKER_DUR_SUBQ);
                 // A durable subscriber queue follows the same rules, with the prefix SYSTEM.JMS.D.
                 // and its own default.
                 if ((durableSubQ_ != null) && (durableSubQ_.Trim( ) == ""))

@@ -191,9 +191,11 @@ namespace Tests
                 Assert.Null(all.Receive(500));
                 Assert.Equal("goal blue", ((ITextMessage)sport.Receive(5000)).Text);
                 Assert.Null(sport.ReceiveNoWait());
+                // Closing a subscriber removes what it left unread from the shared subscriber queue,
+                // and deregisters it: a publication after that reaches no one.
+                producer.Send(session.CreateTextMessage("unread"));
                 sport.Close();
                 all.Close();
-                // Once closed, the subscribers are gone from the broker: a publication reaches no one.
                 producer.Send(session.CreateTextMessage("late"));
                 Assert.Null(session.CreateConsumer(session.CreateQueue("SYSTEM.JMS.ND.SUBSCRIBER.QUEUE")).Receive(500));
             }

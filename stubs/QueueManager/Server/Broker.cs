@@ -42,12 +42,9 @@ namespace QueueManager
                 while (true)
                 {
                     var streams = new HashSet<string>(brokerSubs.Select(s => s.Stream)) { ControlQueue, DefaultStream };
-                    Msg next = null;
-                    foreach (string name in streams)
-                    {
-                        LocalQueue q;
-                        if (Queues.TryGetValue(name, out q) && (next = q.Messages.FirstOrDefault(m => m.Available)) != null) break;
-                    }
+                    // Commands and publications are taken in the order they were put.
+                    Msg next = streams.Where(Queues.ContainsKey).SelectMany(n => Queues[n].Messages.Where(m => m.Available))
+                                      .OrderBy(m => m.Seq).FirstOrDefault();
                     if (next == null)
                     {
                         Monitor.Wait(Lock);

@@ -28,7 +28,7 @@ namespace Tests
             qm = fixture.Qm;
         }
 
-        private IConnection Connect()
+        private IConnection Connect(int brokerVersion = XMSC.WMQ_BROKER_V1)
         {
             IConnectionFactory cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
             cf.SetStringProperty(XMSC.WMQ_HOST_NAME, qm.Host);
@@ -37,6 +37,7 @@ namespace Tests
             cf.SetIntProperty(XMSC.WMQ_CONNECTION_MODE, XMSC.WMQ_CM_CLIENT);
             cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, qm.Name);
             cf.SetStringProperty(XMSC.WMQ_PROVIDER_VERSION, "6");
+            cf.SetIntProperty(XMSC.WMQ_BROKER_VERSION, brokerVersion);
             return cf.CreateConnection();
         }
 
@@ -168,10 +169,12 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void PublishSubscribe_ThroughTheQueuedBroker()
+        [Theory]
+        [InlineData(XMSC.WMQ_BROKER_V1)]   // commands in MQRFH name/value strings
+        [InlineData(XMSC.WMQ_BROKER_V2)]   // commands in the MQRFH2 <psc> folder
+        public void PublishSubscribe_ThroughTheQueuedBroker(int brokerVersion)
         {
-            using (IConnection conn = Connect())
+            using (IConnection conn = Connect(brokerVersion))
             {
                 ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
                 IDestination news = session.CreateTopic("news/sport");

@@ -412,12 +412,16 @@ namespace IBM.WMQ
             byte[] format = ReadBytes(8);
             ReadInt();
             ReadInt();
+            var folders = new System.Collections.Generic.List<string>();
             while (cursor < strucLength)
             {
                 int folderLength = ReadInt();
-                string xml = System.Text.Encoding.UTF8.GetString(ReadBytes(folderLength)).Trim();
-                if (xml.StartsWith("<usr>")) ParseUsr(xml);
+                folders.Add(System.Text.Encoding.UTF8.GetString(ReadBytes(folderLength)).Trim());
             }
+            // A header with folders that are not property folders (the broker's <psc>, <pscr>) stays in the data.
+            if (folders.Exists(x => !(x.StartsWith("<usr>") || x.StartsWith("<mcd>") || x.StartsWith("<jms>") || x.StartsWith("<mq")))) { Seek(0); return; }
+            foreach (string xml in folders)
+                if (xml.StartsWith("<usr>")) ParseUsr(xml);
             byte[] rest = ReadBytes(length - strucLength);
             SetBody(rest);
             md.Encoding = encoding;

@@ -61,25 +61,74 @@ namespace IBM.XMS.Match.Selector.Impl
             refCount_++;
         }
 
+        /// <summary>
+        /// Equal subtrees (the same selector text) share one instance in the table, numbered with
+        /// a unique id for the evaluation cache; each Intern adds a reference.
+        /// </summary>
         public virtual ISelector Intern(IInternTable table)
         {
-            // Interning of selector trees comes with the selector engine (V6 issue).
-            throw new NotImplementedException("SelectorImpl.Intern");
+            string key = ToString();
+            ISelector shared = (ISelector)table[key];
+            if (shared == null)
+            {
+                shared = this;
+                uniqueId_ = table.NextUniqueId;
+                table.Add(key, this);
+            }
+            shared.IncRefCount();
+            return shared;
         }
 
+        /// <summary>
+        /// Drops a reference taken by Intern; the last one takes the subtree out of the table.
+        /// </summary>
         public virtual void Unintern(IInternTable table)
         {
-            throw new NotImplementedException("SelectorImpl.Unintern");
+            SelectorImpl shared = (SelectorImpl)table[ToString()];
+            if (shared == null)
+                throw new InvalidOperationException();
+            if (--shared.refCount_ == 0)
+            {
+                table.Remove(ToString());
+                shared.uniqueId_ = 0;
+            }
         }
 
+        /// <summary>
+        /// Writes the subtree: the format version, then each node (EncodeSelf) in prefix order.
+        /// </summary>
         public virtual void Encode(BinaryWriter buf)
         {
-            throw new NotImplementedException("SelectorImpl.Encode");
+            buf.Write(SelectorConstants.VERSION);
+            EncodeTree(this, buf);
         }
 
+        private static void EncodeTree(ISelector sel, BinaryWriter buf)
+        {
+            sel.EncodeSelf(buf);
+            if (sel is IOperator)
+                foreach (ISelector operand in ((IOperator)sel).Operands)
+                    EncodeTree(operand, buf);
+        }
+
+        /// <summary>
+        /// Writes this node: its type, then what it holds (an identifier its name, a literal its
+        /// value as text, an operator its operator code and operand count).
+        /// </summary>
         public virtual void EncodeSelf(BinaryWriter buf)
         {
-            throw new NotImplementedException("SelectorImpl.EncodeSelf");
+            buf.Write(type_);
+            if (this is IOperator)
+            {
+                buf.Write(((IOperator)this).Op);
+                buf.Write(((IOperator)this).Operands.Length);
+                if (this is ILikeOperator)
+                    buf.Write(((ILikeOperator)this).Pattern + (((ILikeOperator)this).Escaped ? ((ILikeOperator)this).Escape.ToString() : ""));
+            }
+            else
+            {
+                buf.Write(ToString());
+            }
         }
 
         public virtual object Clone()

@@ -58,11 +58,26 @@ namespace IBM.XMS.Match.Selector.Impl
         {
             Kind = kind;
             Identifier = (Identifier)id;
+            // The test says what the identifier must be; the matcher for it is chosen by that type.
+            if (Identifier != null && Identifier.Type == SelectorConstants.IDENTIFIER)
+            {
+                if (kind == SimpleTestConstants.ID || kind == SimpleTestConstants.NOTID)
+                    Identifier.Type = SelectorConstants.BOOLEAN;
+                else if (kind == SimpleTestConstants.NUMERIC)
+                    Identifier.Type = SelectorConstants.NUMERIC;
+                else if (kind == SimpleTestConstants.STRINGOTH)
+                    Identifier.Type = SelectorConstants.STRING;
+            }
         }
 
         private void Compare(int op, ISelector id, object value)
         {
-            if (value is ValueType && !(value is bool))
+            if (value is bool && (op == SelectorConstants.EQ || op == SelectorConstants.NE))
+            {
+                // x = TRUE is the test x; x = FALSE (or x <> TRUE) is NOT x.
+                Set(((bool)value) == (op == SelectorConstants.EQ) ? SimpleTestConstants.ID : SimpleTestConstants.NOTID, id);
+            }
+            else if (value is ValueType && !(value is bool))
             {
                 Set(SimpleTestConstants.NUMERIC, id);
                 if (op == SelectorConstants.EQ || op == SelectorConstants.GT || op == SelectorConstants.GE)
@@ -77,10 +92,13 @@ namespace IBM.XMS.Match.Selector.Impl
                 }
                 if (op == SelectorConstants.NE)
                     Tests = new ISelector[] { selector_ };
+                SetPoint();
             }
             else if (op == SelectorConstants.EQ)
             {
                 Set(SimpleTestConstants.EQ, id);
+                if (Identifier.Type == SelectorConstants.IDENTIFIER && value is string)
+                    Identifier.Type = SelectorConstants.STRING;
                 Value = value;
             }
             else
@@ -146,6 +164,7 @@ namespace IBM.XMS.Match.Selector.Impl
                     UpIncl = other.UpIncl;
                 }
                 AddTests(other.Tests);
+                SetPoint();
                 if (Lower == null || Upper == null)
                     return true;
                 int cmp = EvaluatorImpl.Compare(Lower, Upper);
@@ -159,6 +178,12 @@ namespace IBM.XMS.Match.Selector.Impl
             }
             AddTests(new ISelector[] { other.ToSelector() });
             return true;
+        }
+
+        // A numeric range of one value is an equality test on that value.
+        private void SetPoint()
+        {
+            Value = Lower != null && Upper != null && LowIncl && UpIncl && EvaluatorImpl.Compare(Lower, Upper) == 0 ? Lower : null;
         }
 
         // Compares two bounds; at equal values the exclusive one (strict) is the tighter.
@@ -190,9 +215,11 @@ namespace IBM.XMS.Match.Selector.Impl
                     break;
                 case SimpleTestConstants.EQ: sel = new OperatorImpl(SelectorConstants.EQ, id, new LiteralImpl(Value)); break;
                 case SimpleTestConstants.NUMERIC:
-                    if (Lower != null)
+                    if (Value != null)
+                        sel = new OperatorImpl(SelectorConstants.EQ, id, new LiteralImpl(Value));
+                    else if (Lower != null)
                         sel = new OperatorImpl(LowIncl ? SelectorConstants.GE : SelectorConstants.GT, id, new LiteralImpl(Lower));
-                    if (Upper != null)
+                    if (Upper != null && Value == null)
                         sel = And(sel, new OperatorImpl(UpIncl ? SelectorConstants.LE : SelectorConstants.LT, id, new LiteralImpl(Upper)));
                     break;
             }

@@ -228,5 +228,36 @@ namespace Tests
                 Assert.ThrowsAny<XMSException>(() => session.Unsubscribe("gold"));
             }
         }
+
+        [Fact]
+        public void QueueManagerBelowCommandLevel700_ConnectsInV6Mode()
+        {
+            string definitions = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(definitions, "qmgr QM1 cmdlevel=600\nqlocal Q2\n");
+            try
+            {
+                using (var old = new QueueManagerFixture(definitions))
+                {
+                    IConnectionFactory cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
+                    cf.SetStringProperty(XMSC.WMQ_HOST_NAME, old.Host);
+                    cf.SetIntProperty(XMSC.WMQ_PORT, old.Port);
+                    cf.SetIntProperty(XMSC.WMQ_CONNECTION_MODE, XMSC.WMQ_CM_CLIENT);
+                    cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, old.Name);
+                    using (IConnection conn = cf.CreateConnection())
+                    {
+                        Assert.Equal("6", conn.GetStringProperty(XMSC.WMQ_PROVIDER_VERSION));
+                        ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                        IDestination q = session.CreateQueue("Q2");
+                        session.CreateProducer(q).Send(session.CreateTextMessage("to an older queue manager"));
+                        conn.Start();
+                        Assert.Equal("to an older queue manager", ((ITextMessage)session.CreateConsumer(q).Receive(5000)).Text);
+                    }
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(definitions);
+            }
+        }
     }
 }

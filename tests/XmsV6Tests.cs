@@ -259,5 +259,23 @@ namespace Tests
                 System.IO.File.Delete(definitions);
             }
         }
+
+        [Fact]
+        public void MessageListener_DeliversAsynchronously()
+        {
+            using (IConnection conn = Connect())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination q = session.CreateQueue("Q2");
+                string text = null;
+                var got = new System.Threading.ManualResetEvent(false);
+                session.CreateConsumer(q).MessageListener = m => { text = ((ITextMessage)m).Text; got.Set(); };
+                conn.Start();
+                ISession sender = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                sender.CreateProducer(q).Send(sender.CreateTextMessage("async"));
+                Assert.True(got.WaitOne(5000));
+                Assert.Equal("async", text);
+            }
+        }
     }
 }

@@ -128,6 +128,28 @@ namespace Tests
         }
 
         [Fact]
+        public void SendAndReceive_ObjectMessage_WithUserProperty()
+        {
+            using (IConnection conn = Factory().CreateConnection())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination q = session.CreateQueue("P2P.BODIES");
+                IMessageConsumer consumer = session.CreateConsumer(q);
+                conn.Start();
+
+                // As the sample producer (012) fills it: a serialized byte[] through SetObject.
+                IObjectMessage obj = session.CreateObjectMessage();
+                obj.SetObject(System.Text.Encoding.UTF8.GetBytes("an object body"));
+                obj.SetStringProperty("MyStringProperty", "My Year Of Birth");
+                session.CreateProducer(q).Send(obj);
+
+                var got = (IObjectMessage)consumer.Receive(5000);
+                Assert.Equal("an object body", System.Text.Encoding.UTF8.GetString(got.GetObject()));
+                Assert.Equal("My Year Of Birth", got.GetStringProperty("MyStringProperty"));
+            }
+        }
+
+        [Fact]
         public void TimeToLive_ExpiredMessageIsNotDelivered()
         {
             using (IConnection conn = Factory().CreateConnection())

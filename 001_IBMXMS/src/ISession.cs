@@ -54,6 +54,9 @@ namespace IBM.XMS
     IMessage CreateMessage ();
 
     
+    IObjectMessage CreateObjectMessage ();
+
+    
     IStreamMessage CreateStreamMessage ();
 
     

@@ -995,6 +995,28 @@ namespace IBM.XMS.Impl
 		}
 
 		/// <summary>
+		/// Create an object message.
+		/// </summary>
+		/// <returns></returns>
+		/// <exception cref="JMSException"></exception>
+		public IObjectMessage CreateObjectMessage()
+		{
+			if (tc.EntryEnabled)
+				Tr.Entry(tc, "CreateObjectMessage()");
+			try
+			{
+				CheckNotClosed();
+				return new ObjectMessage(conn_.ConnType);
+
+			}
+			finally
+			{
+				if (tc.EntryEnabled)
+					Tr.Exit(tc, "CreateObjectMessage()");
+			}
+		}
+
+		/// <summary>
 		/// Create a (JMS specified) temporary topic.  XMS managed.
 		/// </summary>
 		/// <returns></returns>

@@ -1305,6 +1305,10 @@ namespace IBM.XMS.Client.Impl
 				{
 					returnValue = new XmsTextMessageImpl((ProviderTextMessage) providerMessage, newSess, connectionTypeName);
 				} // if
+				else if (providerMessage is ProviderObjectMessage)
+				{
+					returnValue = new XmsObjectMessageImpl((ProviderObjectMessage) providerMessage, newSess, connectionTypeName);
+				} // if
 				else
 				{
 					returnValue = new XmsMessageImpl(providerMessage, newSess ,connectionTypeName);

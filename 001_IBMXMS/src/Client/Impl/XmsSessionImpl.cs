@@ -1106,6 +1106,33 @@ namespace IBM.XMS.Client.Impl
 			}
 		}
 
+		public IObjectMessage CreateObjectMessage()
+		{
+			if(XmsSessionImpl.tc.EntryEnabled)
+				Tr.Entry(XmsSessionImpl.tc, "CreateObjectMessage()");
+
+			IObjectMessage msg = null;
+
+			try
+			{
+	        
+				CheckSynchronousUsage("CreateObjectMessage");
+
+				lock (sessionSyncLock_)
+				{
+					CheckNotClosed();
+					msg = new XmsObjectMessageImpl(this);
+					return msg;
+				}
+			}
+			finally
+			{
+	        
+				if(XmsSessionImpl.tc.EntryEnabled)
+					Tr.Exit(XmsSessionImpl.tc, "CreateObjectMessage()");
+			}
+		}
+
 	    public ITextMessage CreateTextMessage()
 		{
 			if(XmsSessionImpl.tc.EntryEnabled)

@@ -115,30 +115,30 @@ namespace IBM.XMS.Samples
                     case Literals.WPM:
                         if (Options.DestinationWPM.Value.StartsWith("queue://"))
                         {
-                            IQueue wpmqueue = session.CreateQueue(Options.DestinationWPM.Value);
+                            IDestination wpmqueue = session.CreateQueue(Options.DestinationWPM.Value);
                             ((IDestination)wpmqueue).SetIntProperty(XMSC.DELIVERY_MODE, Options.DeliveryModeWPM.ValueAsNumber);
                             return wpmqueue;
                         }
                         else
                         {
-                            ITopic wpmtopic = session.CreateTopic(Options.DestinationWPM.Value);
+                            IDestination wpmtopic = session.CreateTopic(Options.DestinationWPM.Value);
                             ((IDestination)wpmtopic).SetIntProperty(XMSC.DELIVERY_MODE, Options.DeliveryModeWPM.ValueAsNumber);
                             return wpmtopic;
                         }
                     case Literals.RTT:
                         // RTT destinations are always topics, and no delivery mode is set on them.
-                        ITopic rtttopic = session.CreateTopic(Options.DestinationRTT.Value);
+                        IDestination rtttopic = session.CreateTopic(Options.DestinationRTT.Value);
                         return rtttopic;
                     case Literals.WMQ:
                         if (Options.DestinationWMQ.Value.StartsWith("topic://"))
                         {
-                            ITopic wmqtopic = session.CreateTopic(Options.DestinationWMQ.Value);
+                            IDestination wmqtopic = session.CreateTopic(Options.DestinationWMQ.Value);
                             ((IDestination)wmqtopic).SetIntProperty(XMSC.DELIVERY_MODE, Options.DeliveryModeWMQ.ValueAsNumber);
                             return wmqtopic;
                         }
                         else
                         {
-                            IQueue wmqqueue = session.CreateQueue(Options.DestinationWMQ.Value);
+                            IDestination wmqqueue = session.CreateQueue(Options.DestinationWMQ.Value);
                             ((IDestination)wmqqueue).SetIntProperty(XMSC.DELIVERY_MODE, Options.DeliveryModeWMQ.ValueAsNumber);
                             return wmqqueue;
                         }

@@ -230,6 +230,32 @@ namespace Tests
         }
 
         [Fact]
+        public void DurableSubscription_OnItsOwnSubscriberQueue_KeepsPublicationsWhileClosed()
+        {
+            using (IConnection conn = Connect())
+            {
+                conn.ClientID = "v6own";
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination topic = session.CreateTopic("prices/silver");
+                // A name ending in '*' asks for a subscriber queue of the subscription's own (not shared).
+                topic.SetStringProperty(XMSC.WMQ_BROKER_DUR_SUBQ, "SYSTEM.JMS.D.OWN.*");
+                IMessageConsumer durable = session.CreateDurableSubscriber(topic, "silver");
+                conn.Start();
+                durable.Close();
+                IMessageProducer producer = session.CreateProducer(topic);
+                producer.Send(session.CreateTextMessage("20"));
+                durable = session.CreateDurableSubscriber(topic, "silver");
+                // The broker answered the reopen after it took the publication: it is not on the shared queue.
+                IQueueBrowser shared = session.CreateBrowser(session.CreateQueue("SYSTEM.JMS.D.SUBSCRIBER.QUEUE"));
+                Assert.False(shared.GetEnumerator().MoveNext());
+                shared.Close();
+                Assert.Equal("20", ((ITextMessage)durable.Receive(5000)).Text);
+                durable.Close();
+                session.Unsubscribe("silver");
+            }
+        }
+
+        [Fact]
         public void QueueManagerBelowCommandLevel700_ConnectsInV6Mode()
         {
             string definitions = System.IO.Path.GetTempFileName();

@@ -205,7 +205,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 
                             /* Check for invalid resolve, in this case temporarily revert back to
                                client side filtering */
-                            if (filter_.IndexOf("JMS_ERROR") >= 0)
+                            if (filter_.IndexOf("XMS_ERROR") >= 0)
                             {
                                 if (tc.DebugEnabled)
                                     Tr.Debug(tc, "Selector.set() : Reverting to Client side filtering");

@@ -490,7 +490,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 
 					// The reply must be read before the second register. The second register's
 					// reply is read after this block, through outboundMessage.
-					if (mqrc != 0 || mqrc != 3155 || mqrc != 3156)
+					if (mqrc != 0 && mqrc != 3155 && mqrc != 3156)
 					{
 						if (tc.DebugEnabled)
 							Tr.Debug(tc, "OpenDurableSubscription() : Exclusive register failed rc = " + mqrc + ", reason text = " + strMqrc);
@@ -534,9 +534,8 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 
 							if (registeredQueueName.Equals("SYSTEM.JMS.D.SUBSCRIBER.QUEUE"))
 							{
-								// QueueName still holds the default name at this point. The "*"
-								// check in OpenSubscriberQueue therefore fails, and this reopens
-								// the named queue directly instead of making a dynamic one.
+								// Back to the caller's pattern, so OpenSubscriberQueue makes the dynamic queue.
+								newSubscription.QueueName = qName;
 								newSubscription.SubscriberQueue = OpenSubscriberQueue(s, newSubscription, session_.Fiq);
 
 								if (tc.DebugEnabled && newSubscription != null)
@@ -709,9 +708,9 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 				}
 
 				// A stored subscription on a different queue manager or queue cannot be reused, so
-				// opening fails instead of silently moving it. The comparison uses the caller's
-				// qName, not the name after OpenSubscriberQueue resolved it.
-				if (!session_.QueueManager.Name.Trim().Equals(regQmName) || !qName.Equals(regQName))
+				// opening fails instead of silently moving it. The comparison uses the queue this
+				// subscriber opened (a non-shared one is resolved from the caller's qName pattern).
+				if (!session_.QueueManager.Name.Trim().Equals(regQmName) || !newSubscription.QueueName.Equals(regQName))
 				{
 					cancelDeferred = true;
 					cancelRegistration = true;

@@ -204,37 +204,55 @@ namespace Tests
             Assert.Contains("closing", closing.Desc);
         }
 
-        [Fact]
-        public void PtpOnMulticastGroupJoinedOnThisMachinesInterface()
+        /// <summary>
+        /// Runs ip(8). The group test joins on one end of a veth pair made for it, so the group's join
+        /// reports go to the other end, on this machine, and nothing reaches the network.
+        /// </summary>
+        private static void Ip(string args)
         {
-            IPAddress local = NetworkInterface.GetAllNetworkInterfaces()
-                .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
-                .SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(u => u.Address)
-                .FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
-            Assert.NotNull(local);
-            int port = FreePort();
-            var l = new Listener();
-            RMReceiver r = Start("PTP_UDP", port, l);
+            using (var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ip", args) { UseShellExecute = false }))
+            {
+                p.WaitForExit();
+                Assert.True(p.ExitCode == 0, "ip " + args);
+            }
+        }
+
+        [Fact]
+        public void PtpOnMulticastGroupJoinedOnAnInterface()
+        {
+            string a = "rmm" + FreePort(), b = a + "p";
+            Ip("link add " + a + " type veth peer name " + b);
             try
             {
-                Assert.True(r.joinMulticastGroup("239.1.2.3"));
-                Assert.True(r.createTopicReceiver("mc", true).setMessageListener(l));
-                // TTL 0: the group's packets loop back to this host and go no further
-                using (var s = new PtpSender(new IPEndPoint(IPAddress.Parse("239.1.2.3"), port), "mc", local))
+                Ip("addr add 169.254.77.1/24 dev " + a);
+                Ip("link set " + b + " up");
+                Ip("link set " + a + " up");
+                IPAddress local = IPAddress.Parse("169.254.77.1");
+                int port = FreePort();
+                var l = new Listener();
+                RMReceiver r = Start("PTP_UDP", port, l, "MULTICASTINTERFACE", local.ToString());
+                try
                 {
-                    s.Send("g1");
-                    s.DropNext = 1;
-                    uint lost = s.Send("g2");
-                    s.Send("g3");
-                    Assert.True(s.WaitForNak(lost, 5000));
-                    Assert.True(l.WaitMessages(3));
-                    Assert.True(r.leaveMulticastGroup("239.1.2.3"));
-                    s.Send("after-leave");
-                    Thread.Sleep(300);
+                    Assert.True(r.joinMulticastGroup("239.1.2.3"));
+                    Assert.True(r.createTopicReceiver("mc", true).setMessageListener(l));
+                    // TTL 0: the group's packets loop back to this host and go no further
+                    using (var s = new PtpSender(new IPEndPoint(IPAddress.Parse("239.1.2.3"), port), "mc", local))
+                    {
+                        s.Send("g1");
+                        s.DropNext = 1;
+                        uint lost = s.Send("g2");
+                        s.Send("g3");
+                        Assert.True(s.WaitForNak(lost, 5000));
+                        Assert.True(l.WaitMessages(3));
+                        Assert.True(r.leaveMulticastGroup("239.1.2.3"));
+                        s.Send("after-leave");
+                        Thread.Sleep(300);
+                    }
+                    Assert.Equal(new[] { "g1", "g2", "g3" }, l.Messages);
                 }
-                Assert.Equal(new[] { "g1", "g2", "g3" }, l.Messages);
+                finally { r.stop(); }
             }
-            finally { r.stop(); }
+            finally { Ip("link del " + a); }
         }
 
         [Fact]

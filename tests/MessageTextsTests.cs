@@ -33,12 +33,7 @@ namespace Tests
         {
             using (var qm = new QueueManagerFixture())
             {
-                var cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
-                cf.SetStringProperty(XMSC.WMQ_HOST_NAME, qm.Host);
-                cf.SetIntProperty(XMSC.WMQ_PORT, qm.Port);
-                cf.SetIntProperty(XMSC.WMQ_CONNECTION_MODE, XMSC.WMQ_CM_CLIENT);
-                cf.SetStringProperty(XMSC.WMQ_CHANNEL, "SYSTEM.DEF.SVRCONN");
-                cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, qm.Name);
+                var cf = qm.XmsFactory();
                 var connection = cf.CreateConnection();
                 connection.Close();
                 var e = Assert.Throws<IllegalStateException>(() => connection.Start());

@@ -53,12 +53,7 @@ namespace Tests
                 Assert.Equal(answers, File.ReadAllText(Path.Combine(dir, "wmq-producer.rsp")).Replace("\r\n", "\n"));
 
                 // A consumer through the 001 library reads what the sample sent.
-                IConnectionFactory cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
-                cf.SetStringProperty(XMSC.WMQ_HOST_NAME, qm.Host);
-                cf.SetIntProperty(XMSC.WMQ_PORT, qm.Port);
-                cf.SetStringProperty(XMSC.WMQ_CHANNEL, "SYSTEM.DEF.SVRCONN");
-                cf.SetIntProperty(XMSC.WMQ_CONNECTION_MODE, XMSC.WMQ_CM_CLIENT);
-                cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, qm.Name);
+                IConnectionFactory cf = qm.XmsFactory();
                 using (IConnection connection = cf.CreateConnection())
                 using (ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge))
                 using (IMessageConsumer consumer = session.CreateConsumer(session.CreateQueue("queue:///Q1")))

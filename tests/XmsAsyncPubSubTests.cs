@@ -43,15 +43,7 @@ namespace Tests
             bindingsFile = fixture.BindingsFile;
         }
 
-        private static IConnectionFactory Factory(QueueManagerFixture qm)
-        {
-            IConnectionFactory cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
-            cf.SetStringProperty(XMSC.WMQ_HOST_NAME, qm.Host);
-            cf.SetIntProperty(XMSC.WMQ_PORT, qm.Port);
-            cf.SetStringProperty(XMSC.WMQ_CHANNEL, "SYSTEM.DEF.SVRCONN");
-            cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, qm.Name);
-            return cf;
-        }
+        private static IConnectionFactory Factory(QueueManagerFixture qm) => qm.XmsFactory();
 
         // ---- job 3: asynchronous delivery, exception listener ----
 

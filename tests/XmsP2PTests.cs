@@ -42,16 +42,7 @@ namespace Tests
             qm = fixture.Qm;
         }
 
-        private IConnectionFactory Factory(string qmName = null)
-        {
-            IConnectionFactory cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
-            cf.SetStringProperty(XMSC.WMQ_HOST_NAME, qm.Host);
-            cf.SetIntProperty(XMSC.WMQ_PORT, qm.Port);
-            cf.SetStringProperty(XMSC.WMQ_CHANNEL, "SYSTEM.DEF.SVRCONN");
-            cf.SetIntProperty(XMSC.WMQ_CONNECTION_MODE, XMSC.WMQ_CM_CLIENT);
-            cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, qmName ?? qm.Name);
-            return cf;
-        }
+        private IConnectionFactory Factory(string qmName = null) => qm.XmsFactory(qmName);
 
         [Fact]
         public void SendAndReceive_AllBodies_WithPropertiesPriorityAndPersistence()

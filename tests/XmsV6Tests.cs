@@ -30,12 +30,7 @@ namespace Tests
 
         private IConnection Connect(int brokerVersion = XMSC.WMQ_BROKER_V1)
         {
-            IConnectionFactory cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
-            cf.SetStringProperty(XMSC.WMQ_HOST_NAME, qm.Host);
-            cf.SetIntProperty(XMSC.WMQ_PORT, qm.Port);
-            cf.SetStringProperty(XMSC.WMQ_CHANNEL, "SYSTEM.DEF.SVRCONN");
-            cf.SetIntProperty(XMSC.WMQ_CONNECTION_MODE, XMSC.WMQ_CM_CLIENT);
-            cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, qm.Name);
+            IConnectionFactory cf = qm.XmsFactory();
             cf.SetStringProperty(XMSC.WMQ_PROVIDER_VERSION, "6");
             cf.SetIntProperty(XMSC.WMQ_BROKER_VERSION, brokerVersion);
             return cf.CreateConnection();
@@ -264,12 +259,7 @@ namespace Tests
             {
                 using (var old = new QueueManagerFixture(definitions))
                 {
-                    IConnectionFactory cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
-                    cf.SetStringProperty(XMSC.WMQ_HOST_NAME, old.Host);
-                    cf.SetIntProperty(XMSC.WMQ_PORT, old.Port);
-                    cf.SetIntProperty(XMSC.WMQ_CONNECTION_MODE, XMSC.WMQ_CM_CLIENT);
-                    cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, old.Name);
-                    using (IConnection conn = cf.CreateConnection())
+                    using (IConnection conn = old.XmsFactory().CreateConnection())
                     {
                         Assert.Equal("6", conn.GetStringProperty(XMSC.WMQ_PROVIDER_VERSION));
                         ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);

@@ -129,12 +129,7 @@ namespace Tests
             finally { host.Close(); }
             Assert.Equal(2, XmsWcfAssuredNote.Calls);
             // The good delivery was committed: nothing is left on the queue once the host is closed.
-            var cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
-            cf.SetStringProperty(XMSC.WMQ_HOST_NAME, qm.Host);
-            cf.SetIntProperty(XMSC.WMQ_PORT, qm.Port);
-            cf.SetStringProperty(XMSC.WMQ_CHANNEL, "SYSTEM.DEF.SVRCONN");
-            cf.SetIntProperty(XMSC.WMQ_CONNECTION_MODE, XMSC.WMQ_CM_CLIENT);
-            cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, "QM1");
+            var cf = qm.XmsFactory();
             using (IConnection connection = cf.CreateConnection())
             {
                 IBM.XMS.ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);

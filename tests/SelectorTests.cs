@@ -46,6 +46,8 @@ namespace Tests
         [InlineData("code LIKE 'A\\_1\\%' ESCAPE '\\'", true)]
         [InlineData("colour LIKE 'b\\_ue' ESCAPE '\\'", false)]
         [InlineData("colour NOT LIKE '%e'", false)]
+        [InlineData("colour LIKE '%lu%'", true)]
+        [InlineData("colour NOT LIKE '%u%'", false)]
         public void LikeWithEscape(string selector, bool expected)
         {
             Assert.Equal(expected, Eval(selector));

@@ -351,6 +351,25 @@ namespace Tests
             Assert.Equal(2058, ((IBM.WMQ.MQException)noQm.LinkedException).ReasonCode);
         }
 
+        // An IMessage of another implementation: properties from a table, header fields at their defaults.
+        private class ForeignMessage : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            private readonly System.Collections.Hashtable props;
+            public ForeignMessage(System.Collections.Hashtable props) : base(typeof(IMessage)) { this.props = props; }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                object ret = null;
+                if (call.MethodName == "get_PropertyNames") ret = props.Keys.GetEnumerator();
+                else if (call.MethodName == "GetObjectProperty") ret = props[call.GetArg(0)];
+                else if (call.MethodName == "get_JMSDeliveryMode") ret = DeliveryMode.NonPersistent;
+                else if (call.MethodName == "get_JMSPriority") ret = 4;
+                else if (call.MethodName == "get_JMSExpiration" || call.MethodName == "get_JMSTimestamp") ret = 0L;
+                else if (call.MethodName == "get_JMSRedelivered") ret = false;
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(ret, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
         [Fact]
         public void Folders_RoundTripEveryPropertyTypeAndHeaderField()
         {
@@ -374,6 +393,10 @@ namespace Tests
                 m.SetStringProperty("empty", "");
                 m.SetStringProperty("nothing", null);
                 m.SetStringProperty("JMS_IBM_ArmCorrelator", "arm-1");
+                m.SetObjectProperty("objInt", 31);
+                m.SetObjectProperty("objLong", 31L);
+                m.SetObjectProperty("objDouble", 2.5);
+                m.SetCharProperty("char", 'x');
                 m.JMSType = "order";
                 m.JMSCorrelationID = "ID:00112233445566778899aabbccddeeff0011223344556677";
                 m.JMSReplyTo = session.CreateQueue("P2P.BIG");
@@ -392,6 +415,10 @@ namespace Tests
                 Assert.True(got.PropertyExists("nothing"));
                 Assert.Null(got.GetStringProperty("nothing"));
                 Assert.Equal("arm-1", got.GetStringProperty("JMS_IBM_ArmCorrelator"));
+                Assert.Equal(31, got.GetObjectProperty("objInt"));
+                Assert.Equal(31L, got.GetObjectProperty("objLong"));
+                Assert.Equal(2.5, got.GetObjectProperty("objDouble"));
+                Assert.Equal('x', got.GetCharProperty("char"));
                 Assert.Equal("order", got.JMSType);
                 Assert.Equal("ID:00112233445566778899aabbccddeeff0011223344556677", got.JMSCorrelationID);
                 Assert.Equal("P2P.BIG", got.JMSReplyTo.Name);
@@ -405,6 +432,12 @@ namespace Tests
                 var gotTyped = (ITextMessage)consumer.Receive(5000);
                 Assert.Equal("<x/>", gotTyped.Text);
                 Assert.Equal("mcd://xml/set1/type1?format=XML", gotTyped.JMSType);
+
+                // A message of another IMessage implementation is copied property by property.
+                producer.Send((IMessage)new ForeignMessage(new System.Collections.Hashtable { { "n", 31 }, { "d", 2.5 } }).GetTransparentProxy());
+                IMessage gotForeign = consumer.Receive(5000);
+                Assert.Equal(31, gotForeign.GetIntProperty("n"));
+                Assert.Equal(2.5, gotForeign.GetDoubleProperty("d"));
 
                 // To an MQ target client the body goes without an MQRFH2: the text arrives, the properties do not.
                 ITextMessage plain = session.CreateTextMessage("plain");

@@ -88,6 +88,21 @@ namespace Tests
                 // A selector on the message id alone is matched by the get itself.
                 IMessageConsumer byId = session.CreateConsumer(q, "JMSMessageID = '" + ids[3] + "'");
                 Assert.Equal("white", ((ITextMessage)byId.Receive(5000)).Text);
+                byId.Close();
+                // Both ends wild; the delivery mode compares as text, as the queue manager compares it on V7.
+                foreach (string colour in new[] { "gold", "white" })
+                {
+                    ITextMessage m = session.CreateTextMessage(colour);
+                    m.SetStringProperty("colour", colour);
+                    producer.Send(m, colour == "white" ? DeliveryMode.Persistent : DeliveryMode.NonPersistent, 4, 0);
+                }
+                IMessageConsumer persistentE = session.CreateConsumer(q, "colour LIKE '%e%' AND JMSDeliveryMode = 'PERSISTENT'");
+                Assert.Equal("white", ((ITextMessage)persistentE.Receive(5000)).Text);
+                persistentE.Close();
+                IMessageConsumer numeric = session.CreateConsumer(q, "JMSDeliveryMode = 2");
+                Assert.Null(numeric.ReceiveNoWait());
+                numeric.Close();
+                Assert.Equal("gold", ((ITextMessage)session.CreateConsumer(q, "colour NOT LIKE '%e%'").Receive(5000)).Text);
                 Assert.Throws<InvalidSelectorException>(() => session.CreateConsumer(q, "colour = "));
             }
         }

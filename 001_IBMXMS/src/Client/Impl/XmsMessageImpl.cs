@@ -1057,11 +1057,13 @@ namespace IBM.XMS.Client.Impl
 
 			ValidatePropertyAndName("SetObjectProperty", name, value );
 
-			// Only null, bool, decimal and string values are stored directly. A byte[] is accepted
-			// only for the four MQMD id and token names below. Every other value type ends in
-			// XMSCC0039. Validation has already run, so name and read-only errors take priority
-			// over this type check.
-			if ( ((value == null) || (value is bool) || (value is Decimal) || (value is string)))
+			// Null, the values the typed setters store (bool, byte, short, int, long, float, double,
+			// string), char and decimal are stored directly. A byte[] is accepted only for the four
+			// MQMD id and token names below. Every other value type ends in XMSCC0039. Validation
+			// has already run, so name and read-only errors take priority over this type check.
+			if ( ((value == null) || (value is bool) || (value is Decimal) || (value is string) ||
+				(value is byte) || (value is short) || (value is int) || (value is long) ||
+				(value is float) || (value is double) || (value is char)))
 			{
 				providerMessage_.SetObjectProperty(name, value);
 					return;

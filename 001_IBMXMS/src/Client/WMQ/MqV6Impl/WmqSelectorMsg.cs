@@ -59,7 +59,8 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                 else if (identifier.Equals("JMSDestinationAsString"))
                     value = wmqMessage.JMSDestinationAsString;
                 else if (identifier.Equals("JMSDeliveryMode"))
-                    value = wmqMessage.JMSDeliveryMode;
+                    // Compared as text, as the queue manager compares it on the V7 path.
+                    value = wmqMessage.JMSDeliveryMode == DeliveryMode.Persistent ? "PERSISTENT" : "NON_PERSISTENT";
                 else if (identifier.Equals("JMSCorrelationIDAsBytes"))
                     value = wmqMessage.JMSCorrelationIDAsBytes;
                 else

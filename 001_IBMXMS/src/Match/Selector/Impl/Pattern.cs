@@ -110,7 +110,8 @@ namespace IBM.XMS.Match.Selector.Impl
 
         internal virtual bool Match(string value)
         {
-            if ((object)prefix == (object)suffix)
+            // Only a pattern of one clause (no many-character wildcard) has no middle.
+            if (middle == null)
                 return Length(prefix) == value.Length && MatchAt(prefix, value, 0);
             int start = Length(prefix);
             int end = value.Length - Length(suffix);

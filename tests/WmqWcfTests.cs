@@ -90,7 +90,9 @@ namespace Tests
             try
             {
                 IWMQSampleCalculatorContract client = cf.CreateChannel();
-                Assert.Equal("Hi", client.printWmqStringMessage(new WmqStringMessage { Data = "hello" }).Data);
+                string output = CaptureUntil(() => Assert.Equal("Hi", client.printWmqStringMessage(new WmqStringMessage { Data = "tea & toast <hot>" }).Data),
+                    "received from client : tea & toast <hot>");
+                Assert.Contains("received from client : tea & toast <hot>", output);
                 Assert.Equal("Hi", Encoding.ASCII.GetString(client.printWmqBytesMessage(new WmqBytesMessage { Data = Encoding.ASCII.GetBytes("bytes") }).Data));
                 ((IClientChannel)client).Close();
             }
@@ -141,12 +143,14 @@ namespace Tests
             return n;
         }
 
-        [Fact]
-        public void BadUri_UnknownParameter_FailsTheClientOpen()
+        [Theory]
+        [InlineData("Q1", "&noSuchParameter=1", "The wmq: URI is not in the expected format")]
+        [InlineData("", "", "System.ArgumentNullException: The value of")] // empty queue name: the send's own null-object error
+        public void BadUri_FailsTheClientCall(string queue, string parameters, string text)
         {
-            var cf = new ChannelFactory<IWMQSampleContract>(new WmqBinding(), new EndpointAddress(Uri("Q1", "&noSuchParameter=1")));
+            var cf = new ChannelFactory<IWMQSampleContract>(new WmqBinding(), new EndpointAddress(Uri(queue, parameters)));
             var e = Assert.ThrowsAny<Exception>(() => { cf.CreateChannel().printStringPayLoad(new WmqStringMessage { Data = "x" }); });
-            Assert.Contains("The wmq: URI is not in the expected format", e.ToString());
+            Assert.Contains(text, e.ToString());
             cf.Abort();
         }
 
@@ -200,7 +204,8 @@ namespace Tests
         [InlineData("wmq://localhost:1414/msg/queue/Q1?noSuchParameter=1", "The wmq: URI is not in the expected format")]
         [InlineData("wmq://localhost:1414/msg/queue/Q1?priority=1&&expiry=2", "The wmq: URI is not in the expected format")]
         [InlineData("wmq://localhost:1414/msg/queue/Q1?persistence", "The wmq: URI is not in the expected format")]
-        [InlineData("wmq://localhost:1414/msg/box/Q1", "The wmq: URI is not in the expected format")]
+        [InlineData("wmq://localhost:1414/msg/q/Q1?connectQueueManager=QM1", "The wmq: URI is not in the expected format: wmq://localhost:1414/msg/q/Q1?connectQueueManager=QM1")]
+        [InlineData("wmq:/msg/box/Q1", "The wmq: URI is not in the expected format: wmq:/msg/box/Q1")]
         [InlineData("wmq://localhost:1414/msg/queue/Q1?replyTo=msg/box/Q2@QM1", "The wmq: URI is not in the expected format")]
         [InlineData("jms:/queue?destination=Q1", "does not start with")]
         public void WmqUri_Rejects(string uri, string text)

@@ -199,7 +199,7 @@ namespace IBM.WMQ.WCF
 
                 }
                 else
-                { e = (Exception)Activator.CreateInstance(classType, parsedMessage, null); }
+                { e = (Exception)classType.GetConstructor(new Type[] { typeof(string), typeof(Exception) }).Invoke(new object[] { parsedMessage, null }); }
             }
             catch (Exception)
             {

@@ -508,12 +508,13 @@ namespace IBM.WMQ.WCF
 								if (payloadType == PayloadType.Byte)
 								{
 									// A Byte payload travels base64 encoded in the XML. Other
-									// kinds are written as strings.
+									// kinds are written as strings, a String payload with its XML
+									// escapes undone; an XML payload stays XML.
 									byte[] buff = Convert.FromBase64String(val);
 									mqMsg.Write(buff);
 								}
 								else
-									mqMsg.WriteString(val);
+									mqMsg.WriteString(payloadType == PayloadType.String ? System.Net.WebUtility.HtmlDecode(val) : val);
 							}
 
 							// MSG_PAYLOAD_TYPE is what Receive reads to choose the XML, String or

@@ -649,7 +649,7 @@ namespace IBM.WMQ.WCF
                         Exception uriFormaterr = new Exception("The uri has to be of the correct format msg/queue or msg/topic");
                         Exception ae = WcfMQExceptionHelper.Create(typeof(ArgumentException),
                             "BAD_WMQ_URI_FORMAT_WCFCH0112",
-                            new object[] { connectionProps }, this, uriFormaterr);
+                            new object[] { uriString }, this, uriFormaterr);
                         if (trace_.EntryEnabled) trace_.throwBlock("ParseConnectionProperties(String)", ae, 1);
                         throw ae;
                     }
@@ -698,7 +698,7 @@ namespace IBM.WMQ.WCF
                     Exception uriFormaterr = new Exception("The uri has to be of the correct format msg/queue or msg/topic");
                     Exception ae = WcfMQExceptionHelper.Create(typeof(ArgumentException),
                         "BAD_WMQ_URI_FORMAT_WCFCH0112",
-                        new object[] { connectionProps }, this, uriFormaterr);
+                        new object[] { uriString }, this, uriFormaterr);
                     if (trace_.EntryEnabled) trace_.throwBlock("ParseConnectionProperties(String)", ae, 2);
                     throw ae;
                 }

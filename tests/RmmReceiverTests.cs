@@ -193,15 +193,22 @@ namespace Tests
             RMReceiver r = Start(protocol, port, l);
             TopicR t = r.createTopicReceiver("ev", true);
             Assert.True(t.setMessageListener(l));
+            var l2 = new Listener();
+            Assert.True(r.createTopicReceiver("news", true).setMessageListener(l2));
             Sender s = protocol == "PTP_UDP" ? (Sender)new PtpSender(Loop(port), "ev") : new PgmSender(Loop(port), "ev");
+            Sender s2 = protocol == "PTP_UDP" ? (Sender)new PtpSender(Loop(port), "news") : new PgmSender(Loop(port), "news");
             s.Send("x");
+            s2.Send("y");
             Assert.True(l.WaitEvent(10));
+            Assert.True(l2.WaitMessages(1));
             Assert.Equal(s.LocalPort, l.Events.First(e => e.Type == 10).Port);
             s.Close();
+            s2.Close();
             Assert.True(l.WaitEvent(5));
             Assert.True(r.stop());
             var closing = l.Events.Single(e => e.Type == 6);
             Assert.Contains("closing", closing.Desc);
+            Assert.Contains("closing", l2.Events.Single(e => e.Type == 6).Desc);
         }
 
         /// <summary>

@@ -1133,8 +1133,8 @@ namespace com_ibm_rmm_receiver
             ev.nparams = 1;
             ev.event_params = new String[1];
             ev.event_params[0] = String.Format(" Receiver is closing...");
-            n = 0;
-            for (; n < rInfo.rNumTopics; n++)
+            n = rInfo.rNumTopics - 1;
+            for (; n >= 0; n--)
             {
                 if ((ptp = rInfo.rTopics[n]) != null)
                 {

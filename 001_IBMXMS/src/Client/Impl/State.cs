@@ -198,9 +198,18 @@ namespace IBM.XMS.Client.Impl
 
 			try
 			{
+				State other = otherState as State;
+				if (other != null)
+				{
+					return Equals(other);
+				}
+				if (!(otherState is int))
+				{
+					return false;
+				}
 				lock (stateLock_)
 				{
-					// Unboxes to int, so anything other than a boxed int, including null, throws.
+					// Compares against a boxed int; any other type, including null, is not equal.
 					return state_ == (int)otherState;
 				}
 			}

@@ -1301,12 +1301,12 @@ namespace IBM.XMS.Client.Impl
             {
                 // The caller's integer encoding is saved here because the length prefix is always
                 // read big-endian (normal), whatever encoding the body uses.
-                int encoding = this.integerEncoding_;
-
                 if (requiresInit)
                 {
                     LazyInit();
                 }
+
+                int encoding = this.integerEncoding_;
 
                 CheckBodyReadable("ReadUTF");
                 CheckNonNullReadStream();
@@ -1326,10 +1326,9 @@ namespace IBM.XMS.Client.Impl
                     // Get the bytes
                     long maxLen = readStream_.Length - readStream_.Position;
 
-                    // The number of bytes read depends on how much remains. If fewer than 32767
-                    // bytes are left, exactly the prefixed length is read. Otherwise the whole
-                    // remainder is read.
-                    if (maxLen < (UInt16.MaxValue / 2))
+                    // Exactly the prefixed length is read, however many bytes remain. A shorter
+                    // remainder gives a short read below.
+                    if (maxLen != length)
                     {
                         maxLen = length;
                     }

@@ -105,9 +105,8 @@ namespace IBM.XMS.Client.Impl
           while (keys.MoveNext())
           {
             string name = (string)keys.Current;
-            // The value is read with GetObjectProperty on the source message rather than its map
-            // GetObject.
-            Object newValue = mapMessage.GetObjectProperty ((string)name);
+            // The value is read with the source message's map GetObject.
+            Object newValue = mapMessage.GetObject ((string)name);
             SetObject((string)name, newValue);
           }
         }

@@ -706,6 +706,8 @@ namespace IBM.XMS.Client.Impl
 
         if (tc.EntryEnabled) Tr.Entry(tc, "ReceiveInboundMessage(timeout)");
 
+        bool activeLocked = false;
+
         try {
 
             // Block use on exceptional sessions before potential MOM use.
@@ -714,6 +716,7 @@ namespace IBM.XMS.Client.Impl
             // active_ is held for the whole provider receive. Close takes the same lock before it
             // closes the provider consumer, so the close cannot run in the middle of a receive.
             Monitor.Enter(active_);
+            activeLocked = true;
 
           ProviderMessage providerMessage = providerConsumer_.Receive(timeout);
 
@@ -745,7 +748,8 @@ namespace IBM.XMS.Client.Impl
         // active_.
         receiveInProgress = false;
 
-        Monitor.Exit(active_);
+        if (activeLocked)
+            Monitor.Exit(active_);
 
         if (tc.EntryEnabled) Tr.Exit(tc, "ReceiveInboundMessage(timeout)");
         }

@@ -136,7 +136,8 @@ namespace IBM.XMS.Client.Impl
       
       try
       {
-        return (byte[])this.Object;
+        Object body = this.Object;
+        return (body == null || body is byte[]) ? (byte[])body : this.providerObjectMessage_.SerializedObject;
       }
       catch (Exception e)
       {

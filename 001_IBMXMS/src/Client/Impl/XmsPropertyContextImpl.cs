@@ -203,8 +203,20 @@ namespace IBM.XMS.Client.Impl
             {
               Object key = iterator.Current;
               Object obj = GetObjectProperty(((string)key));
+              try
+              {
+                SetObjectPropertyInternal(((string)key), value[key], false /*Don't perform validation*/);
+              }
+              catch (Exception)
+              {
+                System.Collections.IEnumerator restore = oldProperties.Keys.GetEnumerator();
+                while (restore.MoveNext())
+                {
+                  SetObjectPropertyInternal(((string)restore.Current), oldProperties[restore.Current], false /*Don't perform validation*/);
+                }
+                throw;
+              }
               oldProperties[key] = obj;
-              SetObjectPropertyInternal(((string)key), value[key], false /*Don't perform validation*/);
             }
           }
 
@@ -220,7 +232,7 @@ namespace IBM.XMS.Client.Impl
 
               // Destinations and factories validate through the provider directly, and a null
               // value is skipped rather than treated as invalid; other contexts go through
-              // ValidateProperty, which reports failure only by throwing here.
+              // ValidateProperty, which reports failure by returning false or by throwing.
               if (providerPropertyContextTypeProviderDestination || providerPropertyContextTypeProviderConnectionFactory)
               {
                 bool valid = true;
@@ -250,7 +262,11 @@ namespace IBM.XMS.Client.Impl
               {
                 try
                 {
-                  ValidateProperty(((string)key), value[key]);
+                  if (!ValidateProperty(((string)key), value[key]))
+                  {
+                    validationSucceeded = false;
+                    validationFailed.Add(key + " (" + value[key] + ")");
+                  }
                 }
                 catch (XMSException)
                 {

@@ -127,14 +127,17 @@ namespace IBM.XMS.Client.Impl
                     // object it is currently using.
                     if ((this.state_ != STATE_IDLE) && (this.state_ != STATE_DELIVERYINPROGRESS)) return;
 
-                    // when called on the active delivery thread, mark delivery as pausing
-                    // and wait a bounded time before swapping the listener.
+                    // when called on the active delivery thread, no other delivery can run
+                    // during this callback, so delivery is marked as paused here before
+                    // swapping the listener.
                     if ((this.state_ == STATE_DELIVERYINPROGRESS) && Object.ReferenceEquals(this.activeDeliveryThread_, Thread.CurrentThread))
                     {
-                        this.state_ = STATE_DELIVERYPAUSING;
+                        this.state_ = STATE_DELIVERYPAUSED;
+                        this.activeDeliveryThread_ = null;
                         try
                         {
-                            Monitor.Wait(this.lock_, 10000);
+                            if (this.state_ == STATE_DELIVERYPAUSING)
+                                Monitor.Wait(this.lock_, 10000);
                         }
                         catch (ThreadInterruptedException ie)
                         {
@@ -359,9 +362,13 @@ namespace IBM.XMS.Client.Impl
                         WaitForEvent();
                     }
 
-                    if ((state_ == STATE_IDLE) && (exceptions_.Count == 0))
+                    lock (listenerThread)
                     {
-                        return;
+                        if ((state_ == STATE_IDLE) && (exceptions_.Count == 0))
+                        {
+                            workerThread = null;
+                            return;
+                        }
                     }
 
                     //get the next exception to deliver

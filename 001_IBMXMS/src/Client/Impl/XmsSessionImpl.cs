@@ -676,9 +676,21 @@ namespace IBM.XMS.Client.Impl
 				// to whole-string parsing. That parse fails and the method returns 0.
 				if (s.IndexOf('.') > 0)				
 				{
-					v = Convert.ToInt32(s.Substring(0,s.IndexOf('.')));
-					if(XmsSessionImpl.tc.DumpEnabled)
-						Tr.Debug(XmsSessionImpl.tc, "GetProviderVersion()", v);
+					try
+					{
+						// Only the digits just before the first '.' are parsed, so a label such as
+						// "Version: " ahead of them is skipped.
+						string head = s.Substring(0,s.IndexOf('.'));
+						int start = head.Length;
+						while (start > 0 && Char.IsDigit(head[start - 1]))
+							start--;
+						v = Convert.ToInt32(head.Substring(start));
+						if(XmsSessionImpl.tc.DumpEnabled)
+							Tr.Debug(XmsSessionImpl.tc, "GetProviderVersion()", v);
+					}
+					catch (Exception)
+					{
+					}
 				}
 				else
 				{

@@ -130,11 +130,21 @@ namespace IBM.XMS.Client.Impl
             // and leaves major 0.
             if (providerVersion.IndexOf('.') > 0)
             {
-                // A non-numeric part before the dot throws FormatException here, because only the
-                // branch with no dot catches errors.
-                providerMajorVersion = Convert.ToInt32(providerVersion.Substring(0, providerVersion.IndexOf('.')));
-                if (tc.DumpEnabled)
-                    Tr.Debug(tc, "GetProviderVersion()", providerMajorVersion);
+                try
+                {
+                    // Only the digits just before the first '.' are parsed, so a label such as
+                    // "Version: " ahead of them is skipped.
+                    string head = providerVersion.Substring(0, providerVersion.IndexOf('.'));
+                    int start = head.Length;
+                    while (start > 0 && Char.IsDigit(head[start - 1]))
+                        start--;
+                    providerMajorVersion = Convert.ToInt32(head.Substring(start));
+                    if (tc.DumpEnabled)
+                        Tr.Debug(tc, "GetProviderVersion()", providerMajorVersion);
+                }
+                catch (Exception)
+                {
+                }
             }
             else
             {

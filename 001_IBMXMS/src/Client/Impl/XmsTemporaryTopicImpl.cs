@@ -135,11 +135,21 @@ namespace IBM.XMS.Client.Impl
         {
             if (providerVersion.IndexOf('.') > 0)
             {
-                // Only a parse without a dot is guarded; a bad prefix before the dot throws out of
-                // this method.
-                providerMajorVersion = Convert.ToInt32(providerVersion.Substring(0, providerVersion.IndexOf('.')));
-                if (tc.DumpEnabled)
-                    Tr.Debug(tc, "GetProviderVersion()", providerMajorVersion);
+                try
+                {
+                    // Only the digits just before the first '.' are parsed, so a label such as
+                    // "Version: " ahead of them is skipped.
+                    string head = providerVersion.Substring(0, providerVersion.IndexOf('.'));
+                    int start = head.Length;
+                    while (start > 0 && Char.IsDigit(head[start - 1]))
+                        start--;
+                    providerMajorVersion = Convert.ToInt32(head.Substring(start));
+                    if (tc.DumpEnabled)
+                        Tr.Debug(tc, "GetProviderVersion()", providerMajorVersion);
+                }
+                catch (Exception)
+                {
+                }
             }
             else
             {

@@ -163,7 +163,7 @@ namespace IBM.XMS.Client.Impl
                     WriteObject(streamMessage.ReadObject());
                 }
             }
-            catch (XMSException)
+            catch (MessageEOFException)
             {
                 // ReadObject threw EOF, just continue on our merry way
                 return;

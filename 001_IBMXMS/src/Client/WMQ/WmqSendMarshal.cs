@@ -80,6 +80,11 @@ public class WmqSendMarshal : WmqMarshal
      private static int lastCcsid = 0;
 
      /// <summary>
+     /// Guards encodingToUse and lastCcsid so they are always read and written as a pair.
+     /// </summary>
+     private static readonly object encodingCacheLock = new object();
+
+     /// <summary>
      /// Cached UTF-8 encoding used for the RFH2 folders
      /// </summary>
      private static Encoding utf8Encoding = null;
@@ -1732,13 +1737,17 @@ public class WmqSendMarshal : WmqMarshal
   {
          // encodingToUse and lastCcsid are static, so this cache is shared by every instance. The
          // Encoding object is looked up again only when the ccsid changes from the previous call.
-         Encoding encoding = encodingToUse;
+         Encoding encoding;
          // caching of encoding object
-         if (lastCcsid != ccsid)
+         lock (encodingCacheLock)
    {
-             encoding = WmqCcsid.GetDotnetEncoding(ccsid);
-             encodingToUse = encoding;
-             lastCcsid = ccsid;
+             encoding = encodingToUse;
+             if (lastCcsid != ccsid)
+      {
+                 encoding = WmqCcsid.GetDotnetEncoding(ccsid);
+                 encodingToUse = encoding;
+                 lastCcsid = ccsid;
+             }
          }
 
          // fall-back if encoding can't be found.

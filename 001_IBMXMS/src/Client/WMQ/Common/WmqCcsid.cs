@@ -67,6 +67,12 @@ namespace IBM.XMS.Client.WMQ.Common
 		private static int lastCcsid = -1;
 
 		/// <summary>
+		/// Guards lastCcsid and lastEncoding so they are always read and written as a pair.
+		/// </summary>
+		/// 
+		private static readonly object cacheLock = new object();
+
+		/// <summary>
 		/// Static initializer to build the translation tables
 		/// </summary>
 		///
@@ -313,10 +319,16 @@ namespace IBM.XMS.Client.WMQ.Common
 				// I think that optimizing by looking at the last Encoding object is reasonable
 				// because some UT code like XMSSoak explicitly calls it repeatedly for each
 				// string read...
-				Encoding retVal = lastEncoding;
+				Encoding retVal;
+				int cachedCcsid;
+				lock (cacheLock)
+				{
+					retVal = lastEncoding;
+					cachedCcsid = lastCcsid;
+				}
 
 				// No need to create a new Encoding object if we're using the same CCSID as before
-				if (mqCcsid != lastCcsid)
+				if (mqCcsid != cachedCcsid)
 				{
 					try
 					{
@@ -364,8 +376,11 @@ namespace IBM.XMS.Client.WMQ.Common
 
 					// Keep "optimized" Encoding around in case the next
 					// call has the same CCSID and can reuse it
-					lastCcsid = mqCcsid;
-					lastEncoding = retVal;
+					lock (cacheLock)
+					{
+						lastCcsid = mqCcsid;
+						lastEncoding = retVal;
+					}
 				}
 
 				return retVal;

@@ -1101,6 +1101,7 @@ namespace IBM.XMS.Client.WMQ.Common
                 String dest = cachedDestinationName.value == null ? "" : cachedDestinationName.value.ToString();
                 uriParser.DestinationName = dest;
                 destBaseChanged = false;
+                parsedUri = null;
             }
 
             // - from the "destProps" map

@@ -1988,7 +1988,7 @@ namespace IBM.XMS.Client.WMQ.Common
                     {
                         value = Int32.Parse((String)value);
                     }
-                    catch (FormatException e)
+                    catch (Exception e) when (e is FormatException || e is OverflowException)
                     {
                         if (WmqDestination.tc.DebugEnabled)
                             Tr.Exception(WmqDestination.tc, e);
@@ -2372,7 +2372,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -2493,7 +2493,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -2584,7 +2584,7 @@ namespace IBM.XMS.Client.WMQ.Common
                     {
                         value = Int32.Parse((String)value);
                     }
-                    catch (FormatException e)
+                    catch (Exception e) when (e is FormatException || e is OverflowException)
                     {
                         if (WmqDestination.tc.DebugEnabled)
                             Tr.Exception(WmqDestination.tc, e);
@@ -2746,7 +2746,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -2860,7 +2860,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -2970,7 +2970,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -3086,7 +3086,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -3203,7 +3203,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -3335,7 +3335,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -3474,7 +3474,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -3596,7 +3596,7 @@ namespace IBM.XMS.Client.WMQ.Common
                             // large values are not cut to int here.
                             value = Int64.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -3744,7 +3744,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);

@@ -51,8 +51,8 @@ namespace IBM.XMS.Client.WMQ.Common
             {
 
                 // A numeric string such as "42" passes; "4.2", an empty string or a value past int
-                // range fails. Only FormatException is caught, so an out-of-range string throws
-                // OverflowException out of this method.
+                // range fails. FormatException and OverflowException are both caught and give
+                // false.
                 if (value is String)
                 {
                     try
@@ -60,6 +60,10 @@ namespace IBM.XMS.Client.WMQ.Common
                         value = Int32.Parse((String)value);
                     }
                     catch (FormatException)
+                    {
+                        return false;
+                    }
+                    catch (OverflowException)
                     {
                         return false;
                     }

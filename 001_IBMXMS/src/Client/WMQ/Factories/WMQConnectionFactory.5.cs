@@ -51,15 +51,14 @@ namespace IBM.XMS.Client.WMQ.Factories
                     }
                     else
                     {
-                        // In the canonical domain, numeric text is parsed as an int. Only
-                        // FormatException is caught, so text that overflows int escapes as
-                        // OverflowException. A null string is never reached, because "is string"
-                        // is false for null.
+                        // In the canonical domain, numeric text is parsed as an int; text that
+                        // is not a number or overflows int returns false. A null string is never
+                        // reached, because "is string" is false for null.
                         try
                         {
                             value = int.Parse((string)value);
                         }
-                        catch (FormatException ex)
+                        catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                         {
                             if (tc.DebugEnabled)
                                 Tr.Exception(tc, ex);
@@ -189,7 +188,7 @@ namespace IBM.XMS.Client.WMQ.Factories
                     {
                         value = int.Parse((string)value);
                     }
-                    catch (FormatException ex)
+                    catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                     {
                         if (tc.DebugEnabled)
                             Tr.Exception(tc, ex);
@@ -442,7 +441,7 @@ namespace IBM.XMS.Client.WMQ.Factories
                     {
                         value = long.Parse((string)value);
                     }
-                    catch (FormatException ex)
+                    catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                     {
                         if (tc.DebugEnabled)
                             Tr.Exception(tc, ex);
@@ -602,7 +601,7 @@ namespace IBM.XMS.Client.WMQ.Factories
                         {
                             value = int.Parse((string)value);
                         }
-                        catch (FormatException ex)
+                        catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                         {
                             if (tc.DebugEnabled)
                                 Tr.Exception(tc, ex);
@@ -759,7 +758,7 @@ namespace IBM.XMS.Client.WMQ.Factories
                         {
                             value = int.Parse((string)value);
                         }
-                        catch (FormatException ex)
+                        catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                         {
                             if (tc.DebugEnabled)
                                 Tr.Exception(tc, ex);

@@ -73,12 +73,11 @@ namespace IBM.XMS.Client.WMQ.Factories
                             // not an admin domain...convert directly from string->int
                             try
                             {
-                                // Int32.Parse also throws OverflowException for out-of-range
-                                // digits, and only FormatException is caught here, so an
-                                // overflowing string escapes this method untraced.
+                                // FormatException and OverflowException (out-of-range digits)
+                                // both return false.
                                 intVal = Int32.Parse((string)value);
                             }
-                            catch (FormatException fe)
+                            catch (Exception fe) when (fe is FormatException || fe is OverflowException)
                             {
                                 if (tc.DebugEnabled) Tr.Exception(tc, fe);
                                 if (tc.EntryEnabled) Tr.Exit(tc, "WMQConnectionModePropertyValidator.Validate(Object,Object)", new object[] { false, 2 });
@@ -282,11 +281,11 @@ namespace IBM.XMS.Client.WMQ.Factories
                         // not an admin domain...convert directly from string->int
                         try
                         {
-                            // As in the connection-mode check, an OverflowException from Parse is
-                            // not caught here.
+                            // As in the connection-mode check, an OverflowException from Parse
+                            // returns false.
                             value = Int32.Parse((string)value);
                         }
-                        catch (FormatException fe)
+                        catch (Exception fe) when (fe is FormatException || fe is OverflowException)
                         {
                             if (tc.DebugEnabled) Tr.Exception(tc, fe);
                             if (tc.EntryEnabled) Tr.Exit(tc, "WMQWildcardFormatPropertyValidator.Validate(Object,Object)", new object[] { false, 2 });
@@ -413,7 +412,7 @@ namespace IBM.XMS.Client.WMQ.Factories
                     {
                         value = int.Parse((string)value);
                     }
-                    catch (FormatException fe)
+                    catch (Exception fe) when (fe is FormatException || fe is OverflowException)
                     {
                         if (tc.DebugEnabled) Tr.Exception(tc, fe);
                         if (tc.EntryEnabled) Tr.Exit(tc, "WMQAsyncExceptionsPropertyValidator.Validate(Object,Object)", new object[] { false, 1 });
@@ -542,7 +541,7 @@ namespace IBM.XMS.Client.WMQ.Factories
                     {
                         value = int.Parse((string)value);
                     }
-                    catch (FormatException)
+                    catch (Exception e) when (e is FormatException || e is OverflowException)
                     {
                         return false;
                     }

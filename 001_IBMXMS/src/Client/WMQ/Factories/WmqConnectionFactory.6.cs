@@ -154,12 +154,11 @@ namespace IBM.XMS.Client.WMQ.Factories
                     {
                         try
                         {
-                            // Int32.Parse failures of type FormatException return false. A number
-                            // outside the Int32 range raises OverflowException, which this catch
-                            // does not handle, so it reaches the caller.
+                            // Int32.Parse failures of type FormatException or OverflowException
+                            // return false.
                             value = Int32.Parse((String) value);
                         }
-                        catch (FormatException fe)
+                        catch (Exception fe) when (fe is FormatException || fe is OverflowException)
                         {
                             if (tc.DebugEnabled) Tr.Exception(tc, fe);
                             if (tc.EntryEnabled) Tr.Exit(tc, "validate(Object,Object)", new Object[]{false, 2});
@@ -278,11 +277,10 @@ namespace IBM.XMS.Client.WMQ.Factories
                     {
                         try
                         {
-                            // A FormatException returns false. An OverflowException is not caught
-                            // here.
+                            // A FormatException or OverflowException returns false.
                             value = Int32.Parse((String) value);
                         }
-                        catch (FormatException fe)
+                        catch (Exception fe) when (fe is FormatException || fe is OverflowException)
                         {
                             if (tc.DebugEnabled) Tr.Exception(tc, fe);
                             if (tc.EntryEnabled) Tr.Exit(tc, "Validate(Object,Object)", new Object[]{false, 2});
@@ -551,11 +549,11 @@ namespace IBM.XMS.Client.WMQ.Factories
                 {
                     try
                     {
-                        // Numeric strings in any domain are parsed. A FormatException returns
-                        // false, and an OverflowException is not caught here.
+                        // Numeric strings in any domain are parsed. A FormatException or
+                        // OverflowException returns false.
                         value = Int32.Parse((String) value);
                     }
-                    catch (FormatException fe)
+                    catch (Exception fe) when (fe is FormatException || fe is OverflowException)
                     {
                         if (tc.DebugEnabled) Tr.Exception(tc, fe);
                         if (tc.EntryEnabled) Tr.Exit(tc, "WMQMaxBufferSizePropertyValidator.Validate(Object,Object)", new Object[]{false, 1});
@@ -654,11 +652,10 @@ namespace IBM.XMS.Client.WMQ.Factories
                     {
                         try
                         {
-                            // A FormatException returns false. An OverflowException propagates to
-                            // the caller.
+                            // A FormatException or OverflowException returns false.
                             value = Int32.Parse((String) value);
                         }
-                        catch (FormatException fe)
+                        catch (Exception fe) when (fe is FormatException || fe is OverflowException)
                         {
                             if (tc.DebugEnabled) Tr.Exception(tc, fe);
                             if (tc.EntryEnabled) Tr.Exit(tc, "WMQMessageSelectionPropertyValidator.Validate(Object,Object)", new Object[]{false, 2});

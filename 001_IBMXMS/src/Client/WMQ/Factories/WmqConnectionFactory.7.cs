@@ -64,12 +64,12 @@ namespace IBM.XMS.Client.WMQ.Factories
                         {
                             try
                             {
-                                // Int32.Parse can also throw OverflowException for out-of-range
-                                // text, or ArgumentNullException; only FormatException is caught,
-                                // so those propagate to the caller.
+                                // Int32.Parse can also throw ArgumentNullException, which
+                                // propagates to the caller; FormatException and
+                                // OverflowException are caught.
                                 newVValue = Int32.Parse((string)value);
                             }
-                            catch (FormatException fe)
+                            catch (Exception fe) when (fe is FormatException || fe is OverflowException)
                             {
                                 if (tc.DebugEnabled)
                                     Tr.Exception(tc, fe);
@@ -220,7 +220,7 @@ namespace IBM.XMS.Client.WMQ.Factories
                         // input in one place.
                         value = Int32.Parse((string)value);
                     }
-                    catch (FormatException fe)
+                    catch (Exception fe) when (fe is FormatException || fe is OverflowException)
                     {
                         if (tc.DebugEnabled)
                             Tr.Exception(tc, fe);
@@ -292,7 +292,7 @@ namespace IBM.XMS.Client.WMQ.Factories
                     {
                         value = Int32.Parse((string)value);
                     }
-                    catch (FormatException fe)
+                    catch (Exception fe) when (fe is FormatException || fe is OverflowException)
                     {
                         if (tc.DebugEnabled)
                             Tr.Exception(tc, fe);
@@ -492,7 +492,7 @@ namespace IBM.XMS.Client.WMQ.Factories
                         {
                             newVValue = Int32.Parse((string)value);
                         }
-                        catch (FormatException fe)
+                        catch (Exception fe) when (fe is FormatException || fe is OverflowException)
                         {
                             if (tc.DebugEnabled)
                                 Tr.Exception(tc, fe);
@@ -616,7 +616,7 @@ namespace IBM.XMS.Client.WMQ.Factories
                         {
                             value = Int32.Parse((string)value);
                         }
-                        catch (FormatException fe)
+                        catch (Exception fe) when (fe is FormatException || fe is OverflowException)
                         {
                             if (tc.DebugEnabled)
                                 Tr.Exception(tc, fe);
@@ -694,7 +694,7 @@ namespace IBM.XMS.Client.WMQ.Factories
                     {
                         value = Int32.Parse((string)value);
                     }
-                    catch (FormatException fe)
+                    catch (Exception fe) when (fe is FormatException || fe is OverflowException)
                     {
                         if (tc.DebugEnabled)
                             Tr.Exception(tc, fe);

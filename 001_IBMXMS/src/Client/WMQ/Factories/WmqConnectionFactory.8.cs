@@ -47,12 +47,11 @@ namespace IBM.XMS.Client.WMQ.Factories
         {
           try
           {
-            // Only FormatException is caught. A string outside the Int32 range raises
-            // OverflowException, which propagates, and a null string does not reach this line
-            // because the is-check fails.
+            // FormatException and OverflowException are caught. A null string does not reach
+            // this line because the is-check fails.
             value = System.Int32.Parse((string)value);
           }
-          catch (FormatException formatException)
+          catch (Exception formatException) when (formatException is FormatException || formatException is OverflowException)
           {
             if (tc.DebugEnabled)
             {
@@ -145,7 +144,7 @@ namespace IBM.XMS.Client.WMQ.Factories
           {
             value = System.Int32.Parse((string)value);
           }
-          catch (FormatException formatException)
+          catch (Exception formatException) when (formatException is FormatException || formatException is OverflowException)
           {
             if (tc.DebugEnabled)
             {
@@ -271,7 +270,7 @@ namespace IBM.XMS.Client.WMQ.Factories
             {
               value = System.Int32.Parse((string)value);
             }
-            catch (FormatException formatException)
+            catch (Exception formatException) when (formatException is FormatException || formatException is OverflowException)
             {
               if (tc.DebugEnabled)
               {
@@ -547,7 +546,7 @@ namespace IBM.XMS.Client.WMQ.Factories
                   System.Int32.Parse(certStoreURI.Substring(pIndex + 1));
                   ipaddr = certStoreURI.Substring(7, pIndex - 7);
                 }
-                catch (FormatException fe)
+                catch (Exception fe) when (fe is FormatException || fe is OverflowException)
                 {
                   if (tc.DebugEnabled)
                   {

@@ -179,7 +179,7 @@ namespace IBM.XMS.Client.WMQ.Factories
           {
             value = Int32.Parse ((String)value);
           }
-          catch (FormatException e)
+          catch (Exception e) when (e is FormatException || e is OverflowException)
           {
             if (tc.DebugEnabled)
               Tr.Exception(tc, e);
@@ -272,7 +272,7 @@ namespace IBM.XMS.Client.WMQ.Factories
           {
             value = Int32.Parse((String)value);
           }
-          catch (FormatException e)
+          catch (Exception e) when (e is FormatException || e is OverflowException)
           {
             if (tc.DebugEnabled)
               Tr.Exception(tc, e);
@@ -373,7 +373,7 @@ namespace IBM.XMS.Client.WMQ.Factories
             {
               value = Int32.Parse((String)value);
             }
-            catch (FormatException e)
+            catch (Exception e) when (e is FormatException || e is OverflowException)
             {
               if (tc.DebugEnabled)
                 Tr.Exception(tc, e);

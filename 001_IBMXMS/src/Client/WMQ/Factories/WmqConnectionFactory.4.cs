@@ -63,11 +63,11 @@ namespace IBM.XMS.Client.WMQ.Factories{
 		
 				if ( value is String ) { 
 					String stringVal = (String)value;
-					// Accepts the empty string, or a name that begins with "SYSTEM.JMS.ND." and is
+					// Accepts the empty string, or a name that begins with "SYSTEM.JMS.D." and is
 					// no longer than INITIAL_CAPACITY. Any other name fails.
 					if ((stringVal != null) && 
 						(stringVal.Length <= INITIAL_CAPACITY) && 
-						(stringVal.StartsWith("SYSTEM.JMS.ND.") || stringVal.Equals(""))) {
+						(stringVal.StartsWith("SYSTEM.JMS.D.") || stringVal.Equals(""))) {
 						if (tc.EntryEnabled) Tr.Exit(tc, "Validate(Object,Object)", true, 1);
 						return true;
 					}
@@ -147,7 +147,7 @@ namespace IBM.XMS.Client.WMQ.Factories{
                 if (value is String)
                 {
                     String stringVal = (String)value;
-                    // Uses the same rule as the CC durable subscription queue: empty, or prefixed
+                    // Accepts the empty string, or a name prefixed
                     // with "SYSTEM.JMS.ND." and within INITIAL_CAPACITY.
                     if ((stringVal != null) && 
                        (stringVal.Length <= INITIAL_CAPACITY) && 

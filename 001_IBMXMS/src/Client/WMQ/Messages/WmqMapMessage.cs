@@ -83,10 +83,9 @@ namespace IBM.XMS.Client.WMQ.Messages
                     this.CheckMapNameStyle(name);
                 }
 
-                // Hashtable.Add throws ArgumentException if the name is already present, so a name
-                // cannot be set twice without clearing the body first. A null name throws
+                // The indexer replaces any value already stored under the name. A null name throws
                 // ArgumentNullException.
-                mapBody.Add(name, value);
+                mapBody[name] = value;
             }
             finally
             {
@@ -116,7 +115,7 @@ namespace IBM.XMS.Client.WMQ.Messages
                     this.CheckMapNameStyle(name);
                 }
 
-                mapBody.Add(name, value);
+                mapBody[name] = value;
             }
             finally
             {
@@ -148,7 +147,7 @@ namespace IBM.XMS.Client.WMQ.Messages
 
                 // Stores the caller's array itself, not a copy, so later changes to that array
                 // show up in the map.
-                mapBody.Add(name, value);
+                mapBody[name] = value;
             }
             finally
             {
@@ -191,7 +190,7 @@ namespace IBM.XMS.Client.WMQ.Messages
                 // is added to the map.
                 Buffer.BlockCopy(value, offset, array_truncated, 0, length);
 
-                mapBody.Add(name, array_truncated);
+                mapBody[name] = array_truncated;
             }
             finally
             {
@@ -221,7 +220,7 @@ namespace IBM.XMS.Client.WMQ.Messages
                     this.CheckMapNameStyle(name);
                 }
 
-                mapBody.Add(name, value);
+                mapBody[name] = value;
             }
             finally
             {
@@ -251,7 +250,7 @@ namespace IBM.XMS.Client.WMQ.Messages
                     this.CheckMapNameStyle(name);
                 }
 
-                mapBody.Add(name, value);
+                mapBody[name] = value;
             }
             finally
             {
@@ -281,7 +280,7 @@ namespace IBM.XMS.Client.WMQ.Messages
                     this.CheckMapNameStyle(name);
                 }
 
-                mapBody.Add(name, value);
+                mapBody[name] = value;
             }
             finally
             {
@@ -311,7 +310,7 @@ namespace IBM.XMS.Client.WMQ.Messages
                     this.CheckMapNameStyle(name);
                 }
 
-                mapBody.Add(name, value);
+                mapBody[name] = value;
             }
             finally
             {
@@ -341,7 +340,7 @@ namespace IBM.XMS.Client.WMQ.Messages
                     this.CheckMapNameStyle(name);
                 }
 
-                mapBody.Add(name, value);
+                mapBody[name] = value;
             }
             finally
             {
@@ -375,7 +374,7 @@ namespace IBM.XMS.Client.WMQ.Messages
                     this.CheckMapNameStyle(name);
                 }
 
-                mapBody.Add(name, value);
+                mapBody[name] = value;
             }
             finally
             {
@@ -405,7 +404,7 @@ namespace IBM.XMS.Client.WMQ.Messages
                     this.CheckMapNameStyle(name);
                 }
 
-                mapBody.Add(name, value);
+                mapBody[name] = value;
             }
             finally
             {
@@ -435,7 +434,7 @@ namespace IBM.XMS.Client.WMQ.Messages
                     this.CheckMapNameStyle(name);
                 }
 
-                mapBody.Add(name, value);
+                mapBody[name] = value;
             }
             finally
             {
@@ -662,7 +661,7 @@ namespace IBM.XMS.Client.WMQ.Messages
                 Object obj = null;
 
                 // Entries are added on top of any already in the map. If a name is already
-                // present, SetObject throws and the import stops partway.
+                // present, SetObject replaces its value.
                 while (xmlSchemaReader.Read())
                 {
                     // The entries are the children of <map> (depth 1); elements at every other

@@ -305,19 +305,21 @@ namespace IBM.XMS.Client.WMQ.Messages
         /// <returns>The String value of the Message Property as a signed byte</returns>
 				public virtual short GetSignedByteProperty(String name)
 				{
-					sbyte retVal = 0;
+					short retVal = 0;
 
 					if (tc.EntryEnabled)
 					Tr.Entry(tc, "GetByteProperty()", new Object[] { name });
 
 					try
 					{
-						// Convert.ToSByte runs before ParseSignedByte, so a null property becomes
-						// 0 instead of the null error, and a string out of sbyte range throws
-						// OverflowException here. A value stored by SetSignedByteProperty is a
-						// boxed short, and that short is narrowed here.
-						sbyte signedByte = Convert.ToSByte(GetObjectProperty(name));
-						retVal = ParseSignedByte(signedByte, name);
+						// A value stored by SetSignedByteProperty is a boxed short and is returned
+						// as it is. Any other value, including a missing one, goes through
+						// ParseSignedByte.
+						object obj = GetObjectProperty(name);
+						if (obj is short)
+							retVal = (short)obj;
+						else
+							retVal = ParseSignedByte(obj, name);
 					}
 					finally
 					{

@@ -185,14 +185,14 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                 // format field width.
                 message.Format       = "MQDEAD  ";
 
-                // Reading the full length assumes the read cursor is at the start of the body; if
-                // it is not, the read runs past the end and the failure is reported as a
-                // dead-letter failure.
+                // The whole body is read from its start, wherever the cursor was left.
                 int totalLength = message.MessageLength;
                 byte[] oldData = new byte[totalLength];
 
+                message.Seek(0);
                 oldData = message.ReadBytes(totalLength);
 
+                message.Seek(0);
                 WriteDLHFields(message);
 
                 message.Write(oldData);
@@ -251,8 +251,8 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 
         /// <summary>
         /// Builds the dead-letter body from a separate message's data: header fields are written to
-        /// deadMsg, read back, then written again with the original data appended, so deadMsg's
-        /// cursors decide what is copied.
+        /// deadMsg, read back from its start, then written again over it with the original data
+        /// appended.
         /// </summary>
         protected void Write(MQMessage deadMsg, WmqMsg msg2)
         {
@@ -278,11 +278,13 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 
                 WriteDLHFields(deadMsg);
 
-                // Reads back whatever deadMsg holds from its read cursor; the header just written
-                // is included only if the cursor was still at its start.
+                // Reads back whatever deadMsg holds from its start, including the header just
+                // written.
+                deadMsg.Seek(0);
                 bw.Write(deadMsg.ReadBytes(deadMsg.MessageLength));
                 bw.Write(oldData);
                 bw.Flush();
+                deadMsg.Seek(0);
                 deadMsg.Write(memoryStream.ToArray());
           
             }

@@ -263,7 +263,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
             switch( msgEncoding & MQC.MQENC_INTEGER_MASK ) {
                 case MQC.MQENC_INTEGER_UNDEFINED:
                 case MQC.MQENC_INTEGER_REVERSED:
-                    value = BitConverter.ToUInt32(bytes, 0);
+                    value = BitConverter.ToUInt32(ReadReverse(bytes), 0);
                     break;
                 case MQC.MQENC_INTEGER_NORMAL:
                     // Normal integer encoding is big-endian, so the bytes are reversed before

@@ -82,8 +82,8 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 
             try {
                 //Read the strucID 
-                int strucIdTemp = message.ReadInt();
-                uint tst = unchecked((uint)strucIdTemp);
+                byte[] id = message.ReadBytes(4);
+                uint tst = unchecked((uint)((id[0] << 24) | (id[1] << 16) | (id[2] << 8) | id[3]));
 
                 //If we're in ASCII, set the CCSID to ASCII. If we're in EBCDIC, use 500 (EBCDIC international)
                 //apply the CCSID to the strucID to get it into an UTF-8 defined string

@@ -120,15 +120,19 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                 flags          = message.ReadInt();
                 nameValueCCSID = message.ReadInt();
 
-                // Everything after the 36 fixed bytes, up to strucLength, is read as one block,
-                // including any length prefixes inside it.
+                // After the 36 fixed bytes the length prefix is read, then the rest, up to
+                // strucLength, is read as one block.
                 int nameValueStringLength = strucLength - MQRFH_STRUC_LENGTH_FIXED_2;
+                if ( nameValueStringLength >= 4 ) {
+                    nameValueLength = message.ReadInt();
+                    nameValueStringLength = nameValueStringLength - 4;
+                }
                 result = new byte[nameValueStringLength];
                 result = message.ReadBytes(nameValueStringLength);
 
                 try
                 {
-                    nameValueString = GetString(result);
+                    nameValueString = GetString(result, nameValueCCSID.ToString());
                 }
                 catch(Exception e1)
                 {
@@ -343,10 +347,9 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                     if(nameValueLength > 0)
                     {  
                         // The extra 4 bytes cover the length prefix written before the data.
-                        // strucLength is added to, not reset, so calling Write twice on the same
-                        // object counts the data twice.
+                        // strucLength is recomputed from the fixed part each time Write is called.
                         int fmtlen = nameValueLength + 4;
-                        strucLength = strucLength + fmtlen; 
+                        strucLength = MQRFH_STRUC_LENGTH_FIXED_2 + fmtlen; 
                     }
                 }
                 else

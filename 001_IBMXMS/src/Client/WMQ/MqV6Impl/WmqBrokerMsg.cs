@@ -197,10 +197,10 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                 Hashtable options = (Hashtable)optionFields[field];
                 if (options != null)
                 {
-                    // An option name absent from the field's table unboxes null and throws
-                    // NullReferenceException; it is not passed to int.Parse below, so numeric text
-                    // works only for fields outside optionFields.
-                    int ioption = (int)options[option];
+                    // An option name absent from the field's table is passed to int.Parse below,
+                    // so numeric text works for option fields as well as for fields outside
+                    // optionFields.
+                    int ioption = options[option] == null ? 0 : (int)options[option];
                     if (ioption > 0)
                     {
                         flag = ioption;
@@ -893,9 +893,9 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                         data[2] = 0;
                         data[3] = 0;
                     }
-                    // Only the low four bits of the message encoding pick the integer byte order;
-                    // 0 and 2 read the first four bytes big-endian, 1 reads them little-endian,
-                    // and any other value leaves len at 0 so no handler matches and null is
+                    // Only the low four bits of the message encoding are checked; 0, 1 and 2 read
+                    // the first four bytes big-endian, as the StrucId is character data, and any
+                    // other value leaves len at 0 so no handler matches and null is
                     // returned.
                     switch (msg.Encoding & 0xF)
                     {
@@ -903,11 +903,11 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                         case 2: //MSG_BIG_END_NUM_REPR
                             // For bytes 0x52,0x46,0x48,0x20 read big-endian this gives 0x52464820,
                             // which equals MQRFH_ASCII_STRUCID_INT; the same bytes under encoding
-                            // 1 give 0x20484652 and select no handler.
+                            // 1 give the same value.
                             len = (b1 << 24) + (b2 << 16) + (b3 << 8) + b4;
                             break;
                         case 1: //MSG_LITTLE_END_NUM_REPR
-                            len = (b4 << 24) + (b3 << 16) + (b2 << 8) + b1;
+                            len = (b1 << 24) + (b2 << 16) + (b3 << 8) + b4;
                             break;
                         default://UNRECOGNISED_NUM_REPR
                             if (tc.DebugEnabled) Tr.Debug(tc, "Invalid StructId on broker mesage");

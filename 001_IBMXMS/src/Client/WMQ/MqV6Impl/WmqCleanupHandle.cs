@@ -235,31 +235,27 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 					if (tc.DebugEnabled)
 						Tr.Debug(tc, "AddCleanupHandle() : Got updateLock");
 
-					// A handle whose key or cleanup is already registered returns here without
-					// being added or changing the interval. The first registration stays the only
-					// entry per key, and no second thread is started for it.
-					if((handles_.ContainsKey(ch.queueManagerName_)) || 
-						(handles_.ContainsValue(ch.cleanupInstance_)))
+					// A handle whose cleanup is already registered is added and returns here
+					// without changing the interval, and no second thread is started for it.
+					if(handles_.ContainsValue(ch.cleanupInstance_))
 					{
 						if (tc.DebugEnabled)
 							Tr.Debug(tc, "AddCleanupHandle() : Cleanup already exists so not starting new thread");
 
+						handles_.Add( ch, ch.cleanupInstance_ );
 						ch = null;
 						return;
 					}
-					handles_.Add( ch.queueManagerName_, ch.cleanupInstance_ );
+					handles_.Add( ch, ch.cleanupInstance_ );
 					ch.cleanupInstance_.SetCleanupInterval(ch.timeInterval_);
-					int currentCleanups = cleanups_.Count;
+					int currentCleanups = handles_.Count;
 					if (tc.DebugEnabled && (ch != null))
 						Tr.Debug(tc, "AddCleanupHandle() : Now " + currentCleanups +
 							" users with key " + ch.queueManagerName_);
-					// The thread is started only when exactly one cleanup is registered across all
-					// keys. It is started after the lock is released, so thread creation never
-					// runs while updateLock_ is held.
-					if (currentCleanups == 1)
-					{
-						start = true;
-					}
+					// The thread is started for the first handle of each cleanup. It is started
+					// after the lock is released, so thread creation never runs while updateLock_
+					// is held.
+					start = true;
 				}
 				if (tc.DebugEnabled)
 					Tr.Debug(tc, "AddCleanupHandle() : Released updateLock");
@@ -311,12 +307,12 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 						Tr.Debug(tc, "RemoveCleanupHandle() : Got updateLock");
 
 					//Remove the key corresponding to queueManagerName_
-					handles_.Remove(ch.queueManagerName_);
+					handles_.Remove(ch);
 
-					// This count covers entries for every key, not just this handle's key. The
-					// shared cleanup is dropped and stopped only once no entries remain at all.
+					// The shared cleanup is dropped and stopped only once no handles using it
+					// remain.
 					int currentCleanups = handles_.Count;
-					if (currentCleanups > 0)
+					if (handles_.ContainsValue(ch.cleanupInstance_))
 					{
 						ch.cleanupInstance_.SetCleanupInterval(ch.timeInterval_);
 					}

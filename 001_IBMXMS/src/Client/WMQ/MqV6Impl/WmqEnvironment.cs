@@ -512,7 +512,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 				if(tc.DebugEnabled)
 				{
 					Tr.Debug(tc, "SetSSLProperties() : Computing MQAIR " + 
-						"from specified string = " + CRLString);
+						"from specified string.");
 				}
 				// Any malformed store string throws here, before any TLS key has been written.
 				MQAIR = ParseCRLFromString(CRLString);

@@ -822,7 +822,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                 
 
                 /* JMSDeliveryMode */
-                if (((WmqMessage)msg).Persistence == -2 || persistenceFromMD)
+                if (((WmqMessage)msg).Persistence == -2 || ((WmqMessage)msg).Persistence == -3 || persistenceFromMD)
                 {
                     int per = mqMessage.Persistence; // MQPER_PERSISTENCE_AS_PARENT is being treated as PERSISTENT otherwise
 
@@ -1640,9 +1640,9 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                     }
                 }
 
-                // Byte fields such as the struct id and message/correlation ids are decoded with
-                // ccsidEncoding and re-encoded with the ccsidInt encoding. Round-tripping ids
-                // through text only preserves them when both encodings map each byte one-to-one.
+                // Byte fields such as the struct id are decoded with ccsidEncoding and re-encoded
+                // with the ccsidInt encoding. Message and correlation ids are written as their
+                // raw bytes.
                 strStructId = ccsidEncoding.GetString(eyecatcherMQMD);
                 strFormat = mqMessage.Format;
                 strMsgId = ccsidEncoding.GetString(mqMessage.MessageId);
@@ -1692,7 +1692,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                 dataBuffer.Write(mqMessage.Persistence);
                 if (strMsgId != null)
                 {
-                    dataBuffer.Write(utf8.GetBytes(strMsgId));
+                    dataBuffer.Write(mqMessage.MessageId);
                 }
                 else
                 {
@@ -1700,7 +1700,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                 }
                 if (strCorrelId != null)
                 {
-                    dataBuffer.Write(utf8.GetBytes(strCorrelId));
+                    dataBuffer.Write(mqMessage.CorrelationId);
                 }
                 else
                 {
@@ -1857,6 +1857,12 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                     WriteRFH2(jmsMessage, bodyCharacterSet);
                 }
 
+                // The data starts with the RFH, so the descriptor names the RFH format.
+                if (pubSubRFH)
+                {
+                    mqMessage.Format = MQFMT_RF_HEADER_1;
+                }
+
                 // Now, write the body
                 if (tc.DebugEnabled)
                 {
@@ -2003,14 +2009,17 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                 }
                 else
                 {
-                    // "ID:" correlation ids drop the prefix, and the rest is taken as UTF-8 text,
-                    // not hex. For example "ID:abc" sends the bytes of "abc" padded with zeros.
+                    // "ID:" correlation ids drop the prefix, and the rest is taken as hex and
+                    // converted to binary. Other ids are taken as UTF-8 text.
                     if ((strCorrelId.Length >= 3) && (strCorrelId.Substring(0, 3).Equals("ID:")))
                     {
                         strCorrelId = strCorrelId.Substring(3, strCorrelId.Length - 3);
+                        SetCorrelationId(WmqV6XMSUtil.HexToBin(strCorrelId, 0));
                     }
-
-                    SetCorrelationId(System.Text.Encoding.UTF8.GetBytes(strCorrelId));
+                    else
+                    {
+                        SetCorrelationId(System.Text.Encoding.UTF8.GetBytes(strCorrelId));
+                    }
                 }
             }
             // End correlationID handling

@@ -274,6 +274,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 							{
 								baseMsg_.mqMessage.Version = 1;
 								queue_.Get(baseMsg_.mqMessage, gmo_);
+								msg = baseMsg_.CreateXMSMessage(session_);
 								foundMessage = true;
 							}
 							catch (MQException mqe2)

@@ -66,8 +66,8 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 					int findEnd = nvps.IndexOf("</pscr>");
 					if (tc.DebugEnabled)
 						Tr.Debug(tc, "searched for pscr folder. Got index " + findStart + " and " + findEnd);
-					// The check uses > 0, so a folder starting at index 0 is not parsed.
-					if ((findStart > 0) && (findEnd > 0)) 
+					// The check uses >= 0, so a folder starting at index 0 is parsed.
+					if ((findStart >= 0) && (findEnd > 0)) 
 					{
 						// The +7 is the length of "</pscr>", so the substring runs up to and
 						// includes the closing tag.
@@ -89,7 +89,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 					findEnd = nvps.IndexOf("</psc>");
 					if (tc.DebugEnabled)
 						Tr.Debug(tc, "searched for psc folder. Got index " + findStart + " and " + findEnd);
-					if ((findStart > 0) && (findEnd > 0)) 
+					if ((findStart >= 0) && (findEnd > 0)) 
 					{
 						if (tc.DebugEnabled)
 							Tr.Debug(tc, "parsing Psc folder");

@@ -338,11 +338,12 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
             object result;
             bool isSelected = false;
             // With no tree, for a special case or when no selector was set, every message counts
-            // as selected, yet result is never copied into isSelected, so false is returned.
+            // as selected.
             if (selectorTree == null)
             {
                 /* If there is no selectorTree, then there is no selection to do */
                 result = true;
+                isSelected = true;
             }
             else
             {

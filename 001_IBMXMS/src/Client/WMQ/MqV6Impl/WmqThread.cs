@@ -251,14 +251,16 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
         {
             if (tc.EntryEnabled) Tr.Entry(tc, "Join()");
 
+            Thread thread;
             lock (threadStateLock_)
             {
                 if (tc.DebugEnabled && threadField_ != null) Tr.Debug(tc, "Join() : Current ThreadState = " + threadField_.ThreadState);
-                // The lock is held for the whole wait, so every other member of this object blocks
-                // until the thread ends.
-                threadField_.Join();
-                if (tc.DebugEnabled && threadField_ != null) Tr.Debug(tc, "Join() : New ThreadState = " + threadField_.ThreadState);
+                thread = threadField_;
             }
+            // The lock is released before the wait, so other members of this object stay usable
+            // until the thread ends.
+            thread.Join();
+            if (tc.DebugEnabled && thread != null) Tr.Debug(tc, "Join() : New ThreadState = " + thread.ThreadState);
             if (tc.EntryEnabled) Tr.Exit(tc, "Join()");
         }
 
@@ -268,15 +270,17 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
         {
             if (tc.EntryEnabled) Tr.Entry(tc, "Join(millis)");
 
+            Thread thread;
             lock (threadStateLock_)
             {
                 if (tc.DebugEnabled) Tr.Debug(tc, "Join(millis) : Millis = " + MiliSeconds);
 
                 if (tc.DebugEnabled && threadField_ != null) Tr.Debug(tc, "Join(millis) : Current ThreadState = " + threadField_.ThreadState);
-                // One millisecond is 10000 TimeSpan ticks, so 250 ms becomes 2,500,000 ticks.
-                threadField_.Join(new TimeSpan(MiliSeconds * 10000));
-                if (tc.DebugEnabled && threadField_ != null) Tr.Debug(tc, "Join(millis) : New ThreadState = " + threadField_.ThreadState);
+                thread = threadField_;
             }
+            // One millisecond is 10000 TimeSpan ticks, so 250 ms becomes 2,500,000 ticks.
+            thread.Join(new TimeSpan(MiliSeconds * 10000));
+            if (tc.DebugEnabled && thread != null) Tr.Debug(tc, "Join(millis) : New ThreadState = " + thread.ThreadState);
             if (tc.EntryEnabled) Tr.Exit(tc, "Join(millis)");
         }
 
@@ -286,17 +290,19 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
         {
             if (tc.EntryEnabled) Tr.Entry(tc, "Join(millis, nanos)");
 
+            Thread thread;
             lock (threadStateLock_)
             {
                 if (tc.DebugEnabled) Tr.Debug(tc, "Join(millis, nanos) : Millis = " + MiliSeconds + ". Nanos = " + NanoSeconds);
 
                 if (tc.DebugEnabled && threadField_ != null) Tr.Debug(tc, "Join(millis, nanos) : Current ThreadState = " + threadField_.ThreadState);
-                // Nanoseconds are converted at 100 ns per tick, and integer division drops any
-                // remainder below 100 ns. For example, 5 ms and 750 ns give 50000 + 7 = 50007
-                // ticks.
-                threadField_.Join(new TimeSpan((MiliSeconds * 10000) + (NanoSeconds / 100)));
-                if (tc.DebugEnabled && threadField_ != null) Tr.Debug(tc, "Join(millis, nanos) : New ThreadState = " + threadField_.ThreadState);
+                thread = threadField_;
             }
+            // Nanoseconds are converted at 100 ns per tick, and integer division drops any
+            // remainder below 100 ns. For example, 5 ms and 750 ns give 50000 + 7 = 50007
+            // ticks.
+            thread.Join(new TimeSpan((MiliSeconds * 10000) + (NanoSeconds / 100)));
+            if (tc.DebugEnabled && thread != null) Tr.Debug(tc, "Join(millis, nanos) : New ThreadState = " + thread.ThreadState);
             if (tc.EntryEnabled) Tr.Exit(tc, "Join(millis, nanos)");
         }
 

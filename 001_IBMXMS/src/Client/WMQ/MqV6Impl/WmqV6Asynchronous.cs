@@ -126,14 +126,14 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
         {
             if (tc.EntryEnabled) Tr.Entry(tc, "End()");
 
+            State = WmqAsyncState.Stopped;
+
             lock (suspendLock_)
             {
                 // Releases any ControlAsyncServices caller still waiting, since once the thread
                 // ends no idle-point pulse will come.
                 Monitor.PulseAll(suspendLock_);
             }
-
-            State = WmqAsyncState.Stopped;
 
             if (tc.EntryEnabled) Tr.Exit(tc, "End()");
         }
@@ -557,9 +557,9 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
             {
                 // When the worker is already stopped no pulse may come, so the caller does not
                 // wait at all.
-                if (State != WmqAsyncState.Stopped)
+                lock (suspendLock_)
                 {
-                    lock (suspendLock_)
+                    if (State != WmqAsyncState.Stopped)
                     {
                         Monitor.Wait(suspendLock_);
                     }
@@ -622,9 +622,9 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                 // consumer is locked at a time.
                 UnlockCurrent();
 
-                // With a reset or a single consumer the scan starts from index 0 again; with three
+                // With a reset the scan starts from index 0 again; with three
                 // consumers, reset gives 0, then 1, then 2, then null once the end is passed.
-                if (reset || consumers_.Count == 1)
+                if (reset)
                     idx_ = -1;
 
                 if (idx_ < (consumers_.Count - 1))

@@ -417,7 +417,12 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
     {
       // A destination that was never added, or that belongs to another connection, looks up as
       // null and is reported as a closed queue.
-      MQQueue tempQueue = (MQQueue)temporaryQueues[dest];
+      MQQueue tempQueue;
+      lock (this.stateLock_)
+      {
+        tempQueue = (MQQueue)temporaryQueues[dest];
+        temporaryQueues.Remove(dest);
+      }
       try
       {
         if (tempQueue == null)

@@ -1655,10 +1655,11 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
             {
                 int openOptions = (MQC.MQOO_OUTPUT | MQC.MQOO_PASS_ALL_CONTEXT | MQC.MQOO_FAIL_IF_QUIESCING);
 
-                MQQueue requeueDestination = session_.QueueManager.AccessQueue(destination_.Name, openOptions, session_.QueueManager.Name, null, null);
+                MQQueue requeueDestination = null;
 
                 try
                 {
+                    requeueDestination = session_.QueueManager.AccessQueue(mqReceiveQueue_.Name, openOptions, session_.QueueManager.Name, null, null);
                     // put the message on that queue
                     MQPutMessageOptions pmo = new MQPutMessageOptions();
                     pmo.Options = MQC.MQPMO_PASS_ALL_CONTEXT;
@@ -2374,7 +2375,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                 {
 
                     // get the truncated message - no need for payload
-                    mqReceiveQueue_.Get(receivedMessage_, gmo_, 1);
+                    mqReceiveQueue_.Get(new MQMessage(), gmo_, 1);
 
                     // Yippee! We removed our message. Now we can finally be truly happy.
                     result = true;
@@ -2657,10 +2658,10 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
             catch (Exception ex)
             {
                 if (tc.DebugEnabled)
-                {
                     Tr.Exception(tc, ex);
-                    // This backout and rethrow only happen when debug trace is on. With trace off,
-                    // a failure other than an MQ one falls through to the commit below.
+                {
+                    // A persistent message is backed out and the error rethrown. A non-persistent
+                    // one falls through to the commit below.
                     if (msgWrapper != null && msgWrapper.mqMessage.Persistence == MQC.MQPER_NOT_PERSISTENT)
                     {
                         // commit - in case we got as far as putting to our DLQ - but subsume the error

@@ -206,7 +206,13 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl {
     /// Finalization runs the same close logic as Dispose, with the flag set to false.
     /// </summary>
     ~WmqV6Session() {
-      Dispose(false); // false means we haven't explicitly closed the session
+      try {
+        Dispose(false); // false means we haven't explicitly closed the session
+      } catch (Exception e) {
+        if (tc.DebugEnabled) {
+          Tr.Exception(tc, e);
+        }
+      }
     }
 
     #endregion Internal Constructors

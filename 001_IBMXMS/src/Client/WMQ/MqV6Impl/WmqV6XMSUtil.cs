@@ -152,7 +152,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                     // result null.
                     if (pcfResp.GetParameterCount() == 1)
                     {
-                        result = pcfResp.GetStringListParameterValue(MQC.MQCMD_INQUIRE_Q_NAMES);
+                        result = pcfResp.GetStringListParameterValue(MQC.MQCACF_Q_NAMES);
                     }
                 }
                 return result;

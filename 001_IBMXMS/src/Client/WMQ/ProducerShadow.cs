@@ -61,10 +61,10 @@ namespace IBM.XMS.Client.WMQ
                 pmo = environment.NewMQPMO();
             }
 
-            // The options are rebuilt only when the destination differs from the last one used, so
-            // repeated sends to one destination reuse pmo as is. Any step below that depends on
-            // the message, not the destination, is therefore skipped on the second send.
-            if (destination != lastUsedDestination)
+            // The options are rebuilt only when the destination differs from the last one used or
+            // allows MQMD writes, since the message id choice then depends on each message. Other
+            // repeated sends to one destination reuse pmo as is.
+            if (destination != lastUsedDestination || destination.mqmdWriteEnabled_)
             {
                 int options = 0;
                 bool newMsgId = true;

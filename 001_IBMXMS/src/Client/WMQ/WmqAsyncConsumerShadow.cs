@@ -634,23 +634,27 @@ namespace IBM.XMS.Client.WMQ
 			lock (helper.HconnLock)
 			{
 				helper.SuspendAsyncService();
+				try
+				{
+					mq.MQCB(hconn,
+							CMQC.MQOP_DEREGISTER,
+							cbd,
+							hobj,
+							env.NewMQMD(),
+							env.NewMQGMO(),
+							out compCode,
+							out reason);
 
-				mq.MQCB(hconn,
-						CMQC.MQOP_DEREGISTER,
-						cbd,
-						hobj,
-						env.NewMQMD(),
-						env.NewMQGMO(),
-						out compCode,
-						out reason);
+					WmqMessageConsumer.CheckNmqiCallSuccess("XMSWMQ0021", destination.Name, "XMSC_DESTINATION_NAME",
+							compCode, reason, env, "XN004002", helper.GetConnection(), hconn);
 
-				WmqMessageConsumer.CheckNmqiCallSuccess("XMSWMQ0021", destination.Name, "XMSC_DESTINATION_NAME",
-						compCode, reason, env, "XN004002", helper.GetConnection(), hconn);
-
-				helper.RemoveAsyncConsumer();
-
-				// Resume async service after deregister call
-				helper.ResumeAsyncService();
+					helper.RemoveAsyncConsumer();
+				}
+				finally
+				{
+					// Resume async service after deregister call
+					helper.ResumeAsyncService();
+				}
 				// Clearing cbd after deregistering means a later registration builds a fresh
 				// descriptor.
 				cbd = null;
@@ -695,10 +699,18 @@ namespace IBM.XMS.Client.WMQ
 			    }
 			    else if (listener == null && value != null)
 			    {
-				    // Registration happens before the field is set, so the first callback can
-				    // arrive while listener is still null.
-				    RegisterMessageListener();
+				    // The field is set before registration so the first callback finds the
+				    // listener; it is cleared again if registration fails.
 				    listener = value;
+				    try
+				    {
+					    RegisterMessageListener();
+				    }
+				    catch
+				    {
+					    listener = null;
+					    throw;
+				    }
 			    }
 			    else if (listener == null && value == null)
 			    {
@@ -772,25 +784,29 @@ namespace IBM.XMS.Client.WMQ
 			lock (helper.HconnLock)
 			{
 				helper.SuspendAsyncService();
+				try
+				{
+					mq.MQCB(hconn,
+							CMQC.MQOP_REGISTER,
+							cbd,
+							hobj,
+							mqmd,
+							newGMO,
+							out compCode,
+							out reason);
 
-				mq.MQCB(hconn,
-						CMQC.MQOP_REGISTER,
-						cbd,
-						hobj,
-						mqmd,
-						newGMO,
-						out compCode,
-						out reason);
+					WmqMessageConsumer.CheckNmqiCallSuccess("XMSWMQ0020", destination.Name, "XMSC_DESTINATION_NAME",
+							compCode, reason, env, "XN004001", helper.GetConnection(), hconn);
+				}
+				finally
+				{
+					// Resume async
 
-				WmqMessageConsumer.CheckNmqiCallSuccess("XMSWMQ0020", destination.Name, "XMSC_DESTINATION_NAME",
-						compCode, reason, env, "XN004001", helper.GetConnection(), hconn);
-
-				// Resume async
-
-				helper.ResumeAsyncService();
+					helper.ResumeAsyncService();
+				}
 
 				// The consumer is counted only after the registration check succeeded; a failed
-				// MQCB throws before this and leaves the async service suspended.
+				// MQCB throws before this.
 				helper.AddAsyncConsumer();
 			}
 

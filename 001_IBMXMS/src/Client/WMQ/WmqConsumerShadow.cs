@@ -85,9 +85,19 @@ namespace IBM.XMS.Client.WMQ
                 // checked as a failure.
                 if (reason != 2107)
                 {
-                    WmqMessageConsumer.CheckNmqiCallSuccess(nlsKey,
-                        destination.Name, "XMSC_DESTINATION_NAME", compCode, reason,
-                        env, "XN00P001", helper.GetConnection(), hconn);
+                    try
+                    {
+                        WmqMessageConsumer.CheckNmqiCallSuccess(nlsKey,
+                            destination.Name, "XMSC_DESTINATION_NAME", compCode, reason,
+                            env, "XN00P001", helper.GetConnection(), hconn);
+                    }
+                    catch (XMSException)
+                    {
+                        helper.DecrementCloseCounter();
+                        helper.GetConnection().ResumeAsyncService();
+                        helper.ResumeAsyncService();
+                        throw;
+                    }
                 }
 
                 XMSException closeException = null;
@@ -698,6 +708,12 @@ namespace IBM.XMS.Client.WMQ
                               destination.Name, "XMSC_DESTINATION_NAME", compCode, reason,
                               env, "XMSWMQ0026", helper.GetConnection(), hconn);
                         }
+                        else
+                        {
+                            WmqMessageConsumer.CheckNmqiCallSuccess("XMSWMQ0026",
+                              destination.Name, "XMSC_DESTINATION_NAME", compCode, reason,
+                              env, "XN00400B", helper.GetConnection(), hconn);
+                        }
 
                         if (resumeSubscription)
                         {
@@ -918,6 +934,7 @@ namespace IBM.XMS.Client.WMQ
             // A received message overwrites mqmd's CCSID, so it is set again before each get.
             // Otherwise the next message would be converted to the previous message's code page.
             SetReceiveCCSID();   // so we set here since a message can change it
+            mqmd.CodedCharacterSetId = receiveCCSID;
 
             mqmd.Encoding = IBM.WMQ.MQC.MQENC_NATIVE;
             // MsgId and CorrelId are cleared to none so the get takes the next message and does

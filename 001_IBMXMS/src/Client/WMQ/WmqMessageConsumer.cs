@@ -249,7 +249,10 @@ namespace IBM.XMS.Client.WMQ
 					// The async shadow is initialised from the current shadow so it can take over
 					// that shadow's state. The same async instance is reused if a listener is set
 					// again.
-					asyncShadow.Initialize(currentShadow);
+					if(currentShadow!=asyncShadow)
+					{
+						asyncShadow.Initialize(currentShadow);
+					}
 
 					// set the current shadow
 					currentShadow=asyncShadow;

@@ -119,7 +119,7 @@ namespace IBM.XMS.Client.WMQ
 		internal void CheckNmqiCallSuccess(string messageid,WmqDestination destination,string probeid)
 		{
 			// Checks the stored codes from the most recent call made through this producer.
-			CheckNmqiCallSuccess(messageid,destination,probeid,this.rc,this.cc);
+			CheckNmqiCallSuccess(messageid,destination,probeid,this.cc,this.rc);
 		}
 
 		/// <summary>
@@ -170,6 +170,7 @@ namespace IBM.XMS.Client.WMQ
 				}
                 XMSException xx = (XMSException)XMSErrUtils.NewException(typeof(IllegalStateException), messageid, new Object[] { destination.Name });
                 xx.LinkedException = mqex;
+                throw xx;
 					
 			}
 		}

@@ -967,8 +967,8 @@ namespace IBM.XMS.Client.WMQ
             // Each part of the time is read from a separate DateTime.UtcNow call, so the parts can
             // come from slightly different instants.
             int year = calendar.GetYear(DateTime.UtcNow);
-            int month = calendar.GetMonth(DateTime.UtcNow) + 1;
-            int dayOfYear = calendar.GetDayOfYear(DateTime.UtcNow);
+            int month = calendar.GetMonth(DateTime.UtcNow);
+            int day = calendar.GetDayOfMonth(DateTime.UtcNow);
             int hour = calendar.GetHour(DateTime.UtcNow);
             int minute = calendar.GetMinute(DateTime.UtcNow);
             int seconds = calendar.GetSecond(DateTime.UtcNow);
@@ -976,7 +976,7 @@ namespace IBM.XMS.Client.WMQ
 
             dlh.SetPutDateTime(year,
                                month,
-                               dayOfYear,
+                               day,
                                hour,
                                minute,
                                seconds,

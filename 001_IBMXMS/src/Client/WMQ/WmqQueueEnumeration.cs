@@ -86,12 +86,13 @@ internal class WmqQueueEnumeration : IEnumerator
         }
         catch (XMSException mqe)
         {
-            // XMS errors are swallowed here, so the method falls through and returns null, which
-            // MoveNext reports as the end of the queue.
+            // Only a "no message available" reason is treated as the end of the queue; the method
+            // then falls through and returns null. Any other XMS error is passed to the caller.
             var linkedException = mqe.LinkedException;
-            if (linkedException is MQException mQException)
+            if (linkedException is not MQException mQException
+                || mQException.Reason != MQC.MQRC_NO_MSG_AVAILABLE)
             {
-                _ = mQException.Reason;
+                throw;
             }
         }
         catch (Exception e)

@@ -631,7 +631,7 @@ namespace IBM.XMS.Client.WMQ
 			if (syncpoint)
 			{
 				inSyncpoint = true;
-				if (operation == Operation.SYNCPUT)
+				if (operation == Operation.ASYNCPUT)
 				{
 					// Only a syncpoint put of this kind makes Syncpoint run the MQSTAT check after
 					// the unit of work ends.

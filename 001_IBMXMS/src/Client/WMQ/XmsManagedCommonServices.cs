@@ -52,7 +52,7 @@ namespace IBM.XMS.Client.WMQ
                                    null);
             if (tcRoot.DebugEnabled)
                 Tr.Debug(tcRoot, "XmsManagedCommonServices loaded");
-            traceComponents = new Hashtable(20);
+            traceComponents = Hashtable.Synchronized(new Hashtable(20));
         }
 
         public XmsManagedCommonServices()
@@ -176,7 +176,7 @@ namespace IBM.XMS.Client.WMQ
 
             // The object ID is split at the first '#' and the part before it becomes the trace
             // component name; when there is no '#', the whole ID is used.
-            String[] splittedFullName = objectId.Split('#');
+            String[] splittedFullName = (objectId != null) ? objectId.Split('#') : new String[0];
             fullName = splittedFullName.Length > 0 ? splittedFullName[0] : null;
         }
 

@@ -400,12 +400,12 @@ namespace IBM.XMS.Formats.JMF.Impl
 				}
 			}
 
-			JMFType second = var.GetCase(1);
-			// The variant qualifies only when case 1 is an empty tuple; the real type in case 0 is
+			JMFType second = var.GetCase(0);
+			// The variant qualifies only when case 0 is an empty tuple; the real type in case 1 is
 			// then matched against the plain value.
 			if (IsEmpty(second))
 			{
-				JMFType first = var.GetCase(0);
+				JMFType first = var.GetCase(1);
                 if (varIsAccess)
                     RecordCompatibilityInfo(first, accSchema, nonVar, encSchema);
                 else

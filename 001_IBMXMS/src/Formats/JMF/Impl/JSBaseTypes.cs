@@ -390,9 +390,16 @@ namespace IBM.XMS.Formats.JMF.Impl
                                                                   indirect,
                                                                   msg );
 
-                // The result always holds "prefix:localName". When the stored prefix is "", the
-                // name begins with ":". A null namespace or local name from the stream is passed
-                // straight into the constructor.
+                // The result holds "prefix:localName", or just localName when the stored prefix
+                // is empty. A null local name means a null qualified name was encoded.
+                if (localName == null)
+                {
+                    return null;
+                }
+                if (string.IsNullOrEmpty(prefix))
+                {
+                    return new System.Xml.XmlQualifiedName(localName, namespaceURI);
+                }
                 return new System.Xml.XmlQualifiedName(prefix + ":" + localName, namespaceURI);
             }
 

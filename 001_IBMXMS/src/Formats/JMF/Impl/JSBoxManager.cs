@@ -72,9 +72,9 @@ namespace IBM.XMS.Formats.JMF.Impl
         /// <returns></returns>
         internal bool IsPresent(int[] accessor)
         {
-            // Presence here means only that a cached view exists for the slot; accessor[0] is used
-            // as the slot index.
-            return boxedCache_[accessor[0]] != null; 
+            // Presence means a cached view exists for the slot or the containing box list is present
+            // in the message part; accessor[0] is used as the slot index.
+            return boxedCache_[accessor[0]] != null || part_.IsPresent(boxed_[accessor[0]][0]);
         }
 
         /// <summary>

@@ -149,8 +149,8 @@ namespace IBM.XMS.Formats.JMF.Impl
                     JMFRegistryFactory.Instance.Retrieve(modelID);
                 if (mgr==null) throw new JMFModelNotImplementedException(
                     "No encapsulation manager for model: " + modelID.ToString());
-                // The full stored length, including the model ID word, is passed to the manager.
-                return mgr.Deencapsulate(frame, offset + 8, length, message);
+                // The stored length, less the model ID word, is passed to the manager.
+                return mgr.Deencapsulate(frame, offset + 8, length - 4, message);
             } 
         }
 
@@ -159,21 +159,21 @@ namespace IBM.XMS.Formats.JMF.Impl
         {
             // Decode the length.
             int length = ArrayUtil.ReadInt(frame, offset); 
-            // This reads the same layout as Decode; the header written by EncodeDMF (version short
-            // at offset 4) is not what is parsed here.
+            // The header written by EncodeDMF holds a version short at offset 4 and the schema ID
+            // at offset 6; it carries no model ID.
             JSListCoder.SanityCheck(length, frame, offset); 
 
-            int modelID = ArrayUtil.ReadInt(frame, offset + 4);
+            int modelID = 0;
             if (modelID == 0)
             {
-                length -= 12;
-                long schemaID = ArrayUtil.ReadLong(frame, offset + 8);
+                length -= 10;
+                long schemaID = ArrayUtil.ReadLong(frame, offset + 6);
                 JSchema schema =
                     (JSchema)JMFRegistryFactory.Instance.Retrieve(schemaID);
                 if (schema == null) throw new JMFSchemaViolationException("No schema: "
                                           + schemaID.ToString());
                 return new JSMessageImpl(schema,
-                                         frame, offset + 16, length, false);
+                                         frame, offset + 14, length, false);
             }
             else
             {

@@ -21,5 +21,6 @@ namespace IBM.XMS.Formats.JMF
         internal const String JSListImpl_Index_2 = "XMS_JMF_8";
         internal const String JSMessageImpl_JSMessageImpl_1 = "XMS_JMF_9";
         internal const String JSchemaInterpreterImpl_CheckSchemata_1 = "XMS_JMF_10";
+        internal const String JSIndirectBoxedListImpl_SetListValue_1 = "XMS_JMF_11";
     }
 }

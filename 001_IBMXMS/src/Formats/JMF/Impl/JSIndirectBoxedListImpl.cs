@@ -96,7 +96,13 @@ namespace IBM.XMS.Formats.JMF.Impl
         {
             try {
                 SetValue(index, value);
-            } catch (JMFException) { }
+            } catch (JMFException e) {
+                // Schema errors are logged and reported as an unchecked exception, since list
+                // access cannot throw JMF exceptions.
+                FFDCFilter.ProcessException(e, "IBM.XMS.Formats.JMF.Impl.JSIndirectBoxedListImpl.SetListValue",
+                    "XMS_JMF_11", this, new object[] { index, value });
+                throw new InvalidOperationException(e.Message, e);
+            }
         }
 
         /// <summary>

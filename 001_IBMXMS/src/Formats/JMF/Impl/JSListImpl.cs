@@ -19,7 +19,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 			this.indirect = indirect;
 			if (values == null) return;
 			// The cache is sized from the aggregate's count, including MISSING entries. A skipped
-			// MISSING leaves a null slot at the end, and Encode then throws for it.
+			// MISSING leaves a null slot at its own index, and Encode then throws for it.
 			cacheSize = GetSize(values);
 			cache = new Object[cacheSize];
 			IEnumerator enumer = GetEnumerator(values);
@@ -27,9 +27,10 @@ namespace IBM.XMS.Formats.JMF.Impl
 			while (enumer.MoveNext())
 			{
 				Object val = enumer.Current;
-				// MISSING entries are skipped without advancing i, so later values move down one
-				// slot each.
-				if (val != JMFList_Fields.MISSING) SetValue(i++, val);
+				// MISSING entries are skipped but still advance i, so later values keep their
+				// positions.
+				if (val != JMFList_Fields.MISSING) SetValue(i, val);
+				i++;
 			}
 		}
 
@@ -94,9 +95,9 @@ namespace IBM.XMS.Formats.JMF.Impl
 		{
 			get
 			{
-				// The DMF form adds only the 4-byte total length, so 16 bytes of data gives 20.
+				// The DMF form adds the total length and count fields, so 16 bytes of data gives 24.
 				if (contents == null) length = ComputeDMFLengthFromCache();
-				return length + 4; // For total length.
+				return length + 8; // For total length, and count fields.
 			}
 		}
 		#endregion
@@ -448,8 +449,8 @@ namespace IBM.XMS.Formats.JMF.Impl
 			// Level 1 shortens: total encoded length, level 2 shortens: count.
 			// The count is fixed by the schema.
 			ArrayUtil.WriteInt(frame, offset, length + 4); //+ 4 for count field.
-			// The same 8-byte header as the non-DMF form is written here, although
-			// DMFEncodedLength counts only 4 header bytes.
+			// The same 8-byte header as the non-DMF form is written here, and
+			// DMFEncodedLength counts all 8 header bytes.
 			ArrayUtil.WriteInt(frame, offset + 4, cacheSize);
 			// Tons of factored-out common code here.
 			if (contents != null)

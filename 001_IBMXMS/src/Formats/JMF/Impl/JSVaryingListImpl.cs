@@ -192,6 +192,16 @@ namespace IBM.XMS.Formats.JMF.Impl
         //       { length of item, item }
         //   length of header (= 2 ints), long(0)
 
+        public override int DMFEncodedLength
+        {
+            get
+            {
+                // EncodeDMF below writes only the 4-byte size before the items.
+                if (contents == null) length = ComputeDMFLengthFromCache();
+                return length + sizeof(int);
+            }
+        }
+
         public override int EncodeDMF(byte[] frame, int offset)
         {
             // first write out the size of the list

@@ -139,6 +139,7 @@ namespace IBM.XMS.Formats.JMF.Impl
       this.firstBoxed = original.firstBoxed;
       this.boxTupleMap = original.boxTupleMap;
       this.accessorLimit = original.accessorLimit;
+      this.isBox = original.isBox;
       if (original.boxManager != null)
         boxManager = new JSBoxManager(this, schema.Boxed);
       this.schemata = original.schemata;
@@ -555,7 +556,7 @@ namespace IBM.XMS.Formats.JMF.Impl
       }
       // Returns bytes up to the first ordinary field, or the whole length when there is none.
       if (map.firstOrdinary == -1)
-        return offset - messageOffset; // total consumed
+        return this.length; // total consumed
       return GetAbsoluteOffset(map.firstOrdinary) - messageOffset;
     }
     public int ToDMFByteArray(Byte[] buffer, int offset, int length)
@@ -630,7 +631,7 @@ namespace IBM.XMS.Formats.JMF.Impl
         }
       }
       if (map.firstOrdinary == -1)
-        return offset - messageOffset; // total consumed
+        return this.length; // total consumed
       return GetAbsoluteOffset(map.firstOrdinary) - messageOffset;
     }
     /// <summary>

@@ -307,7 +307,7 @@ namespace IBM.XMS.Formats.JMF.Impl
         public void Remove(long id)
         {
             JMFSchema p = (JMFSchema)schemaTable.Remove(id);
-            if (p != null)
+            if (p != null && p.JMFType.Association != null)
                 associations.Remove(p.JMFType.Association);
         }
 

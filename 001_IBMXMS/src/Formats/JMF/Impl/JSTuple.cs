@@ -524,7 +524,7 @@ namespace IBM.XMS.Formats.JMF.Impl
         {
             // The tag read here is the first byte of every description. An unknown tag returns
             // null.
-            int type = GetByte(frame, limits);
+            int type = (sbyte)GetByte(frame, limits);
             JSType result = null;
             switch (type)
             {

@@ -70,7 +70,7 @@ namespace IBM.XMS.Formats.JMF.Impl
             int nameLength = (int)ArrayUtil.ReadShort(frame, offset);
             try
             {
-                utf8Encoding_.GetString(frame, offset + 2, nameLength);
+                name = utf8Encoding_.GetString(frame, offset + 2, nameLength);
             }
             catch (Exception e)
             {
@@ -295,7 +295,7 @@ namespace IBM.XMS.Formats.JMF.Impl
             }
             // "[n]" selects by position; the text between the brackets must parse as an integer or
             // int.Parse throws.
-            if (segment[0] == '[')
+            if (segment.Length > 0 && segment[0] == '[')
             {
                 int index = int.Parse(segment.Substring(1, (segment.Length - 2)));
                 return FindChildByIndex(start, index);

@@ -16,9 +16,9 @@ namespace IBM.XMS.Formats.JMF.Tools
         private static JMFRegistry jmfRegistry = JMFRegistryFactory.Instance;
         private SymbolReader symbolReader;
         /// <summary>
-        /// Maps each reference name to the dynamic type created for it, so that references can be
-        /// resolved once every named declaration has been read. Being a Hashtable, a second
-        /// reference to the same name throws from Add.
+        /// Maps each reference name to the list of dynamic types created for it, so that references
+        /// can be resolved once every named declaration has been read. Several references may name
+        /// the same type.
         /// </summary>
         private IDictionary dangleRefs;
 
@@ -127,7 +127,10 @@ namespace IBM.XMS.Formats.JMF.Tools
                 JMFType refType = (JMFType)typesByName[refName];
                 if (refType != null)
                 {
-                    ((JMFDynamicType)en.Value).ExpectedType = refType;
+                    foreach (JMFDynamicType d in (ArrayList)en.Value)
+                    {
+                        d.ExpectedType = refType;
+                    }
                 }
                 else
                 {
@@ -403,7 +406,13 @@ namespace IBM.XMS.Formats.JMF.Tools
             String refName = ParseIdentifier();
             // The same dynamic instance is placed in the tree and recorded here, so setting
             // ExpectedType later updates the tree in place.
-            dangleRefs.Add(refName, dyn);
+            ArrayList refs = (ArrayList)dangleRefs[refName];
+            if (refs == null)
+            {
+                refs = new ArrayList();
+                dangleRefs.Add(refName, refs);
+            }
+            refs.Add(dyn);
 
             Symbol sym = symbolReader.GrabSymbol();
             if (sym != Symbol.RANGLE)

@@ -562,7 +562,7 @@ namespace IBM.XMS.Formats.MFP.SIB
         /// </summary>
         public void UnsetReportPAN()
         {
-            Api.SetField(API_REPPANOPT, 0);
+            Api.SetChoiceField(API_REPPANOPT_CH, CH_EMPTY);
         }
 
 
@@ -933,7 +933,7 @@ namespace IBM.XMS.Formats.MFP.SIB
                     {
                         // A null value empties the correlation id choice, so neither the string
                         // nor the byte form stays set.
-                        Api.SetField(API_CORRELATIONID_CH, CH_EMPTY);
+                        Api.SetChoiceField(API_CORRELATIONID_CH, CH_EMPTY);
                     }
                 }
                 finally
@@ -1259,9 +1259,11 @@ namespace IBM.XMS.Formats.MFP.SIB
             {
                 long timestamp = this.Timestamp;
 
-                // A zero timestamp means not yet stamped, and gives expiry 0. Example: timestamp
+                // A zero timestamp means not yet stamped, and gives expiry 0. A zero TTL means
+                // never expire, and also gives expiry 0. Example: timestamp
                 // 1000 with TTL 500 gives 1500.
-                return (timestamp == 0) ? (0) : (timestamp + TimeToLive);
+                long ttl = TimeToLive;
+                return ((timestamp == 0) || (ttl == 0)) ? (0) : (timestamp + ttl);
             }
         }
 

@@ -1275,9 +1275,13 @@ namespace IBM.XMS.Formats.MFP.SIB
                 }
                 if (name.Equals("JMSXAppID"))
                 {
-                    // A null JMSXAppID clears the header field. The other settable JMSX names are
-                    // removed from the system map.
+                    // A null JMSXAppID or JMSXUserID clears its header field. The other settable
+                    // JMSX names are removed from the system map.
                     JmsXAppId = null;
+                }
+                else if (name.Equals("JMSXUserID"))
+                {
+                    UserId = null;
                 }
                 else
                     JmsSystemPropertyMap.Remove(name);

@@ -2024,7 +2024,7 @@ namespace IBM.XMS.Formats.MFP.SIB
       get
       {
         // Exception non-reasons.
-        if (jmo_.GetChoiceField(67) == 0)
+        if (Hdr2.GetChoiceField(67) == 0)
         {
           return null;
         }

@@ -759,7 +759,8 @@ namespace IBM.XMS.Formats.MFP.SIB
 
                 jmo.headerPart_ = new JsMsgPart((JMFNativePart)((JMFMessage)headerPart_.jmfPart_).Copy());
 
-                jmo.payloadPart_ = new JsMsgPart((JMFNativePart)((JMFMessage)payloadPart_.jmfPart_).Copy());
+                if (payloadPart_ != null)
+                    jmo.payloadPart_ = new JsMsgPart((JMFNativePart)((JMFMessage)payloadPart_.jmfPart_).Copy());
             }
             catch (MessageDecodeFailedException e)
             {

@@ -331,9 +331,9 @@ namespace IBM.XMS.Formats.MFP.SIB
             {
                 for (int i = 0; i < Count; i++)
                 {
-                    // Compares references, not values. In the parallel form each this[i] is a new
-                    // object, so a caller's value never matches and nothing is removed.
-                    if (this[i] == value)
+                    // Compares by Equals, since in the parallel form each this[i] is a new
+                    // object.
+                    if (Object.Equals(this[i], value))
                     {
                         RemoveValueFromList(i);
                         return;

@@ -24,7 +24,7 @@ namespace IBM.XMS.Formats.MFP.SIB
         /// Maps each connection's UniqueLinkObject to the set of schema IDs the peer is known to
         /// hold. The map is shared by every connection through the static field.
         /// </summary>
-        static IDictionary destinations_ = new Hashtable();
+        static IDictionary destinations_ = Hashtable.Synchronized(new Hashtable());
 
 
         SchemaManager()

@@ -122,8 +122,9 @@ namespace IBM.XMS.Formats.MFP.WMQI
             }
             set
             {
-                // The list is written straight to field 90 without touching the cache, so a list
-                // set here is not what the getter returns if the cache was already filled.
+                // The list is written to field 90 and the cache is dropped, so the getter reads
+                // the list set here.
+                pubEndsTable = null;
                 jmo_.SetField(90,
                               value);
             }

@@ -575,9 +575,10 @@ namespace IBM.XMS.Formats.MFP.WMQI
                     }
                     else
                     {
-                        // When the message has no property table, a fresh empty map is returned on
-                        // each call and is not cached. Anything set on it is therefore not kept.
-                        properties = new JsMsgMap(null, null); // would be pointless to delegate
+                        // When the message has no property table, an empty map is created and
+                        // cached, so anything set on it is written back by UpdateDataFields.
+                        m_jmsPropertyMap = new JsMsgMap(null, null); // would be pointless to delegate
+                        properties = m_jmsPropertyMap;
                     }
                 }
                 else

@@ -116,7 +116,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
                     // Creates an instance of the runtime type, so a subclass copy keeps its own
                     // type. This needs a parameterless constructor, which is why the protected one
                     // exists; any failure surfaces as MessageCopyFailedException.
-                    retMessage = (WmqiMessageImpl)Activator.CreateInstance(borbType);
+                    retMessage = (WmqiMessageImpl)Activator.CreateInstance(borbType, true);
                     retMessage.Jmo = newJmo;
                 }
                 catch (Exception e)

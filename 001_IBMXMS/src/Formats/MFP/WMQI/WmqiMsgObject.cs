@@ -50,11 +50,11 @@ namespace IBM.XMS.Formats.MFP.WMQI
           "Invalid message buffer (buffer size too small)");
       }
 
-      // The int read at offset + HEADER_LENGTH, plus HEADER_LENGTH + 4, gives the byte count of
-      // the leading part. Any bytes in the buffer after that count are treated as the payload
+      // The int read at offset + 2, plus the 6 bytes of ID and length field, gives the byte count
+      // of the leading part. Any bytes in the buffer after that count are treated as the payload
       // part.
-      int msgLen = HEADER_LENGTH + 4
-        + ArrayUtil.ReadInt(rawMessage, offset + HEADER_LENGTH);
+      int msgLen = 6
+        + ArrayUtil.ReadInt(rawMessage, offset + 2);
 
       // When bytes remain after msgLen, the buffer is split in two. The header covers [offset,
       // offset+msgLen) and the payload covers the rest.
@@ -71,13 +71,14 @@ namespace IBM.XMS.Formats.MFP.WMQI
        }
        else
        {
-         // A payload schema was given but no bytes are left for it. This is reported through FFDC,
-         // and no part is initialised here.
+         // A payload schema was given but no bytes are left for it. This is reported through FFDC
+         // and thrown, and no part is initialised here.
          MessageDecodeFailedException mfe =
            new MessageDecodeFailedException();
          FFDCFilter.ProcessException(mfe, "WmqiMsgObject",
            "WmqiMsgObject#1", this,
            new Object[] { rawMessage, offset, length});
+         throw mfe;
        }
     }
 

@@ -360,7 +360,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
                 long timeStamp = Timestamp;
                 // A message not yet accepted has no timestamp to add to, so its expiration is
                 // reported as 0.
-                if (timeStamp == Constants.TIMESTAMP_BEFORE_ACCEPT)
+                if (timeStamp == Constants.TIMESTAMP_BEFORE_ACCEPT || TimeToLive == 0)
                 {
                     derivedExpiration = 0;
                 }

@@ -219,7 +219,7 @@ namespace IBM.XMS.Formats.Tools
                         pathName = pathName.Substring(pathName.LastIndexOf('.') + 1);
                     }
                     string str3 = pathName.ToUpper().Replace('/', '_');
-                    System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"\[\d*\]\\_?");
+                    System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"\[\d*\]_?");
                     str3 = regex.Replace(str3, "");
                     output.WriteLine("        public const int " + str3 + " = " + accessor.ToString() + ";");
                 }
@@ -242,7 +242,7 @@ namespace IBM.XMS.Formats.Tools
                     str3 = str3.Substring(str3.LastIndexOf('.') + 1);
                 }
                 string str4 = "IS_" + str3.ToUpper().Replace("/", "_");
-                System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"\[\d*\]\\_?");
+                System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"\[\d*\]_?");
                 str4 = regex.Replace(str4, "");
                 if ((pathName != null) && (pathName.Length != 0))
                 {

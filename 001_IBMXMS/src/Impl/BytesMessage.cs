@@ -289,7 +289,7 @@ namespace IBM.XMS.Impl
           int size;
 
           // Get the array in the required order.
-          if (reqIntEncoding != intEncoding_)
+          if (reqIntEncoding != INT_ENCODING_NORMAL)
           {
             // Each recorded offset/size pair marks one written integer, char, short or long. For
             // example, a WriteShort followed by a WriteInt records (0,2) and (2,4). Each slot is
@@ -301,13 +301,14 @@ namespace IBM.XMS.Impl
               ArrayUtil.Reverse(dataBuffer_, offset, size);
             }
 
-            intEncoding_ = reqIntEncoding;
           }
+
+          intEncoding_ = reqIntEncoding;
 
           // Floats are re-encoded from their saved values rather than by reversing bytes.
           // floatValues_ stays null until the first float or double is written, so a body with no
           // floats skips this block.
-          if (reqFloatEncoding != floatEncoding_ && floatValues_ != null)
+          if (reqFloatEncoding != FLOAT_ENCODING_NORMAL && floatValues_ != null)
           {
             for (int i = 0, limit = floatOffsets_.Count; i < limit; i++)
             {
@@ -404,8 +405,9 @@ namespace IBM.XMS.Impl
               }
             }
 
-            floatEncoding_ = reqFloatEncoding;
           }
+
+          floatEncoding_ = reqFloatEncoding;
         }
         else
         {

@@ -193,7 +193,7 @@ namespace IBM.XMS.Impl
         if (!propAccessors.ExecuteSet(name, value))
         {
           // default behaviour
-          properties_[name] = value;
+          UpdateProperty(name, value);
         }
       }
       finally
@@ -524,7 +524,7 @@ namespace IBM.XMS.Impl
         encodedValue = EncodeMap(destProps);
         // The cached string is cleared by InvalidateCache on every change that goes through
         // UpdateProperty or the routing-path setters. Direct writes to properties_ made elsewhere
-        // (for example through SetObjectProperty's default branch) do not clear it.
+        // (for example through the _InhibitDestination setter) do not clear it.
         this.cachedEncodedString_ = encodedValue;
       }
 
@@ -862,10 +862,22 @@ namespace IBM.XMS.Impl
     {
       if (properties_ != null)
       {
-        // This hashes the table instance, not its contents. Two destinations that Equals calls
-        // equal will usually give different hash codes, which matters when they are used as
-        // dictionary keys.
-        return properties_.GetHashCode();
+        // The hash is built from the keys and the destination name, which Equals also compares,
+        // so destinations that Equals calls equal give equal hash codes.
+        int hash = 0;
+        lock (properties_)
+        {
+          foreach (object key in properties_.Keys)
+          {
+            hash ^= key.GetHashCode();
+          }
+          object destName = properties_["DEST_NAME"];
+          if (destName != null)
+          {
+            hash ^= destName.GetHashCode() * 31;
+          }
+        }
+        return hash;
       }
       else
       {

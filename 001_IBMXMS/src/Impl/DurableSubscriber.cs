@@ -90,6 +90,7 @@ namespace IBM.XMS.Impl
                     // The first pass tries to attach to an existing subscription without creating
                     // one.
                     CreateControl createControl = CreateControl.NotTried;
+                    bool alterAttempted = false;
 
                     // Read before the loop, so every attempt uses the same address and selection
                     // criteria that the stored subscription is compared against.
@@ -131,9 +132,10 @@ namespace IBM.XMS.Impl
                                 // The subscription is altered by deleting it and creating it again
                                 // with the current filter, noLocal and sharable properties.
                                 coreConn.DeleteDurableSubscription(coreId, durableSubHome);
+                                alterAttempted = true;
                                 // Set before the create runs, so a mismatch thrown by the create
-                                // or attach below reaches the catch in TryCreate state and takes
-                                // the alter path once more.
+                                // or attach below reaches the catch in TryCreate state, where it
+                                // is raised because the alter was already tried.
                                 createControl = CreateControl.TryCreate;
                             }
                             // Also reached after a not-found, in which case only the create and
@@ -170,10 +172,12 @@ namespace IBM.XMS.Impl
                         }
                         catch(SIDurableSubscriptionMismatchException e)
                         {
-                            // A mismatch in NotTried or TryCreate asks for one delete and
-                            // recreate. A mismatch while still in RequestAlter means the delete
-                            // itself failed, so the error is raised instead of looping forever.
-                            if(createControl != CreateControl.RequestAlter)
+                            // A mismatch in NotTried or TryCreate before any alter asks for one
+                            // delete and recreate. A mismatch while still in RequestAlter means the
+                            // delete itself failed, and a mismatch after the alter means the
+                            // re-created subscription still differs, so the error is raised
+                            // instead of looping forever.
+                            if(createControl != CreateControl.RequestAlter && !alterAttempted)
                             {
  				                // We got an exception when we attempted pass in all of our information,
 					            // however we do not know which element was wrong so we request that

@@ -292,7 +292,7 @@ namespace IBM.XMS.Impl
     /// Construct an XMS message from an exisitng MFP JmsMessage of
     /// unidentified type.
     /// </summary>
-    internal Message(IMessage msg) : this(((Message)msg).ConnectionType) {
+    internal Message(IMessage msg) : this((msg is Message) ? ((Message)msg).ConnectionType : ConnectionType.WMQI) {
       if (tc.EntryEnabled) Tr.Entry(tc, "ctor(IMessage)");
       try {
         // Only the correlation ID, reply-to, type and properties are copied here. Destination,

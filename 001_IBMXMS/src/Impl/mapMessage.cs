@@ -35,11 +35,11 @@ namespace IBM.XMS.Impl
         }
 
         /// <summary>
-        /// The argument must be a MapMessage, because the cast reads its ConnectionType. Entries go
+        /// A MapMessage argument gives its own ConnectionType; a foreign one gets WMQI. Entries go
         /// through SetObject, so each value is type-checked again and byte arrays are copied rather
         /// than shared. A null MapNames enumerator yields an empty map.
         /// </summary>
-        internal MapMessage(IMapMessage mapMessage) : base(((MapMessage)mapMessage).ConnectionType)
+        internal MapMessage(IMapMessage mapMessage) : base((mapMessage is MapMessage) ? ((MapMessage)mapMessage).ConnectionType : ConnectionType.WMQI)
         {
             if ( tc.EntryEnabled )
                 Tr.Entry( tc, "MapMessage(IMapMessage)" );

@@ -1196,6 +1196,7 @@ internal class MsgConsumer : PropertyContext, IMessageConsumer
                         Tr.Debug(tc, "ReceiveInboundMessage(): This message was not sent by a JMS client, and so has no JmsDestination field set.");
                         Tr.Debug(tc, "ReceiveInboundMessage(): Setting JMS Destination to "+props_.Destination.Name);
                     }
+                    returnMessage.JMSDestination = props_.Destination;
                 }
 
                 // Notify the session of a successful consume so that it can record
@@ -1393,8 +1394,7 @@ internal class MsgConsumer : PropertyContext, IMessageConsumer
                     {
                         // If the session transaction cannot be read, the message cannot be settled
                         // either way, so the consumer is closed at once and the error goes to the
-                        // connection. The return skips the Release further down, so the async
-                        // delivery lock stays held.
+                        // connection. The async delivery lock is released before returning.
                         siTran = session_.Transaction;
                     }
                     catch (XMSException ex)
@@ -1409,6 +1409,7 @@ internal class MsgConsumer : PropertyContext, IMessageConsumer
                         if (conn != null) {
                                 conn.ReportException(ex);
                         }
+                        session_.AsyncDeliveryLock.Release();
                         return;
                     }
 

@@ -734,7 +734,9 @@ namespace IBM.XMS.Impl
       try
       {
         if (tc.EntryEnabled) Tr.Entry(tc, "Send(IMessage)");
-        // This overload takes no session lock, unlike the other Send overloads.
+        // This overload takes the session lock, like the other Send overloads.
+        lock (sessionSyncLock_)
+        {
         CheckClosed();
         session_.CheckSynchronousUsage("Send");
 
@@ -772,6 +774,7 @@ namespace IBM.XMS.Impl
           , message
           , dest_
         );
+        }
       }
       finally
       {
@@ -1012,8 +1015,8 @@ namespace IBM.XMS.Impl
     }
 
     /// <summary>
-    /// Turns message and properties into a core message and sends it. Both send paths call this
-    /// while holding the session lock, and Send(IMessage) calls it without that lock.
+    /// Turns message and properties into a core message and sends it. All send paths call this
+    /// while holding the session lock.
     /// </summary>
     internal void SendMessage(ProducerProperties props
                       , IMessage message
@@ -1105,7 +1108,7 @@ namespace IBM.XMS.Impl
           // We set the incoming reply discriminator from the destination if-
           // a) There is an incoming discrim specified on the destination and
           // b) There is not a discrim on the inbound message
-          if (discrim != null && discrim != jmsMsg.ReplyDiscriminator)
+          if (discrim != null && jmsMsg.ReplyDiscriminator == null)
           {
             jmsMsg.ReplyDiscriminator = discrim;
           }
@@ -1324,7 +1327,7 @@ namespace IBM.XMS.Impl
           }
           catch (SINotAuthorizedException e)
           {
-            throw (InvalidDestinationException)(XMSErrUtils.NewException(typeof(SecurityException),
+            throw (SecurityException)(XMSErrUtils.NewException(typeof(SecurityException),
               "PRODUCER_AUTH_ERROR_CWSIA0069",
               new Object[] { destRef }, e, (object)this, tc));
           }

@@ -46,8 +46,8 @@ namespace IBM.XMS.Impl
       if(tc.EntryEnabled)
        Tr.Entry(tc, "ObjectMessage(IObjectMessage)");
       // Copy new payload.
+      formatter_ = (msg is ObjectMessage) ? ((ObjectMessage)msg).formatter_ : new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
       Object = msg.Object;
-      formatter_ = ((ObjectMessage)msg).formatter_;
       
       if(tc.EntryEnabled)
        Tr.Exit(tc, "ObjectMessage(IObjectMessage)");

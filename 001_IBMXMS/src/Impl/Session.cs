@@ -675,7 +675,10 @@ namespace IBM.XMS.Impl
 					Tr.Debug(tc,
 							"Unsubscribe(String): durableSubHome = "
 							+ durableSubHome);
+				}
 
+				if (conn_.ConnType == ConnectionType.WPM)
+				{
 					if (durableSubHome == null || "".Equals(durableSubHome))
 					{
 						if (tc.EntryEnabled)

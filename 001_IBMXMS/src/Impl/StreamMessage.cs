@@ -433,6 +433,9 @@ namespace IBM.XMS.Impl
 
 			// Reset the stream
 			streamMsg_.Reset();
+			partlyReadBytes_ = false;
+			bytesElement_ = null;
+			bytesElementOffset_ = 0;
 			
 			if (tc.EntryEnabled)
 			{

@@ -450,13 +450,13 @@ namespace IBM.XMS.Impl
                     if (namePart.Equals(URIDestinationCreator.FORWARD_RP))
                     {
                         // Convert the "1<#>2" string form into a two-element array.
-                        String[] values = valuePart.Split("<#>".ToCharArray());
+                        String[] values = valuePart.Split(new String[] { "<#>" }, StringSplitOptions.None);
                         ((Destination)dest).ForwardRoutingPath = values;
                     }
                     else if (namePart.Equals(URIDestinationCreator.REVERSE_RP))
                     {
                         // Convert the "1<#>2" string form into a two-element array.
-                        String[] values = valuePart.Split("<#>".ToCharArray());
+                        String[] values = valuePart.Split(new String[] { "<#>" }, StringSplitOptions.None);
                         ((Destination)dest).ReverseRoutingPath = values;
                     }
                     else

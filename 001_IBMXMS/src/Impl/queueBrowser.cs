@@ -399,9 +399,9 @@ namespace IBM.XMS.Impl
                     }
                     catch (Core.SIErrorException sie)
                     {
-                        // The built exception is not thrown, so a selector-build failure continues
-                        // with selectionCriteria still null.
-                        Util.XMSErrUtils.NewException(typeof(XMSException),
+                        // The built exception is thrown, so a selector-build failure stops before
+                        // any browse session is made.
+                        throw Util.XMSErrUtils.NewException(typeof(XMSException),
                                                       "EXCEPTION_RECEIVED_CWSIA0144",
                                                       null,
                                                       sie,

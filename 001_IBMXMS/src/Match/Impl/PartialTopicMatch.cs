@@ -117,9 +117,9 @@ namespace IBM.XMS.Match.Impl
 
 			// make sure suffix is moving from choke points
 			if ((!invert || start + length >= chars.Length || 
-					chars[start + length - 1] ==
+					chars[start + length] ==
 					MatchSpaceConstants.SUBTOPIC_SEPARATOR_CHAR)
-				&& (invert || start <= 0 || chars[start] ==
+				&& (invert || start <= 0 || chars[start - 1] ==
 					MatchSpaceConstants.SUBTOPIC_SEPARATOR_CHAR))
 			{
 				// switch to suffix

@@ -108,7 +108,7 @@ namespace IBM.XMS.Match.Selector.Impl
                         case SelectorConstants.STRING:
                             return val.ToString();
                         case SelectorConstants.NUMERIC:
-                            if (val is System.ValueType) return val;
+                            if (val is System.ValueType && !(val is System.Boolean)) return val;
                             return CastToNumber(val);
                     }
                     return null;
@@ -132,7 +132,7 @@ namespace IBM.XMS.Match.Selector.Impl
                         return null;
 
                 case SelectorConstants.NEG:
-                    if (!(val0 is System.ValueType))
+                    if (!(val0 is System.ValueType) || val0 is System.Boolean)
                     {
                         if (permissive && val0 != null)
                         {
@@ -210,10 +210,11 @@ namespace IBM.XMS.Match.Selector.Impl
 		    if (!(val is System.String))
 			    return null; // nothing else allowed
 		    System.String valstr = (System.String) val;
+		    if (valstr.Length == 0)
+			    return null;
 		    try
 		    {
-			    // An empty string throws IndexOutOfRangeException here, which this method does not
-			    // catch.
+			    // The string is not empty here, so its last character can be read.
 			    switch (valstr[valstr.Length - 1])
 			    {
 				    // A suffix selects the type, as in literals: "5L" gives a long, "2.5f" a float
@@ -225,11 +226,11 @@ namespace IBM.XMS.Match.Selector.Impl
 				    case 'F':
 				    case 'f':
 					    valstr = valstr.Substring(0, valstr.Length - 1);
-					    return (System.ValueType) System.Single.Parse(valstr);
+					    return (System.ValueType) System.Single.Parse(valstr, System.Globalization.CultureInfo.InvariantCulture);
 				    case 'D':
 				    case 'd':
 					    valstr = valstr.Substring(0, valstr.Length - 1);
-					    return (System.ValueType) System.Double.Parse(valstr);
+					    return (System.ValueType) System.Double.Parse(valstr, System.Globalization.CultureInfo.InvariantCulture);
 				    default:
 				    {
                         try
@@ -240,7 +241,7 @@ namespace IBM.XMS.Match.Selector.Impl
                         }
                         catch (FormatException)
                         {
-                            return (System.ValueType)System.Double.Parse(valstr);
+                            return (System.ValueType)System.Double.Parse(valstr, System.Globalization.CultureInfo.InvariantCulture);
                         }
 				    }
 			    }
@@ -361,7 +362,7 @@ namespace IBM.XMS.Match.Selector.Impl
         {
             // In strict mode any non-numeric operand gives unknown; in permissive mode a string is
             // parsed, and a failed parse is caught just below.
-            if (!(val0 is System.ValueType))
+            if (!(val0 is System.ValueType) || val0 is System.Boolean)
             {
                 if (permissive && val0 != null)
                 {
@@ -370,7 +371,7 @@ namespace IBM.XMS.Match.Selector.Impl
                 else
                     return null;
             }
-            if (!(val1 is System.ValueType))
+            if (!(val1 is System.ValueType) || val1 is System.Boolean)
             {
                 if (permissive && val1 != null)
                 {

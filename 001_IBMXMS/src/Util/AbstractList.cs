@@ -215,9 +215,9 @@ namespace IBM.XMS.Util
       Enumerator enumerator = new Enumerator(this, changeCount_);
       while (enumerator.MoveNext())
       {
-        // Compares by reference with ==, not Equals, so boxed values that are equal but distinct
-        // are not found.
-        if (enumerator.Current == value)
+        // Compares with Equals, so boxed values that are equal but distinct
+        // are found.
+        if (Object.Equals(enumerator.Current, value))
           return true;
       }
       return false;
@@ -244,8 +244,8 @@ namespace IBM.XMS.Util
       Enumerator enumerator = new Enumerator(this, changeCount_);
       while (enumerator.MoveNext())
       {
-        // Uses reference comparison, the same as Contains.
-        if (enumerator.Current == value)
+        // Uses value equality, the same as Contains.
+        if (Object.Equals(enumerator.Current, value))
           return enumerator.CurrentIndex;
       }
       return -1;

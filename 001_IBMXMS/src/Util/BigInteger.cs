@@ -768,9 +768,9 @@ namespace IBM.XMS.Util
                 return op;
             }
 
-            // The new value is built on the same bits_ array as op, so changing either one's words
-            // would change the other.
-            return new BigInteger(op.bits_, -op.sign_);
+            // The new value is built on a copy of the used words of op, so the two never share
+            // storage.
+            return new BigInteger(new BigInteger(op).bits_, -op.sign_);
         }
 
         /// <summary>
@@ -920,9 +920,8 @@ namespace IBM.XMS.Util
 
 	        if(rhs.Equals(one_))
             {
-		        // Dividing by one reuses the bits_ array of lhs, so the result shares storage with
-		        // lhs.
-		        return new BigInteger(lhs.bits_, lhs.sign_ * rhs.sign_);
+		        // Dividing by one builds the result on a copy of the used words of lhs.
+		        return new BigInteger(new BigInteger(lhs).bits_, lhs.sign_ * rhs.sign_);
             }
 		
 	        BigInteger result = new BigInteger();
@@ -969,8 +968,8 @@ namespace IBM.XMS.Util
             }
             if (CompareBitArrays(lhs, rhs) < 0) 
             {
-		        // Shares bits_ with lhs, like the divide-by-one case.
-		        BigInteger ret = new BigInteger(lhs.bits_, lhs.sign_ * rhs.sign_);		
+		        // Built on a copy of the used words of lhs, like the divide-by-one case.
+		        BigInteger ret = new BigInteger(new BigInteger(lhs).bits_, lhs.sign_ * rhs.sign_);		
 		        return ret;
 	        }
             if (rhs.Equals(one_))
@@ -1109,9 +1108,8 @@ namespace IBM.XMS.Util
             }
 
 
-            // One spare word receives the carry of a shift under 32 bits. A larger shift can need
-            // more words than that, and bits with no room are dropped.
-            BigInteger newbi = new BigInteger(bi, bi.numUInts_ + 1);
+            // One spare word for each full 32 bits of shift, plus one for the remaining carry.
+            BigInteger newbi = new BigInteger(bi, bi.numUInts_ + shift / 32 + 1);
             newbi.numUInts_ = ShiftLeft(newbi.bits_, shift);
 
             return newbi;
@@ -1252,7 +1250,7 @@ namespace IBM.XMS.Util
 
                     for (int i = 0; i < divisor.numUInts_; ++i)
                     {
-                        long addVal = bitsDividend[i + index] + bitsDivisor[i] + borrow;
+                        long addVal = (long)bitsDividend[i + index] + bitsDivisor[i] + borrow;
                         bitsDividend[i + index] = (uint)addVal;
                         borrow = (addVal >> 32);
                     }
@@ -1278,7 +1276,7 @@ namespace IBM.XMS.Util
                         (shiftNorm == 0 ? 0u : (uint)(bitsDividend[i + 1] << (32 - shiftNorm)));
                 }
 
-                outRemainder.numUInts_ = outRemainder.bits_.Length;
+                outRemainder.numUInts_ = divisor.numUInts_;
             }
         }
 
@@ -2001,19 +1999,19 @@ namespace IBM.XMS.Util
         }
 
         /// <summary>
-        /// Despite the name, this returns the count of zero words at the top of bits_, cached in
+        /// Returns the index of the lowest non-zero word of bits_, cached in
         /// firstNonZeroUIntIndex_.
         /// </summary>
         private int FirstNonzeroIntNum()
         {
             if (firstNonZeroUIntIndex_ == -2) 
             {
-		        int i = numUInts_ - 1;
-		        for (; i >= 0 && bits_[i] == 0; --i)
+		        int i = 0;
+		        for (; i < numUInts_ && bits_[i] == 0; ++i)
                 {
                     // do nothing
                 }
-		        firstNonZeroUIntIndex_ = numUInts_ - i - 1;
+		        firstNonZeroUIntIndex_ = i;
             }
 	        return firstNonZeroUIntIndex_;
         }
@@ -2041,9 +2039,9 @@ namespace IBM.XMS.Util
 		                if (sign_ < 0) 
                         {
 			                // Check if a uint is 2^n
-			                bool hasLeadingOneBit = (BitCountInVal((int)bits_[numUInts_ - 1]) == 1);
+			                bool hasLeadingOneBit = ((bits_[numUInts_ - 1] & (bits_[numUInts_ - 1] - 1)) == 0);
 
-                            for (int i = 1; i < numUInts_ && hasLeadingOneBit; ++i)
+                            for (int i = 0; i < numUInts_ - 1 && hasLeadingOneBit; ++i)
                             {
                                 hasLeadingOneBit = (bits_[i] == 0);
                             }

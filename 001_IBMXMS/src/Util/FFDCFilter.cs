@@ -42,9 +42,8 @@ namespace IBM.XMS.Util
             // Reads the configured switch once when the type first loads, defaulting to on.
             // SetState can override it later.
             doFFDC = ConfigMgr.ReadBoolean("IBM.XMS/Trace", "ffdc", true);
-            // Dumped-object hash codes collect here for the life of the process and are never
-            // cleared. An object whose hash code was dumped in any earlier report is skipped in
-            // later reports as well.
+            // Dumped-object hash codes collect here and are cleared at the start of each report,
+            // so an object is dumped at most once per report.
             hashcodesForDumpedObjects = new Hashtable(10);
         }
 
@@ -70,6 +69,8 @@ namespace IBM.XMS.Util
         {
 
             StreamWriter ffdcFile = null;
+
+            hashcodesForDumpedObjects.Clear();
 
             // Create an appropriate timestamp that we'll use as a filename for the exception.
             string now = DateTime.Now.ToString("yyyy.MM.ddTHH.mm.ss.ffffff");
@@ -187,8 +188,8 @@ namespace IBM.XMS.Util
         {
             // The same hash code is dumped only once. This stops cycles between linked objects
             // from recursing forever, but unrelated objects that share a hash code are also
-            // skipped. A null here throws before the try and is caught only by ProcessException.
-            if (CheckHashcodesTable(o))
+            // skipped. A null is skipped and writes nothing.
+            if (o != null && CheckHashcodesTable(o))
             {
                 try
                 {
@@ -427,8 +428,7 @@ namespace IBM.XMS.Util
                 for (int i = 0; i < args.Length; i++)
                 {
                     ffdcFile.WriteLine("Argument " + i + " : " + args[i]);
-                    // A null argument makes DumpObject throw from GetHashCode outside its own try,
-                    // which ends the whole report through the outer catch.
+                    // A null argument is skipped by DumpObject, so the report continues.
                     FFDCFilter.DumpObject(ffdcFile, args[i], "\t");
                 }
 
@@ -692,9 +692,9 @@ namespace IBM.XMS.Util
                     {
                         DictionaryEntry environmentVariablePair = (DictionaryEntry)environmentVariablePairs.Current;
 
-                        // Every environment variable is written unfiltered, so any secret kept in
-                        // the environment ends up in the report.
-                        ffdcFile.WriteLine("        " + environmentVariablePair.Key + " = " + environmentVariablePair.Value);
+                        // Only the names of environment variables are written; their values are
+                        // left out of the report.
+                        ffdcFile.WriteLine("        " + environmentVariablePair.Key);
                     }
                 }
                 catch

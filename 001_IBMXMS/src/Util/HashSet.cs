@@ -80,7 +80,7 @@ namespace IBM.XMS.Util
     public override int GetHashCode()
     {
       int hashCode = 0;
-      foreach (Object element in this.hashTable_)
+      foreach (Object element in this.hashTable_.Keys)
       {
         if (this.hashCodeProvider_ == null)
           hashCode += element.GetHashCode();
@@ -149,8 +149,13 @@ namespace IBM.XMS.Util
       if (this.hashTable_.Count != secondSet.Count)
         return false;
 
-      // Beyond identity and equal size, equality rests only on the two GetHashCode results.
-      return this.GetHashCode().Equals(o.GetHashCode());
+      // Beyond identity and equal size, every element of the other set must be in this one.
+      foreach (Object element in secondSet)
+      {
+        if (!this.hashTable_.ContainsKey(element))
+          return false;
+      }
+      return true;
     }
 
     public virtual bool IsEmpty()

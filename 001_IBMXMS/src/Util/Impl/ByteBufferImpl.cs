@@ -637,6 +637,7 @@ namespace IBM.XMS.Util.Impl
             ret.position_ = position_;
             ret.limit_ = limit_;
             ret.mark_ = mark_;
+            ret.order_ = order_;
 
             if (tc.EntryEnabled)
                 Tr.Exit(tc, "Clone");

@@ -82,7 +82,7 @@ namespace IBM.XMS.Util
                   if (key != null)
                   {
                     tempMsg.Append(key.ToString());
-                    tempMsg.Append(((Hashtable)arg)[key].ToString());
+                    tempMsg.Append(((Hashtable)arg)[key]);
                   }
                 }
               }

@@ -591,10 +591,9 @@ namespace IBM.XMS.Util
 
         public override int GetHashCode()
         {
-            // Equal values can hash differently: INT 2 hashes its long while DOUBLE 2.0 hashes its
-            // double, so mixed types do not keep the Equals and GetHashCode contract.
-            return type > NumericType.LONG
-                ? doubleVal.GetHashCode() : longVal.GetHashCode();
+            // Every type hashes its value as a float, so values that Equals reports equal, such as
+            // INT 2 and DOUBLE 2.0, hash the same.
+            return ToSingle(null).GetHashCode();
         }
 
         public override string ToString()

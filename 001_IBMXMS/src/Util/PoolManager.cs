@@ -290,7 +290,17 @@ namespace IBM.XMS.Util
             // time.
             if (policy_ != null) {
                 // The policy may replace the object, and the replacement is the one pooled.
+                Object original = o;
                 o = policy_.PrePoolObject(o);
+                if (o != original && !(original is IPoolManagerHelper)) {
+                    lock(this)
+                    {
+                      if (objToPoolTable != null)
+                      {
+                          objToPoolTable.Remove(original);
+                      }
+                    }
+                }
                 if (o == null) {
                     // Since the policy wants to drop the object on the
                     // ground - we consider this 'true'.

@@ -26,9 +26,10 @@ namespace IBM.XMS.Util
             count_--;
             return;
           }
-          // A single Wait with no loop, so a thread woken while the count is still zero decrements
-          // it below zero.
-          Monitor.Wait(this);
+          // Wait until a permit is available, rechecking the count after each wake-up.
+          while (count_ <= 0) {
+            Monitor.Wait(this);
+          }
           --count_;
         }
       }
@@ -50,11 +51,9 @@ namespace IBM.XMS.Util
 
       public void Release() {
         lock (this) {
-          long tmp = count_++;
-          // Only the move from zero to one pulses a waiter.
-          if (tmp == 0) {
-            Monitor.Pulse(this);
-          }
+          count_++;
+          // Each release pulses a waiter.
+          Monitor.Pulse(this);
         }
       }
 
@@ -64,12 +63,9 @@ namespace IBM.XMS.Util
           throw new ArgumentOutOfRangeException("releaseCount");
         }
         lock (this) {
-          // Permits are added only when the count is exactly zero; at any other count the call
-          // does nothing.
-          if (count_ == 0) {
-            count_ += releaseCount;
-            Monitor.PulseAll(this);
-          }
+          // Permits are added at any count and all waiters are woken.
+          count_ += releaseCount;
+          Monitor.PulseAll(this);
         }
       }
     }

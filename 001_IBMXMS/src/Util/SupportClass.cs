@@ -405,11 +405,10 @@ namespace IBM.XMS.Util
 						return ((CalendarProperties)this[calendar]).dateTimeFormat.FirstDayOfWeek;
 					else
 					{
-						CalendarProperties properties = new CalendarProperties();
+						CalendarProperties properties = this[calendar] != null ? (CalendarProperties)this[calendar] : new CalendarProperties();
 						properties.dateTimeFormat = DateTimeFormatInfo.CurrentInfo;
-						// When the entry exists but has no format, Add throws on the duplicate
-						// key. On a new entry dateTime is left at its default value.
-						this.Add(calendar, properties);
+						// On a new entry dateTime is left at its default value.
+						this[calendar] = properties;
 						return GetFirstDayOfWeek(calendar);
 					}
 				}
@@ -420,9 +419,9 @@ namespace IBM.XMS.Util
 						((CalendarProperties)this[calendar]).dateTimeFormat.FirstDayOfWeek = firstDayOfWeek;
 					else
 					{
-						CalendarProperties properties = new CalendarProperties();
+						CalendarProperties properties = this[calendar] != null ? (CalendarProperties)this[calendar] : new CalendarProperties();
 						properties.dateTimeFormat = DateTimeFormatInfo.CurrentInfo;
-						this.Add(calendar, properties);
+						this[calendar] = properties;
 						SetFirstDayOfWeek(calendar, firstDayOfWeek);
 					}
 				}

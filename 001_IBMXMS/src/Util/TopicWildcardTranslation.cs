@@ -50,7 +50,7 @@ namespace IBM.XMS.Util
 		{
 			// An optional leading "//", then segments split by "/" or "//"; a segment is "*", "."
 			// (not first), or a run without ':', '/', '*' that does not start with '.'.
-			sibPattern_ = new Regex("(//)?([^:./*][^:/*]*|[*])(//?([^:./*][^:/*]*|[*]|[.]))*");
+			sibPattern_ = new Regex("\\A(?:(//)?([^:./*][^:/*]*|[*])(//?([^:./*][^:/*]*|[*]|[.]))*)\\z");
 		}
 
 		
@@ -281,8 +281,8 @@ namespace IBM.XMS.Util
 			} 
 			else
 			{
-				// IsMatch succeeds on a match anywhere in the string, since the pattern has no
-				// anchors.
+				// IsMatch succeeds only when the whole string matches, since the pattern is
+				// anchored at both ends.
 				isValid = sibPattern_.IsMatch(sibTopic);
 			}
 

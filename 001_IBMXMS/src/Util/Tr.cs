@@ -1184,13 +1184,16 @@ namespace IBM.XMS.Util
 		/// </summary>
 		private static void ModifyDepthCounter(int threadId, int modifyBy)
 		{
-			if(depthTable.ContainsKey(threadId))
+			lock (depthTable.SyncRoot)
 			{
-				depthTable[threadId] = (int)depthTable[threadId] + modifyBy;
-			}
-			else
-			{
-				depthTable[threadId] = 1;
+				if(depthTable.ContainsKey(threadId))
+				{
+					depthTable[threadId] = (int)depthTable[threadId] + modifyBy;
+				}
+				else
+				{
+					depthTable[threadId] = 1;
+				}
 			}
 		}
     

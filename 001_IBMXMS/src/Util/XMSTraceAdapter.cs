@@ -152,6 +152,11 @@ namespace IBM.XMS.Util
             // Open a new trace file. This way we will print the header information every time a trace file is cut.
             // Note that, we would like to open it even on disk, and memstream as a backup, if opening on disk fails
             traceWriter_ = OpenNewTraceFile(fullFilePath);
+            if (FullFilePathChanged)
+            {
+                fileNames_[0] = FullFilePath;
+                fileNaming_ = FullFilePath.EndsWith(".log") ? FullFilePath.Substring(0, FullFilePath.Length - 4) : FullFilePath;
+            }
 
             // Keep track of external handlers that want records printed.
             PrintExternalTraceHeaders(traceWriter_);
@@ -236,7 +241,7 @@ namespace IBM.XMS.Util
 
                 // With two files allowed, two in use and a cut pending, 2 - 2 + 1 = 1 old file is
                 // removed, making room for the one the cut will add.
-                int numFilesToRemove = Math.Max(0, filesInCurrentUse_ - numToRemove + ((cutFile) ? 1 : 0));
+                int numFilesToRemove = Math.Min(fileNames_.Count - 1, Math.Max(0, filesInCurrentUse_ - numToRemove + ((cutFile) ? 1 : 0)));
                 if (numFilesToRemove > 0)
                 {
                     for(int index = 0; index < numFilesToRemove; index++)
@@ -418,9 +423,9 @@ namespace IBM.XMS.Util
                 string processNameOnly = null;
                 if (null != name && !name.Equals(""))
                 {
-                    int index = name.LastIndexOf("/");
-                    // The slice keeps the leading "/" because index points at it; a name without
-                    // "/", or one where "/" comes first, leaves processNameOnly null.
+                    int index = name.LastIndexOfAny(new char[] { '/', '\\' });
+                    // The slice keeps the leading separator because index points at it; a name without
+                    // a separator, or one where a separator comes first, leaves processNameOnly null.
                     processNameOnly = (index > 0) ? name.Substring(index) : processNameOnly;
                 }
                 else

@@ -80,7 +80,7 @@ namespace IBM.XMS.Util
 
                 // Start only acts on an unstarted thread, so repeated calls are ignored rather
                 // than throwing from Thread.Start.
-                if (threadField_.ThreadState == ThreadState.Unstarted)
+                if ((threadField_.ThreadState & ThreadState.Unstarted) != 0)
                 {
 					threadField_.Start();
                     int sleepCount = 0;
@@ -88,7 +88,7 @@ namespace IBM.XMS.Util
                     int sleepInterval = 100;
                     // Waits until the new thread leaves Unstarted, so callers that check IsAlive
                     // or ThreadState right after Start see it as running.
-                    while (threadField_.ThreadState == ThreadState.Unstarted)
+                    while ((threadField_.ThreadState & ThreadState.Unstarted) != 0)
                     {
                         sleepCount++;
                         // Backs off by a growing interval, 100 ms then 200 ms and so on, giving at
@@ -292,15 +292,21 @@ namespace IBM.XMS.Util
             if (tc.EntryEnabled)
                 Tr.Entry(tc, "Join()");
 
+            System.Threading.Thread joinTarget;
             lock (threadStateLock_)
             {
                 if (tc.DebugEnabled && threadField_ != null)
                     Tr.Debug(tc, "Join() : Current ThreadState = " + threadField_.ThreadState.ToString());
 
-                // The lock is held for the whole join, so every other member of this wrapper
-                // blocks until the thread ends.
-                threadField_.Join();
+                joinTarget = threadField_;
+            }
 
+            // The join runs outside the lock, so the wrapped thread and other callers can still
+            // use the members of this wrapper while it waits.
+            joinTarget.Join();
+
+            lock (threadStateLock_)
+            {
                 if (tc.DebugEnabled && threadField_ != null)
                     Tr.Debug(tc, "Join() : New ThreadState = " + threadField_.ThreadState.ToString());
             }
@@ -318,6 +324,7 @@ namespace IBM.XMS.Util
             if (tc.EntryEnabled)
                 Tr.Entry(tc, "Join(millis)");
 
+            System.Threading.Thread joinTarget;
             lock (threadStateLock_)
             {
                 if (tc.DebugEnabled)
@@ -326,9 +333,15 @@ namespace IBM.XMS.Util
                 if (tc.DebugEnabled && threadField_ != null)
                     Tr.Debug(tc, "Join(millis) : Current ThreadState = " + threadField_.ThreadState.ToString());
 
-                // One millisecond is 10000 ticks, so 250 ms becomes a TimeSpan of 2,500,000 ticks.
-                threadField_.Join(new System.TimeSpan(MiliSeconds * 10000));
+                joinTarget = threadField_;
+            }
 
+            // One millisecond is 10000 ticks, so 250 ms becomes a TimeSpan of 2,500,000 ticks.
+            // The join runs outside the lock, like Join().
+            joinTarget.Join(new System.TimeSpan(MiliSeconds * 10000));
+
+            lock (threadStateLock_)
+            {
                 if (tc.DebugEnabled && threadField_ != null)
                     Tr.Debug(tc, "Join(millis) : New ThreadState = " + threadField_.ThreadState.ToString());
             }
@@ -346,6 +359,7 @@ namespace IBM.XMS.Util
             if (tc.EntryEnabled)
                 Tr.Entry(tc, "Join(millis, nanos)");
 
+            System.Threading.Thread joinTarget;
             lock (threadStateLock_)
             {
                 if (tc.DebugEnabled)
@@ -354,10 +368,16 @@ namespace IBM.XMS.Util
                 if (tc.DebugEnabled && threadField_ != null)
                     Tr.Debug(tc, "Join(millis, nanos) : Current ThreadState = " + threadField_.ThreadState.ToString());
 
-                // One tick is 100 ns, so nanoseconds are divided by 100; 5 ms and 1500 ns give
-                // 50000 + 15 = 50015 ticks, and anything under 100 ns is lost.
-                threadField_.Join(new System.TimeSpan(MiliSeconds * 10000 + NanoSeconds / 100));
+                joinTarget = threadField_;
+            }
 
+            // One tick is 100 ns, so nanoseconds are divided by 100; 5 ms and 1500 ns give
+            // 50000 + 15 = 50015 ticks, and anything under 100 ns is lost. The join runs outside
+            // the lock, like Join().
+            joinTarget.Join(new System.TimeSpan(MiliSeconds * 10000 + NanoSeconds / 100));
+
+            lock (threadStateLock_)
+            {
                 if (tc.DebugEnabled && threadField_ != null)
                     Tr.Debug(tc, "Join(millis, nanos) : New ThreadState = " + threadField_.ThreadState.ToString());
             }

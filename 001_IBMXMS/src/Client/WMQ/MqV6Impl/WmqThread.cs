@@ -73,7 +73,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 
                 // Only an Unstarted thread is started. Any later call, including one made after
                 // the thread has ended, only writes a trace line and leaves the thread as it is.
-                if (threadField_.ThreadState == ThreadState.Unstarted)
+                if ((threadField_.ThreadState & ThreadState.Unstarted) != 0)
                 {
                     // Since start can be issued only once it is not expected that
                     // the thread will complain due to being in an incorrect state.
@@ -86,7 +86,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                     // Polls until the new thread leaves Unstarted. Sleeps grow by 100 ms per try
                     // (100, 200, … 1000), so the longest total wait is 5500 ms across 10 tries.
                     // The loop stops early as soon as the state changes.
-                    while (threadField_.ThreadState == ThreadState.Unstarted)
+                    while ((threadField_.ThreadState & ThreadState.Unstarted) != 0)
                     {
                         // Sleeping with growing intervals while the thread starts.
                         sleepCnt += 1;

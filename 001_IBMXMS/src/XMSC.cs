@@ -936,7 +936,7 @@ namespace IBM.XMS
         public const string JMS_MESSAGEID = "JMSMessageID";
         public const string JMS_TIMESTAMP = "JMSTimestamp";
         public const string JMS_CORRELATIONID = "JMSCorrelationID";
-        public const string JMS_REPLYTO = "JMSReplyto";
+        public const string JMS_REPLYTO = "JMSReplyTo";
         public const string JMS_TYPE = "JMSType";
         public const string JMS_REDELIVERED = "JMSRedelivered";
         public const string JMSX_USERID = "JMSXUserID";

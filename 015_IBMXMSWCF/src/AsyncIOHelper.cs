@@ -804,6 +804,7 @@ namespace IBM.XMS.WCF
             "AsyncIOHelper.OnExecuteRequest",
             "WCF001004", null, null
             );
+        return;
       }
       IORequest ioreq = (IORequest)request;
 

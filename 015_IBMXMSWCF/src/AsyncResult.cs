@@ -181,9 +181,8 @@ namespace IBM.XMS.WCF
                 result_ = result;
                 isCompleted_ = true;
 
-                // Synchronous completion skips the Set, since the caller did not wait on the
-                // handle.
-                if (!completedSynchronously && asyncWaitHandle_ != null)
+                // Any handle already created is signalled, since a caller may be waiting on it.
+                if (asyncWaitHandle_ != null)
                 {
                     asyncWaitHandle_.Set();
                 }

@@ -247,9 +247,8 @@ namespace IBM.WMQ.WCF
 				this.result_ = result;
 				this.isCompleted_ = true;
 
-				// The handle is set only for asynchronous completion. A synchronous completion
-				// that happens after a handle was created leaves it unsignalled.
-				if((!completedSynchronously) && (this.asyncWaitHandle_ != null))
+				// Any handle already created is signalled, since a caller may be waiting on it.
+				if(this.asyncWaitHandle_ != null)
 				{
 					this.asyncWaitHandle_.Set();
 				}

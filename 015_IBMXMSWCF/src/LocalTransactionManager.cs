@@ -95,6 +95,10 @@ namespace IBM.XMS.WCF
             {
               cancelContext_ = null;
               CancelCallFreeEvent_.Set();
+              if (currentContext_ == null)
+              {
+                managerContextFreeEvent_.Set();
+              }
               if (trace_.EntryEnabled) { trace_.Exit("SetAsCurrent(TransactionContext)", false, 1); }
               return false;
             }

@@ -17,7 +17,7 @@ namespace IBM.XMS.WCF
     /// factories on the client side and input and reply channel listeners on the service side. It
     /// also writes its own policy assertion and WSDL address data into exported metadata.
     /// </summary>
-    public class SoapJmsIbmTransportBindingElement : TransportBindingElement, IPolicyExportExtension
+    public class SoapJmsIbmTransportBindingElement : TransportBindingElement, IPolicyExportExtension, IWsdlExportExtension
     {
         private static readonly TraceHelper                    trace_ = new TraceHelper(typeof(SoapJmsIbmTransportBindingElement));
 

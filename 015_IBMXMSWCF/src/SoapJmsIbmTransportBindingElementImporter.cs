@@ -189,8 +189,8 @@ namespace IBM.XMS.WCF
                 SoapAddressBinding soapAddressBinding = (SoapAddressBinding)context.WsdlPort.Extensions.Find(typeof(SoapAddressBinding ));
 
                 // Precedence: a 2004/08 reference overrides a WS-Addressing 1.0 reference, and
-                // soap:address is used only when no 2004/08 reference exists. So when both a 1.0
-                // reference and soap:address are present, soap:address wins.
+                // soap:address is used only when no endpoint reference exists. So when both a 1.0
+                // reference and soap:address are present, the 1.0 reference wins.
                 if (wsa10Element != null)
                 {
                     endpointAddress = EndpointAddress.ReadFrom(AddressingVersion.WSAddressing10, new XmlNodeReader(wsa10Element));
@@ -199,7 +199,7 @@ namespace IBM.XMS.WCF
                 {
                     endpointAddress = EndpointAddress.ReadFrom(AddressingVersion.WSAddressingAugust2004, new XmlNodeReader(wsa04Element));
                 }
-                else if (soapAddressBinding != null)
+                else if (endpointAddress == null && soapAddressBinding != null)
                 {
                     endpointAddress = new EndpointAddress(soapAddressBinding.Location);
                 }

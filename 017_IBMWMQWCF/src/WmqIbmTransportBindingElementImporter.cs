@@ -152,7 +152,7 @@ namespace IBM.WMQ.WCF
     /// <summary>
     /// The WS-Addressing 2004/08 reference wins over the 1.0 reference when both are present,
     /// because it is read second and overwrites the first. The SOAP address is used only when no
-    /// 2004/08 reference exists.
+    /// endpoint reference exists.
     /// </summary>
     private void ImportAddress(WsdlEndpointConversionContext context)
     {
@@ -173,7 +173,7 @@ namespace IBM.WMQ.WCF
           address = EndpointAddress.ReadFrom(AddressingVersion.WSAddressing10, (XmlReader) new XmlNodeReader((XmlNode) wsa10Reference));
         if (wsa2004Reference != null)
           address = EndpointAddress.ReadFrom(AddressingVersion.WSAddressingAugust2004, (XmlReader) new XmlNodeReader((XmlNode) wsa2004Reference));
-        else if (soapAddress != null)
+        else if (address == (EndpointAddress) null && soapAddress != null)
           address = new EndpointAddress(soapAddress.Location);
       }
       if (address != (EndpointAddress) null)

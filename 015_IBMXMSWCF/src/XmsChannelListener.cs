@@ -238,9 +238,9 @@ namespace IBM.XMS.WCF {
 
 		protected override void OnAbort() {
 			if (trace_.EntryEnabled) trace_.Entry("OnAbort()");
-			// The connection is closed with exceptions enabled, so a close failure propagates out
-			// of Abort before the pending operations are aborted.
-			CloseInternal(true);
+			// The connection is closed with exceptions disabled, so a close failure is only traced
+			// and the pending operations are still aborted.
+			CloseInternal(false);
 			Exception e = ExceptionHelper.Create(typeof(CommunicationObjectAbortedException),
 				"CHANNEL_ABORTED_WCFCH0330", new object[1] {
 					uri_.OriginalString

@@ -383,7 +383,7 @@ namespace IBM.WMQ.WCF
 
             // CloseInternal is run before the pending operations are aborted, so waiters are
             // released only after the connection has been marked inactive and closed.
-            this.CloseInternal(true);
+            this.CloseInternal(false);
 
             Exception ex =
                     WcfMQExceptionHelper.Create(

@@ -1087,7 +1087,22 @@ namespace IBM.XMS.WCF
                     // Create a new Session, not shared with the Reply MDB.
                     // If Send() of response fails, the message should go to SYSTEM.BROKER.DEFAULT.STREAM queue even 
                     // if the Response Q is full.
-                    ((XmsMessageConsumerImpl)conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge).CreateConsumer(requestDest)).HandlePoisonMessage(msg);
+                    ISession poisonSession = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                    try
+                    {
+                        ((XmsMessageConsumerImpl)poisonSession.CreateConsumer(requestDest)).HandlePoisonMessage(msg);
+                    }
+                    finally
+                    {
+                        try
+                        {
+                            poisonSession.Close(); // also closes the consumer created on it
+                        }
+                        catch (Exception)
+                        {
+                            // the message has been handled; a failure to close the session does not change that
+                        }
+                    }
                 }
                 catch (Exception e)
                 {

@@ -115,6 +115,8 @@ namespace IBM.XMS.WCF
         catch (Exception e)
         {
           connectException = e;
+          CloseConnection(conn, false);
+          conn = null;
         }
       }
 

@@ -77,6 +77,8 @@ namespace IBM.WMQ.WCF {
           conn.Start();
         } catch(Exception exp) {
           ex = exp;
+          CloseConnection(conn, false);
+          conn = null;
         }
       }
       // Only the last factory's error is wrapped, and the message is chosen from the first

@@ -895,6 +895,8 @@ namespace IBM.XMS.WCF {
                 trace_.Entry("CloseInternal(bool,bool)", throwExceptions, allowTransactionalWorkToComplete);
             }
 
+            listener_.Faulted -= new EventHandler(OnFault);
+
             try {
                 lock (thisLock_) {
                     // The active flag is cleared before Close is called, so a second close, or an

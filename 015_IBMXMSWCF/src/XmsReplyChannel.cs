@@ -915,6 +915,7 @@ namespace IBM.XMS.WCF
         protected void CloseInternal(bool throwExceptions, bool allowTransactionalWorkToComplete)
         {
             if (trace_.EntryEnabled) trace_.Entry("CloseInternal(bool,bool)", throwExceptions, allowTransactionalWorkToComplete);
+            listener_.Faulted -= new EventHandler(OnFault);
             try
             {
                 lock (thisLock_)

@@ -1209,6 +1209,8 @@ namespace IBM.WMQ.WCF
                      allowTransactionalWorkToComplete);
       }
 
+      listener_.Faulted -= new EventHandler(OnFault);
+
       try
       {
         lock (thisLock_)

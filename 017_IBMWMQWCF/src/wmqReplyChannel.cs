@@ -1183,6 +1183,7 @@ namespace IBM.WMQ.WCF
             // [14] - Number of arguments
             // [15] - Method name WmqReplyChannel class (40)
             if (trace_.EntryEnabled) { trace_.Entry("CloseInternal(bool,bool)", throwExceptions, allowTransactionalWorkToComplete); }
+            listener_.Faulted -= new EventHandler(OnFault);
 
             try
             {

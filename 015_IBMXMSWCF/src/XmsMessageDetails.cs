@@ -40,8 +40,8 @@ namespace IBM.XMS.WCF
             CorrelationId = xmsMessage.JMSCorrelationID;
             // JMSExpiration of zero means the message never expires, so it stays zero; otherwise
             // the lifetime is measured from the send timestamp. Example: expiration 5000 and
-            // timestamp 1000 give 6000.
-            long expiry = (xmsMessage.JMSExpiration != 0 ? xmsMessage.JMSExpiration + xmsMessage.JMSTimestamp : 0);
+            // timestamp 1000 give 4000.
+            long expiry = (xmsMessage.JMSExpiration != 0 ? xmsMessage.JMSExpiration - xmsMessage.JMSTimestamp : 0);
             SendProperties = new SendProperties(
                 xmsMessage.JMSPriority,
                 expiry,
@@ -259,7 +259,7 @@ namespace IBM.XMS.WCF
 
         /// <summary>
         /// The time-to-live holds whatever the caller passes; the message constructor passes an
-        /// absolute expiry or zero.
+        /// expiry relative to the send timestamp, or zero.
         /// </summary>
         internal SendProperties(int priority, long timeToLive, DeliveryMode deliveryMode)
         {

@@ -4,7 +4,7 @@ namespace IBM.WMQ.WCF
 {
   /// <summary>
   /// Priority, time-to-live and delivery mode used when sending; built from a received message, the
-  /// time-to-live holds an absolute expiry, where 0 means none.
+  /// time-to-live holds the expiry less the send timestamp, where 0 means none.
   /// </summary>
   class SendProperties
   {

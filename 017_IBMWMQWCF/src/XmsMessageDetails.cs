@@ -37,9 +37,9 @@ namespace IBM.WMQ.WCF {
       ReplyDestination = xmsMessage.JMSReplyTo;
       MessageId = xmsMessage.JMSMessageID;
       CorrelationId = xmsMessage.JMSCorrelationID;
-      // An expiration of 0 means no expiry and stays 0; otherwise it is added to the timestamp,
-      // e.g. 30000 + 1000 gives 31000.
-      long expiry = (xmsMessage.JMSExpiration == 0) ? 0 : xmsMessage.JMSExpiration + xmsMessage.JMSTimestamp;
+      // An expiration of 0 means no expiry and stays 0; otherwise the timestamp is taken from it,
+      // e.g. 31000 - 1000 gives 30000.
+      long expiry = (xmsMessage.JMSExpiration == 0) ? 0 : xmsMessage.JMSExpiration - xmsMessage.JMSTimestamp;
       SendProperties = new SendProperties(xmsMessage.JMSPriority, expiry, xmsMessage.JMSDeliveryMode);
       // The report property is read as a string and compared with its decimal text, so only an
       // exact "128" (or "64" below) turns the option on.

@@ -57,9 +57,8 @@ namespace IBM.XMS.WCF
 
             if (msgId != null)
             {
-                // Converts correlId, not msgId; correlId must therefore be null, empty or an "ID:"
-                // string of 48 hex digits, or Hex2Bin throws.
-                msg.SetBytesProperty("JMS_IBM_MQMD_MsgId", RequestIdGenerator.Hex2Bin(correlId));
+                // The supplied msgId bytes are used as they are.
+                msg.SetBytesProperty("JMS_IBM_MQMD_MsgId", msgId);
             }
 
             if (correlId != null)

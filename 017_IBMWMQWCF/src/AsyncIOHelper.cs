@@ -248,6 +248,12 @@ namespace IBM.WMQ.WCF
 					// EndAsync on these results afterwards.
 					state_ = IOState.Closed;
 					CloseInternal();
+
+					// A BeginClose that is still waiting for active requests is released here.
+					if(closeWaitAsyncResult_ != null)
+					{
+						closeWaitAsyncResult_.SetCompletedAsSuccess(null, false);
+					}
 				}
 				// else do nothing
 			}
@@ -861,10 +867,15 @@ namespace IBM.WMQ.WCF
 			{
 				// A finished call passes its slot to the next parked request rather than
 				// decreasing the count, which keeps the number in flight at or below the cap.
-				if((h.concurrentRequestIds_ != null) && (h.concurrentRequestIds_.Count > 0))
+				IORequest nextReq = null;
+				while((nextReq == null) && (h.concurrentRequestIds_ != null) && (h.concurrentRequestIds_.Count > 0))
 				{
 					long nextId = (long)h.concurrentRequestIds_.Dequeue();
-					ConcurrentRequest c = new ConcurrentRequest((IORequest)h.activeRequests_[nextId], h);
+					nextReq = (IORequest)h.activeRequests_[nextId];
+				}
+				if(nextReq != null)
+				{
+					ConcurrentRequest c = new ConcurrentRequest(nextReq, h);
 					ThreadPool.QueueUserWorkItem(new WaitCallback(OnExecuteRequestConcurrent), c);
 				}
 				else
@@ -940,6 +951,12 @@ namespace IBM.WMQ.WCF
 					long reqId = (long)workerRequestIds_.Dequeue();
 
 					req = (IORequest)activeRequests_[reqId];
+
+					// An id whose request was already ended with EndAsync is skipped.
+					if(req == null)
+					{
+						continue;
+					}
 				}
 
 				if(req == null) 

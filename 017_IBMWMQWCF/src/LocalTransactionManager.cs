@@ -140,6 +140,7 @@ namespace IBM.WMQ.WCF
 							// another cancel can proceed.
 							this.cancelContext_ = null;
 							this.CancelCallFreeEvent_.Set();
+							if (this.currentContext_ == null) this.managerContextFreeEvent_.Set();
 							if (LocalTransactionManager.trace_.EntryEnabled) LocalTransactionManager.trace_.Exit("SetAsCurrent(TransactionContext)", false, 1);
 							return false;
 						}

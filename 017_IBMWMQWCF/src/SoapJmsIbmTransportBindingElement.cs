@@ -16,7 +16,7 @@ namespace IBM.WMQ.WCF
 	/// The scheme is "jms"
 	/// This will be used by a WCF client and server to enable the IBM MQ JMS provider.
     /// </summary>
-    public class SoapJmsIbmTransportBindingElement : TransportBindingElement, IPolicyExportExtension
+    public class SoapJmsIbmTransportBindingElement : TransportBindingElement, IPolicyExportExtension, IWsdlExportExtension
     {
         private int clientConnectionMode_;
         private int maxConcurrentCalls_;

@@ -437,9 +437,9 @@ namespace IBM.WMQ.WCF
                         reason = ex.ReasonCode;
                         compcode = ex.CompletionCode;
                     }
-                    // ee is never null inside the loop, so this does not advance; the loop ends
-                    // only once a non-zero reason is found.
-                    if (ee == null) ee = ex.InnerException;
+                    // Moves on to the inner exception; the loop ends once a non-zero reason is
+                    // found or the chain runs out.
+                    ee = ex.InnerException;
                 }
                 else
                     if (ee is NmqiException)
@@ -447,11 +447,12 @@ namespace IBM.WMQ.WCF
                         NmqiException ex = (NmqiException)ee;
                         if (reason == 0)
                         {
-                            // An Nmqi exception carrying reason 0 does not advance ee, so the loop
-                            // keeps seeing the same exception.
+                            // An Nmqi exception carrying reason 0 leaves reason unset, so the loop
+                            // moves on to its inner exception.
                             reason = ex.Reason;
                             compcode = ex.CompCode;
                         }
+                        ee = ex.InnerException;
                     }
                     else
                     {

@@ -21,6 +21,7 @@ namespace IBM.WMQ.WCF
         private IntPtr sslConfigPtr = IntPtr.Zero;
         private IntPtr keyRepoPwdBuffer = IntPtr.Zero;
         private IntPtr initKeyBuffer = IntPtr.Zero;
+        private IntPtr peerNameBuffer = IntPtr.Zero;
 
         private MQConnectOptions connOptions = new MQConnectOptions();
         private NmqiConnectOptions nmqiConnOpts = new NmqiConnectOptions();
@@ -429,18 +430,20 @@ namespace IBM.WMQ.WCF
             }
             
             // set the SSLPeerName on the MQCD
-            if (sslpeername != null)
+            if (sslpeername != null && mqcd != null)
             {
                 mqcd.SSLPeerName = sslpeername;
                 if (trace_.DebugEnabled) trace_.Debug("Setting sslpeername  on mqcd: " + sslpeername);
 
                 unsafe
                 {
-                    // The pin holds only inside this block. The MQCD is copied into CoTaskMem
-                    // while the address of peername is still fixed.
+                    // The peer name is copied into CoTaskMem so that its address stays valid until
+                    // Connect frees it after MQCONNX.
                     fixed (byte* pPeerName = peername)
                     {
-                        mqcd.SSLPeerNamePtr = (IntPtr)pPeerName;
+                        peerNameBuffer = Marshal.AllocCoTaskMem(peername.Length);
+                        Marshal.Copy(peername, 0, peerNameBuffer, peername.Length);
+                        mqcd.SSLPeerNamePtr = peerNameBuffer;
 
                         // Marshal mqcd manually, if passed as an object then the peer name gets truncated
                         mqcdBuffer = Marshal.AllocCoTaskMem(Marshal.SizeOf<MQBase.MQCD>(mqcd.StructMQCD));
@@ -455,7 +458,7 @@ namespace IBM.WMQ.WCF
                 connOptions.ClientConn = mqcd;
                 if(trace_.DebugEnabled)trace_.Debug("Setting mqcd on the connect options");
             }
-            else
+            else if (mqcd != null)
             {
                 if (trace_.DebugEnabled) trace_.Debug("Setting mqcd on the connect options");
                 // The remaining transports receive the MQCD as a CoTaskMem copy. Connect frees
@@ -537,6 +540,10 @@ namespace IBM.WMQ.WCF
                 if (sslConfigPtr != IntPtr.Zero)
                 {
                     Marshal.FreeCoTaskMem(sslConfigPtr);
+                }
+                if (peerNameBuffer != IntPtr.Zero)
+                {
+                    Marshal.FreeCoTaskMem(peerNameBuffer);
                 }
             }
         }

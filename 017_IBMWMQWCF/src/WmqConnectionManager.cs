@@ -366,9 +366,8 @@ namespace IBM.WMQ.WCF
 
 				buffer = WmqMessageEncoder.EncodeWCFMessage(wcfMessage, remoteAddress_,encoder_, bufferManager_); 
 
-				// The encoded buffer is written as ASCII text of the whole rented array, not only
-				// the segment's bytes.
-				mqFaultMsg.WriteBytes(Encoding.ASCII.GetString(buffer.Array));
+				// Only the encoded segment of the rented array is written, as raw bytes.
+				mqFaultMsg.Write(buffer.Array, buffer.Offset, buffer.Count);
 
 				int putOpenOptions = MQC.MQOO_OUTPUT + MQC.MQOO_FAIL_IF_QUIESCING;
 			
@@ -388,12 +387,19 @@ namespace IBM.WMQ.WCF
 
 				int objectType = wmqUri_.DestinationType == WmqUri.DestinationType_.Queue ? MQC.MQOT_Q : MQC.MQOT_TOPIC;
 
-				msgSendHobj_ = wmqSendConnectionResource_.WcfNmqi.AccessQueue(sendDstn, objectType, 0, putOpenOptions, null, null);
+				Hobj faultHobj = wmqSendConnectionResource_.WcfNmqi.AccessQueue(sendDstn, objectType, 0, putOpenOptions, null, null);
 
 
 				if (trace_.DebugEnabled)
 					trace_.Debug("Putting Fault Message on to Queue:" + sendDest_, new object[] { });
-				wmqSendConnectionResource_.WcfNmqi.PutMessage(msgSendHobj_, mqFaultMsg, mqPmo);
+				try
+				{
+					wmqSendConnectionResource_.WcfNmqi.PutMessage(faultHobj, mqFaultMsg, mqPmo);
+				}
+				finally
+				{
+					wmqSendConnectionResource_.WcfNmqi.MQClose(faultHobj, MQC.MQCO_NONE);
+				}
 				return;
 			}
 						
@@ -499,9 +505,10 @@ namespace IBM.WMQ.WCF
 						{
 							int end = bodyContents.IndexOf("</Data>");
 							val = bodyContents.Substring(length, (end - length));
-							// Jumping to length+7 skips past the seven characters of "</Data>".
-							// The loop's i++ then moves one more.
-							i = length+7;
+							// Jumping to the last character of "</Data>" skips the closing tag.
+							// The loop's i++ then moves past it.
+							i = end + 6;
+							length = i + 1;
 
 							if (val != null)
 							{
@@ -650,8 +657,8 @@ namespace IBM.WMQ.WCF
 					{
 						// The handle opened in InitialiseWmqResources is for sendDest_. A
 						// different target closes that handle and opens one for sendDstn.
-						// sendDest_ is not updated, so every later send to that other target
-						// reopens again.
+						// sendDest_ then names that target, so a later send reopens only when the
+						// target changes again.
 						if (sendDest_ != sendDstn)
 						{
 							if (msgSendHobj_ != null)
@@ -666,6 +673,8 @@ namespace IBM.WMQ.WCF
 															   null,
 															   null);
 						}
+
+						sendDest_ = sendDstn;
 
 						MQPutMessageOptions pmo = new MQPutMessageOptions();
 						// Under a transaction the put only becomes visible at Commit. Otherwise it

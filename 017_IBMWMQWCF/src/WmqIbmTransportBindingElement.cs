@@ -18,7 +18,7 @@ namespace IBM.WMQ.WCF
     /// This class is used to create all channel factories and channel listeners for the WMQ WCF Transport.
     /// A canonical binding will not have this class because it is for custom binding use.
     /// </summary>
-    public class WmqIbmTransportBindingElement : TransportBindingElement, IPolicyExportExtension
+    public class WmqIbmTransportBindingElement : TransportBindingElement, IPolicyExportExtension, IWsdlExportExtension
     {
         public const string sccsid = "@(#) MQMBID sn=p944-L251003 su=5a6d9bbecd43549d3b1be8d12c2bdf86e288a3d6 pn=wcf/code/wcfNmqi/WMQWCFChannel/wmq/WmqIbmTransportBindingElement.cs";
         private static readonly TraceHelper trace_ = new TraceHelper(typeof(WmqIbmTransportBindingElement));
@@ -92,6 +92,10 @@ namespace IBM.WMQ.WCF
                 else if (value.ToLower().Equals("unmanagedclient"))
                     {
                         clientConnectionMode_ = "MQSeries Client";
+                    }
+                else
+                    {
+                        clientConnectionMode_ = value;
                     }
 
                 // After the mapping the field must hold either "" or one of the four internal

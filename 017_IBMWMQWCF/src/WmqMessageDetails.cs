@@ -94,7 +94,7 @@ namespace IBM.WMQ.WCF
                 trace_.Debug("WmqMessageDetails CorrelationId - " + System.Text.Encoding.ASCII.GetString(CorrelationId));
             }
             //LOSS OF ACCURACY HERE
-            expiry_ = mqMessage.Expiry != -1 ? (mqMessage.Expiry - (mqMessage.PutDateTime.Millisecond)) : mqMessage.Expiry;
+            expiry_ = mqMessage.Expiry != -1 ? Math.Max(1, mqMessage.Expiry - (mqMessage.PutDateTime.Millisecond / 100)) : mqMessage.Expiry;
             priority_ = mqMessage.Priority;
             persistence_ = mqMessage.Persistence;
             // Each flag is true when its report option bit is set in Report.

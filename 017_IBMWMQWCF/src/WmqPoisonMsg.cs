@@ -67,7 +67,7 @@ internal class WmqPoisonMsg
     // Attributes are read fresh on each call, so changes to the queue or queue manager take effect
     // for the next message.
     bool isQueue = (dstType == WmqUri.DestinationType_.Queue) ? true : false;
-    destAttrs = new DestinationAttrs(mqConnRsrc, qmgrName, dstnName, isQueue, 0);
+    destAttrs = new DestinationAttrs(mqConnRsrc, qmgrName, dstnName, isQueue, 1);
     qmAttrs = new QmAttrs(mqConnRsrc);
 
     // The backout requeue queue is tried first; a return of 0 means it succeeded and nothing else
@@ -194,6 +194,11 @@ internal class WmqPoisonMsg
             if (trace_.EntryEnabled) trace_.throwBlock("Put(MQMessage,String,String,bool)", e2, 2);
             throw e2;
           }
+        }
+        else
+        {
+          if (trace_.EntryEnabled) trace_.throwBlock("Put(MQMessage,String,String,bool)", e1, 2);
+          throw e1;
         }
       }
     }
@@ -324,8 +329,8 @@ internal class WmqPoisonMsg
 
     GregorianCalendar cal = new GregorianCalendar();
     int yr1 = cal.GetYear(System.DateTime.UtcNow);
-    int mo1 = cal.GetMonth(System.DateTime.UtcNow) + 1;
-    int dy1 = cal.GetDayOfYear(System.DateTime.UtcNow);
+    int mo1 = cal.GetMonth(System.DateTime.UtcNow);
+    int dy1 = cal.GetDayOfMonth(System.DateTime.UtcNow);
     int hr1 = cal.GetHour(System.DateTime.UtcNow);
     int mi1 = cal.GetMinute(System.DateTime.UtcNow);
     int se1 = cal.GetSecond(System.DateTime.UtcNow);

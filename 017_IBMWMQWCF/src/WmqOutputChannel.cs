@@ -503,10 +503,15 @@ namespace IBM.WMQ.WCF
 					// The destination, reply destination and message descriptor fields all come
 					// from the parsed wmq URI, so every send on this channel goes to the same
 					// queue. The multipleMq flag is written here and not read afterwards.
+					// A copy of the parsed MQMD is used, so fields set for one message do not carry over.
+					byte[] structbuffer = new byte[wmqUri_.UriParsedMQMD.GetLength()];
+					wmqUri_.UriParsedMQMD.WriteStruct(structbuffer, 0);
+					MQMessageDescriptor uriMQMD = new MQMessageDescriptor();
+					uriMQMD.ReadStruct(structbuffer, 0);
 					mqConnectionManager_.Send(wcfMessage,
 											  wmqUri_.Destination,
 											  wmqUri_.ReplyDestination,
-											  wmqUri_.UriParsedMQMD,
+											  uriMQMD,
 											  out multipleMq);
 					// Both outcomes are recorded on the result instead of being thrown, so EndSend
 					// reports them on the caller's thread.

@@ -377,15 +377,14 @@ namespace IBM.WMQ.WCF {
                 bool opStatus       = false, // operation status: true - success, false - failure
                                      recvStatus     = false; // true - receive success, false - receive failure.
 
-                // This buffer is filled and then never read.
+                // This buffer carries the parsed MQMD into this request's own descriptor.
                 byte[] structbuffer = new byte[wmqUri_.UriParsedMQMD.GetLength()]; // buffer for MQMD structure
                 wmqUri_.UriParsedMQMD.WriteStruct(structbuffer, 0);
 
                 MQMessageDescriptor uriMQMD = new MQMessageDescriptor(); // establish an MQMD for this message using the info in uriMQMD.
-                // The parsed MQMD object itself is reused, not a copy. The MsgId, CorrelId and
-                // ReplyToQueue writes below land on the object shared by every request of this
-                // channel.
-                uriMQMD = wmqUri_.UriParsedMQMD;
+                // A copy of the parsed MQMD is used, so the MsgId, CorrelId and ReplyToQueue
+                // writes below stay private to this request.
+                uriMQMD.ReadStruct(structbuffer, 0);
 
                 bool msgAccepted            = false; // whether message accepted by provider
                 Message replyMessage            = null;

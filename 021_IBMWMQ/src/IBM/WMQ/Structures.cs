@@ -129,6 +129,40 @@ namespace IBM.WMQ
             return p - offset;
         }
 
+        /// <summary>Reads the fields that WriteStruct wrote, in the same order.</summary>
+        public int ReadStruct(byte[] buffer, int offset)
+        {
+            int p = offset + 4;
+            Version = GetInt(buffer, ref p); Report = GetInt(buffer, ref p); MsgType = GetInt(buffer, ref p);
+            Expiry = GetInt(buffer, ref p); Feedback = GetInt(buffer, ref p); Encoding = GetInt(buffer, ref p); CodedCharacterSetId = GetInt(buffer, ref p);
+            Format = GetBytes(buffer, ref p, 8); Priority = GetInt(buffer, ref p); Persistence = GetInt(buffer, ref p);
+            MsgId = GetBytes(buffer, ref p, 24); CorrelId = GetBytes(buffer, ref p, 24); BackoutCount = GetInt(buffer, ref p);
+            ReplyToQueue = GetBytes(buffer, ref p, 48); ReplyToQueueMgr = GetBytes(buffer, ref p, 48); UserID = GetBytes(buffer, ref p, 12);
+            AccountingToken = GetBytes(buffer, ref p, 32); ApplIdentityData = GetBytes(buffer, ref p, 32); PutApplType = GetInt(buffer, ref p);
+            PutApplName = GetBytes(buffer, ref p, 28); PutDate = GetBytes(buffer, ref p, 8); PutTime = GetBytes(buffer, ref p, 8);
+            ApplOriginData = GetBytes(buffer, ref p, 4);
+            if (Version >= MQC.MQMD_VERSION_2)
+            {
+                GroupID = GetBytes(buffer, ref p, 24); MsgSequenceNumber = GetInt(buffer, ref p); Offset = GetInt(buffer, ref p);
+                MsgFlags = GetInt(buffer, ref p); OriginalLength = GetInt(buffer, ref p);
+            }
+            return p - offset;
+        }
+
+        private static int GetInt(byte[] b, ref int p)
+        {
+            p += 4;
+            return BitConverter.ToInt32(b, p - 4);
+        }
+
+        private static byte[] GetBytes(byte[] b, ref int p, int len)
+        {
+            byte[] v = new byte[len];
+            Array.Copy(b, p, v, 0, len);
+            p += len;
+            return v;
+        }
+
         internal static int PutInt(byte[] b, int p, int v)
         {
             BitConverter.GetBytes(v).CopyTo(b, p);

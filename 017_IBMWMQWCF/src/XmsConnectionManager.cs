@@ -307,7 +307,7 @@ namespace IBM.WMQ.WCF
             try
             {
                 // A null message sends an empty body. The default ArraySegment has a null Array,
-                // and that is what reaches ReturnBuffer in the finally block.
+                // and the finally block returns only a non-null Array.
                 if (wcfMessage != null)
                 {
                     if (trace_.DebugEnabled)
@@ -448,7 +448,10 @@ namespace IBM.WMQ.WCF
             }
             finally
             {
-                bufferManager_.ReturnBuffer(wcfMessageBytes.Array);
+                if (wcfMessageBytes.Array != null)
+                {
+                    bufferManager_.ReturnBuffer(wcfMessageBytes.Array);
+                }
             }
         }
 
@@ -1125,8 +1128,23 @@ namespace IBM.WMQ.WCF
                     IMessageConsumer msgConsumer;
                     // A new non-transacted, auto-acknowledge session on the given connection is
                     // used, so this step is not part of any open transaction.
-                    msgConsumer = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge).CreateConsumer(requestDest);
-                    ((IBM.XMS.Client.Impl.XmsMessageConsumerImpl)msgConsumer).HandlePoisonMessage(msg);
+                    ISession poisonSession = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                    try
+                    {
+                        msgConsumer = poisonSession.CreateConsumer(requestDest);
+                        ((IBM.XMS.Client.Impl.XmsMessageConsumerImpl)msgConsumer).HandlePoisonMessage(msg);
+                    }
+                    finally
+                    {
+                        try
+                        {
+                            poisonSession.Close(); // also closes the consumer created on it
+                        }
+                        catch (Exception)
+                        {
+                            // the message has been handled; a failure to close the session does not change that
+                        }
+                    }
                 }
                 catch (Exception e)
                 {

@@ -30,7 +30,7 @@ namespace IBM.WMQ.WCF {
         ((IPropertyContext)msg).SetIntProperty("JMS_IBM_Report_Expiration", 14680064);
       }
       if(msgId != null) {
-        ((IPropertyContext)msg).SetBytesProperty("JMS_IBM_MQMD_MsgId", RequestIdGenerator.Hex2Bin(correlId));
+        ((IPropertyContext)msg).SetBytesProperty("JMS_IBM_MQMD_MsgId", msgId);
       }
       if(correlId != null) {
         msg.JMSCorrelationID = correlId;

@@ -258,7 +258,7 @@ namespace IBM.XMS.WCF
       }
 
       Message reply_ = this.Request (message,
-                                     DefaultSendTimeout + DefaultReceiveTimeout);
+                                     SumTimeouts (DefaultSendTimeout, DefaultReceiveTimeout));
 
       if (trace_.EntryEnabled)
       {
@@ -266,6 +266,15 @@ namespace IBM.XMS.WCF
       }
 
       return reply_;
+    }
+
+
+    /// <summary>
+    /// Adds two timeouts, giving TimeSpan.MaxValue when the sum would exceed it.
+    /// </summary>
+    private static TimeSpan SumTimeouts (TimeSpan first, TimeSpan second)
+    {
+      return (first >= TimeSpan.MaxValue - second) ? TimeSpan.MaxValue : first + second;
     }
 
 
@@ -467,8 +476,8 @@ namespace IBM.XMS.WCF
 
       IAsyncResult result_;
 
-      result_ = this.BeginRequest (message, DefaultSendTimeout +
-                                            DefaultReceiveTimeout,
+      result_ = this.BeginRequest (message, SumTimeouts (DefaultSendTimeout,
+                                                         DefaultReceiveTimeout),
                               callback, state);
 
       if (trace_.EntryEnabled)

@@ -174,13 +174,18 @@ namespace IBM.WMQ.WCF {
 
             // With no explicit timeout, one overall budget covers both send and receive, so the
             // default is the sum of the two defaults.
-            Message reply = this.Request(message, DefaultSendTimeout + DefaultReceiveTimeout);
+            Message reply = this.Request(message, SumTimeouts(DefaultSendTimeout, DefaultReceiveTimeout));
 
             if (trace_.EntryEnabled) {
                 trace_.Exit("Request(Message)", reply);
             }
 
             return reply;
+        }
+
+        // Adds two timeouts, giving TimeSpan.MaxValue when the sum would exceed it.
+        private static TimeSpan SumTimeouts(TimeSpan first, TimeSpan second) {
+            return (first >= TimeSpan.MaxValue - second) ? TimeSpan.MaxValue : first + second;
         }
 
         public Message Request(Message message, TimeSpan timeout) {
@@ -324,7 +329,7 @@ namespace IBM.WMQ.WCF {
                 trace_.Entry("BeginRequest(Message,AsyncCallback,object)", new object[] { message, callback, state });
             }
 
-            IAsyncResult async = this.BeginRequest(message, DefaultSendTimeout + DefaultReceiveTimeout, callback, state);
+            IAsyncResult async = this.BeginRequest(message, SumTimeouts(DefaultSendTimeout, DefaultReceiveTimeout), callback, state);
 
             if (trace_.EntryEnabled) {
                 trace_.Exit("BeginRequest(Message,AsyncCallback,object)", async);

@@ -272,7 +272,7 @@ namespace IBM.WMQ.WCF
 
             // The overall budget is the sum of both defaults, because one timeout covers both
             // sending the request and receiving its reply.
-            Message m = Request(message, (DefaultSendTimeout + DefaultReceiveTimeout));
+            Message m = Request(message, SumTimeouts(DefaultSendTimeout, DefaultReceiveTimeout));
 
             if (trace_.EntryEnabled)
             {
@@ -280,6 +280,16 @@ namespace IBM.WMQ.WCF
             }
 
             return m;
+        }
+
+        /// <summary>
+        /// Adds two timeouts, giving TimeSpan.MaxValue when the sum would exceed it.
+        /// </summary>
+        private static TimeSpan SumTimeouts(TimeSpan first, TimeSpan second)
+        {
+            if (first >= TimeSpan.MaxValue - second)
+                return TimeSpan.MaxValue;
+            return first + second;
         }
 
         /// <summary>
@@ -511,7 +521,7 @@ namespace IBM.WMQ.WCF
                 trace_.Entry("BeginRequest(Message,AsyncCallback,object)", new object[] { message, callback, state });
             }
 
-            IAsyncResult r = BeginRequest(message, (DefaultSendTimeout + DefaultReceiveTimeout), callback, state);
+            IAsyncResult r = BeginRequest(message, SumTimeouts(DefaultSendTimeout, DefaultReceiveTimeout), callback, state);
 
             if (trace_.EntryEnabled)
             {

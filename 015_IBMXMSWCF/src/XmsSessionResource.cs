@@ -24,7 +24,7 @@ namespace IBM.XMS.WCF
         /// <param name="endpointUri">The endpoint URI.</param>
         /// <param name="transactional">The transacted status of the session.</param>
         internal XmsSessionResource(IConnectionFactory[] connFact, string endpointUri, bool transactional) :
-            this(new XmsConnectionResource(connFact, endpointUri), transactional)
+            this(new XmsConnectionResource(connFact, endpointUri), transactional, true)
         {
             //Remove the reference counted to the connection added by the XmsSessionResource.
             xmsConnectionResource_.RemoveReference(true);
@@ -54,7 +54,12 @@ namespace IBM.XMS.WCF
         /// <param name="transactional">The transacted status of the session.</param>
         /// <exception cref="ObjectDisposedException">Thrown if an attempt is made to create an XmsSessionResource from a disposed XmsConnectionResource.</exception>
         /// <exception cref="CommunicationException">Thrown if an attempt is made to create an XmsSessionResource from a null.</exception>
-        internal XmsSessionResource(XmsConnectionResource connection, bool transactional)
+        internal XmsSessionResource(XmsConnectionResource connection, bool transactional) :
+            this(connection, transactional, false)
+        {
+        }
+
+        private XmsSessionResource(XmsConnectionResource connection, bool transactional, bool ownsConnection)
         {
             if (trace_.EntryEnabled)
             {
@@ -96,6 +101,10 @@ namespace IBM.XMS.WCF
             }
             catch
             {
+                if (ownsConnection)
+                {
+                    xmsConnectionResource_.RemoveReference(false);
+                }
                 //Remove the reference taken to the connection resource.
                 xmsConnectionResource_.RemoveReference(true);
                 // The connection reference taken above is released first, so a failed

@@ -17,7 +17,7 @@ namespace IBM.WMQ.WCF {
     object sessionLock_ = new object(); 
 
     internal XmsSessionResource(IConnectionFactory[] connFact, string endpointUri, bool transactional)
-      : this(new XmsConnectionResource(connFact, endpointUri), transactional) {
+      : this(new XmsConnectionResource(connFact, endpointUri), transactional, true) {
 
       // Drops the creator reference from the new connection so the session holds the only one, and
       // the connection closes together with the session.
@@ -25,7 +25,11 @@ namespace IBM.WMQ.WCF {
       xmsConnectionResource_.Connection.Start();
     }
 
-    internal XmsSessionResource(XmsConnectionResource connection, bool transactional) {
+    internal XmsSessionResource(XmsConnectionResource connection, bool transactional)
+      : this(connection, transactional, false) {
+    }
+
+    private XmsSessionResource(XmsConnectionResource connection, bool transactional, bool ownsConnection) {
       if(trace_.EntryEnabled) { trace_.Entry("<init>" + nameof(XmsSessionResource) + "(XmsConnectionResource,bool)", new object[] { connection, transactional }); }
       if(connection == null) {
         Exception ex = ExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "NULL_OBJECT_WCFCH0007", new object[] { "connection" }, trace_, this);
@@ -40,6 +44,9 @@ namespace IBM.WMQ.WCF {
         xmsSession_ = xmsConnectionResource_.Connection.CreateSession(transactional, AcknowledgeMode.AutoAcknowledge);
         refCount_ = 1;
       } catch {
+        if(ownsConnection) {
+          xmsConnectionResource_.RemoveReference(false);
+        }
         xmsConnectionResource_.RemoveReference(true);
         throw;
       }

@@ -250,6 +250,11 @@ namespace IBM.WMQ.Nmqi
                     connectionProperties = configurationAppConfig;
                     started = true;
                 }
+                else
+                {
+                    // Otherwise continue starting with the output from the commandline
+                    started = ParseArgs(args);
+                }
             }
             else
             {
@@ -346,8 +351,6 @@ namespace IBM.WMQ.Nmqi
 
         private void ValidateInput()
         {
-            // This catches a configuration table that is empty and returned without command-line
-            // parsing.
             if (connectionProperties.Count == 0)
             {
                 // No input is provided either on the commandline or the config file. So do the needful displays

@@ -81,8 +81,10 @@ namespace IBM.WMQ.Nmqi
                 case MQDotnetXAMonitorTools.xadmRC_MONITOR_ALREADY_RUNNING:
                     // insert1 must hold the other process's id in decimal. If
                     // CheckIfAlreadyRunning found no other id, insert1 is empty and
-                    // Convert.ToUInt32 throws here.
-                    ArithInsert1 = Convert.ToUInt32(insert1);
+                    // the parse below leaves the insert as zero.
+                    uint otherProcessId;
+                    UInt32.TryParse(insert1, out otherProcessId);
+                    ArithInsert1 = otherProcessId;
                     CommonServices.DisplayMessage(null, exceptionType, MQDotnetXAMonitorTools.xadmDisplay_DEFAULT);
                     break;
                 case MQDotnetXAMonitorTools.xadmRC_UNEXPECTED_CMD_LINE_OPT:

@@ -119,6 +119,28 @@ namespace Tests
         }
 
         [Fact]
+        public void BytesMessage_ShortStringBeforeLargePayload_ReadsBackBoth()
+        {
+            using (IConnection conn = Factory().CreateConnection())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination q = session.CreateQueue("P2P.BODIES");
+                IMessageConsumer consumer = session.CreateConsumer(q);
+                conn.Start();
+
+                // The string is followed by more than 32767 bytes: only its own length is read.
+                IBytesMessage bytes = session.CreateBytesMessage();
+                bytes.WriteUTF("head");
+                bytes.WriteBytes(new byte[40000]);
+                session.CreateProducer(q).Send(bytes);
+
+                var got = (IBytesMessage)consumer.Receive(5000);
+                Assert.Equal("head", got.ReadUTF());
+                Assert.Equal(40000, got.ReadBytes(new byte[50000]));
+            }
+        }
+
+        [Fact]
         public void SendAndReceive_ObjectMessage_WithUserProperty()
         {
             using (IConnection conn = Factory().CreateConnection())

@@ -124,6 +124,32 @@ namespace Tests
         }
 
         [Fact]
+        public void ExceptionListener_ReplacedFromItsOwnCallback_ReturnsAtOnce()
+        {
+            using (IConnection conn = Factory(qm).CreateConnection())
+            {
+                var swapped = new ManualResetEventSlim();
+                ExceptionListener second = e => { };
+                conn.ExceptionListener = e => { conn.ExceptionListener = second; swapped.Set(); };
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination queue = session.CreateQueue("Q2");
+                var deliveries = new System.Collections.Concurrent.BlockingCollection<bool>();
+                session.CreateConsumer(queue).MessageListener = m =>
+                {
+                    deliveries.Add(m.JMSRedelivered);
+                    if (!m.JMSRedelivered) throw new XMSException("listener failed");
+                };
+                ISession sender = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                sender.CreateProducer(queue).Send(sender.CreateTextMessage("fragile"));
+                conn.Start();
+                bool redelivered;
+                Assert.True(deliveries.TryTake(out redelivered, 10000));
+                Assert.True(swapped.Wait(5000), "the swap inside the callback stalled");
+                Assert.True(deliveries.TryTake(out redelivered, 10000));
+            }
+        }
+
+        [Fact]
         public void ExceptionListener_NotToldOfAnOrderlyClose()
         {
             IConnection conn = Factory(qm).CreateConnection();

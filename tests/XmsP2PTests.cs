@@ -141,6 +141,25 @@ namespace Tests
         }
 
         [Fact]
+        public void MapMessage_SetSameNameTwice_SendsTheLastValue()
+        {
+            using (IConnection conn = Factory().CreateConnection())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination q = session.CreateQueue("P2P.BODIES");
+                IMessageConsumer consumer = session.CreateConsumer(q);
+                conn.Start();
+
+                IMapMessage map = session.CreateMapMessage();
+                map.SetString("name", "first");
+                map.SetString("name", "second");
+                session.CreateProducer(q).Send(map);
+
+                Assert.Equal("second", ((IMapMessage)consumer.Receive(5000)).GetString("name"));
+            }
+        }
+
+        [Fact]
         public void SendAndReceive_ObjectMessage_WithUserProperty()
         {
             using (IConnection conn = Factory().CreateConnection())

@@ -364,6 +364,7 @@ namespace Tests
                     byte[] all = msg.ReadBytes(msg.MessageLength);
                     string raw = System.Text.Encoding.UTF8.GetString(all);
                     Assert.StartsWith("DLH ", raw);
+                    Assert.Equal(DateTime.UtcNow.ToString("yyyyMMdd"), System.Text.Encoding.ASCII.GetString(all, 156, 8));
                     Assert.Contains("P2P.DLQ", raw);
                     Assert.Contains("<why>test</why>", raw);
                     Assert.EndsWith("dead", raw);

@@ -160,6 +160,30 @@ namespace Tests
         }
 
         [Fact]
+        public void MqmdWriteEnabled_SecondSendKeepsItsOwnMessageId()
+        {
+            using (IConnection conn = Factory().CreateConnection())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination q = session.CreateQueue("P2P.BODIES");
+                q.SetBooleanProperty(XMSC.WMQ_MQMD_WRITE_ENABLED, true);
+                IMessageConsumer consumer = session.CreateConsumer(q);
+                conn.Start();
+
+                IMessageProducer producer = session.CreateProducer(q);
+                producer.Send(session.CreateTextMessage("one"));
+                ITextMessage two = session.CreateTextMessage("two");
+                byte[] id = new byte[24];
+                id[0] = 0x4d;
+                two.SetBytesProperty("JMS_IBM_MQMD_MsgId", id);
+                producer.Send(two);
+
+                Assert.Equal("one", ((ITextMessage)consumer.Receive(5000)).Text);
+                Assert.Equal("ID:4d" + new string('0', 46), consumer.Receive(5000).JMSMessageID);
+            }
+        }
+
+        [Fact]
         public void SendAndReceive_ObjectMessage_WithUserProperty()
         {
             using (IConnection conn = Factory().CreateConnection())

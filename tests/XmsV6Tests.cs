@@ -59,6 +59,37 @@ namespace Tests
         }
 
         [Fact]
+        public void MessageFromAnMqApplication_TakesItsDeliveryModeFromTheDescriptor()
+        {
+            var mgr = new IBM.WMQ.MQQueueManager(qm.Name, new System.Collections.Hashtable {
+                { IBM.WMQ.MQC.HOST_NAME_PROPERTY, qm.Host }, { IBM.WMQ.MQC.PORT_PROPERTY, qm.Port },
+                { IBM.WMQ.MQC.CHANNEL_PROPERTY, "SYSTEM.DEF.SVRCONN" } });
+            try
+            {
+                var m = new IBM.WMQ.MQMessage();
+                m.Format = IBM.WMQ.MQC.MQFMT_STRING;
+                m.Persistence = IBM.WMQ.MQC.MQPER_PERSISTENT;
+                m.WriteString("no jms folder");
+                IBM.WMQ.MQQueue q2 = mgr.AccessQueue("Q2", IBM.WMQ.MQC.MQOO_OUTPUT);
+                q2.Put(m);
+                q2.Close();
+            }
+            finally
+            {
+                mgr.Disconnect();
+            }
+            using (IConnection conn = Connect())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IMessageConsumer consumer = session.CreateConsumer(session.CreateQueue("Q2"));
+                conn.Start();
+                ITextMessage got = (ITextMessage)consumer.Receive(5000);
+                Assert.Equal("no jms folder", got.Text);
+                Assert.Equal(DeliveryMode.Persistent, got.JMSDeliveryMode);
+            }
+        }
+
+        [Fact]
         public void Selector_EvaluatedInTheClient()
         {
             using (IConnection conn = Connect())

@@ -323,6 +323,35 @@ namespace Tests
         }
 
         [Fact]
+        public void MessageListener_FailingOnASelectedMessage_GetsItBackWhole()
+        {
+            using (IConnection conn = Connect())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination q = session.CreateQueue("Q2");
+                int calls = 0;
+                string text = null;
+                var got = new System.Threading.ManualResetEvent(false);
+                // A selector makes the consumer browse, then remove the message it selected.
+                IMessageConsumer consumer = session.CreateConsumer(q, "colour = 'red'");
+                consumer.MessageListener = m =>
+                {
+                    // Five failed attempts put the message back on the queue; the next delivery succeeds.
+                    if (++calls <= 5) throw new InvalidOperationException("listener failure");
+                    text = ((ITextMessage)m).Text;
+                    got.Set();
+                };
+                conn.Start();
+                ISession sender = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                ITextMessage sent = sender.CreateTextMessage("put back whole");
+                sent.SetStringProperty("colour", "red");
+                sender.CreateProducer(q).Send(sent);
+                Assert.True(got.WaitOne(10000));
+                Assert.Equal("put back whole", text);
+            }
+        }
+
+        [Fact]
         public void MessageListener_DeliversAsynchronously()
         {
             using (IConnection conn = Connect())

@@ -71,6 +71,9 @@ namespace Tests
             Assert.Null(Eval("missing = 3"));
             Assert.Null(Eval("NOT (missing = 3)"));
             Assert.Equal(false, Eval("missing = 3 AND FALSE"));
+            // A boolean used as a number is unknown too, not an error.
+            Assert.Null(Eval("flag + 1 = 2"));
+            Assert.Null(Eval("-flag = 1"));
         }
 
         [Fact]

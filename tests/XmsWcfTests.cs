@@ -138,6 +138,17 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void AsyncResult_CompletedSynchronouslyWhileEndWaits_ReleasesTheWaiter()
+        {
+            var ar = new AsyncResult(null, null);
+            var waiter = new Thread(() => ar.End()) { IsBackground = true };
+            waiter.Start();
+            for (int i = 0; i < 500 && (waiter.ThreadState & ThreadState.WaitSleepJoin) == 0; i++) Thread.Sleep(10);
+            ar.SetCompletedAsSuccess(null, true);
+            Assert.True(waiter.Join(5000));
+        }
+
         [Theory]
         [InlineData("", "Name:        IBM.XMS.WCF\nVersion:     1.0.0\nLevel:       1.0.0-L261213\nBuildType:   Production\n")]
         [InlineData("-b", "IBM.XMS.WCF\n1.0.0\n1.0.0-L261213\nProduction\n")]

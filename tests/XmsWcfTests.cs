@@ -111,6 +111,32 @@ namespace Tests
         }
 
         [Fact]
+        public void RequestReply_ReplyLivesAsLongAsTheRequest()
+        {
+            // No service yet, so the request stays on the queue and the client gives up.
+            Binding binding = Binding();
+            binding.SendTimeout = TimeSpan.FromSeconds(1);
+            var factory = new ChannelFactory<IXmsWcfCalc>(binding, Uri("WCF.CALC") + "&replyDestination=WCF.CALC.REPLY&timeToLive=600000");
+            Assert.ThrowsAny<Exception>(() => factory.CreateChannel().Add(2, 3));
+            factory.Abort();
+            var host = new ServiceHost(typeof(XmsWcfCalc));
+            host.AddServiceEndpoint(typeof(IXmsWcfCalc), Binding(), Uri("WCF.CALC"));
+            host.Open();
+            try
+            {
+                using (IConnection connection = qm.XmsFactory().CreateConnection())
+                {
+                    IBM.XMS.ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                    connection.Start();
+                    IMessage reply = session.CreateConsumer(session.CreateQueue("WCF.CALC.REPLY")).Receive(20000);
+                    Assert.NotNull(reply);
+                    Assert.InRange(reply.JMSExpiration - reply.JMSTimestamp, 1, 600000);
+                }
+            }
+            finally { host.Close(); }
+        }
+
+        [Fact]
         public void AssuredDelivery_FaultRollsBackAndTheMessageComesAgain_ThenIsCommitted()
         {
             var host = new ServiceHost(typeof(XmsWcfAssuredNote));

@@ -137,6 +137,31 @@ namespace Tests
         }
 
         [Fact]
+        public void AssuredDelivery_RequestThatIsNotSoap_IsMovedOffTheQueue()
+        {
+            var host = new ServiceHost(typeof(XmsWcfCalc));
+            host.Description.Behaviors.Add(new AssuredDeliveryAttribute());
+            host.AddServiceEndpoint(typeof(IXmsWcfCalc), Binding(), Uri("WCF.ASSURED"));
+            host.Open();
+            var cf = qm.XmsFactory();
+            using (IConnection connection = cf.CreateConnection())
+            {
+                try
+                {
+                    IBM.XMS.ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                    IBytesMessage poison = session.CreateBytesMessage();
+                    poison.WriteBytes(new byte[] { 1, 2, 3 });
+                    session.CreateProducer(session.CreateQueue("WCF.ASSURED")).Send(poison);
+                    connection.Start();
+                    Assert.NotNull(session.CreateConsumer(session.CreateQueue("SYSTEM.DEAD.LETTER.QUEUE")).Receive(20000));
+                }
+                finally { host.Close(); }
+                IBM.XMS.ISession check = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                Assert.Null(check.CreateConsumer(check.CreateQueue("WCF.ASSURED")).ReceiveNoWait());
+            }
+        }
+
+        [Fact]
         public void AssuredDelivery_FaultRollsBackAndTheMessageComesAgain_ThenIsCommitted()
         {
             var host = new ServiceHost(typeof(XmsWcfAssuredNote));

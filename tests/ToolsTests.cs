@@ -484,6 +484,18 @@ public class RecordingTrigger : IMQObjectTrigger
         }
 
         [Fact]
+        public void XAMonitor_ConfigSectionWithoutConnection_UsesTheCommandLine()
+        {
+            string exe = MonitorWithConfig("      <add key=\"QueueManagerName\" value=\"QM1\" />\n");
+            string trace = Path.Combine(NewDir(), "xa.trc");
+
+            var (rc, output) = Run(null, "-n 127.0.0.1(" + qm.Port + ") -c SYSTEM.DEF.SVRCONN -m QM1", trace, exe);
+
+            Assert.DoesNotContain("AMQ8384I: Usage:", output);
+            Assert.Contains("0 unit(s) in doubt on QM1", File.ReadAllText(trace));
+        }
+
+        [Fact]
         public void XAMonitor_ConfigSectionWithUnknownKey_IsRefused()
         {
             string exe = MonitorWithConfig("      <add key=\"channelname\" value=\"SYSTEM.DEF.SVRCONN\" />\n");

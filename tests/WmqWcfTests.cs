@@ -162,6 +162,18 @@ namespace Tests
             Assert.Contains("2085", e.ToString());
             cf.Abort();
         }
+
+        [Fact]
+        public void AsyncResult_CompletedSynchronouslyWhileEndWaits_ReleasesTheWaiter()
+        {
+            var ar = new AsyncResult(null, null);
+            var waiter = new Thread(() => ar.End()) { IsBackground = true };
+            waiter.Start();
+            for (int i = 0; i < 500 && (waiter.ThreadState & System.Threading.ThreadState.WaitSleepJoin) == 0; i++) Thread.Sleep(10);
+            ar.SetCompletedAsSuccess(null, true);
+            Assert.True(waiter.Join(5000));
+        }
+
         static string Text(byte[] field) => Encoding.ASCII.GetString(field).TrimEnd('\0', ' ');
 
         [Fact]

@@ -82,6 +82,28 @@ namespace Tests
         }
 
         [Fact]
+        public void OneWay_SecondSendOnAChannel_DoesNotKeepTheFirstsCorrelationId()
+        {
+            var mgr = new MQQueueManager(qm.Name, new System.Collections.Hashtable
+                { { MQC.HOST_NAME_PROPERTY, qm.Host }, { MQC.PORT_PROPERTY, qm.Port }, { MQC.CHANNEL_PROPERTY, "SYSTEM.DEF.SVRCONN" } });
+            try
+            {
+                MQQueue q = mgr.AccessQueue("SYSTEM.DEFAULT.MODEL.QUEUE", MQC.MQOO_INPUT_AS_Q_DEF | MQC.MQOO_OUTPUT, null, "TEST.*", null);
+                var cf = new ChannelFactory<IWMQSampleContract>(new WmqBinding(), new EndpointAddress(Uri(q.Name.Trim())));
+                IWMQSampleContract client = cf.CreateChannel();
+                client.printStringPayLoad(new WmqStringMessage { Data = "one", CorrelationId = Encoding.ASCII.GetBytes("FIRST") });
+                client.printStringPayLoad(new WmqStringMessage { Data = "two" });
+                cf.Close();
+                MQMessage first = new MQMessage(), second = new MQMessage();
+                q.Get(first);
+                q.Get(second);
+                Assert.Equal("FIRST", Text(first.CorrelationId));
+                Assert.Equal(MQC.MQCI_NONE, second.CorrelationId);
+            }
+            finally { mgr.Disconnect(); }
+        }
+
+        [Fact]
         public void RequestReply_WmqBinding_GetsThe010CalculatorsReplies()
         {
             string uri = Uri("Q1", "&replyTo=Q2");

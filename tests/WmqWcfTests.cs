@@ -82,6 +82,28 @@ namespace Tests
         }
 
         [Fact]
+        public void OneWay_SecondSendOnAChannel_DoesNotKeepTheFirstsCorrelationId()
+        {
+            var mgr = new MQQueueManager(qm.Name, new System.Collections.Hashtable
+                { { MQC.HOST_NAME_PROPERTY, qm.Host }, { MQC.PORT_PROPERTY, qm.Port }, { MQC.CHANNEL_PROPERTY, "SYSTEM.DEF.SVRCONN" } });
+            try
+            {
+                MQQueue q = mgr.AccessQueue("SYSTEM.DEFAULT.MODEL.QUEUE", MQC.MQOO_INPUT_AS_Q_DEF | MQC.MQOO_OUTPUT, null, "TEST.*", null);
+                var cf = new ChannelFactory<IWMQSampleContract>(new WmqBinding(), new EndpointAddress(Uri(q.Name.Trim())));
+                IWMQSampleContract client = cf.CreateChannel();
+                client.printStringPayLoad(new WmqStringMessage { Data = "one", CorrelationId = Encoding.ASCII.GetBytes("FIRST") });
+                client.printStringPayLoad(new WmqStringMessage { Data = "two" });
+                cf.Close();
+                MQMessage first = new MQMessage(), second = new MQMessage();
+                q.Get(first);
+                q.Get(second);
+                Assert.Equal("FIRST", Text(first.CorrelationId));
+                Assert.Equal(MQC.MQCI_NONE, second.CorrelationId);
+            }
+            finally { mgr.Disconnect(); }
+        }
+
+        [Fact]
         public void RequestReply_WmqBinding_GetsThe010CalculatorsReplies()
         {
             string uri = Uri("Q1", "&replyTo=Q2");
@@ -162,6 +184,18 @@ namespace Tests
             Assert.Contains("2085", e.ToString());
             cf.Abort();
         }
+
+        [Fact]
+        public void AsyncResult_CompletedSynchronouslyWhileEndWaits_ReleasesTheWaiter()
+        {
+            var ar = new AsyncResult(null, null);
+            var waiter = new Thread(() => ar.End()) { IsBackground = true };
+            waiter.Start();
+            for (int i = 0; i < 500 && (waiter.ThreadState & System.Threading.ThreadState.WaitSleepJoin) == 0; i++) Thread.Sleep(10);
+            ar.SetCompletedAsSuccess(null, true);
+            Assert.True(waiter.Join(5000));
+        }
+
         static string Text(byte[] field) => Encoding.ASCII.GetString(field).TrimEnd('\0', ' ');
 
         [Fact]

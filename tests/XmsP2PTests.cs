@@ -119,6 +119,71 @@ namespace Tests
         }
 
         [Fact]
+        public void BytesMessage_ShortStringBeforeLargePayload_ReadsBackBoth()
+        {
+            using (IConnection conn = Factory().CreateConnection())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination q = session.CreateQueue("P2P.BODIES");
+                IMessageConsumer consumer = session.CreateConsumer(q);
+                conn.Start();
+
+                // The string is followed by more than 32767 bytes: only its own length is read.
+                IBytesMessage bytes = session.CreateBytesMessage();
+                bytes.WriteUTF("head");
+                bytes.WriteBytes(new byte[40000]);
+                session.CreateProducer(q).Send(bytes);
+
+                var got = (IBytesMessage)consumer.Receive(5000);
+                Assert.Equal("head", got.ReadUTF());
+                Assert.Equal(40000, got.ReadBytes(new byte[50000]));
+            }
+        }
+
+        [Fact]
+        public void MapMessage_SetSameNameTwice_SendsTheLastValue()
+        {
+            using (IConnection conn = Factory().CreateConnection())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination q = session.CreateQueue("P2P.BODIES");
+                IMessageConsumer consumer = session.CreateConsumer(q);
+                conn.Start();
+
+                IMapMessage map = session.CreateMapMessage();
+                map.SetString("name", "first");
+                map.SetString("name", "second");
+                session.CreateProducer(q).Send(map);
+
+                Assert.Equal("second", ((IMapMessage)consumer.Receive(5000)).GetString("name"));
+            }
+        }
+
+        [Fact]
+        public void MqmdWriteEnabled_SecondSendKeepsItsOwnMessageId()
+        {
+            using (IConnection conn = Factory().CreateConnection())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination q = session.CreateQueue("P2P.BODIES");
+                q.SetBooleanProperty(XMSC.WMQ_MQMD_WRITE_ENABLED, true);
+                IMessageConsumer consumer = session.CreateConsumer(q);
+                conn.Start();
+
+                IMessageProducer producer = session.CreateProducer(q);
+                producer.Send(session.CreateTextMessage("one"));
+                ITextMessage two = session.CreateTextMessage("two");
+                byte[] id = new byte[24];
+                id[0] = 0x4d;
+                two.SetBytesProperty("JMS_IBM_MQMD_MsgId", id);
+                producer.Send(two);
+
+                Assert.Equal("one", ((ITextMessage)consumer.Receive(5000)).Text);
+                Assert.Equal("ID:4d" + new string('0', 46), consumer.Receive(5000).JMSMessageID);
+            }
+        }
+
+        [Fact]
         public void SendAndReceive_ObjectMessage_WithUserProperty()
         {
             using (IConnection conn = Factory().CreateConnection())
@@ -323,6 +388,7 @@ namespace Tests
                     byte[] all = msg.ReadBytes(msg.MessageLength);
                     string raw = System.Text.Encoding.UTF8.GetString(all);
                     Assert.StartsWith("DLH ", raw);
+                    Assert.Equal(DateTime.UtcNow.ToString("yyyyMMdd"), System.Text.Encoding.ASCII.GetString(all, 156, 8));
                     Assert.Contains("P2P.DLQ", raw);
                     Assert.Contains("<why>test</why>", raw);
                     Assert.EndsWith("dead", raw);

@@ -59,6 +59,37 @@ namespace Tests
         }
 
         [Fact]
+        public void MessageFromAnMqApplication_TakesItsDeliveryModeFromTheDescriptor()
+        {
+            var mgr = new IBM.WMQ.MQQueueManager(qm.Name, new System.Collections.Hashtable {
+                { IBM.WMQ.MQC.HOST_NAME_PROPERTY, qm.Host }, { IBM.WMQ.MQC.PORT_PROPERTY, qm.Port },
+                { IBM.WMQ.MQC.CHANNEL_PROPERTY, "SYSTEM.DEF.SVRCONN" } });
+            try
+            {
+                var m = new IBM.WMQ.MQMessage();
+                m.Format = IBM.WMQ.MQC.MQFMT_STRING;
+                m.Persistence = IBM.WMQ.MQC.MQPER_PERSISTENT;
+                m.WriteString("no jms folder");
+                IBM.WMQ.MQQueue q2 = mgr.AccessQueue("Q2", IBM.WMQ.MQC.MQOO_OUTPUT);
+                q2.Put(m);
+                q2.Close();
+            }
+            finally
+            {
+                mgr.Disconnect();
+            }
+            using (IConnection conn = Connect())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IMessageConsumer consumer = session.CreateConsumer(session.CreateQueue("Q2"));
+                conn.Start();
+                ITextMessage got = (ITextMessage)consumer.Receive(5000);
+                Assert.Equal("no jms folder", got.Text);
+                Assert.Equal(DeliveryMode.Persistent, got.JMSDeliveryMode);
+            }
+        }
+
+        [Fact]
         public void Selector_EvaluatedInTheClient()
         {
             using (IConnection conn = Connect())
@@ -288,6 +319,35 @@ namespace Tests
             finally
             {
                 System.IO.File.Delete(definitions);
+            }
+        }
+
+        [Fact]
+        public void MessageListener_FailingOnASelectedMessage_GetsItBackWhole()
+        {
+            using (IConnection conn = Connect())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination q = session.CreateQueue("Q2");
+                int calls = 0;
+                string text = null;
+                var got = new System.Threading.ManualResetEvent(false);
+                // A selector makes the consumer browse, then remove the message it selected.
+                IMessageConsumer consumer = session.CreateConsumer(q, "colour = 'red'");
+                consumer.MessageListener = m =>
+                {
+                    // Five failed attempts put the message back on the queue; the next delivery succeeds.
+                    if (++calls <= 5) throw new InvalidOperationException("listener failure");
+                    text = ((ITextMessage)m).Text;
+                    got.Set();
+                };
+                conn.Start();
+                ISession sender = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                ITextMessage sent = sender.CreateTextMessage("put back whole");
+                sent.SetStringProperty("colour", "red");
+                sender.CreateProducer(q).Send(sent);
+                Assert.True(got.WaitOne(10000));
+                Assert.Equal("put back whole", text);
             }
         }
 

@@ -111,6 +111,57 @@ namespace Tests
         }
 
         [Fact]
+        public void RequestReply_ReplyLivesAsLongAsTheRequest()
+        {
+            // No service yet, so the request stays on the queue and the client gives up.
+            Binding binding = Binding();
+            binding.SendTimeout = TimeSpan.FromSeconds(1);
+            var factory = new ChannelFactory<IXmsWcfCalc>(binding, Uri("WCF.CALC") + "&replyDestination=WCF.CALC.REPLY&timeToLive=600000");
+            Assert.ThrowsAny<Exception>(() => factory.CreateChannel().Add(2, 3));
+            factory.Abort();
+            var host = new ServiceHost(typeof(XmsWcfCalc));
+            host.AddServiceEndpoint(typeof(IXmsWcfCalc), Binding(), Uri("WCF.CALC"));
+            host.Open();
+            try
+            {
+                using (IConnection connection = qm.XmsFactory().CreateConnection())
+                {
+                    IBM.XMS.ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                    connection.Start();
+                    IMessage reply = session.CreateConsumer(session.CreateQueue("WCF.CALC.REPLY")).Receive(20000);
+                    Assert.NotNull(reply);
+                    Assert.InRange(reply.JMSExpiration - reply.JMSTimestamp, 1, 600000);
+                }
+            }
+            finally { host.Close(); }
+        }
+
+        [Fact]
+        public void AssuredDelivery_RequestThatIsNotSoap_IsMovedOffTheQueue()
+        {
+            var host = new ServiceHost(typeof(XmsWcfCalc));
+            host.Description.Behaviors.Add(new AssuredDeliveryAttribute());
+            host.AddServiceEndpoint(typeof(IXmsWcfCalc), Binding(), Uri("WCF.ASSURED"));
+            host.Open();
+            var cf = qm.XmsFactory();
+            using (IConnection connection = cf.CreateConnection())
+            {
+                try
+                {
+                    IBM.XMS.ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                    IBytesMessage poison = session.CreateBytesMessage();
+                    poison.WriteBytes(new byte[] { 1, 2, 3 });
+                    session.CreateProducer(session.CreateQueue("WCF.ASSURED")).Send(poison);
+                    connection.Start();
+                    Assert.NotNull(session.CreateConsumer(session.CreateQueue("SYSTEM.DEAD.LETTER.QUEUE")).Receive(20000));
+                }
+                finally { host.Close(); }
+                IBM.XMS.ISession check = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                Assert.Null(check.CreateConsumer(check.CreateQueue("WCF.ASSURED")).ReceiveNoWait());
+            }
+        }
+
+        [Fact]
         public void AssuredDelivery_FaultRollsBackAndTheMessageComesAgain_ThenIsCommitted()
         {
             var host = new ServiceHost(typeof(XmsWcfAssuredNote));
@@ -136,6 +187,17 @@ namespace Tests
                 connection.Start();
                 Assert.Null(session.CreateConsumer(session.CreateQueue("WCF.ASSURED")).ReceiveNoWait());
             }
+        }
+
+        [Fact]
+        public void AsyncResult_CompletedSynchronouslyWhileEndWaits_ReleasesTheWaiter()
+        {
+            var ar = new AsyncResult(null, null);
+            var waiter = new Thread(() => ar.End()) { IsBackground = true };
+            waiter.Start();
+            for (int i = 0; i < 500 && (waiter.ThreadState & ThreadState.WaitSleepJoin) == 0; i++) Thread.Sleep(10);
+            ar.SetCompletedAsSuccess(null, true);
+            Assert.True(waiter.Join(5000));
         }
 
         [Theory]

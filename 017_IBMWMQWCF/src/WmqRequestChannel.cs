@@ -174,13 +174,18 @@ namespace IBM.WMQ.WCF {
 
             // With no explicit timeout, one overall budget covers both send and receive, so the
             // default is the sum of the two defaults.
-            Message reply = this.Request(message, DefaultSendTimeout + DefaultReceiveTimeout);
+            Message reply = this.Request(message, SumTimeouts(DefaultSendTimeout, DefaultReceiveTimeout));
 
             if (trace_.EntryEnabled) {
                 trace_.Exit("Request(Message)", reply);
             }
 
             return reply;
+        }
+
+        // Adds two timeouts, giving TimeSpan.MaxValue when the sum would exceed it.
+        private static TimeSpan SumTimeouts(TimeSpan first, TimeSpan second) {
+            return (first >= TimeSpan.MaxValue - second) ? TimeSpan.MaxValue : first + second;
         }
 
         public Message Request(Message message, TimeSpan timeout) {
@@ -324,7 +329,7 @@ namespace IBM.WMQ.WCF {
                 trace_.Entry("BeginRequest(Message,AsyncCallback,object)", new object[] { message, callback, state });
             }
 
-            IAsyncResult async = this.BeginRequest(message, DefaultSendTimeout + DefaultReceiveTimeout, callback, state);
+            IAsyncResult async = this.BeginRequest(message, SumTimeouts(DefaultSendTimeout, DefaultReceiveTimeout), callback, state);
 
             if (trace_.EntryEnabled) {
                 trace_.Exit("BeginRequest(Message,AsyncCallback,object)", async);
@@ -377,15 +382,14 @@ namespace IBM.WMQ.WCF {
                 bool opStatus       = false, // operation status: true - success, false - failure
                                      recvStatus     = false; // true - receive success, false - receive failure.
 
-                // This buffer is filled and then never read.
+                // This buffer carries the parsed MQMD into this request's own descriptor.
                 byte[] structbuffer = new byte[wmqUri_.UriParsedMQMD.GetLength()]; // buffer for MQMD structure
                 wmqUri_.UriParsedMQMD.WriteStruct(structbuffer, 0);
 
                 MQMessageDescriptor uriMQMD = new MQMessageDescriptor(); // establish an MQMD for this message using the info in uriMQMD.
-                // The parsed MQMD object itself is reused, not a copy. The MsgId, CorrelId and
-                // ReplyToQueue writes below land on the object shared by every request of this
-                // channel.
-                uriMQMD = wmqUri_.UriParsedMQMD;
+                // A copy of the parsed MQMD is used, so the MsgId, CorrelId and ReplyToQueue
+                // writes below stay private to this request.
+                uriMQMD.ReadStruct(structbuffer, 0);
 
                 bool msgAccepted            = false; // whether message accepted by provider
                 Message replyMessage            = null;

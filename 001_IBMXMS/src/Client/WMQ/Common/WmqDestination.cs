@@ -1101,6 +1101,7 @@ namespace IBM.XMS.Client.WMQ.Common
                 String dest = cachedDestinationName.value == null ? "" : cachedDestinationName.value.ToString();
                 uriParser.DestinationName = dest;
                 destBaseChanged = false;
+                parsedUri = null;
             }
 
             // - from the "destProps" map
@@ -1987,7 +1988,7 @@ namespace IBM.XMS.Client.WMQ.Common
                     {
                         value = Int32.Parse((String)value);
                     }
-                    catch (FormatException e)
+                    catch (Exception e) when (e is FormatException || e is OverflowException)
                     {
                         if (WmqDestination.tc.DebugEnabled)
                             Tr.Exception(WmqDestination.tc, e);
@@ -2371,7 +2372,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -2492,7 +2493,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -2583,7 +2584,7 @@ namespace IBM.XMS.Client.WMQ.Common
                     {
                         value = Int32.Parse((String)value);
                     }
-                    catch (FormatException e)
+                    catch (Exception e) when (e is FormatException || e is OverflowException)
                     {
                         if (WmqDestination.tc.DebugEnabled)
                             Tr.Exception(WmqDestination.tc, e);
@@ -2745,7 +2746,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -2859,7 +2860,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -2969,7 +2970,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -3085,7 +3086,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -3202,7 +3203,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -3334,7 +3335,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -3473,7 +3474,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -3595,7 +3596,7 @@ namespace IBM.XMS.Client.WMQ.Common
                             // large values are not cut to int here.
                             value = Int64.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);
@@ -3743,7 +3744,7 @@ namespace IBM.XMS.Client.WMQ.Common
                         {
                             value = Int32.Parse((String)value);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             if (WmqDestination.tc.DebugEnabled)
                                 Tr.Exception(WmqDestination.tc, e);

@@ -6,7 +6,7 @@ using IBM.WMQ;
 using static System.DateTime;
 public class Rundotnetcred
 {
-    string ivinS = "";
+    string ivBase64 = "";
     public const uint rdcRC_USAGE = 268469526u;
     public static void Main(string[] args)
     {
@@ -25,7 +25,7 @@ public class Rundotnetcred
             string plaintextPwd = "";
             string reenterplaintextPwd = "";
             string encryptionKeyFile = "";
-            byte[] LBYTE;
+            byte[] defaultKey;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "-p" && i + 1 < args.Length)
@@ -59,7 +59,7 @@ public class Rundotnetcred
                 }
 
             }
-            LBYTE = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+            defaultKey = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
             try
             {
                 if (plaintextPwd.Length >= 6 && plaintextPwd.Length <= 32)
@@ -69,10 +69,10 @@ public class Rundotnetcred
                     {
 
                         byte[] _iv = Generate128BitsOfRandomEntropy();
-                        self.ivinS = Convert.ToBase64String(_iv);
-                        Console.WriteLine("Randomly generated vector(IV) : " + self.ivinS);
+                        self.ivBase64 = Convert.ToBase64String(_iv);
+                        Console.WriteLine("Randomly generated vector(IV) : " + self.ivBase64);
                         byte[] iv = new byte[16];
-                        iv = System.Convert.FromBase64String(self.ivinS);
+                        iv = System.Convert.FromBase64String(self.ivBase64);
 
                         if (File.Exists(encryptionKeyFile))
                         {
@@ -101,10 +101,10 @@ public class Rundotnetcred
                                         return;
                                     }
 
-                                    byte[] LBYTE1 = new byte[keysize];
-                                    LBYTE1 = System.Convert.FromBase64String(key);
+                                    byte[] keyBytes = new byte[keysize];
+                                    keyBytes = System.Convert.FromBase64String(key);
 
-                                    string cipherText = self.Encrypt(plaintextPwd, LBYTE1, iv);
+                                    string cipherText = self.Encrypt(plaintextPwd, keyBytes, iv);
 
                                     string action = "ENCRYPT";
                                     string dtm = DateTime.UtcNow.ToString("yyyyMMdd_HHmmss");
@@ -136,7 +136,7 @@ public class Rundotnetcred
                             Console.WriteLine("\n");
                             Console.WriteLine("NO ENCRYPTION KEY FILE HAS BEEN FOUND. Therefore continuing with encryption using a default key.");
                             Console.WriteLine("\n");
-                            string cipherText = self.Encrypt(plaintextPwd, LBYTE, iv);
+                            string cipherText = self.Encrypt(plaintextPwd, defaultKey, iv);
 
                             string action = "ENCRYPT";
                             var dtm = DateTime.UtcNow;
@@ -231,8 +231,8 @@ public class Rundotnetcred
             {
                 swEncrypt.Write(plainText);
                 swEncrypt.Close();
-                var hashValue = Convert.ToBase64String(msEncrypt.ToArray());
-                return "<DOTNET>2!" + hashValue + "!" + ivinS;
+                var cipherBase64 = Convert.ToBase64String(msEncrypt.ToArray());
+                return "<DOTNET>2!" + cipherBase64 + "!" + ivBase64;
             }
         }
     }

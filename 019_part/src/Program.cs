@@ -71,8 +71,7 @@ public class Rundotnetcred
                         byte[] _iv = Generate128BitsOfRandomEntropy();
                         self.ivBase64 = Convert.ToBase64String(_iv);
                         Console.WriteLine("Randomly generated vector(IV) : " + self.ivBase64);
-                        byte[] iv = new byte[16];
-                        iv = System.Convert.FromBase64String(self.ivBase64);
+                        byte[] iv = System.Convert.FromBase64String(self.ivBase64);
 
                         if (File.Exists(encryptionKeyFile))
                         {
@@ -101,8 +100,7 @@ public class Rundotnetcred
                                         return;
                                     }
 
-                                    byte[] keyBytes = new byte[keysize];
-                                    keyBytes = System.Convert.FromBase64String(key);
+                                    byte[] keyBytes = System.Convert.FromBase64String(key);
 
                                     string cipherText = self.Encrypt(plaintextPwd, keyBytes, iv);
 

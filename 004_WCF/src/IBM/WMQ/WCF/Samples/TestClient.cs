@@ -34,20 +34,20 @@ namespace IBM.WMQ.WCF.Samples
                         tree.AppendChild(child);
                     }
 
-                    WmqXmlMessage llmXMLMessage = new WmqXmlMessage();
-                    llmXMLMessage.Data = inModelDoc.DocumentElement;
+                    WmqXmlMessage xmlMessage = new WmqXmlMessage();
+                    xmlMessage.Data = inModelDoc.DocumentElement;
 
                  
 
                    //Create the bytes Message
-                   WmqBytesMessage llmBytesMessage = new WmqBytesMessage();
+                   WmqBytesMessage bytesMessage = new WmqBytesMessage();
                     // ASCII gives one byte per character, so this is 28 bytes.
-                    llmBytesMessage.Data = System.Text.Encoding.ASCII.GetBytes("Message in the form of bytes");
+                    bytesMessage.Data = System.Text.Encoding.ASCII.GetBytes("Message in the form of bytes");
 
                     //Create the string Message
-                    WmqStringMessage llmStringMessage = new WmqStringMessage();
-                    llmStringMessage.Data = "Hello World";
-                    llmStringMessage.Format = WmqMessageFormat.MQFMT_STRING;
+                    WmqStringMessage stringMessage = new WmqStringMessage();
+                    stringMessage.Data = "Hello World";
+                    stringMessage.Format = WmqMessageFormat.MQFMT_STRING;
                   
                 
 
@@ -55,9 +55,9 @@ namespace IBM.WMQ.WCF.Samples
                     // one-way calls.
                     for (int j = 0; j < 5; j++)
                     {
-                        ((IWMQSampleContract)client).printBytePayLoad(llmBytesMessage);
-                        ((IWMQSampleContract)client).printStringPayLoad(llmStringMessage);
-                        ((IWMQSampleContract)client).printXMLPayLoad(llmXMLMessage);
+                        ((IWMQSampleContract)client).printBytePayLoad(bytesMessage);
+                        ((IWMQSampleContract)client).printStringPayLoad(stringMessage);
+                        ((IWMQSampleContract)client).printXMLPayLoad(xmlMessage);
                         
                     }
                 }

@@ -270,16 +270,16 @@ namespace IBM.XMS.WCF
         public bool WaitForRequest(TimeSpan timeout)
         {
             if (trace_.EntryEnabled) trace_.Entry("WaitForRequest(TimeSpan)", timeout);
-            RequestContext foo = null;
+            RequestContext context = null;
             // cacheLock_ is held for the whole blocking receive, so a second WaitForRequest or a
             // BeginWaitForRequest operation waits until this one has filled or left the cache.
             lock (cacheLock_)
             {
-                if (TryReceiveRequest(timeout, out foo))
+                if (TryReceiveRequest(timeout, out context))
                 {
                     // On a closed or closing channel the receive returns true with a null context,
                     // so the cache is set to null and true is still returned.
-                    cachedRequest_ = foo;
+                    cachedRequest_ = context;
                     if (trace_.EntryEnabled) trace_.Exit("WaitForRequest(TimeSpan)", true /* Return Yes */, 1);
                     return true;
                 }
@@ -554,11 +554,11 @@ namespace IBM.XMS.WCF
         public bool EndTryReceiveRequest(IAsyncResult result, out RequestContext context)
         {
             if (trace_.EntryEnabled) trace_.Entry("EndTryReceiveRequest(IAsyncResult,out RequestContext)", result, "context : out");
-            string foo;
+            string timeout;
             // Unlike EndReceiveRequest, a timeout here is reported as false rather than thrown.
-            bool fsd = EndReceiveRequestInternal(result, out context, out foo);
-            if (trace_.EntryEnabled) trace_.Exit("EndTryReceiveRequest(IAsyncResult,out RequestContext)", fsd);
-            return fsd;
+            bool received = EndReceiveRequestInternal(result, out context, out timeout);
+            if (trace_.EntryEnabled) trace_.Exit("EndTryReceiveRequest(IAsyncResult,out RequestContext)", received);
+            return received;
         }
 
         /// <summary>
@@ -593,7 +593,7 @@ namespace IBM.XMS.WCF
                 if (trace_.EntryEnabled) trace_.Entry("AsyncIOOperation[BeginWaitForRequest(TimeSpan,AsyncCallback,object)](AsyncTimedResult,object)", ar, param);
 
                 Exception excep = null;
-                bool foo = false;
+                bool received = false;
                 RequestContext rc = null;
                 // As in WaitForRequest, the cache lock is held across the blocking receive so that
                 // only one waiter fills cachedRequest_ at a time.
@@ -606,8 +606,8 @@ namespace IBM.XMS.WCF
                     // we need to be able to block here - otherwise we could busy-wait loop
                     try
                     {
-                        foo = ReceiveRequestInternal(remainingTime, out rc);
-                        if (foo == true)
+                        received = ReceiveRequestInternal(remainingTime, out rc);
+                        if (received == true)
                         {
                             // The received context stays cached, and the next
                             // ReceiveRequestInternal hands it out without reading the queue again.
@@ -626,7 +626,7 @@ namespace IBM.XMS.WCF
                 // deadlocking.
                 if (excep != null)
                     ar.SetCompletedAsFailure(excep, false);
-                else if (foo == true)
+                else if (received == true)
                     ar.SetCompletedAsSuccess(rc, false);
                 else
                     ar.SetCompletedAsTimeout(/* has no affect since it has been disabled */ false);
@@ -647,11 +647,11 @@ namespace IBM.XMS.WCF
         public bool EndWaitForRequest(IAsyncResult result)
         {
             if (trace_.EntryEnabled) trace_.Entry("EndWaitForRequest(IAsyncResult)", result);
-            string fsd;
-            RequestContext ss;
+            string timeout;
+            RequestContext context;
             // Only the bool is returned; the context is also kept in cachedRequest_ for the next
             // receive.
-            bool retVal = EndReceiveRequestInternal(result, out ss, out fsd);
+            bool retVal = EndReceiveRequestInternal(result, out context, out timeout);
             if (trace_.EntryEnabled) trace_.Exit("EndWaitForRequest(IAsyncResult)", retVal);
             return retVal;
         }

@@ -852,7 +852,7 @@ namespace IBM.XMS.WCF {
                 ok = true;
             } else {
                 Exception opex;
-                Object ros = asyncIOHelper_.EndAsync(result, out opex, out timeout);
+                Object workDone = asyncIOHelper_.EndAsync(result, out opex, out timeout);
                 // A null is passed for the timeout here, so an expired receive is not thrown.
                 // Instead it is reported through the false return and the timeout out value, which
                 // the callers turn into either a false result or a TimeoutException.
@@ -864,11 +864,11 @@ namespace IBM.XMS.WCF {
                 } else {
                     // The asynchronous operation always completes with a Message or with null.
                     // Anything else is reported through FFDC before the cast.
-                    if (ros != null && !(ros is Message)) {
-                        FFDCHelper.WriteFFST("XmsInputChannel.EndReceiveInternal", "WCF004002", this, ros);
+                    if (workDone != null && !(workDone is Message)) {
+                        FFDCHelper.WriteFFST("XmsInputChannel.EndReceiveInternal", "WCF004002", this, workDone);
                     }
 
-                    message = (Message)ros;
+                    message = (Message)workDone;
                     ok = true;
                 }
             }

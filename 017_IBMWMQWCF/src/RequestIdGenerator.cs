@@ -92,18 +92,18 @@ namespace IBM.WMQ.WCF
         {
             // Two characters per byte: the high nibble first, then the low nibble. For example,
             // 0xAF becomes "af".
-            char[] ce = new char[id.Length*2];
+            char[] hexChars = new char[id.Length*2];
  
             for (int i = 0; i < id.Length; i++)
             {
                 byte b = (byte) (id[i] >> 4);
-                ce[i*2] = (char) ((b > 9) ? 'a' + (b - 10) : '0' + b);
+                hexChars[i*2] = (char) ((b > 9) ? 'a' + (b - 10) : '0' + b);
                 b = (byte) (id[i] & 0x0f);
-                ce[i*2 + 1] = (char) ((b > 9) ? 'a' + (b - 10) : '0' + b);
+                hexChars[i*2 + 1] = (char) ((b > 9) ? 'a' + (b - 10) : '0' + b);
             }
  
             // The "ID:" prefix is what Hex2Bin expects. A 24-byte id gives 3 + 48 = 51 characters.
-            hex = "ID:" + new string(ce);
+            hex = "ID:" + new string(hexChars);
         }
  
         // A null array gives a null string.
@@ -125,25 +125,25 @@ namespace IBM.WMQ.WCF
         }
         // Remove leading ID: and calculate length of string remaining
         int startAt = 3;
-        int factorHexDifference = hex.Length - startAt;
+        int length = hex.Length - startAt;
         // Only the 24-byte form is accepted: "ID:" followed by exactly 48 hex digits.
-        if (factorHexDifference != 48 || !hex.StartsWith("ID:"))
+        if (length != 48 || !hex.StartsWith("ID:"))
         {
             Exception e = WcfMQExceptionHelper.Create(typeof(CommunicationException), "BAD_MSGID_WCFCH0319", 
                                                        new object[] {hex}, null, null);
             if (trace_.EntryEnabled) trace_.throwBlock("Hex2Bin(String)", e, 1);
             throw e;
         }
-        factorHexDifference /= 2;
-        byte[] ane = new byte[factorHexDifference];
+        length /= 2;
+        byte[] bytes = new byte[length];
         try
         {
-            for (int i = 0; i < factorHexDifference; i++)
+            for (int i = 0; i < length; i++)
             {
                 string pair = hex.Substring(((2*i) + startAt), 2);
                 // Convert.ToByte also accepts uppercase digits. Any non-hex pair is reported as a
                 // bad message id.
-                ane[i] = Convert.ToByte(pair, 16);
+                bytes[i] = Convert.ToByte(pair, 16);
             }
         }
         catch(Exception ex)
@@ -154,7 +154,7 @@ namespace IBM.WMQ.WCF
             if (trace_.EntryEnabled) trace_.throwBlock("Hex2Bin(String)", e, 2);
             throw e;
         }
-        return ane;
+        return bytes;
     }
     #endregion
     #region data

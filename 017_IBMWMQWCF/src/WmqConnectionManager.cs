@@ -50,17 +50,17 @@ namespace IBM.WMQ.WCF
 			if (trace_.EntryEnabled) trace_.Entry("<init>WmqConnectionManager(Role,WmqUri,WmqIbmTransportBindingElement,WmqMsgEncoder,BufferManager,bool,String,String,EndpointAddress)", new object[] { (object)role,(object)wmqUri,(object)bindingElement,(object)encoder,(object)bufferManager,(object)transactional,(object)selector,(object)endpointUri,(object)remoteAddress});
 			if (wmqUri == null || encoder == null || bufferManager == null || bindingElement == null) 
 			{
-				Exception e_c06b = WcfMQExceptionHelper.Create(typeof(System.ArgumentNullException), "NULL_OBJECT_WCFCH0007", new object[] {(object)wmqUri, (object)encoder, (object)bufferManager, (object)bindingElement}, this, null, "WCF014001", "WmqConnectionManager", "%C%");
-				if (trace_.EntryEnabled) trace_.throwBlock("<init>WmqConnectionManager(Role,WmqUri,WmqIbmTransportBindingElement,WmqMsgEncoder,BufferManager,bool,String,String,EndpointAddress)", e_c06b, 1);
-				throw e_c06b;
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.ArgumentNullException), "NULL_OBJECT_WCFCH0007", new object[] {(object)wmqUri, (object)encoder, (object)bufferManager, (object)bindingElement}, this, null, "WCF014001", "WmqConnectionManager", "%C%");
+				if (trace_.EntryEnabled) trace_.throwBlock("<init>WmqConnectionManager(Role,WmqUri,WmqIbmTransportBindingElement,WmqMsgEncoder,BufferManager,bool,String,String,EndpointAddress)", e, 1);
+				throw e;
 			}
 			
 			// Sending roles cannot be transactional.
 			if (transactional && (role == Role.OUTPUT || role == Role.REQUEST))
 			{
-				Exception e_101b = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "INVALID_OBJECT_TYPE_WCFCH0006", new object[] { (object)transactional, (object)role }, this, null, "WCF014002", "WmqConnectionManager", "%C%");
-				if (trace_.EntryEnabled) trace_.throwBlock("<init>WmqConnectionManager(Role,WmqUri,WmqIbmTransportBindingElement,WmqMsgEncoder,BufferManager,bool,String,String,EndpointAddress)", e_101b, 2);
-				throw e_101b;
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "INVALID_OBJECT_TYPE_WCFCH0006", new object[] { (object)transactional, (object)role }, this, null, "WCF014002", "WmqConnectionManager", "%C%");
+				if (trace_.EntryEnabled) trace_.throwBlock("<init>WmqConnectionManager(Role,WmqUri,WmqIbmTransportBindingElement,WmqMsgEncoder,BufferManager,bool,String,String,EndpointAddress)", e, 2);
+				throw e;
 			}
 
 			role_ = role;
@@ -110,9 +110,9 @@ namespace IBM.WMQ.WCF
 				// clone is needed.
 				if (closed_)
 				{
-					Exception e_0a11 = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_OPEN_OBJ_WCFCH0001", new object[] {"CLOSED"}, this);
-					if (trace_.EntryEnabled) trace_.throwBlock("Open()", e_0a11);
-					throw e_0a11;
+					Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_OPEN_OBJ_WCFCH0001", new object[] {"CLOSED"}, this);
+					if (trace_.EntryEnabled) trace_.throwBlock("Open()", e);
+					throw e;
 				}
 
 				// Every extra Open adds a reference on each connection resource. Each Open must be
@@ -188,9 +188,9 @@ namespace IBM.WMQ.WCF
 			{
 				if (!open_)
 				{
-					Exception e_c06e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"NOT_OPEN"}, this);
-					if (trace_.EntryEnabled) trace_.throwBlock("CreateTemporaryDestination(out Hobj)", e_c06e, 1);
-					throw e_c06e;
+					Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"NOT_OPEN"}, this);
+					if (trace_.EntryEnabled) trace_.throwBlock("CreateTemporaryDestination(out Hobj)", e, 1);
+					throw e;
 				}
 
 				if (wmqRcvConnectionResource_ != null)
@@ -200,9 +200,9 @@ namespace IBM.WMQ.WCF
 				}
 				else 
 				{
-					Exception e_c06f = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"CreateTemporaryDestination"}, this, null, "WCF014003", "CreateTemporaryDestination", "%C%");
-					if (trace_.EntryEnabled) trace_.throwBlock("CreateTemporaryDestination(out Hobj)", e_c06f, 2);
-					throw e_c06f;
+					Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"CreateTemporaryDestination"}, this, null, "WCF014003", "CreateTemporaryDestination", "%C%");
+					if (trace_.EntryEnabled) trace_.throwBlock("CreateTemporaryDestination(out Hobj)", e, 2);
+					throw e;
 				}
 	
 				// The temporary destination is opened through the model object named by rcvDest_.
@@ -232,21 +232,21 @@ namespace IBM.WMQ.WCF
 						tempDestHobj = wmqRcvConnectionResource_.WcfNmqi.AccessQueue(ref mqObjDesc, openOptions);
 						tempObjName = mqObjDesc.ObjectName.Trim();
 					}
-					catch (MQException e_c81b)
+					catch (MQException ex)
 					{
-						if (trace_.EntryEnabled) trace_.catchBlock("CreateTemporaryDestination(out Hobj)", (Exception)e_c81b, 1);
+						if (trace_.EntryEnabled) trace_.catchBlock("CreateTemporaryDestination(out Hobj)", (Exception)ex, 1);
 					
-						Exception e_c070 = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "OPEN_ERROR_WCFCH0309", new object[] {(object)mqObjDesc, (object)openOptions}, this, (Exception)e_c81b);
-						if (trace_.EntryEnabled) trace_.throwBlock("CreateTemporaryDestination(out Hobj)", e_c070, 3);
-						throw e_c070;
+						Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "OPEN_ERROR_WCFCH0309", new object[] {(object)mqObjDesc, (object)openOptions}, this, (Exception)ex);
+						if (trace_.EntryEnabled) trace_.throwBlock("CreateTemporaryDestination(out Hobj)", e, 3);
+						throw e;
 					}
-					catch(Exception e_c860)
+					catch(Exception ex)
 					{
-						if (trace_.EntryEnabled) trace_.catchBlock("CreateTemporaryDestination(out Hobj)",(Exception)e_c860, 2);
+						if (trace_.EntryEnabled) trace_.catchBlock("CreateTemporaryDestination(out Hobj)",(Exception)ex, 2);
 					
-						Exception e_c071 = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "OPEN_ERROR_WCFCH0309", new object[] {(object)mqObjDesc, (object)openOptions}, this, e_c860);
-						if (trace_.EntryEnabled) trace_.throwBlock("CreateTemporaryDestination(out Hobj)", e_c071, 4);
-						throw e_c071;
+						Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "OPEN_ERROR_WCFCH0309", new object[] {(object)mqObjDesc, (object)openOptions}, this, ex);
+						if (trace_.EntryEnabled) trace_.throwBlock("CreateTemporaryDestination(out Hobj)", e, 4);
+						throw e;
 					}
 				}
 			}
@@ -264,9 +264,9 @@ namespace IBM.WMQ.WCF
 			{
 				if (!open_)
 				{
-					Exception e_0f01 = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"NOT_OPEN"}, this);
-					if (trace_.EntryEnabled) trace_.throwBlock("DestroyTemporaryDestination(String,Hobj)", e_0f01, 1);
-					throw e_0f01;
+					Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"NOT_OPEN"}, this);
+					if (trace_.EntryEnabled) trace_.throwBlock("DestroyTemporaryDestination(String,Hobj)", e, 1);
+					throw e;
 				}
 
 				MQConnectionResource mqConnRsrc = null;
@@ -276,9 +276,9 @@ namespace IBM.WMQ.WCF
 				}
 				else 
 				{
-					Exception e_0f02 = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"CreateTemporaryDestination"}, this, null, "WCF014003", "DestroyTemporaryDestination", "%C%");
-					if (trace_.EntryEnabled) trace_.throwBlock("DestroyTemporaryDestination(String,Hobj)", e_0f02, 2);
-					throw e_0f02;
+					Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"CreateTemporaryDestination"}, this, null, "WCF014003", "DestroyTemporaryDestination", "%C%");
+					if (trace_.EntryEnabled) trace_.throwBlock("DestroyTemporaryDestination(String,Hobj)", e, 2);
+					throw e;
 				}
 
 				lock (mqConnRsrc.ConnectionLock)
@@ -293,34 +293,34 @@ namespace IBM.WMQ.WCF
 							mqConnRsrc.WcfNmqi.MQClose(tempDstnHobj,closeOptions);
 							if (trace_.DebugEnabled) trace_.Debug("Temporary destination deleted...",new object[] {});
 						}
-						catch(MQException mqe_0f02b)
+						catch(MQException mqe)
 						{
 							if (trace_.DebugEnabled) 
 							{
 								trace_.Debug("MQException while closing the temporary queue -" + tempDest + " Hobj -" + tempDstnHobj,new object[] {});							
-								trace_.Debug("Exception:" + mqe_0f02b.StackTrace,new object[] {});							
-								trace_.Debug("CompCode:" + mqe_0f02b.CompCode + " ReasonCode:" + mqe_0f02b.ReasonCode,new object[] {});
+								trace_.Debug("Exception:" + mqe.StackTrace,new object[] {});							
+								trace_.Debug("CompCode:" + mqe.CompCode + " ReasonCode:" + mqe.ReasonCode,new object[] {});
 							}
 						
-							if (trace_.EntryEnabled) trace_.catchBlock("DestroyTemporaryDestination(String,Hobj)",(Exception)mqe_0f02b, 1);
+							if (trace_.EntryEnabled) trace_.catchBlock("DestroyTemporaryDestination(String,Hobj)",(Exception)mqe, 1);
 						
-							Exception e_0f029 = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "CLOSE_ERROR_WCFCH0308", new object[] {(object)tempDstnHobj, (object)closeOptions}, this, (Exception)mqe_0f02b);
-							if (trace_.EntryEnabled) trace_.throwBlock("DestroyTemporaryDestination(String,Hobj)", e_0f029, 3);
-							throw e_0f029;
+							Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "CLOSE_ERROR_WCFCH0308", new object[] {(object)tempDstnHobj, (object)closeOptions}, this, (Exception)mqe);
+							if (trace_.EntryEnabled) trace_.throwBlock("DestroyTemporaryDestination(String,Hobj)", e, 3);
+							throw e;
 						}
-						catch(Exception e_0f029)
+						catch(Exception ex)
 						{
-							if (trace_.EntryEnabled) trace_.catchBlock("DestroyTemporaryDestination(String,Hobj)",e_0f029, 2);
+							if (trace_.EntryEnabled) trace_.catchBlock("DestroyTemporaryDestination(String,Hobj)",ex, 2);
 
 							if (trace_.DebugEnabled) 
 							{
 								trace_.Debug("General while closing the temporary queue -" + tempDest + " Hobj -" + tempDstnHobj,new object[] {});							
-								trace_.Debug("Exception:" + e_0f029.StackTrace,new object[] {});							
+								trace_.Debug("Exception:" + ex.StackTrace,new object[] {});							
 							}
 
-							Exception e_0f02c = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "CLOSE_ERROR_WCFCH0308", new object[] {(object)tempDstnHobj, (object)closeOptions}, this, e_0f029);
-							if (trace_.EntryEnabled) trace_.throwBlock("DestroyTemporaryDestination(String,Hobj)", e_0f02c, 4);
-							throw e_0f02c;
+							Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "CLOSE_ERROR_WCFCH0308", new object[] {(object)tempDstnHobj, (object)closeOptions}, this, ex);
+							if (trace_.EntryEnabled) trace_.throwBlock("DestroyTemporaryDestination(String,Hobj)", e, 4);
+							throw e;
 						}
 					}
 				}
@@ -417,9 +417,9 @@ namespace IBM.WMQ.WCF
 			else
 			{
 				Exception ex = new Exception("Wrong Message Format");
-				Exception e_1030 = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "SEND_ERROR_WCFCH0307", new object[] {(object)wcfMessage, (object)sendDstn, (object)replyDstn, (object)mqmd}, this, (Exception)ex);
-				if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e_1030);
-				throw e_1030;
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "SEND_ERROR_WCFCH0307", new object[] {(object)wcfMessage, (object)sendDstn, (object)replyDstn, (object)mqmd}, this, (Exception)ex);
+				if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e);
+				throw e;
 			}
 
 			Hashtable mqmdFields = new Hashtable();
@@ -571,9 +571,9 @@ namespace IBM.WMQ.WCF
 			{
 				if (trace_.EntryEnabled) trace_.catchBlock("Send(Message,String,String,MQMessageDescriptor,out bool)",(Exception)ex, 1);
 					
-				Exception e_232d = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "SEND_ERROR_WCFCH0307", new object[] {(object)this.endpointUri_}, this, ex);
-				if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e_232d, 1);
-				throw e_232d;				
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "SEND_ERROR_WCFCH0307", new object[] {(object)this.endpointUri_}, this, ex);
+				if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e, 1);
+				throw e;				
 			}
 
 			try
@@ -584,30 +584,30 @@ namespace IBM.WMQ.WCF
 			{
 				if (trace_.EntryEnabled) trace_.catchBlock("Send(Message,String,String,MQMessageDescriptor,out bool)",(Exception)ex, 1);
 					
-				Exception e_232d = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "SEND_ERROR_WCFCH0307", new object[] {(object)this.endpointUri_}, this, ex);
-				if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e_232d, 1);
-				throw e_232d;
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "SEND_ERROR_WCFCH0307", new object[] {(object)this.endpointUri_}, this, ex);
+				if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e, 1);
+				throw e;
 			}
 
 			// The open and role checks come after parsing, so a badly formed body fails with a
 			// send error even on a manager that is not open.
 			if (!open_)
 			{
-				Exception e_2331 = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"NOT_OPEN"}, this);
-				if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e_2331, 2);
-				throw e_2331;
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"NOT_OPEN"}, this);
+				if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e, 2);
+				throw e;
 			}
 			if (role_ != Role.OUTPUT && role_ != Role.REQUEST && role_ != Role.REPLY)
 			{
-				Exception e_2332 = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {(object)role_}, this, null, "WCF001003", "Send", "%C%");
-				if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e_2332, 3);
-				throw e_2332;
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {(object)role_}, this, null, "WCF001003", "Send", "%C%");
+				if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e, 3);
+				throw e;
 			}
 			if (wmqSendConnectionResource_ == null || msgSendHobj_ == null)
 			{
-				Exception e_2333 = WcfMQExceptionHelper.Create(typeof(System.ArgumentNullException), "NULL_OBJECT_WCFCH0007", new object[] {(object)wmqSendConnectionResource_, (object)msgSendHobj_}, this, null, "WCF014004", "Send", "%C%");
-				if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e_2333, 4);
-				throw e_2333;
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.ArgumentNullException), "NULL_OBJECT_WCFCH0007", new object[] {(object)wmqSendConnectionResource_, (object)msgSendHobj_}, this, null, "WCF014004", "Send", "%C%");
+				if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e, 4);
+				throw e;
 			}
 
 
@@ -694,27 +694,27 @@ namespace IBM.WMQ.WCF
 						}
 						wmqSendConnectionResource_.WcfNmqi.PutMessage(msgSendHobj_, mqMsg, pmo);
 					}
-					catch (MQException e_2390)
+					catch (MQException ex)
 					{
-						if (trace_.EntryEnabled) trace_.catchBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", (Exception)e_2390, 2);
+						if (trace_.EntryEnabled) trace_.catchBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", (Exception)ex, 2);
 
 						// A reply that cannot be put is routed as poison. isExceptionUnRecoverable
 						// is set only when even the poison route failed.
 						if (isResponse)
 						{
 							// poison response message
-							Exception e_2390a = WmqConnectionManager.HandlePoisonReplyMessage(wmqSendConnectionResource_, wmqUri_.QueueManager, rcvDest_, wmqUri_.ReplyDestination, mqMsg, transactional_, wmqUri_.DestinationType, MQC.MQRC_NONE);
-							if (e_2390a != null)
+							Exception poisonException = WmqConnectionManager.HandlePoisonReplyMessage(wmqSendConnectionResource_, wmqUri_.QueueManager, rcvDest_, wmqUri_.ReplyDestination, mqMsg, transactional_, wmqUri_.DestinationType, MQC.MQRC_NONE);
+							if (poisonException != null)
 							{
 								isExceptionUnRecoverable = true;
-								if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e_2390a, 5);
-								throw e_2390a;
+								if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", poisonException, 5);
+								throw poisonException;
 							}
 							else
 							{
-								Exception e_2390b = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "POISON_MESSAGE_REPLY_WCFCH0321", new object[] {(object)this.endpointUri_, (object)mqMsg.CorrelationId, (object)wmqUri_.Destination}, this, (Exception)e_2390);
-								if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e_2390b, 6);
-								throw e_2390b;
+								Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "POISON_MESSAGE_REPLY_WCFCH0321", new object[] {(object)this.endpointUri_, (object)mqMsg.CorrelationId, (object)wmqUri_.Destination}, this, (Exception)ex);
+								if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e, 6);
+								throw e;
 							}
 						}
 						else
@@ -722,18 +722,18 @@ namespace IBM.WMQ.WCF
 					}
 				}
 			}
-			catch(Exception e_2392)
+			catch(Exception ex)
 			{
-				if (trace_.EntryEnabled) trace_.catchBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e_2392, 3);
+				if (trace_.EntryEnabled) trace_.catchBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", ex, 3);
 				
 				// Once the manager has been closed, any send failure is reported as NOT_OPEN
 				// instead of the underlying error.
 				if (open_) throw;
 				else 
 				{
-					Exception e_2393 = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"NOT_OPEN"}, this);
-					if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e_2393, 9);				
-					throw e_2393;
+					Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"NOT_OPEN"}, this);
+					if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e, 9);				
+					throw e;
 				}
 			}
 			finally
@@ -798,13 +798,13 @@ namespace IBM.WMQ.WCF
 						break;
 				}
 			}
-			catch(Exception e_30df)
+			catch(Exception ex)
 			{
-				if (trace_.EntryEnabled) trace_.catchBlock("SetProperty(ref MQMessage,String,String,String)", e_30df);
+				if (trace_.EntryEnabled) trace_.catchBlock("SetProperty(ref MQMessage,String,String,String)", ex);
 					
-				Exception e_30e0 = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"Set Property Error"}, this, e_30df);
-				if (trace_.EntryEnabled) trace_.throwBlock("SetProperty(ref MQMessage,String,String,String)", e_30e0);
-				throw e_30e0;
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"Set Property Error"}, this, ex);
+				if (trace_.EntryEnabled) trace_.throwBlock("SetProperty(ref MQMessage,String,String,String)", e);
+				throw e;
 			}
 			if (trace_.EntryEnabled) trace_.Exit("SetProperty(ref MQMessage,String,String,String)");
 		}
@@ -982,30 +982,30 @@ namespace IBM.WMQ.WCF
 			// check if MQ objects are already initialized
 			if (!open_)
 			{
-				Exception e_5701 = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"NOT_OPEN"}, this);
-				if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e_5701, 1);
-				throw e_5701;
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"NOT_OPEN"}, this);
+				if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e, 1);
+				throw e;
 			}
 			if (role_ != Role.INPUT && role_ != Role.REPLY && role_ != Role.REQUEST)
 			{
-				Exception e_5702 = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {(object)role_}, this, null, "WCF001003");
-				if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e_5702, 2);
-				throw e_5702;
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {(object)role_}, this, null, "WCF001003");
+				if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e, 2);
+				throw e;
 			}
 			if (timeout < TimeSpan.Zero) 
 			{
-				Exception e_5710 = WcfMQExceptionHelper.Create(typeof(System.ArgumentOutOfRangeException), "INVALID_TIMEOUT_WCFCH0004", new object[] {(object)timeout}, this);
-				if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e_5710, 3);
-				throw e_5710;
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.ArgumentOutOfRangeException), "INVALID_TIMEOUT_WCFCH0004", new object[] {(object)timeout}, this);
+				if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e, 3);
+				throw e;
 			}
 
 			// A temporary receive destination needs no rcvDest_ handle, since the caller supplies
 			// its name and handle.
 			if (wmqRcvConnectionResource_ == null || (isTempRcvDest_ == false && rcvDest_ == null))
 			{
-				Exception e_5711 = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {(object)isTempRcvDest_, (object)wmqRcvConnectionResource_, (object)rcvDest_, (object)transactional_}, this, null, "WCF014005", "Receive", "%C%");
-				if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e_5711, 4);
-				throw e_5711;
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {(object)isTempRcvDest_, (object)wmqRcvConnectionResource_, (object)rcvDest_, (object)transactional_}, this, null, "WCF014005", "Receive", "%C%");
+				if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e, 4);
+				throw e;
 			}
 
 			bool isServiceSide = (role_ == Role.INPUT || role_ == Role.REPLY);
@@ -1053,43 +1053,43 @@ namespace IBM.WMQ.WCF
 						gmo.Options += MQC.MQGMO_PROPERTIES_IN_HANDLE;
 						mqConnRsrc.WcfNmqi.GetMessage(getHobj, gmo, ref mqMsg);
 					}
-					catch(NmqiException ne_5764)
+					catch(NmqiException ne)
 					{
-						if (trace_.EntryEnabled) trace_.catchBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", (Exception)ne_5764,1);
+						if (trace_.EntryEnabled) trace_.catchBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", (Exception)ne,1);
 							
 						// An empty queue or a cancelled wait is not an error. mqMsg stays empty
 						// and the length check below skips it.
-						if (ne_5764.ReasonCode == MQC.MQRC_NO_MSG_AVAILABLE || ne_5764.ReasonCode == MQC.MQRC_XWAIT_CANCELED)
+						if (ne.ReasonCode == MQC.MQRC_NO_MSG_AVAILABLE || ne.ReasonCode == MQC.MQRC_XWAIT_CANCELED)
 						{
-								if (trace_.DebugEnabled) trace_.Debug("Ignoring Exception:" + ne_5764,new object[] {});
+								if (trace_.DebugEnabled) trace_.Debug("Ignoring Exception:" + ne,new object[] {});
 						}
 						else
 						{
 							isExceptionUnRecoverable = true;
-							if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", (Exception)ne_5764,5);
-							throw ne_5764;
+							if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", (Exception)ne,5);
+							throw ne;
 						}
 					}
-					catch(MQException mqe_585c)
+					catch(MQException mqe)
 					{
-						if (trace_.EntryEnabled) trace_.catchBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", (Exception)mqe_585c, 2);
+						if (trace_.EntryEnabled) trace_.catchBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", (Exception)mqe, 2);
 
-						if (mqe_585c.Reason == MQC.MQRC_NO_MSG_AVAILABLE || mqe_585c.Reason == MQC.MQRC_XWAIT_CANCELED)
+						if (mqe.Reason == MQC.MQRC_NO_MSG_AVAILABLE || mqe.Reason == MQC.MQRC_XWAIT_CANCELED)
 						{
-								if (trace_.DebugEnabled) trace_.Debug("Ignoring Exception:" + mqe_585c,new object[] {});
+								if (trace_.DebugEnabled) trace_.Debug("Ignoring Exception:" + mqe,new object[] {});
 						}
 						else
 						{
 							isExceptionUnRecoverable = true;
-							if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", (Exception)mqe_585c,6);
-							throw mqe_585c;
+							if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", (Exception)mqe,6);
+							throw mqe;
 						}
 					}
-					catch(Exception e_5860)
+					catch(Exception ex)
 					{
-						if (trace_.EntryEnabled) trace_.catchBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e_5860, 3);
-						if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e_5860, 7);
-						throw e_5860;
+						if (trace_.EntryEnabled) trace_.catchBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", ex, 3);
+						if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", ex, 7);
+						throw ex;
 					}
 					
 					// A zero length means nothing was got. Every message that is taken must be
@@ -1107,9 +1107,9 @@ namespace IBM.WMQ.WCF
 							// poison message handling
 							if (mqMsg.BackoutCount >= rcvBackoutThreshHold && rcvBackoutThreshHold > 0)
 							{
-								Exception e_932f = new Exception("Backout thresh hold reached. Hence throwing exception so that it can be treated as poison message");
-								if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e_932f, 8);
-								throw e_932f;
+								Exception e = new Exception("Backout thresh hold reached. Hence throwing exception so that it can be treated as poison message");
+								if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e, 8);
+								throw e;
 							}
 
 							msgDetails = new WmqMessageDetails(mqMsg, destName);
@@ -1194,17 +1194,17 @@ namespace IBM.WMQ.WCF
 									mqConnRsrc.WcfNmqi.PutMessage(msgSendHobj_, mqMsg, pmo);
 
 								}
-								catch (MQException e_9d04)
+								catch (MQException ex)
 								{
-									if (trace_.EntryEnabled) trace_.catchBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", (Exception)e_9d04);
-									if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", (Exception)e_9d04);
-									throw e_9d04;
+									if (trace_.EntryEnabled) trace_.catchBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", (Exception)ex);
+									if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", (Exception)ex);
+									throw ex;
 								}
-								catch (Exception e_9d04)
+								catch (Exception ex)
 								{
-									if (trace_.EntryEnabled) trace_.catchBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e_9d04);
-									if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e_9d04);
-									throw e_9d04;
+									if (trace_.EntryEnabled) trace_.catchBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", ex);
+									if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", ex);
+									throw ex;
 								}
 								finally
 								{
@@ -1221,16 +1221,16 @@ namespace IBM.WMQ.WCF
 								}
 								else
 								{
-									Exception e_9d0b0 = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "POISON_MESSAGE_WCFCH0320", new object[] { (object)this.endpointUri_, (object)mqMsg.MessageId }, this);
-									if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e_9d0b0, 10);
+									Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "POISON_MESSAGE_WCFCH0320", new object[] { (object)this.endpointUri_, (object)mqMsg.MessageId }, this);
+									if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e, 10);
 
-									throw e_9d0b0;
+									throw e;
 								}
 							}
 						}
-						catch (Exception e_9d0b1)
+						catch (Exception ex)
 						{
-							if (trace_.EntryEnabled) trace_.catchBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e_9d0b1, 4);
+							if (trace_.EntryEnabled) trace_.catchBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", ex, 4);
 
 							// Only the service side diverts bad messages to poison handling. A
 							// REQUEST client gets the original exception back.
@@ -1245,9 +1245,9 @@ namespace IBM.WMQ.WCF
 								}
 								else
 								{
-									Exception e_9d0b0 = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "POISON_MESSAGE_WCFCH0320", new object[] { (object)this.endpointUri_, (object)mqMsg.MessageId }, this, e_9d0b1);
-									if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e_9d0b0, 10);
-									throw e_9d0b0;
+									Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "POISON_MESSAGE_WCFCH0320", new object[] { (object)this.endpointUri_, (object)mqMsg.MessageId }, this, ex);
+									if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e, 10);
+									throw e;
 								}
 							}
 							else
@@ -1256,15 +1256,15 @@ namespace IBM.WMQ.WCF
 					}
 				}
 			}
-			catch(Exception e_9b4b)
+			catch(Exception ex)
 			{
-				if (trace_.EntryEnabled) trace_.catchBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)",(Exception)e_9b4b, 5);
+				if (trace_.EntryEnabled) trace_.catchBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)",(Exception)ex, 5);
 					
 				if (open_)
 					throw;
 				else
 				{
-					if (trace_.DebugEnabled) trace_.Debug("Exception ignored as closing",new object[]{e_9b4b});
+					if (trace_.DebugEnabled) trace_.Debug("Exception ignored as closing",new object[]{ex});
 				}
 			}
 			if (trace_.EntryEnabled) trace_.Exit("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", (object)wcfMsg);
@@ -1376,9 +1376,9 @@ namespace IBM.WMQ.WCF
 			{
 				if (!open_) 
 				{
-					Exception e_4372 = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"NOT_OPEN"}, this);
-					if (trace_.EntryEnabled) trace_.throwBlock("Commit()", e_4372);				
-					throw e_4372;
+					Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"NOT_OPEN"}, this);
+					if (trace_.EntryEnabled) trace_.throwBlock("Commit()", e);				
+					throw e;
 				}
 
 				if (transactional_)
@@ -1428,9 +1428,9 @@ namespace IBM.WMQ.WCF
 			{
 				if (!open_) 
 				{
-					Exception e_58bb = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"NOT_OPEN"}, this);
-					if (trace_.EntryEnabled) trace_.throwBlock("Rollback()", e_58bb);				
-					throw e_58bb;
+					Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"NOT_OPEN"}, this);
+					if (trace_.EntryEnabled) trace_.throwBlock("Rollback()", e);				
+					throw e;
 				}
 
 				if (transactional_)
@@ -1484,9 +1484,9 @@ namespace IBM.WMQ.WCF
 			{
 				if (closed_) 
 				{
-					Exception e_59b3 = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"CLOSED"}, this);
-					if (trace_.EntryEnabled) trace_.throwBlock("Clone()", e_59b3);				
-					throw e_59b3;
+					Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {"CLOSED"}, this);
+					if (trace_.EntryEnabled) trace_.throwBlock("Clone()", e);				
+					throw e;
 				}
 
 				// create a copy of myself
@@ -1634,9 +1634,9 @@ namespace IBM.WMQ.WCF
 						{
 							if (transactional_)
 							{
-								Exception e_6b77 = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {(object)transactional_}, this, null, "WCF014006", "InitialiseWmqResource", "%C%");
-								if (trace_.EntryEnabled) trace_.throwBlock("InitialiseWmqResources(MQConnectionResource)", e_6b77, 1);
-								throw e_6b77;
+								Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {(object)transactional_}, this, null, "WCF014006", "InitialiseWmqResource", "%C%");
+								if (trace_.EntryEnabled) trace_.throwBlock("InitialiseWmqResources(MQConnectionResource)", e, 1);
+								throw e;
 							}
 
 							isTempRcvDest_ = true;
@@ -1645,9 +1645,9 @@ namespace IBM.WMQ.WCF
 							wmqRcvConnectionResource_.WcfNmqi.MQClose(msgRcvHobj_, closeOptions);
 						}
 					} 
-					catch (MQException mqe_70d0)
+					catch (MQException mqe)
 					{
-						if (trace_.EntryEnabled) trace_.catchBlock("InitialiseWmqResources(MQConnectionResource)", (Exception)mqe_70d0, 1);
+						if (trace_.EntryEnabled) trace_.catchBlock("InitialiseWmqResources(MQConnectionResource)", (Exception)mqe, 1);
 						throw;
 					}
 				}

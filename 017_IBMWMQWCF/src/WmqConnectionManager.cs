@@ -47,10 +47,10 @@ namespace IBM.WMQ.WCF
 
 		internal WmqConnectionManager(Role role, WmqUri wmqUri, WmqIbmTransportBindingElement bindingElement, WmqMsgEncoder encoder, BufferManager bufferManager, bool transactional, string selector, string endpointUri, EndpointAddress remoteAddress) 
 		{
-			if (trace_.EntryEnabled) trace_.Entry("<init>WmqConnectionManager(Role,WmqUri,WmqIbmTransportBindingElement,WmqMsgEncoder,BufferManager,bool,String,String,EndpointAddress)", new object[] { (object)role,(object)wmqUri,(object)bindingElement,(object)encoder,(object)bufferManager,(object)transactional,(object)selector,(object)endpointUri,(object)remoteAddress});
+			if (trace_.EntryEnabled) trace_.Entry("<init>WmqConnectionManager(Role,WmqUri,WmqIbmTransportBindingElement,WmqMsgEncoder,BufferManager,bool,String,String,EndpointAddress)", new object[] { role,wmqUri,bindingElement,encoder,bufferManager,transactional,selector,endpointUri,remoteAddress});
 			if (wmqUri == null || encoder == null || bufferManager == null || bindingElement == null) 
 			{
-				Exception e = WcfMQExceptionHelper.Create(typeof(System.ArgumentNullException), "NULL_OBJECT_WCFCH0007", new object[] {(object)wmqUri, (object)encoder, (object)bufferManager, (object)bindingElement}, this, null, "WCF014001", "WmqConnectionManager", "%C%");
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.ArgumentNullException), "NULL_OBJECT_WCFCH0007", new object[] {wmqUri, encoder, bufferManager, bindingElement}, this, null, "WCF014001", "WmqConnectionManager", "%C%");
 				if (trace_.EntryEnabled) trace_.throwBlock("<init>WmqConnectionManager(Role,WmqUri,WmqIbmTransportBindingElement,WmqMsgEncoder,BufferManager,bool,String,String,EndpointAddress)", e, 1);
 				throw e;
 			}
@@ -58,7 +58,7 @@ namespace IBM.WMQ.WCF
 			// Sending roles cannot be transactional.
 			if (transactional && (role == Role.OUTPUT || role == Role.REQUEST))
 			{
-				Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "INVALID_OBJECT_TYPE_WCFCH0006", new object[] { (object)transactional, (object)role }, this, null, "WCF014002", "WmqConnectionManager", "%C%");
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "INVALID_OBJECT_TYPE_WCFCH0006", new object[] { transactional, role }, this, null, "WCF014002", "WmqConnectionManager", "%C%");
 				if (trace_.EntryEnabled) trace_.throwBlock("<init>WmqConnectionManager(Role,WmqUri,WmqIbmTransportBindingElement,WmqMsgEncoder,BufferManager,bool,String,String,EndpointAddress)", e, 2);
 				throw e;
 			}
@@ -141,7 +141,7 @@ namespace IBM.WMQ.WCF
 		/// <summary> Close the client connecion to queue manager, send destination and receive destination.</summary>
 		public void Close(bool throwExceptions)
 		{
-			if (trace_.EntryEnabled) trace_.Entry("Close(bool)", new object[] { (object)throwExceptions});
+			if (trace_.EntryEnabled) trace_.Entry("Close(bool)", new object[] { throwExceptions});
 
 			lock (thisLock_)
 			{
@@ -236,7 +236,7 @@ namespace IBM.WMQ.WCF
 					{
 						if (trace_.EntryEnabled) trace_.catchBlock("CreateTemporaryDestination(out Hobj)", (Exception)ex, 1);
 					
-						Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "OPEN_ERROR_WCFCH0309", new object[] {(object)mqObjDesc, (object)openOptions}, this, (Exception)ex);
+						Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "OPEN_ERROR_WCFCH0309", new object[] {mqObjDesc, openOptions}, this, (Exception)ex);
 						if (trace_.EntryEnabled) trace_.throwBlock("CreateTemporaryDestination(out Hobj)", e, 3);
 						throw e;
 					}
@@ -244,7 +244,7 @@ namespace IBM.WMQ.WCF
 					{
 						if (trace_.EntryEnabled) trace_.catchBlock("CreateTemporaryDestination(out Hobj)",(Exception)ex, 2);
 					
-						Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "OPEN_ERROR_WCFCH0309", new object[] {(object)mqObjDesc, (object)openOptions}, this, ex);
+						Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "OPEN_ERROR_WCFCH0309", new object[] {mqObjDesc, openOptions}, this, ex);
 						if (trace_.EntryEnabled) trace_.throwBlock("CreateTemporaryDestination(out Hobj)", e, 4);
 						throw e;
 					}
@@ -258,7 +258,7 @@ namespace IBM.WMQ.WCF
 		/// <summary>Destroys the Temporary Destination</summary>
 		public void DestroyTemporaryDestination(string tempDest, Hobj tempDstnHobj)
 		{
-			if (trace_.EntryEnabled) trace_.Entry("DestroyTemporaryDestination(String,Hobj)", new object[] {(object)tempDest,(object)tempDstnHobj});
+			if (trace_.EntryEnabled) trace_.Entry("DestroyTemporaryDestination(String,Hobj)", new object[] {tempDest,tempDstnHobj});
 			
 			lock (thisLock_)
 			{
@@ -304,7 +304,7 @@ namespace IBM.WMQ.WCF
 						
 							if (trace_.EntryEnabled) trace_.catchBlock("DestroyTemporaryDestination(String,Hobj)",(Exception)mqe, 1);
 						
-							Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "CLOSE_ERROR_WCFCH0308", new object[] {(object)tempDstnHobj, (object)closeOptions}, this, (Exception)mqe);
+							Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "CLOSE_ERROR_WCFCH0308", new object[] {tempDstnHobj, closeOptions}, this, (Exception)mqe);
 							if (trace_.EntryEnabled) trace_.throwBlock("DestroyTemporaryDestination(String,Hobj)", e, 3);
 							throw e;
 						}
@@ -318,7 +318,7 @@ namespace IBM.WMQ.WCF
 								trace_.Debug("Exception:" + ex.StackTrace,new object[] {});							
 							}
 
-							Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "CLOSE_ERROR_WCFCH0308", new object[] {(object)tempDstnHobj, (object)closeOptions}, this, ex);
+							Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "CLOSE_ERROR_WCFCH0308", new object[] {tempDstnHobj, closeOptions}, this, ex);
 							if (trace_.EntryEnabled) trace_.throwBlock("DestroyTemporaryDestination(String,Hobj)", e, 4);
 							throw e;
 						}
@@ -331,7 +331,7 @@ namespace IBM.WMQ.WCF
 		/// <summary> Send a message to the destination </summary>
 		public void Send(Message wcfMessage, string sendDstn, string replyDstn, MQMessageDescriptor mqmd, out bool isExceptionUnRecoverable)
 		{
-			if (trace_.EntryEnabled) trace_.Entry("Send(Message,String,String,MQMessageDescriptor,out bool)",new object[] {(object)wcfMessage,(object)sendDstn,(object)replyDstn,(object)mqmd,"isExceptionUnRecoverable : out"});
+			if (trace_.EntryEnabled) trace_.Entry("Send(Message,String,String,MQMessageDescriptor,out bool)",new object[] {wcfMessage,sendDstn,replyDstn,mqmd,"isExceptionUnRecoverable : out"});
 			
 			isExceptionUnRecoverable = false;
 
@@ -417,7 +417,7 @@ namespace IBM.WMQ.WCF
 			else
 			{
 				Exception ex = new Exception("Wrong Message Format");
-				Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "SEND_ERROR_WCFCH0307", new object[] {(object)wcfMessage, (object)sendDstn, (object)replyDstn, (object)mqmd}, this, (Exception)ex);
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "SEND_ERROR_WCFCH0307", new object[] {wcfMessage, sendDstn, replyDstn, mqmd}, this, (Exception)ex);
 				if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e);
 				throw e;
 			}
@@ -571,7 +571,7 @@ namespace IBM.WMQ.WCF
 			{
 				if (trace_.EntryEnabled) trace_.catchBlock("Send(Message,String,String,MQMessageDescriptor,out bool)",(Exception)ex, 1);
 					
-				Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "SEND_ERROR_WCFCH0307", new object[] {(object)this.endpointUri_}, this, ex);
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "SEND_ERROR_WCFCH0307", new object[] {this.endpointUri_}, this, ex);
 				if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e, 1);
 				throw e;				
 			}
@@ -584,7 +584,7 @@ namespace IBM.WMQ.WCF
 			{
 				if (trace_.EntryEnabled) trace_.catchBlock("Send(Message,String,String,MQMessageDescriptor,out bool)",(Exception)ex, 1);
 					
-				Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "SEND_ERROR_WCFCH0307", new object[] {(object)this.endpointUri_}, this, ex);
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "SEND_ERROR_WCFCH0307", new object[] {this.endpointUri_}, this, ex);
 				if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e, 1);
 				throw e;
 			}
@@ -599,13 +599,13 @@ namespace IBM.WMQ.WCF
 			}
 			if (role_ != Role.OUTPUT && role_ != Role.REQUEST && role_ != Role.REPLY)
 			{
-				Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {(object)role_}, this, null, "WCF001003", "Send", "%C%");
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {role_}, this, null, "WCF001003", "Send", "%C%");
 				if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e, 3);
 				throw e;
 			}
 			if (wmqSendConnectionResource_ == null || msgSendHobj_ == null)
 			{
-				Exception e = WcfMQExceptionHelper.Create(typeof(System.ArgumentNullException), "NULL_OBJECT_WCFCH0007", new object[] {(object)wmqSendConnectionResource_, (object)msgSendHobj_}, this, null, "WCF014004", "Send", "%C%");
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.ArgumentNullException), "NULL_OBJECT_WCFCH0007", new object[] {wmqSendConnectionResource_, msgSendHobj_}, this, null, "WCF014004", "Send", "%C%");
 				if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e, 4);
 				throw e;
 			}
@@ -712,7 +712,7 @@ namespace IBM.WMQ.WCF
 							}
 							else
 							{
-								Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "POISON_MESSAGE_REPLY_WCFCH0321", new object[] {(object)this.endpointUri_, (object)mqMsg.CorrelationId, (object)wmqUri_.Destination}, this, (Exception)ex);
+								Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "POISON_MESSAGE_REPLY_WCFCH0321", new object[] {this.endpointUri_, mqMsg.CorrelationId, wmqUri_.Destination}, this, (Exception)ex);
 								if (trace_.EntryEnabled) trace_.throwBlock("Send(Message,String,String,MQMessageDescriptor,out bool)", e, 6);
 								throw e;
 							}
@@ -756,7 +756,7 @@ namespace IBM.WMQ.WCF
 
 		private void SetProperty (ref MQMessage mqMsg , string key , string value , string type  )
 		{
-			if (trace_.EntryEnabled) trace_.Entry("SetProperty(ref MQMessage,String,String,String)", new object[] { (object)mqMsg, (object)key, (object)value, (object)type});
+			if (trace_.EntryEnabled) trace_.Entry("SetProperty(ref MQMessage,String,String,String)", new object[] { mqMsg, key, value, type});
 
 			try
 			{
@@ -811,7 +811,7 @@ namespace IBM.WMQ.WCF
 
 		private void UpdateMQMD(ref MQMessage mqMsg , System.Collections.Hashtable mqmdFields )
 		{
-			if (trace_.EntryEnabled) trace_.Entry("UpdateMQMD(ref MQMessage,Hashtable)", new object[] { (object)mqMsg, (object)mqmdFields});
+			if (trace_.EntryEnabled) trace_.Entry("UpdateMQMD(ref MQMessage,Hashtable)", new object[] { mqMsg, mqmdFields});
 			
 			// All values arrive as strings. Enum fields parse by member name, and a zero result
 			// leaves the default MQMD value in place for those fields that check for it.
@@ -950,7 +950,7 @@ namespace IBM.WMQ.WCF
 		/// </summary>
 		private string GetStringValue(Enum value)
 		{
-			if (trace_.EntryEnabled) trace_.Entry("GetStringValue(Enum)", new object[] { (object)value});
+			if (trace_.EntryEnabled) trace_.Entry("GetStringValue(Enum)", new object[] { value});
 
 			string output = null;
 
@@ -967,7 +967,7 @@ namespace IBM.WMQ.WCF
 		/// <summary> Receive message from receive destination </summary>
 		public Message Receive(TimeSpan timeout, string tempDstn, Hobj tempDstnHobj, out WmqMessageDetails msgDetails, out bool isExceptionUnRecoverable, out bool isTransactionEnlisted)
 		{
-			if (trace_.EntryEnabled) trace_.Entry("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", new object[] {(object)timeout,(object)tempDstn,(object)tempDstnHobj,"msgDetails : out","isExceptionUnRecoverable : out","isTransactionEnlisted : out"});
+			if (trace_.EntryEnabled) trace_.Entry("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", new object[] {timeout,tempDstn,tempDstnHobj,"msgDetails : out","isExceptionUnRecoverable : out","isTransactionEnlisted : out"});
 			
 			isExceptionUnRecoverable = false;
 			isTransactionEnlisted = false;
@@ -988,13 +988,13 @@ namespace IBM.WMQ.WCF
 			}
 			if (role_ != Role.INPUT && role_ != Role.REPLY && role_ != Role.REQUEST)
 			{
-				Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {(object)role_}, this, null, "WCF001003");
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {role_}, this, null, "WCF001003");
 				if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e, 2);
 				throw e;
 			}
 			if (timeout < TimeSpan.Zero) 
 			{
-				Exception e = WcfMQExceptionHelper.Create(typeof(System.ArgumentOutOfRangeException), "INVALID_TIMEOUT_WCFCH0004", new object[] {(object)timeout}, this);
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.ArgumentOutOfRangeException), "INVALID_TIMEOUT_WCFCH0004", new object[] {timeout}, this);
 				if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e, 3);
 				throw e;
 			}
@@ -1003,7 +1003,7 @@ namespace IBM.WMQ.WCF
 			// its name and handle.
 			if (wmqRcvConnectionResource_ == null || (isTempRcvDest_ == false && rcvDest_ == null))
 			{
-				Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {(object)isTempRcvDest_, (object)wmqRcvConnectionResource_, (object)rcvDest_, (object)transactional_}, this, null, "WCF014005", "Receive", "%C%");
+				Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {isTempRcvDest_, wmqRcvConnectionResource_, rcvDest_, transactional_}, this, null, "WCF014005", "Receive", "%C%");
 				if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e, 4);
 				throw e;
 			}
@@ -1221,7 +1221,7 @@ namespace IBM.WMQ.WCF
 								}
 								else
 								{
-									Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "POISON_MESSAGE_WCFCH0320", new object[] { (object)this.endpointUri_, (object)mqMsg.MessageId }, this);
+									Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "POISON_MESSAGE_WCFCH0320", new object[] { this.endpointUri_, mqMsg.MessageId }, this);
 									if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e, 10);
 
 									throw e;
@@ -1245,7 +1245,7 @@ namespace IBM.WMQ.WCF
 								}
 								else
 								{
-									Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "POISON_MESSAGE_WCFCH0320", new object[] { (object)this.endpointUri_, (object)mqMsg.MessageId }, this, ex);
+									Exception e = WcfMQExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "POISON_MESSAGE_WCFCH0320", new object[] { this.endpointUri_, mqMsg.MessageId }, this, ex);
 									if (trace_.EntryEnabled) trace_.throwBlock("Receive(TimeSpan,String,Hobj,out WmqMessageDetails,out bool,out bool)", e, 10);
 									throw e;
 								}
@@ -1275,7 +1275,7 @@ namespace IBM.WMQ.WCF
 		private void SetRFH2PropertiesForWmqMsg(MQMessage mqMsg, ref MessageProperty[] msgPropertyArray)
 		{
 
-			if (trace_.EntryEnabled) trace_.Entry("SetRFH2PropertiesForWmqMsg(MQMessage,ref MessageProperty [ ])", new object[] { (object)mqMsg, (object)msgPropertyArray});
+			if (trace_.EntryEnabled) trace_.Entry("SetRFH2PropertiesForWmqMsg(MQMessage,ref MessageProperty [ ])", new object[] { mqMsg, msgPropertyArray});
 
 			// "%" asks for every property name. The three transport properties are left out
 			// because the channel sets them itself.
@@ -1315,7 +1315,7 @@ namespace IBM.WMQ.WCF
 
 		private void MapMqMsgMQMDtoWmqMsgMQMD(MQMessageDescriptor mqmdFields, WmqMessage wmqMsg)
 		{
-			if (trace_.EntryEnabled) trace_.Entry("MapMqMsgMQMDtoWmqMsgMQMD(MQMessageDescriptor,WmqMessage)", new object[] { (object)mqmdFields, (object)wmqMsg});
+			if (trace_.EntryEnabled) trace_.Entry("MapMqMsgMQMDtoWmqMsgMQMD(MQMessageDescriptor,WmqMessage)", new object[] { mqmdFields, wmqMsg});
 			
 			// MQMD byte fields are turned into text as ASCII, keeping any padding they carry.
 			wmqMsg.AccountingToken = Encoding.ASCII.GetString(mqmdFields.AccountingToken);
@@ -1352,7 +1352,7 @@ namespace IBM.WMQ.WCF
 		/// </summary>
 		private WmqMessageFormat GetValue(String value , System.Type enumType )
 		{
-			if (trace_.EntryEnabled) trace_.Entry("GetValue(String,Type)", new object[] { (object)value, (object)enumType});
+			if (trace_.EntryEnabled) trace_.Entry("GetValue(String,Type)", new object[] { value, enumType});
 			
 			Array enums = Enum.GetValues(enumType);
 			foreach (WmqMessageFormat _enum in enums)
@@ -1519,7 +1519,7 @@ namespace IBM.WMQ.WCF
 		/// <summary> A private method to open MQ objects (Qmgr, SendQ, ReceiveQ) </summary>
 		private void OpenInternal(MQConnectionResource mqConnRes)
 		{
-			if (trace_.EntryEnabled) trace_.Entry("OpenInternal(MQConnectionResource)", new object[] { (object)mqConnRes});
+			if (trace_.EntryEnabled) trace_.Entry("OpenInternal(MQConnectionResource)", new object[] { mqConnRes});
 
 			// open internal objects based on use case
 			InitialiseWmqResources(mqConnRes);
@@ -1531,7 +1531,7 @@ namespace IBM.WMQ.WCF
 
 		private void InitialiseWmqResources(MQConnectionResource mqConnRes)
 		{
-			if (trace_.EntryEnabled) trace_.Entry("InitialiseWmqResources(MQConnectionResource)", new object[] { (object)mqConnRes});
+			if (trace_.EntryEnabled) trace_.Entry("InitialiseWmqResources(MQConnectionResource)", new object[] { mqConnRes});
 
 			// Reset first so that a reopen never keeps the shared flag from an earlier open.
 			isSharedSendRcvSessionResource_ = false;
@@ -1634,7 +1634,7 @@ namespace IBM.WMQ.WCF
 						{
 							if (transactional_)
 							{
-								Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {(object)transactional_}, this, null, "WCF014006", "InitialiseWmqResource", "%C%");
+								Exception e = WcfMQExceptionHelper.Create(typeof(System.InvalidOperationException), "CANNOT_USE_OBJ_WCFCH0003", new object[] {transactional_}, this, null, "WCF014006", "InitialiseWmqResource", "%C%");
 								if (trace_.EntryEnabled) trace_.throwBlock("InitialiseWmqResources(MQConnectionResource)", e, 1);
 								throw e;
 							}
@@ -1710,7 +1710,7 @@ namespace IBM.WMQ.WCF
 		/// <summary> New connection object</summary>
 		private MQConnectionResource GetNewWmqConnectionResource(MQConnectionResource mqConnRes)
 		{
-			if (trace_.EntryEnabled) trace_.Entry("GetNewWmqConnectionResource(MQConnectionResource)", new object[] { (object)mqConnRes});
+			if (trace_.EntryEnabled) trace_.Entry("GetNewWmqConnectionResource(MQConnectionResource)", new object[] { mqConnRes});
 			
 			MQConnectionResource result = null;
 

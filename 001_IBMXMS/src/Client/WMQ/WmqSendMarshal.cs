@@ -196,11 +196,11 @@ public class WmqSendMarshal : WmqMarshal
                  throw xe;
              } // connection not null
 
-             ae = conn.GetPersistenceFromMD();
+             persistenceFromMD = conn.GetPersistenceFromMD();
 
              if (tc.DebugEnabled)
        {
-                 Tr.Debug(tc, "WmqSendMarshal_ctor(), Persistent from MD ", ae);
+                 Tr.Debug(tc, "WmqSendMarshal_ctor(), Persistent from MD ", persistenceFromMD);
              }
          }
          finally
@@ -1286,7 +1286,7 @@ public class WmqSendMarshal : WmqMarshal
              }
 
              // JMS folder
-             string jmsFolder = providerMessage.GetJmsFolder(ae, ref jmsDstn, ref jmsDstnBuffer, ref jmsReplyTo, ref jmsReplyToBuffer);
+             string jmsFolder = providerMessage.GetJmsFolder(persistenceFromMD, ref jmsDstn, ref jmsDstnBuffer, ref jmsReplyTo, ref jmsReplyToBuffer);
              if (jmsFolder != null)
              {
                  byte[] jmsBytes = encodingToUse.GetBytes(jmsFolder);

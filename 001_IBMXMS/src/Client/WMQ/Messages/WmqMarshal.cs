@@ -17,7 +17,7 @@ namespace IBM.XMS.Client.WMQ.Messages
 
         protected IBM.XMS.Client.WMQ.Common.WmqDestination destination;
         protected WmqSession session;
-        protected bool ae;
+        protected bool persistenceFromMD;
 
 
         protected NmqiEnvironment env;
@@ -86,8 +86,8 @@ namespace IBM.XMS.Client.WMQ.Messages
                     Tr.Debug(tc, "UpdateProviderMessageFromMQMD(), JMSPriority = ", providerMessage.JMSPriority);
                 }
 
-                // Delivery mode is overwritten only when it is not yet set, or when ae is true.
-                if (providerMessage.JMSDeliveryMode == DeliveryMode.DELIVERY_MODE_NONE || ae == true)
+                // Delivery mode is overwritten only when it is not yet set, or when persistenceFromMD is true.
+                if (providerMessage.JMSDeliveryMode == DeliveryMode.DELIVERY_MODE_NONE || persistenceFromMD == true)
                 {
                     int mqmd_Persistence = mqmd.Persistence;
                     if (mqmd_Persistence == MQC.MQPER_NOT_PERSISTENT)

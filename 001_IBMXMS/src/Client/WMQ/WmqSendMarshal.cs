@@ -1684,15 +1684,15 @@ public class WmqSendMarshal : WmqMarshal
              Tr.Entry(tc, "CalculateMessageBodyEncoding()");
          }
 
-         int ae = 0;
+         int encoding = 0;
          // the encoding is the JMS_IBM_Encoding property or destination encoding
 
          if (providerMessage.Properties.ContainsKey("JMS_IBM_Encoding"))
          {
-             ae = providerMessage.ParseInt32(providerMessage.Properties["JMS_IBM_Encoding"], "JMS_IBM_Encoding");
+             encoding = providerMessage.ParseInt32(providerMessage.Properties["JMS_IBM_Encoding"], "JMS_IBM_Encoding");
              if (tc.DebugEnabled)
              {
-                 Tr.Debug(tc, "CalculateMessageBodyEncoding(), JMS_IBM_ENCODING set on message. encoding value ", ae);
+                 Tr.Debug(tc, "CalculateMessageBodyEncoding(), JMS_IBM_ENCODING set on message. encoding value ", encoding);
              }
          }
          else { // get from destination options
@@ -1700,20 +1700,20 @@ public class WmqSendMarshal : WmqMarshal
        {
                  Tr.Debug(tc, "CalculateMessageBodyEncoding(), using destination encoding", destination.encoding_);
              }
-             ae = destination.encoding_;
+             encoding = destination.encoding_;
              // A destination encoding of 0 means unspecified, and 546 is used in its place. An
              // encoding set as a message property is used as given.
-             if (ae == 0)
+             if (encoding == 0)
        {
-                 ae = 546;
+                 encoding = 546;
              }
          }
 
          if (tc.EntryEnabled)
    {
-             Tr.Exit(tc, "CalculateMessageBodyEncoding()", ae);
+             Tr.Exit(tc, "CalculateMessageBodyEncoding()", encoding);
          }
-         return ae;
+         return encoding;
      } // end calc encoding
 
 

@@ -833,17 +833,17 @@ namespace IBM.XMS.Impl
                 string retStr = null;
                 if (obj is byte[])
                 {
-                    byte[] bog = (byte[])obj;
-                    if (bog.Length > (Int32.MaxValue / 2))
+                    byte[] bytes = (byte[])obj;
+                    if (bytes.Length > (Int32.MaxValue / 2))
                     {
                         throw NewBadConvertException(obj, name, "String", null, null);
                     }
-                    StringBuilder sb = new StringBuilder(bog.Length * 2);
+                    StringBuilder sb = new StringBuilder(bytes.Length * 2);
                     char[] hex = new char[] {
                     '0', '1', '2', '3', '4', '5', '6', '7',
                     '8', '9', 'A', 'B', 'C', 'D', 'E', 'F' };
 
-                    foreach (byte b in bog)
+                    foreach (byte b in bytes)
                     {
                         sb.Append(hex[b >>> 4]);
                         sb.Append(hex[b & 0xf]);

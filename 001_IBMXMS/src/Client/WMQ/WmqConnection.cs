@@ -520,9 +520,9 @@ namespace IBM.XMS.Client.WMQ
                 // is not locked, so two threads calling at once may each build an instance.
                 if (metaData == null)
                 {
-                    string vin = GetStringProperty(WmqConstants.XMSC_WMQ_PROVIDER_VERSION);
+                    string providerVersion = GetStringProperty(WmqConstants.XMSC_WMQ_PROVIDER_VERSION);
 
-                    metaData = new WmqMetaData(vin);
+                    metaData = new WmqMetaData(providerVersion);
                 }
                 return metaData;
             }

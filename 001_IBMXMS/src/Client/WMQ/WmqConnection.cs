@@ -1219,14 +1219,14 @@ namespace IBM.XMS.Client.WMQ
                 {
                     if (tc.DebugEnabled) Tr.Debug(tc, "GetConnectOptions(), transport type not bindings, transport = " + transportType);
 
-                    string ho = GetStringProperty(WmqConstants.XMSC_WMQ_HOST_NAME);
-                    string ch = GetStringProperty(WmqConstants.XMSC_WMQ_CHANNEL);
-                    int po = GetIntProperty(WmqConstants.XMSC_WMQ_PORT);
+                    string hostName = GetStringProperty(WmqConstants.XMSC_WMQ_HOST_NAME);
+                    string channel = GetStringProperty(WmqConstants.XMSC_WMQ_CHANNEL);
+                    int port = GetIntProperty(WmqConstants.XMSC_WMQ_PORT);
 
                     // Check each property separately to see if we should be using the client conn defn
-                    if (!"localhost".Equals(ho) ||
-                        !"SYSTEM.DEF.SVRCONN".Equals(ch) ||
-                        1414 != po ||
+                    if (!"localhost".Equals(hostName) ||
+                        !"SYSTEM.DEF.SVRCONN".Equals(channel) ||
+                        1414 != port ||
                        !"localhost(1414)".Equals(hostConnection))
                     {
                         if (tc.DebugEnabled) Tr.Debug(tc, "GetConnectOptions(), Default options are not used. Using ClientConnDefn");

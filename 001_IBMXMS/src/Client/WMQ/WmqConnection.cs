@@ -1226,7 +1226,7 @@ namespace IBM.XMS.Client.WMQ
                     // Check each property separately to see if we should be using the client conn defn
                     if (!"localhost".Equals(hostName) ||
                         !"SYSTEM.DEF.SVRCONN".Equals(channel) ||
-                        1414 != port ||
+                        XMSC.WMQ_DEFAULT_CLIENT_PORT != port ||
                        !"localhost(1414)".Equals(hostConnection))
                     {
                         if (tc.DebugEnabled) Tr.Debug(tc, "GetConnectOptions(), Default options are not used. Using ClientConnDefn");

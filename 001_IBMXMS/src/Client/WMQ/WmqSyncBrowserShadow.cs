@@ -102,16 +102,16 @@ internal class WmqSyncBrowserShadow : WmqSyncConsumerShadow
     {
         if (tc.EntryEnabled)
             Tr.Entry(tc, "ComputeSpiOpenOptions(int)");
-        var soo = base.ComputeSpiOpenOptions(queueOpenOptions);
-        var lpiOpts = soo.LpiOpts;
+        var spiOpenOptions = base.ComputeSpiOpenOptions(queueOpenOptions);
+        var lpiOpts = spiOpenOptions.LpiOpts;
         // Bits 1 and 2 of the low-level open options are cleared from whatever the base computed,
         // so the browse handle never carries those settings.
         lpiOpts &= ~1;
         lpiOpts &= ~2;
-        soo.LpiOpts = lpiOpts;
+        spiOpenOptions.LpiOpts = lpiOpts;
 
         if (tc.EntryEnabled)
             Tr.Exit(tc, "ComputeSpiOpenOptions(int)");
-        return soo;
+        return spiOpenOptions;
     }
 }

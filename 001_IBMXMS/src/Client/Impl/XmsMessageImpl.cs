@@ -1186,11 +1186,11 @@ namespace IBM.XMS.Client.Impl
 
 					buf.Append("\n  JMSRedelivered:   " + this.JMSRedelivered.ToString());
 
-					var enum2 = this.PropertyNames;
+					var propertyNames = this.PropertyNames;
 				var a = new ArrayList();
 				{
-						while (enum2.MoveNext())
-                            a.Add(enum2.Current);
+						while (propertyNames.MoveNext())
+                            a.Add(propertyNames.Current);
 				}
 				// Keys are sorted so the property list always prints in the same order.
 				a.Sort();

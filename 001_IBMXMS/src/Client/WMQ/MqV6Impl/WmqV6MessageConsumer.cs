@@ -2559,14 +2559,14 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                         // send it to the DLQ instead, with an XQH build with
                         // destQ=RetoTo queue DestMgr=RetoTo mgr
 
-                        DLH xqh = new DLH();
+                        DLH dlh = new DLH();
 
                         // NB values are only available if the cast to MQException above succeeded.
-                        xqh.Reason = mqe.ReasonCode;
-                        xqh.DestQName = replyToQName;
-                        xqh.DestQMgrName = replyToQMgr;
-                        xqh.PutApplType = MQC.MQAT_WINDOWS_NT;
-                        xqh.PutApplName = "Message Service Client .NET ";
+                        dlh.Reason = mqe.ReasonCode;
+                        dlh.DestQName = replyToQName;
+                        dlh.DestQMgrName = replyToQMgr;
+                        dlh.PutApplType = MQC.MQAT_WINDOWS_NT;
+                        dlh.PutApplName = "Message Service Client .NET ";
 
                         //---------------------------------------------
                         // Convert dates, times to YYYYMMDD and HHMMSSTH as appropriate
@@ -2576,7 +2576,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                            DateTime.Today.Month * 100 +
                            DateTime.Today.Day);
                         dString = dString.Substring(dString.Length - 8);
-                        xqh.PutDate = dString;
+                        dlh.PutDate = dString;
 
                         // The time fields are summed as hour*1000000 + minute*10000 + second*100 +
                         // millisecond, zero-padded, with the last 8 digits kept. Example: 09:05:07
@@ -2590,9 +2590,9 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 
                         tString = tString.Substring(tString.Length - 8);
 
-                        xqh.PutTime = tString;
+                        dlh.PutTime = tString;
 
-                        xqh.Write(msg2); // done with the message
+                        dlh.Write(msg2); // done with the message
 
                         int dlqOptions = (MQC.MQOO_OUTPUT | MQC.MQOO_PASS_ALL_CONTEXT | MQC.MQOO_FAIL_IF_QUIESCING);
                         MQQueue dlq = session_.QueueManager.AccessQueue(session_.DeadLetterQueue, dlqOptions, session_.ResolvedQmName, null, null);

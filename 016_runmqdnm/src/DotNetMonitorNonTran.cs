@@ -260,12 +260,12 @@ namespace runmqdnm
           }
         }
         // Handle exceptions which may be thrown from ProcessMessage or the opening/declaring code
-        catch (DotNetMonitorException dmne)
+        catch (DotNetMonitorException dnme)
         {
           // applicationRC is a static shared by all threads; the last thread to fail sets the
           // value reported.
           applicationRC = 0x7047;
-          retCode = dmne.exceptionType;
+          retCode = dnme.exceptionType;
         }
         catch (MQException mqe)
         {

@@ -251,17 +251,17 @@ namespace runmqdnm
                             throw;
                         }
                     }
-                    catch (DotNetMonitorException die)
+                    catch (DotNetMonitorException dnme)
                     {
-                        die.intValue = backoutThreshold;
-                        die.strValue1 = qmName;
-                        die.strValue2 = queueName;
-                        die.DisplayMessage();
+                        dnme.intValue = backoutThreshold;
+                        dnme.strValue1 = qmName;
+                        dnme.strValue2 = queueName;
+                        dnme.DisplayMessage();
 
                         // A bad-message success means the message was moved to a backout or
                         // dead-letter queue, so the loop carries on; any other monitor exception
                         // ends the worker.
-                        if (die.exceptionType != rdmRC_BAD_MESSAGE_SUCCESS)
+                        if (dnme.exceptionType != rdmRC_BAD_MESSAGE_SUCCESS)
                         {
                             throw;
                         }
@@ -327,11 +327,11 @@ namespace runmqdnm
                 CommonServices.DisplayMessage(qmName, rdmRC_UNEXPECTED_ERROR, 0xF0000010u);
                 TrException(12u, ceU);
             }
-            catch (DotNetMonitorException od)
+            catch (DotNetMonitorException dnme)
             {
                 // handle object exceptions
                 applicationRC = 28743;
-                reason = od.exceptionType;
+                reason = dnme.exceptionType;
             }
             catch (MQException mqeU)
             {

@@ -529,12 +529,12 @@ namespace runmqdnm
                 dMessage.WriteString(timeNow.Minute.ToString().PadLeft(2, '0'));
                 dMessage.WriteString(timeNow.Second.ToString().PadLeft(2, '0'));
                 // Handle tenths and hundreths
-                int myHund, myTenth;
+                int hundredths, tenths;
                 // Millisecond 789 gives tenth 7 and hundredth 8; each is a single digit.
-                myTenth = (( timeNow.Millisecond % 1000 ) / 100 );
-                myHund = (( timeNow.Millisecond % 100 ) / 10);
-                dMessage.WriteString(myTenth.ToString().PadLeft(1, '0'));
-                dMessage.WriteString(myHund.ToString().PadLeft(1, '0'));
+                tenths = (( timeNow.Millisecond % 1000 ) / 100 );
+                hundredths = (( timeNow.Millisecond % 100 ) / 10);
+                dMessage.WriteString(tenths.ToString().PadLeft(1, '0'));
+                dMessage.WriteString(hundredths.ToString().PadLeft(1, '0'));
               }
               // Copy the message data
               dMessage.Write(message_data);

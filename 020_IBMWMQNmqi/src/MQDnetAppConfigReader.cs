@@ -29,7 +29,7 @@ namespace IBM.WMQ.Nmqi
         internal static Hashtable ReadFromAppConfig()
         {
 
-            NameValueCollection ibmConfigurationsHt = null;
+            NameValueCollection ibmConfigurations = null;
             StringBuilder paoNameHt = new StringBuilder();
             // The path is that of the assembly holding this type, so the configuration file read
             // is the one that sits beside that assembly.
@@ -56,7 +56,7 @@ namespace IBM.WMQ.Nmqi
                     doc.Load(configFile.FilePath);
 
                     NameValueSectionHandler section = new NameValueSectionHandler();
-                    ibmConfigurationsHt = (NameValueCollection)section.Create(null, null, doc.SelectSingleNode("/configuration/IBM.WMQ/dnetxa"));
+                    ibmConfigurations = (NameValueCollection)section.Create(null, null, doc.SelectSingleNode("/configuration/IBM.WMQ/dnetxa"));
                     // Only the first section named "dnetxa" is read; any later one is ignored.
                     break;
                 }
@@ -64,12 +64,12 @@ namespace IBM.WMQ.Nmqi
             try
             {
                 // An empty section gives HasKeys false, and an empty table is returned.
-                if (ibmConfigurationsHt != null && ibmConfigurationsHt.HasKeys())
+                if (ibmConfigurations != null && ibmConfigurations.HasKeys())
                 {
-                    string[] keys = ibmConfigurationsHt.AllKeys;
+                    string[] keys = ibmConfigurations.AllKeys;
                     foreach (string key in keys)
                     {
-                        string[] values = ibmConfigurationsHt.GetValues(key);
+                        string[] values = ibmConfigurations.GetValues(key);
                         // Key matching is case-sensitive, so "channelname" falls to the default
                         // case and is rejected as an unexpected option.
                         switch (key)

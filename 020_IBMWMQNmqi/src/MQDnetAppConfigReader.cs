@@ -30,7 +30,6 @@ namespace IBM.WMQ.Nmqi
         {
 
             NameValueCollection ibmConfigurations = null;
-            StringBuilder paoNameHt = new StringBuilder();
             // The path is that of the assembly holding this type, so the configuration file read
             // is the one that sits beside that assembly.
             string exePath = new MQDnetAppConfigReader().GetExePath();

@@ -49,8 +49,8 @@ namespace IBM.XMS.WCF
                 // Exception and Report Expiration properties unless we have a reply-to
                 // destination ...
 
-                msg.SetIntProperty("JMS_IBM_Report_Exception", 117440512);
-                msg.SetIntProperty("JMS_IBM_Report_Expiration", 14680064);
+                msg.SetIntProperty("JMS_IBM_Report_Exception", MQC.MQRO_EXCEPTION_WITH_FULL_DATA);
+                msg.SetIntProperty("JMS_IBM_Report_Expiration", MQC.MQRO_EXPIRATION_WITH_FULL_DATA);
             }
 
             // set the MQMD message ID and correlation ID if appropriate

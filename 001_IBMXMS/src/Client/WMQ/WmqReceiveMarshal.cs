@@ -917,31 +917,31 @@ namespace IBM.XMS.Client.WMQ
         {
           // Each property receives only its own bit group from Report. For example, COA covers
           // 0x00000700 and COD covers 0x00003800.
-          UpdateFromMQMDReport("JMS_IBM_Report_Exception", report, 0x07000000);
+          UpdateFromMQMDReport("JMS_IBM_Report_Exception", report, MQC.MQRO_EXCEPTION_WITH_FULL_DATA);
 
           // JMS_IBM_Report_Expiration
-          UpdateFromMQMDReport("JMS_IBM_Report_Expiration", report, 0x00E00000);
+          UpdateFromMQMDReport("JMS_IBM_Report_Expiration", report, MQC.MQRO_EXPIRATION_WITH_FULL_DATA);
 
           // JMS_IBM_Report_COA
-          UpdateFromMQMDReport("JMS_IBM_Report_COA", report, 0x00000700);
+          UpdateFromMQMDReport("JMS_IBM_Report_COA", report, MQC.MQRO_COA_WITH_FULL_DATA);
 
           // JMS_IBM_Report_COD
-          UpdateFromMQMDReport("JMS_IBM_Report_COD", report, 0x00003800);
+          UpdateFromMQMDReport("JMS_IBM_Report_COD", report, MQC.MQRO_COD_WITH_FULL_DATA);
 
           // JMS_IBM_Report_PAN
-          UpdateFromMQMDReport("JMS_IBM_Report_PAN", report, 0x00000001);
+          UpdateFromMQMDReport("JMS_IBM_Report_PAN", report, MQC.MQRO_PAN);
 
           // JMS_IBM_Report_NAN
-          UpdateFromMQMDReport("JMS_IBM_Report_NAN", report, 0x00000002);
+          UpdateFromMQMDReport("JMS_IBM_Report_NAN", report, MQC.MQRO_NAN);
 
           //JMS_IBM_Report_Pass_Msg_ID
-          UpdateFromMQMDReport("JMS_IBM_Report_Pass_Msg_ID", report, 0x00000080);
+          UpdateFromMQMDReport("JMS_IBM_Report_Pass_Msg_ID", report, MQC.MQRO_PASS_MSG_ID);
 
           //JMS_IBM_Report_Pass_Correl_ID
-          UpdateFromMQMDReport("JMS_IBM_Report_Pass_Correl_ID", report, 0x00000040);
+          UpdateFromMQMDReport("JMS_IBM_Report_Pass_Correl_ID", report, MQC.MQRO_PASS_CORREL_ID);
 
           //JMS_IBM_Report_Discard_Msg
-          UpdateFromMQMDReport("JMS_IBM_Report_Discard_Msg", report, 0x08000000);
+          UpdateFromMQMDReport("JMS_IBM_Report_Discard_Msg", report, MQC.MQRO_DISCARD_MSG);
         }
 
         // JMS_IBM_Last_Msg_In_Group

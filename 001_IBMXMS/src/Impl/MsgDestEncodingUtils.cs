@@ -1695,7 +1695,7 @@ namespace IBM.XMS.Impl
 
       // With no registered short name, the long name is returned itself. The encoder relies on
       // this to choose the '*' full-name form.
-      if (shortName == (String)null)
+      if (shortName == null)
       {
         shortName = longPropertyName;
       }
@@ -1744,7 +1744,7 @@ namespace IBM.XMS.Impl
 
         // null means there was no mapping from long to short
         //  so we use the default encode
-        if (shortPropVal == (String)null)
+        if (shortPropVal == null)
         {
           shortPropVal = GetDefaultValueEncoding(longPropertyName, propVal);
         }
@@ -1791,7 +1791,7 @@ namespace IBM.XMS.Impl
       String longName = (String)propertyNames_.GetLongKeyFromShort(shortPropertyName);
 
       // An unknown short name is returned unchanged as the long name.
-      if (longName == (String)null)
+      if (longName == null)
       {
         longName = shortPropertyName;
       }

@@ -180,7 +180,7 @@ namespace IBM.XMS.Util
       BigDecimalHolder bdh = obj as BigDecimalHolder;
       // Equality compares only scale and bytes, so 1.0 and 1.00 are different holders even though
       // their decimal values are equal.
-      if (bdh == (BigDecimalHolder)null)
+      if (bdh == null)
         return false;
 
       // Check Scale

@@ -694,7 +694,7 @@ namespace IBM.XMS.Client.WMQ.Messages
                     }
                 }
 
-                if (xmlSchemaReader != (XmlTextReader)null)
+                if (xmlSchemaReader != null)
                 {
                     xmlSchemaReader.Close();
                 }

@@ -149,7 +149,7 @@ namespace IBM.XMS
 			try
 			{
 				// We use reflection here because the util may be in a different assembly.
-				// ExceptionHelper is built into amqmxmsstd (shared/DESIGN.md), which has no strong name or version.
+				// ExceptionHelper is built into amqmxmsstd, which has no strong name or version.
 				Assembly assembly = Assembly.Load(XMS_UTIL_ASSEMBLY);
 
 				if (assembly == null)

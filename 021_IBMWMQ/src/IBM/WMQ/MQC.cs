@@ -512,7 +512,7 @@ namespace IBM.WMQ
         public const int MQPSM_ENABLED = 2;
 
         // Integer attribute selectors (below 2001). 187: the queue manager's publish/subscribe mode, which
-        // 001 (WmqConnectionFactory.3.cs) inquires by number.
+        // 001 (WmqConnectionFactory.CreateConnection.cs) inquires by number.
         public const int MQIA_CODED_CHAR_SET_ID = 2;
         public const int MQIA_CURRENT_Q_DEPTH = 3;
         public const int MQIA_DEF_PERSISTENCE = 5;

@@ -28,16 +28,7 @@ namespace Tests
             qm = fixture.Qm;
         }
 
-        private MQQueueManager Connect()
-        {
-            var props = new Hashtable
-            {
-                { MQC.HOST_NAME_PROPERTY, qm.Host },
-                { MQC.PORT_PROPERTY, qm.Port },
-                { MQC.CHANNEL_PROPERTY, "SYSTEM.DEF.SVRCONN" },
-            };
-            return new MQQueueManager(qm.Name, props);
-        }
+        private MQQueueManager Connect() => qm.Connect();
 
         /// <summary>A temporary dynamic queue of its own for a test (deleted at disconnect).</summary>
         private static MQQueue TempQueue(MQQueueManager mgr)

@@ -122,16 +122,7 @@ public class RecordingTrigger : IMQObjectTrigger
             return (rc, output.ToString());
         }
 
-        private MQQueueManager Connect()
-        {
-            var props = new Hashtable
-            {
-                { MQC.HOST_NAME_PROPERTY, qm.Host },
-                { MQC.PORT_PROPERTY, qm.Port },
-                { MQC.CHANNEL_PROPERTY, "SYSTEM.DEF.SVRCONN" },
-            };
-            return new MQQueueManager(qm.Name, props);
-        }
+        private MQQueueManager Connect() => qm.Connect();
 
         private void Put(string queueName, params string[] texts)
         {

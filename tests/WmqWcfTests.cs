@@ -84,8 +84,7 @@ namespace Tests
         [Fact]
         public void OneWay_SecondSendOnAChannel_DoesNotKeepTheFirstsCorrelationId()
         {
-            var mgr = new MQQueueManager(qm.Name, new System.Collections.Hashtable
-                { { MQC.HOST_NAME_PROPERTY, qm.Host }, { MQC.PORT_PROPERTY, qm.Port }, { MQC.CHANNEL_PROPERTY, "SYSTEM.DEF.SVRCONN" } });
+            var mgr = qm.Connect();
             try
             {
                 MQQueue q = mgr.AccessQueue("SYSTEM.DEFAULT.MODEL.QUEUE", MQC.MQOO_INPUT_AS_Q_DEF | MQC.MQOO_OUTPUT, null, "TEST.*", null);

@@ -184,6 +184,24 @@ namespace Tests
         }
 
         [Fact]
+        public void DestinationPriority4_OverridesTheProducerPriority()
+        {
+            using (IConnection conn = Factory().CreateConnection())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination q = session.CreateQueue("P2P.BODIES");
+                q.SetIntProperty(XMSC.PRIORITY, 4);
+                IMessageProducer producer = session.CreateProducer(q);
+                producer.Priority = 7;
+                IMessageConsumer consumer = session.CreateConsumer(q);
+                conn.Start();
+
+                producer.Send(session.CreateTextMessage("four"));
+                Assert.Equal(4, consumer.Receive(5000).JMSPriority);
+            }
+        }
+
+        [Fact]
         public void SendAndReceive_ObjectMessage_WithUserProperty()
         {
             using (IConnection conn = Factory().CreateConnection())

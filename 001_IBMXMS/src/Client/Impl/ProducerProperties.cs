@@ -152,11 +152,8 @@ namespace IBM.XMS.Client.Impl
 
 			// Cache the overridden value only if set 
 			int priorityOverride = dest_.ParseInt32(dest_.Properties["priority"], "priority");
-			//
-			// A priority of 4 is the default and is not treated as an override
-			//
-			if (priorityOverride != -2
-				&& priorityOverride != 4)
+			// Any priority except -2 overrides the producer's value.
+			if (priorityOverride != -2)
 			{
 				inPriorityOverride_ = priorityOverride;
 			}

@@ -81,6 +81,10 @@ namespace IBM.XMS.Client.Impl
         SetBooleanProperty("XMSC_DISABLE_MSG_TS", defaultDisableMessageTimestamp);
         SetBooleanProperty("XMSC_DISABLE_MSG_ID", defaultDisableMessageID);
 
+        // d207985
+        SyncDestination.ExtractMqDestination(ref dest,
+          "XmsMessageProducerImpl.Ctor(IDestination, ISession)");
+
         // A destination from another provider is rejected before the cast on the next line, which
         // would otherwise throw InvalidCastException. A null destination is allowed and makes this
         // an unidentified producer.
@@ -91,10 +95,6 @@ namespace IBM.XMS.Client.Impl
 
         //Obtain the session synchroinise lock and store it as we need it in Send_()
         sessionSyncLock_ = session.SessionSyncLock;
-
-        // d207985
-        SyncDestination.ExtractMqDestination(ref dest,
-          "XmsMessageProducerImpl.Ctor(IDestination, ISession)");
 
         // A producer created on a session that is already closed (state 3) fails here with
         // IllegalStateException.

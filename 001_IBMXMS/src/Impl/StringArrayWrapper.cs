@@ -54,10 +54,11 @@ namespace IBM.XMS.Impl
                     }
                     catch (System.Exception exception)
                     {
-                        // When an address cannot be created the exception is wrapped but not
-                        // thrown, so that entry is left out of the path and the path gets shorter.
+                        // When an address cannot be created the exception is wrapped and thrown,
+                        // so no path is built without that entry.
                         XMSException newException = new XMSException(exception.Message);
                         newException.LinkedException = exception;
+                        throw newException;
                     }
                 }
 
@@ -75,6 +76,7 @@ namespace IBM.XMS.Impl
                     {
                         XMSException newException = new XMSException(exception.Message);
                         newException.LinkedException = exception;
+                        throw newException;
                     }
                 }
             }

@@ -1578,12 +1578,13 @@ namespace IBM.XMS.Client.Impl
 								{
 									// The JMSX name list is fetched from the provider metadata for
 									// this connection type when first needed, and the enumerator
-									// is kept in the field.
+									// is kept in the field and rewound before each search.
 									ProviderMetaData PMData = ((XmsFactoryFactoryImpl) XmsFactoryFactoryImpl.GetClientFactory(connectionTypeName_)).ProviderMetaData;
                                     jmsxPropertyNames = PMData.JMSXPropertyNames;
                                 }
 
                                 weLikeThisProperty = false;
+                                jmsxPropertyNames.Reset();
 
 								while (jmsxPropertyNames.MoveNext())
 								{

@@ -1769,16 +1769,16 @@ namespace IBM.XMS.Impl
         Tr.Debug(tc, "IMessageToXMSMessage(): message = " + message);
       try {
         Message newMessage = null;
-        // Bytes and map messages keep their typed copies. Text, stream and other messages are
+        // Bytes, map, text and stream messages keep their typed copies. Other messages are
         // copied as a base Message, so only headers and properties carry over.
         if (message is IBytesMessage) {
           newMessage = new BytesMessage((IBytesMessage)message);
         } else if (message is IMapMessage) {
           newMessage = new MapMessage((IMapMessage)message);
         } else if (message is ITextMessage) {
-          newMessage = new Message(message);
+          newMessage = new TextMessage((ITextMessage)message);
         } else if (message is IStreamMessage) {
-          newMessage = new Message(message);
+          newMessage = new StreamMessage((IStreamMessage)message);
         } else {
           newMessage = new Message(message);
         }

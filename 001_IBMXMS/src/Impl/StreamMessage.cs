@@ -87,12 +87,12 @@ namespace IBM.XMS.Impl
 		}
 		
 		/// <summary> Creates a new instance which represents a Stream Message. This is
-		/// called by XMSCloneable.
+		/// called by Message.IMessageToXMSMessage.
 		///
 		/// </summary>
 		/// <param name="streamMessage">The IStreamMessage object to be cloned.
 		/// </param>
-		private StreamMessage(IStreamMessage streamMessage)
+		internal StreamMessage(IStreamMessage streamMessage)
             : base(streamMessage)
 		{
 			try

@@ -318,6 +318,32 @@ namespace Tests
         }
 
         [Fact]
+        public void InitialContext_QueueLookedUpBeforeAnyFactory()
+        {
+            // A fresh application domain: no connection factory has been made there yet.
+            AppDomain domain = AppDomain.CreateDomain("fresh", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.SetData("bindings", bindingsFile);
+                domain.DoCallBack(LookUpSampleQ);
+                Assert.Equal("Q2", domain.GetData("name"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void LookUpSampleQ()
+        {
+            var ctx = new InitialContext(new Hashtable { { XMSC.IC_URL, "file://" + AppDomain.CurrentDomain.GetData("bindings") } });
+            string result;
+            try { result = ((IDestination)ctx.Lookup("SampleQ")).Name; }
+            catch (Exception e) { result = e.ToString(); } // as text: the exception need not cross domains
+            AppDomain.CurrentDomain.SetData("name", result);
+        }
+
+        [Fact]
         public void InitialContext_UnknownNameIsNull()
         {
             var ctx = new InitialContext(new Hashtable { { XMSC.IC_URL, "file://" + bindingsFile } });

@@ -111,10 +111,10 @@ namespace IBM.XMS.Client.Impl
                         instance.connectionType_ = connectionType;
                         instance.connectionTypeName_ = connectionTypeName;
 
-                        // The named type must expose a public static GetInstance with no
-                        // parameters that returns a ProviderFactoryFactory; otherwise the call
-                        // fails and is wrapped below.
-                        System.Reflection.MethodInfo m = XMSClasses.GetType(instance.connectionTypeName_).GetMethod("GetInstance");
+                        // The factory class of the named connection type must expose a public
+                        // static GetInstance with no parameters that returns a
+                        // ProviderFactoryFactory; otherwise the call fails and is wrapped below.
+                        System.Reflection.MethodInfo m = XMSClasses.GetType(XMSClasses.GetTypeName(instance.connectionTypeName_)).GetMethod("GetInstance");
                         instance.providerFactory_ = (ProviderFactoryFactory)m.Invoke(null, null);
                         factories_.Add(connectionType, instance);
                         instance.providerXmsFactory_ = instance.providerFactory_.XmsFactory;

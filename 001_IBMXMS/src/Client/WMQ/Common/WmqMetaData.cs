@@ -35,9 +35,8 @@ namespace IBM.XMS.Client.WMQ.Common
                 Tr.Entry(tc, "WmqMetaData_ctor()");
             // Initialize this Meta-data object
             this.providerVersion = providerVersion;
-            // The version string is split on '.'. For example, "8.0.0" gives major 8 and minor 0.
-            // A two-part string such as "8.1" sets only the major version, and the minor version
-            // stays 0.
+            // The version string is split on '.'. For example, "8.0.0" gives major 8 and minor 0,
+            // and "8.1" gives major 8 and minor 1.
             string[] version = providerVersion.Split(new char[] { '.' });
             // A non-numeric part is traced and ignored, so the fields keep whatever was parsed
             // before the failure, and 0 otherwise.
@@ -46,10 +45,7 @@ namespace IBM.XMS.Client.WMQ.Common
                 if (version.Length > 1)
                 {
                     providerMajorVersion = Int32.Parse(version[0]);
-                    if (version.Length > 2)
-                    {
-                        providerMinorVersion = Int32.Parse(version[1]);
-                    }
+                    providerMinorVersion = Int32.Parse(version[1]);
                 }
                 else
                 {

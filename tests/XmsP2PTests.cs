@@ -202,6 +202,28 @@ namespace Tests
         }
 
         [Fact]
+        public void TwoSendsInDifferentEncodings_BothBodiesReadBack()
+        {
+            using (IConnection conn = Factory().CreateConnection())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination q = session.CreateQueue("P2P.BODIES");
+                IMessageConsumer consumer = session.CreateConsumer(q);
+                conn.Start();
+
+                // The first message in big-endian integers, the next in the default (little-endian) ones.
+                IMessageProducer producer = session.CreateProducer(q);
+                ITextMessage one = session.CreateTextMessage("one");
+                one.SetIntProperty(XMSC.JMS_IBM_ENCODING, 273);
+                producer.Send(one);
+                producer.Send(session.CreateTextMessage("two"));
+
+                Assert.Equal("one", ((ITextMessage)consumer.Receive(5000)).Text);
+                Assert.Equal("two", ((ITextMessage)consumer.Receive(5000)).Text);
+            }
+        }
+
+        [Fact]
         public void SendAndReceive_ObjectMessage_WithUserProperty()
         {
             using (IConnection conn = Factory().CreateConnection())

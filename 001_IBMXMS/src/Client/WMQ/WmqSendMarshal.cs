@@ -1387,17 +1387,9 @@ public class WmqSendMarshal : WmqMarshal
                  InsertIntIntoByteArray(thisMsgRfh2Encoding, fixedRfh2Portion, offset, thisMsgRfh2Encoding);
                  offset += 4;
 
-                 // put structCcsid
-                 // only update lastMsgRfh2CharSet and the array if they are different
-                 if (thisMsgRfh2CharSet != lastMsgRfh2CharSet)
-                 {
-                     if (tc.DebugEnabled)
-                     {
-                         Tr.Debug(tc, "WriteMQRFH2(), Last message RFH2 charset is diferent than current char set. structRFH2CharSet and lastMsgRfh2CharSet are", thisMsgRfh2CharSet, lastMsgRfh2CharSet);
-                     }
-                     InsertIntIntoByteArray(thisMsgRfh2CharSet, fixedRfh2Portion, offset, thisMsgRfh2Encoding);
-                     lastMsgRfh2CharSet = thisMsgRfh2CharSet;
-                 }
+                 // put structCcsid, always: the new encoding changes its byte order
+                 InsertIntIntoByteArray(thisMsgRfh2CharSet, fixedRfh2Portion, offset, thisMsgRfh2Encoding);
+                 lastMsgRfh2CharSet = thisMsgRfh2CharSet;
 
                  offset += 4;
 

@@ -954,15 +954,14 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 						brokerControlMessage.Report = CMQC.MQRO_NONE;
 
 						SendBrokerMessageInternal(brokerMessage, brokerControlMessage, null, false, true);
-						// The reply returned here is not kept; the completion code is read from
-						// brokerMessage, the outgoing header.
-						GetBrokerReponse(brokerControlMessage, true);
+						// The completion code is read from the broker's reply.
+						WmqBrokerMsg alterResponse = GetBrokerReponse(brokerControlMessage, true);
 
-						int completionCode = Int32.Parse(brokerMessage.Get("MQPSCompCode"));
+						int completionCode = Int32.Parse(alterResponse.Get("MQPSCompCode"));
 
 						if (completionCode != CMQC.MQCC_OK)
 						{
-							int reason = Int32.Parse(brokerMessage.Get("MQPSReason"));
+							int reason = Int32.Parse(alterResponse.Get("MQPSReason"));
 							MQException wmqe6 = new MQException(completionCode, reason);
 							XMSException subOpenEx2 = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "EXCEPTION_RECEIVED_CWSMQ0006", new object[] { wmqe6, "WmqSubscriptionEngine.AlterDurableSubscription (#1)" }, wmqe6);
 							if (tc.DebugEnabled)

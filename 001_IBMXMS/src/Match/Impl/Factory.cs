@@ -44,18 +44,6 @@ namespace IBM.XMS.Match.Impl
         {
             if (tc.EntryEnabled) Tr.Entry(tc, "CreateMatcher", new object[] { "lastOrdinalPosition: " + lastOrdinalPosition + ", selector: " + selector + ", oldmatcher: " + oldMatcher });
 
-            // A DifficultMatcher is returned unchanged, before the ordering check, whatever its
-            // position.
-            if (oldMatcher is DifficultMatcher)
-            {
-                // We require a cache tag here because if we can't identify
-                // existing difficult matchers, they'll be allocated for
-                // every put, when there are anonymous plates.
-                if (tc.DebugEnabled && oldMatcher != null) Tr.Debug(tc, "CreateMatcher", new object[] { "Reusing old DifficultMatcher with position: " + oldMatcher.ordinalPosition + " for position " + lastOrdinalPosition });
-                if (tc.EntryEnabled) Tr.Exit(tc, "CreateMatcher");
-                return oldMatcher;
-            }
-
             // A reused matcher must not sit behind positions already handled, or tests would be
             // checked out of order.
             if ((oldMatcher != null) && (oldMatcher.ordinalPosition < lastOrdinalPosition))
@@ -88,6 +76,18 @@ namespace IBM.XMS.Match.Impl
                         return CreateMatcher(selector.SimpleTests[i], oldMatcher);
                     }
                 }
+            }
+
+            // No test is left after lastOrdinalPosition, so an old DifficultMatcher is reused
+            // rather than wrapped in another.
+            if (oldMatcher is DifficultMatcher)
+            {
+                // We require a cache tag here because if we can't identify
+                // existing difficult matchers, they'll be allocated for
+                // every put, when there are anonymous plates.
+                if (tc.DebugEnabled && oldMatcher != null) Tr.Debug(tc, "CreateMatcher", new object[] { "Reusing old DifficultMatcher with position: " + oldMatcher.ordinalPosition + " for position " + lastOrdinalPosition });
+                if (tc.EntryEnabled) Tr.Exit(tc, "CreateMatcher");
+                return oldMatcher;
             }
 
             // All tests at this level have been handled already, so now we need a

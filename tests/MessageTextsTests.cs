@@ -29,6 +29,19 @@ namespace Tests
         }
 
         [Fact]
+        public void NonNumericTraceFileSizeInTheEnvironmentStillShowsTheClientText()
+        {
+            // Tracing stays off; the library still starts and gives its own text.
+            Environment.SetEnvironmentVariable("XMS_TRACE_FILE_SIZE", "abc");
+            try
+            {
+                var r = ProgramRunner.Run("SimpleMessageSelector.exe", "-d topic://TopicA -h localhost -p 1506");
+                Assert.Contains("This function or setting is not supported: 2", r.Output);
+            }
+            finally { Environment.SetEnvironmentVariable("XMS_TRACE_FILE_SIZE", null); }
+        }
+
+        [Fact]
         public void StartingAClosedConnectionShowsTheStateText()
         {
             using (var qm = new QueueManagerFixture())

@@ -41,143 +41,155 @@ namespace IBM.XMS.Util
 			/* Acquire a reader lock so that any number of client threads */
 			/* can configure tracing at the same time */
 			loadCfgRWLock_.AcquireReaderLock(-1);
-
-			if (!String.IsNullOrEmpty(itraceSpec))
+			try
 			{
-				traceSpec_ = itraceSpec;
-			}
-			else if(traceLevel > 0)
-			{
-				traceSpec_ = "*=all=enabled";
-			}
-			else
-			{
-				traceSpec_ = null;
-			}
-
-			long fileSize;
-			if(iFileSize != null && iFileSize.Length>0)
-			{
-				fileSize = long.Parse(iFileSize.Trim()); // mb
-				// Here the size is given in megabytes, unlike ResolveTraceFileSize, which takes
-				// bytes. "5" gives 5242880 bytes (5120 K), and anything under 102400 bytes is
-				// raised to 100 K.
-				fileSize = Math.Max(102400L,fileSize*1024*1024); // at least 100kb
-			}
-			else
-			{
-				fileSize = 20L*1024*1024;
-			}
-			UpdateVolatileSize(fileSize);
-
-			traceNumFiles_ = itraceNumFiles;
-			// At least two files are kept. The per-file size is halved so the total stays about
-			// the same: 20480 K becomes 10240 K, with a floor of 100 K.
-			if(traceNumFiles_<2)
-			{
-				traceNumFiles_=2;
-				UpdateVolatileSize(Math.Max(102400L,((long)traceFileSizeK_*1024/2)));
-			}
-			
-			if (traceLevel >= 2)
-			{
-				advanced_ = true;
-			}
-			else
-			{
-				advanced_ = false;
-			}
-
-			String loc0 = itracePath?.Trim();
-			if (loc0 != null)
-			{
-				// An empty path is left empty, so the file name alone is used relative to the
-				// current directory. A null path uses the current directory explicitly.
-				if (loc0.Length > 0 && (!loc0.EndsWith("/") && !loc0.EndsWith("\\")))
-                {
-					loc0 = loc0 + "/";
-				}
-			}
-			else
-			{
-				loc0 = Environment.CurrentDirectory + "/";
-			}
-			traceFileName_ = new StringBuilder("xms_trace_");
-			try 
-			{
-				// If the process id is unavailable, the name lacks it and becomes
-				// "xms_trace_.log".
-				traceFileName_.Append(Process.GetCurrentProcess().Id);
-			} 
-			catch (Exception) 
-			{
-			}
-
-			traceFileName_.Append(".log");
-			string loc1 = traceFileName_.ToString();
-
-			traceFullFilePath_ = loc0 + loc1;
-			
-			/* Process the trace specification */
-			TraceComponent.ProcessTraceSpecification(traceSpec_);
-			bool disabledx = TraceComponent.TraceDisabled;
-			bool fullFilePathChanged = !traceFullFilePath_.Equals(fullFilePath_);
-			bool changingState = !(disabledx == disabled_);
-			// Detach the listener when tracing turns off, or when it stays on but the file path
-			// changed. In the second case the new listener is attached below.
-			if((changingState && disabledx) ||
-				(!changingState && !disabledx && fullFilePathChanged))
-			{
-				AppDomain.CurrentDomain.AssemblyLoad -= assemblyLoadEventHandler_;
-				Trace.Listeners.Remove(traceListener_);
-				disabled_ = true;
-			}
-
-			if (!disabledx)
-			{
-				// A new path needs a new listener for the new file. Otherwise the existing
-				// listener is retuned in place, keeping its file open.
-				if (traceListener_ == null | fullFilePathChanged)
+				if (!String.IsNullOrEmpty(itraceSpec))
 				{
-					traceListener_ =
-						new XMSTraceListener(
-							traceSpec_,
-							traceFileSizeK_,
-							traceNumFiles_,
-							advanced_,
-							traceFullFilePath_);
-					fullFilePath_ = traceFullFilePath_;
+					traceSpec_ = itraceSpec;
+				}
+				else if(traceLevel > 0)
+				{
+					traceSpec_ = "*=all=enabled";
 				}
 				else
 				{
-					((XMSTraceListener)traceListener_).Specification = traceSpec_;
-					((XMSTraceListener)traceListener_).MaxFileSize = traceFileSizeK_;
-					((XMSTraceListener)traceListener_).MaxNumberOfFiles = traceNumFiles_;
-					((XMSTraceListener)traceListener_).IsAdvancedFormat = advanced_;
-					((XMSTraceListener)traceListener_).FullFilePath = traceFullFilePath_;
+					traceSpec_ = null;
 				}
 
-				// Attach only on an off-to-on switch or after the detach above, so the same
-				// listener is never added twice.
-				if (changingState | fullFilePathChanged)
+				long fileSize;
+				if(iFileSize != null && iFileSize.Length>0)
 				{
-					Trace.Listeners.Add(traceListener_);
-					AppDomain.CurrentDomain.AssemblyLoad += assemblyLoadEventHandler_;
-					disabled_ = false;
+					fileSize = long.Parse(iFileSize.Trim()); // mb
+					// Here the size is given in megabytes, unlike ResolveTraceFileSize, which takes
+					// bytes. "5" gives 5242880 bytes (5120 K), and anything under 102400 bytes is
+					// raised to 100 K.
+					fileSize = Math.Max(102400L,fileSize*1024*1024); // at least 100kb
+				}
+				else
+				{
+					fileSize = 20L*1024*1024;
+				}
+				UpdateVolatileSize(fileSize);
+
+				traceNumFiles_ = itraceNumFiles;
+				// At least two files are kept. The per-file size is halved so the total stays about
+				// the same: 20480 K becomes 10240 K, with a floor of 100 K.
+				if(traceNumFiles_<2)
+				{
+					traceNumFiles_=2;
+					UpdateVolatileSize(Math.Max(102400L,((long)traceFileSizeK_*1024/2)));
+				}
+			
+				if (traceLevel >= 2)
+				{
+					advanced_ = true;
+				}
+				else
+				{
+					advanced_ = false;
+				}
+
+				String loc0 = itracePath?.Trim();
+				if (loc0 != null)
+				{
+					// An empty path is left empty, so the file name alone is used relative to the
+					// current directory. A null path uses the current directory explicitly.
+					if (loc0.Length > 0 && (!loc0.EndsWith("/") && !loc0.EndsWith("\\")))
+	                {
+						loc0 = loc0 + "/";
+					}
+				}
+				else
+				{
+					loc0 = Environment.CurrentDirectory + "/";
+				}
+				traceFileName_ = new StringBuilder("xms_trace_");
+				try 
+				{
+					// If the process id is unavailable, the name lacks it and becomes
+					// "xms_trace_.log".
+					traceFileName_.Append(Process.GetCurrentProcess().Id);
+				} 
+				catch (Exception) 
+				{
+				}
+
+				traceFileName_.Append(".log");
+				string loc1 = traceFileName_.ToString();
+
+				traceFullFilePath_ = loc0 + loc1;
+			
+				/* Process the trace specification */
+				TraceComponent.ProcessTraceSpecification(traceSpec_);
+				bool disabledx = TraceComponent.TraceDisabled;
+				bool fullFilePathChanged = !traceFullFilePath_.Equals(fullFilePath_);
+				bool changingState = !(disabledx == disabled_);
+				// Detach the listener when tracing turns off, or when it stays on but the file path
+				// changed. In the second case the new listener is attached below.
+				if((changingState && disabledx) ||
+					(!changingState && !disabledx && fullFilePathChanged))
+				{
+					AppDomain.CurrentDomain.AssemblyLoad -= assemblyLoadEventHandler_;
+					Trace.Listeners.Remove(traceListener_);
+					disabled_ = true;
+				}
+
+				if (!disabledx)
+				{
+					// A new path needs a new listener for the new file. Otherwise the existing
+					// listener is retuned in place, keeping its file open.
+					if (traceListener_ == null | fullFilePathChanged)
+					{
+						traceListener_ =
+							new XMSTraceListener(
+								traceSpec_,
+								traceFileSizeK_,
+								traceNumFiles_,
+								advanced_,
+								traceFullFilePath_);
+						fullFilePath_ = traceFullFilePath_;
+					}
+					else
+					{
+						((XMSTraceListener)traceListener_).Specification = traceSpec_;
+						((XMSTraceListener)traceListener_).MaxFileSize = traceFileSizeK_;
+						((XMSTraceListener)traceListener_).MaxNumberOfFiles = traceNumFiles_;
+						((XMSTraceListener)traceListener_).IsAdvancedFormat = advanced_;
+						((XMSTraceListener)traceListener_).FullFilePath = traceFullFilePath_;
+					}
+
+					// Attach only on an off-to-on switch or after the detach above, so the same
+					// listener is never added twice.
+					if (changingState | fullFilePathChanged)
+					{
+						Trace.Listeners.Add(traceListener_);
+						AppDomain.CurrentDomain.AssemblyLoad += assemblyLoadEventHandler_;
+						disabled_ = false;
+					}
 				}
 			}
-			
-			loadCfgRWLock_.ReleaseReaderLock();
+			finally
+			{
+				loadCfgRWLock_.ReleaseReaderLock();
+			}
 		}
 
 
 		/// <summary>
 		/// Loads configuration before registering for change notifications, so the first load
-		/// always happens before any reload.
+		/// always happens before any reload. A bad configuration leaves tracing off rather than
+		/// failing the class.
 		/// </summary>
 		static Tr()
 		{
-			LoadTraceConfig();
+			try
+			{
+				LoadTraceConfig();
+			}
+			catch
+			{
+				// Tr should be able to handle these exceptions or degrade gracefully
+			}
 			ConfigMgr.RegisterOnChangeNotification(new ConfigFileChangeDelegate(OnConfigFileChange));
 		}
 
@@ -347,106 +359,110 @@ namespace IBM.XMS.Util
 			/* Acquire a reader lock so that any number of client threads */
 			/* can configure tracing at the same time */
 			loadCfgRWLock_.AcquireReaderLock(-1);
-			
-
-			traceSpec_ = ResolveTraceSpec();
-
-			ResolveTraceFileSize();
-
-			traceNumFiles_ = ResolveTraceFileNumber();
-
-			String tf = ResolveTraceFormat();
-			// The comparison is case-insensitive. Any value other than "advanced" gives the plain
-			// layout.
-			if (tf == null || tf.Length < 1)
+			try
 			{
-				advanced_ = false;
-			}
-			else if (tf.ToUpper().Equals("ADVANCED"))
-			{
-				advanced_ = true;
-			}
-			else
-			{
-				advanced_ = false;
-			}
+				traceSpec_ = ResolveTraceSpec();
 
-			String tracePath = ResolveTraceFilePath();
+				ResolveTraceFileSize();
 
-			if (XMSTraceAdapter.TraceFileBaseName != null &&
-				XMSTraceAdapter.TraceFileBaseName.Trim().Length > 0)
-			{
-				traceFileName_ = new StringBuilder(XMSTraceAdapter.TraceFileBaseName.Trim()+"xms_trace_");
-			}
-			else
-			{
-				traceFileName_ = new StringBuilder("xms_trace_");
-			}
+				traceNumFiles_ = ResolveTraceFileNumber();
 
-
-
-			try 
-			{
-				// If the process id is unavailable, the name lacks it and becomes "xms_trace_.log"
-				// after any base name.
-				traceFileName_.Append(Process.GetCurrentProcess().Id);
-			} 
-			catch (Exception) 
-			{
-			}
-
-			traceFileName_.Append(".log");
-			traceFullFilePath_ = tracePath + traceFileName_.ToString();
-			
-			/* Process the trace specification */
-			TraceComponent.ProcessTraceSpecification(traceSpec_);
-			bool disabledx = TraceComponent.TraceDisabled;
-			bool fullFilePathChanged = !traceFullFilePath_.Equals(fullFilePath_);
-			bool changingState = !(disabledx == disabled_);
-			// Detach the listener when tracing turns off, or when it stays on but the file path
-			// changed. In the second case the new listener is attached below.
-			if((changingState && disabledx) ||
-				(!changingState && !disabledx && fullFilePathChanged))
-			{
-				AppDomain.CurrentDomain.AssemblyLoad -= assemblyLoadEventHandler_;
-				Trace.Listeners.Remove(traceListener_);
-				disabled_ = true;
-			}
-
-			if (!disabledx)
-			{
-				// A changed path builds a fresh listener. An unchanged path updates the current
-				// one in place.
-				if (traceListener_ == null | fullFilePathChanged)
+				String tf = ResolveTraceFormat();
+				// The comparison is case-insensitive. Any value other than "advanced" gives the plain
+				// layout.
+				if (tf == null || tf.Length < 1)
 				{
-					traceListener_ =
-						new XMSTraceListener(
-							traceSpec_,
-							traceFileSizeK_,
-							traceNumFiles_,
-							advanced_,
-							traceFullFilePath_);
-					fullFilePath_ = traceFullFilePath_;
+					advanced_ = false;
+				}
+				else if (tf.ToUpper().Equals("ADVANCED"))
+				{
+					advanced_ = true;
 				}
 				else
 				{
-					((XMSTraceListener)traceListener_).Specification = traceSpec_;
-					((XMSTraceListener)traceListener_).MaxFileSize = traceFileSizeK_;
-					((XMSTraceListener)traceListener_).MaxNumberOfFiles = traceNumFiles_;
-					((XMSTraceListener)traceListener_).IsAdvancedFormat = advanced_;
-					((XMSTraceListener)traceListener_).FullFilePath = traceFullFilePath_;
+					advanced_ = false;
 				}
 
-				// Attach only on an off-to-on switch or after the detach above. This keeps
-				// Trace.Listeners free of duplicates.
-				if (changingState | fullFilePathChanged)
+				String tracePath = ResolveTraceFilePath();
+
+				if (XMSTraceAdapter.TraceFileBaseName != null &&
+					XMSTraceAdapter.TraceFileBaseName.Trim().Length > 0)
 				{
-					Trace.Listeners.Add(traceListener_);
-					AppDomain.CurrentDomain.AssemblyLoad += assemblyLoadEventHandler_;
-					disabled_ = false;
+					traceFileName_ = new StringBuilder(XMSTraceAdapter.TraceFileBaseName.Trim()+"xms_trace_");
+				}
+				else
+				{
+					traceFileName_ = new StringBuilder("xms_trace_");
+				}
+
+
+
+				try 
+				{
+					// If the process id is unavailable, the name lacks it and becomes "xms_trace_.log"
+					// after any base name.
+					traceFileName_.Append(Process.GetCurrentProcess().Id);
+				} 
+				catch (Exception) 
+				{
+				}
+
+				traceFileName_.Append(".log");
+				traceFullFilePath_ = tracePath + traceFileName_.ToString();
+			
+				/* Process the trace specification */
+				TraceComponent.ProcessTraceSpecification(traceSpec_);
+				bool disabledx = TraceComponent.TraceDisabled;
+				bool fullFilePathChanged = !traceFullFilePath_.Equals(fullFilePath_);
+				bool changingState = !(disabledx == disabled_);
+				// Detach the listener when tracing turns off, or when it stays on but the file path
+				// changed. In the second case the new listener is attached below.
+				if((changingState && disabledx) ||
+					(!changingState && !disabledx && fullFilePathChanged))
+				{
+					AppDomain.CurrentDomain.AssemblyLoad -= assemblyLoadEventHandler_;
+					Trace.Listeners.Remove(traceListener_);
+					disabled_ = true;
+				}
+
+				if (!disabledx)
+				{
+					// A changed path builds a fresh listener. An unchanged path updates the current
+					// one in place.
+					if (traceListener_ == null | fullFilePathChanged)
+					{
+						traceListener_ =
+							new XMSTraceListener(
+								traceSpec_,
+								traceFileSizeK_,
+								traceNumFiles_,
+								advanced_,
+								traceFullFilePath_);
+						fullFilePath_ = traceFullFilePath_;
+					}
+					else
+					{
+						((XMSTraceListener)traceListener_).Specification = traceSpec_;
+						((XMSTraceListener)traceListener_).MaxFileSize = traceFileSizeK_;
+						((XMSTraceListener)traceListener_).MaxNumberOfFiles = traceNumFiles_;
+						((XMSTraceListener)traceListener_).IsAdvancedFormat = advanced_;
+						((XMSTraceListener)traceListener_).FullFilePath = traceFullFilePath_;
+					}
+
+					// Attach only on an off-to-on switch or after the detach above. This keeps
+					// Trace.Listeners free of duplicates.
+					if (changingState | fullFilePathChanged)
+					{
+						Trace.Listeners.Add(traceListener_);
+						AppDomain.CurrentDomain.AssemblyLoad += assemblyLoadEventHandler_;
+						disabled_ = false;
+					}
 				}
 			}
-			loadCfgRWLock_.ReleaseReaderLock();
+			finally
+			{
+				loadCfgRWLock_.ReleaseReaderLock();
+			}
 		}
 
 		public static TraceComponent Register(String name,

@@ -83,6 +83,12 @@ namespace Tests
             Assert.Equal(false, Eval("(colour = 'blue' OR size = 1) AND size = 2"));
         }
 
+        [Fact]
+        public void NumericValueOfAHighByteConvertsBackToTheByte()
+        {
+            Assert.Equal((byte)200, new IBM.XMS.Util.NumericValue((System.IConvertible)(byte)200).ToByte(null));
+        }
+
         [Theory]
         [InlineData("size = ")]
         [InlineData("colour LIKE 'x' ESCAPE 'ab'")]

@@ -111,11 +111,10 @@ namespace IBM.XMS.Util
                 longVal = val.ToInt64(null);
             }
             else if (val is byte) {
-                // Unlike the byte constructor, this path keeps the byte unsigned, so 200 is stored
-                // as 200.
+                // As in the byte constructor, the byte is read as signed, so 200 is stored as -56.
                 realType = NumericType.BYTE;
                 type = NumericType.INT;
-                longVal = val.ToInt64(null);
+                longVal = (sbyte) val.ToByte(null);
             }
             else if (val is Double) {
                 realType = type = NumericType.DOUBLE;

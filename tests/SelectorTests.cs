@@ -1,4 +1,9 @@
+using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using IBM.XMS.Formats.JMF;
+using IBM.XMS.Formats.JMF.Tools;
 using IBM.XMS.Match;
 using Xunit;
 
@@ -87,6 +92,51 @@ namespace Tests
         public void NumericValueOfAHighByteConvertsBackToTheByte()
         {
             Assert.Equal((byte)200, new IBM.XMS.Util.NumericValue((System.IConvertible)(byte)200).ToByte(null));
+        }
+
+        // JMF, the message format: a schema boxed in a list is laid out as a tuple box or as a plain message.
+        private static JMFType JmfType(string text) => JSParser.Parse(new StringReader(text));
+
+        private static int PlainLengthOfTheTupleBoxSchema(bool boxFirst)
+        {
+            var reg = JMFRegistryFactory.Instance;
+            var type = (JMFTupleType)JmfType("root: [ id: int, items: *( [ n: int, s: string ] )* ]");
+            JMFMessage root = reg.NewMessage(reg.CreateDMFSchema(type));
+            if (boxFirst)
+            {
+                root.SetValue(1, new int[] { 1 });
+                var box = (JMFMessage)((IList)root.GetValue(1))[0];
+                box.SetValue(1, "x");
+                Assert.True(box.DMFEncodedLength > 0);
+            }
+            JMFMessage plain = reg.NewMessage(((JMFTupleType)((JMFRepeatedType)type.GetField(1)).ItemType).Boxed);
+            plain.SetInt(0, 1);
+            plain.SetValue(1, "x");
+            return plain.DMFEncodedLength;
+        }
+
+        [Fact]
+        public void JmfPlainAndTupleBoxMessagesOfOneSchemaKeepTheirOwnLayouts()
+        {
+            Assert.Equal(PlainLengthOfTheTupleBoxSchema(false), PlainLengthOfTheTupleBoxSchema(true));
+        }
+
+        [Fact]
+        public void JmfListOfVariantsDecodesWithAnotherCopyOfItsSchema()
+        {
+            const string text = "root: [ id: int, items: *( { a: [ n: int, s: string ] | b: [ f: int ] } )* ]";
+            var reg = JMFRegistryFactory.Instance;
+            JMFMessage m = reg.NewMessage(reg.CreateJMFSchema(JmfType(text)));
+            m.SetInt(0, 7);
+            m.SetValue(5, new int[] { 0, 0 });   // case a for both items
+            m.SetValue(2, new int[] { 1, 2 });
+            m.SetValue(3, new string[] { "x", "yy" });
+            byte[] bytes = new byte[m.EncodedLength];
+            m.ToByteArray(bytes, 0, bytes.Length);
+
+            JMFMessage d = reg.Decode(reg.CreateJMFSchema(JmfType(text)), bytes, 0, bytes.Length);
+            Assert.Equal(new object[] { 1, 2 }, ((IEnumerable)d.GetValue(2)).Cast<object>());
+            Assert.Equal(new object[] { "x", "yy" }, ((IEnumerable)d.GetValue(3)).Cast<object>());
         }
 
         [Theory]

@@ -49,8 +49,9 @@ namespace IBM.XMS.Formats.JMF.Impl
                 JSchema jsb = (JSchema)variant.Boxed;
                 for (int i = 0; i < cacheSize; i++)
                 {
+                    // A variant box is not a tuple box: JSVariant decodes it with the plain map,
+                    // so it is built with the plain map too.
                     JSMessageImpl m = new JSMessageImpl(jsb);
-                    m.IsBox = true;
                     SetValue(i, m);
                 }
             }

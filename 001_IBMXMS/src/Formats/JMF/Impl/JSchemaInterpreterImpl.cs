@@ -93,10 +93,13 @@ namespace IBM.XMS.Formats.JMF.Impl
             MessageMap map = null;
             lock (syncLock_)
             {
-                MessageMapTable MessageMaps = (MessageMapTable)sfs.GetInterpreterCache(JMFRegistryFactory.JMFEncodingVersion);
+                // A tuple-box map differs from the plain map for the same choices, so each kind
+                // has its own table.
+                MessageMapTable[] MessageMaps = (MessageMapTable[])sfs.GetInterpreterCache(JMFRegistryFactory.JMFEncodingVersion);
                 if (MessageMaps == null)
                 {
-                    MessageMaps = new MessageMapTable(((JSType)sfs.JMFType).MultiChoiceCount);
+                    BigInteger count = ((JSType)sfs.JMFType).MultiChoiceCount;
+                    MessageMaps = new MessageMapTable[] { new MessageMapTable(count), new MessageMapTable(count) };
                     sfs.SetInterpreterCache(JMFRegistryFactory.JMFEncodingVersion, MessageMaps);
                 }
                 // Tuple-box codes arrive offset by one from the multi-choice code, and this undoes
@@ -105,12 +108,12 @@ namespace IBM.XMS.Formats.JMF.Impl
                 {
                     code = code.Subtract(BigInteger.One);
                 }
-                map = MessageMaps.GetMap(code);
+                map = MessageMaps[isTupleBox ? 1 : 0].GetMap(code);
                 if (map == null)
                 {
                     // Lookup and insert happen under one lock, so concurrent callers share a
-                    // single map for each code.
-                    MessageMaps.Set(map = new MessageMap(sfs, code, isTupleBox));
+                    // single map for each code and kind.
+                    MessageMaps[isTupleBox ? 1 : 0].Set(map = new MessageMap(sfs, code, isTupleBox));
                 }
             }
             return map;

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Text;
@@ -231,6 +232,25 @@ namespace Tests
             Assert.Equal("Q2", u.ReplyDestination);
             Assert.Equal("Q2", Text(u.UriParsedMQMD.ReplyToQueue));
             Assert.Equal("QM9", Text(u.UriParsedMQMD.ReplyToQueueMgr));
+        }
+
+        [Fact]
+        public void WmqUri_DebugTraceOn_MasksThePassword()
+        {
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(IBM.XMS.WCF.TraceHelper).TypeHandle);
+            var source = (TraceSource)typeof(IBM.XMS.WCF.TraceHelper).GetField("wcfTraceSource_", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            FieldInfo debugOn = typeof(IBM.XMS.WCF.TraceHelper).GetField("wcfDebugTraceEnabled", BindingFlags.NonPublic | BindingFlags.Static);
+            object wasOn = debugOn.GetValue(null);
+            SourceLevels level = source.Switch.Level;
+            var trace = new StringWriter();
+            var listener = new TextWriterTraceListener(TextWriter.Synchronized(trace));
+            source.Listeners.Add(listener);
+            source.Switch.Level = SourceLevels.Information;
+            debugOn.SetValue(null, true);
+            try { new WmqUri(new Uri("wmq://localhost:1414/msg/queue/Q1?user=app&pwd=s3cret&priority=1")); }
+            finally { debugOn.SetValue(null, wasOn); source.Switch.Level = level; source.Listeners.Remove(listener); }
+            Assert.Contains("Param value: ********", trace.ToString());
+            Assert.DoesNotContain("s3cret", trace.ToString());
         }
 
         [Theory]

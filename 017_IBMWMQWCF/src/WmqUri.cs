@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace IBM.WMQ.WCF
 {
@@ -71,6 +72,8 @@ namespace IBM.WMQ.WCF
         internal const string URI_WMQ_TARGET_ACTION = "targetaction";
         internal const string URI_USER_NAME = "user";
         internal const string URI_PWD = "pwd";
+        // Finds the value of a pwd parameter in the query, so the debug trace can mask it.
+        private const string PWD_VALUE = @"(?i)((?:^|&)\s*pwd\s*=)[^&]*";
         
         static readonly TraceHelper trace_ = new TraceHelper(typeof(WmqUri));
 
@@ -196,12 +199,12 @@ namespace IBM.WMQ.WCF
                 // Everything after the first '?' is the parameter list. The path was parsed before
                 // this, so parameters override values taken from the path.
                 parameters = uriString.Substring((uriString.IndexOf('?') + 1));
-                if (trace_.DebugEnabled) trace_.Debug("Param section of uri: " + parameters);
+                if (trace_.DebugEnabled) trace_.Debug("Param section of uri: " + Regex.Replace(parameters, PWD_VALUE, "$1********"));
                 string[] paramList = parameters.Split('&');
 
                 foreach (string parameter in paramList)
                 {
-                    if (trace_.DebugEnabled) trace_.Debug("Current param under cursor: " + parameter);
+                    if (trace_.DebugEnabled) trace_.Debug("Current param under cursor: " + Regex.Replace(parameter, PWD_VALUE, "$1********"));
                     // An empty segment, as made by "&&", a trailing '&' or a '?' with nothing
                     // after it, rejects the whole uri.
                     if (parameter == null || parameter.Length == 0)
@@ -226,7 +229,7 @@ namespace IBM.WMQ.WCF
                     string name = s[0].Trim().ToLower();
                     string value = s[1].Trim();
                     if (trace_.DebugEnabled) trace_.Debug("Param name: " + name);
-                    if (trace_.DebugEnabled) trace_.Debug("Param value: " + value);
+                    if (trace_.DebugEnabled) trace_.Debug("Param value: " + (name == URI_PWD ? "********" : value));
 
                     switch (name)
                     {

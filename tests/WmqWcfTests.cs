@@ -186,6 +186,13 @@ namespace Tests
         }
 
         [Fact]
+        public void EncodingElement_ConfiguredMessageVersionOtherThanNone_IsRejected()
+        {
+            var element = new WmqMsgEncodingElement { SerializationFormt = "Soap12" };
+            Assert.Throws<ArgumentException>(() => element.ApplyConfiguration(new WmqMsgEncodingBindingElement()));
+        }
+
+        [Fact]
         public void AsyncResult_CompletedSynchronouslyWhileEndWaits_ReleasesTheWaiter()
         {
             var ar = new AsyncResult(null, null);

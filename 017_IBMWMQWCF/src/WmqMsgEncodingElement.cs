@@ -64,10 +64,13 @@ namespace IBM.WMQ.WCF
                                                   new Object[] { bindingElement});
 
             WmqMsgEncodingBindingElement wmqBindElement = (WmqMsgEncodingBindingElement)bindingElement;
-            // Read but never used; only the base class applies anything.
+            // Read but never used.
             PropertyInformationCollection properties = ElementInformation.Properties;
 
             base.ApplyConfiguration(wmqBindElement);
+            // The attribute names a MessageVersion property ("None", "Soap12", ...); the binding
+            // element rejects any version but None, and an unknown name, with ArgumentException.
+            wmqBindElement.MessageVersion = (MessageVersion)typeof(MessageVersion).GetProperty(SerializationFormt)?.GetValue(null, null);
 
             if (trace_.EntryEnabled) trace_.Exit("ApplyConfiguration(BindingElement)");
         }

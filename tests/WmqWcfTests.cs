@@ -1,11 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using IBM.WMQ;
 using IBM.WMQ.WCF;
 using IBM.WMQ.WCF.Samples;
@@ -183,6 +186,24 @@ namespace Tests
             var e = Assert.ThrowsAny<Exception>(() => { cf.CreateChannel().printStringPayLoad(new WmqStringMessage { Data = "x" }); });
             Assert.Contains("2085", e.ToString());
             cf.Abort();
+        }
+
+        [Fact]
+        public void OutputChannel_OpenWithATimeout_QueueManagerSilent_TimesOut()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0); // accepts the connection, never answers
+            silent.Start();
+            IChannelFactory<IOutputChannel> factory = new WmqBinding().BuildChannelFactory<IOutputChannel>();
+            try
+            {
+                factory.Open();
+                IOutputChannel channel = factory.CreateChannel(new EndpointAddress(
+                    "wmq://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/msg/queue/Q1?connectQueueManager=" + qm.Name));
+                Task open = Task.Run(() => channel.Open(TimeSpan.FromSeconds(1)));
+                Assert.True(((IAsyncResult)open).AsyncWaitHandle.WaitOne(20000));
+                Assert.IsType<TimeoutException>(open.Exception.InnerException);
+            }
+            finally { silent.Stop(); factory.Abort(); }
         }
 
         [Fact]

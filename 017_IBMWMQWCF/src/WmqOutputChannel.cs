@@ -162,11 +162,6 @@ namespace IBM.WMQ.WCF
 				trace_.Entry("OnOpen(TimeSpan)", new object[] { timeout });
 			}
 
-			// Every timeout passed in is replaced with TimeSpan.MaxValue, so a synchronous open
-			// has no time limit set by the caller; the value still goes through ValidateTimeout in
-			// OnBeginOpen.
-			timeout = TimeSpan.MaxValue;
-
 			IAsyncResult asyncResult = OnBeginOpen(timeout, null, null);
 			OnEndOpen(asyncResult);
 

@@ -207,6 +207,25 @@ namespace Tests
         }
 
         [Fact]
+        public void InputChannel_ReceiveOnABrokenConnectionThenAbort_ClosesTheChannelsConnection()
+        {
+            var own = new QueueManagerFixture();
+            IChannelListener<IInputChannel> listener = new WmqBinding().BuildChannelListener<IInputChannel>(
+                new Uri("wmq://" + own.Host + ":" + own.Port + "/msg/queue/Q1?connectQueueManager=" + own.Name), new BindingParameterCollection());
+            try
+            {
+                listener.Open();
+                IInputChannel channel = listener.AcceptChannel();
+                channel.Open();
+                own.Dispose();
+                Assert.ThrowsAny<CommunicationException>(() => channel.Receive(TimeSpan.FromSeconds(10)));
+                channel.Abort();
+                Assert.False((bool)typeof(WmqInputChannel).GetField("wmqConnectionManagerActive_", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(channel));
+            }
+            finally { listener.Abort(); own.Dispose(); }
+        }
+
+        [Fact]
         public void EncodingElement_ConfiguredMessageVersionOtherThanNone_IsRejected()
         {
             var element = new WmqMsgEncodingElement { SerializationFormt = "Soap12" };

@@ -374,6 +374,9 @@ namespace IBM.WMQ.WCF
         {
           trace_.catchBlock("TryReceive(TimeSpan,out Message)", ce);
         }
+        // The receive has ended, so an abort that ReceiveInternal paused may now close the
+        // connection, as on the async path.
+        pauseAbort = false;
 
         // Any failure from ReceiveInternal, including CommunicationObjectFaultedException, is
         // wrapped as a communication exception for the RECEIVE operation.
@@ -1005,8 +1008,8 @@ namespace IBM.WMQ.WCF
           // These four reason codes set pauseAbort so that an OnAbort arriving while this receive
           // unwinds returns early. The pending async operation can then complete as a failure
           // instead of being aborted underneath it. Any other MQException leaves pauseAbort
-          // unchanged. The flag is cleared again when an async receive or wait completes, and on
-          // open.
+          // unchanged. The flag is cleared again when an async receive or wait completes, when a
+          // synchronous receive fails, and on open.
           if (me.ReasonCode == 2009 || me.ReasonCode == 2273 || me.ReasonCode == 2195 || me.ReasonCode == 2018)
           {
             pauseAbort = true;

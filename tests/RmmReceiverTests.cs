@@ -494,6 +494,40 @@ namespace Tests
             finally { r.stop(); }
         }
 
+        /// <summary>PGM sender whose first data packets carry OPT_NAMES where OPT_LENGTH belongs.</summary>
+        private class BadFirstOptionSender : PgmSender
+        {
+            public int Bad = 1;
+            public BadFirstOptionSender(IPEndPoint d, string t) : base(d, t) { }
+            protected override byte[] DataPacket(uint sqn, byte[] mtl)
+            {
+                byte[] p = base.DataPacket(sqn, mtl);
+                if (Bad-- > 0) p[24] = OPT_NAMES;
+                return p;
+            }
+        }
+
+        [Fact]
+        public void PgmFirstDataPacketWithoutLengthOptionIsDroppedAndLaterOnesAreTaken()
+        {
+            int port = FreePort();
+            var l = new Listener();
+            RMReceiver r = Start("PGM_UDP", port, l);
+            try
+            {
+                Assert.True(r.createTopicReceiver("opt", false).setMessageListener(l));
+                using (var s = new BadFirstOptionSender(Loop(port), "opt"))
+                {
+                    s.Send("bad");
+                    s.Send("good");
+                    Assert.True(l.WaitMessages(1));
+                    Thread.Sleep(200);
+                }
+                Assert.Equal(new[] { "good" }, l.Messages);
+            }
+            finally { r.stop(); }
+        }
+
         // ---- error paths
 
         [Fact]

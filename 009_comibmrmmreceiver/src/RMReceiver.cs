@@ -1522,7 +1522,8 @@ namespace com_ibm_rmm_receiver
                             if (ba.GetByte(packet, 0) != (byte)optType.OPT_LENGTH)
                             {
                                 msgs[0] = String.Format(" Bad Packet ; {0} {1} ", ba.GetByte(packet, 0), (byte)optType.OPT_LENGTH); rmmLogger(1, log_tag, msgs, 5);
-                                break;
+                                rInfo.recvBuffsQ.MM_put_buff(packet);
+                                continue;
                             }
                             ba.IncPos(ba.nGetUInt16(packet, 2));
                         }

@@ -108,12 +108,13 @@ namespace IBM.XMS.Formats.JMF.Impl
                 {
                     code = code.Subtract(BigInteger.One);
                 }
-                map = MessageMaps[isTupleBox ? 1 : 0].GetMap(code);
+                MessageMapTable maps = MessageMaps[isTupleBox ? 1 : 0];
+                map = maps.GetMap(code);
                 if (map == null)
                 {
                     // Lookup and insert happen under one lock, so concurrent callers share a
                     // single map for each code and kind.
-                    MessageMaps[isTupleBox ? 1 : 0].Set(map = new MessageMap(sfs, code, isTupleBox));
+                    maps.Set(map = new MessageMap(sfs, code, isTupleBox));
                 }
             }
             return map;

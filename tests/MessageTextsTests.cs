@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -32,13 +33,12 @@ namespace Tests
         public void NonNumericTraceFileSizeInTheEnvironmentStillShowsTheClientText()
         {
             // Tracing stays off; the library still starts and gives its own text.
-            Environment.SetEnvironmentVariable("XMS_TRACE_FILE_SIZE", "abc");
-            try
-            {
-                var r = ProgramRunner.Run("SimpleMessageSelector.exe", "-d topic://TopicA -h localhost -p 1506");
-                Assert.Contains("This function or setting is not supported: 2", r.Output);
-            }
-            finally { Environment.SetEnvironmentVariable("XMS_TRACE_FILE_SIZE", null); }
+            var env = new Dictionary<string, string> { { "XMS_TRACE_FILE_SIZE", "abc" } };
+            var r = ProgramRunner.Run("SimpleMessageSelector.exe", "-d topic://TopicA -h localhost -p 1506", env: env);
+            Assert.Contains("This function or setting is not supported: 2", r.Output);
+            // The WCF channel's trace start reads the same setting.
+            r = ProgramRunner.Run("TestClient.exe", "", stdin: "\n", env: env);
+            Assert.Contains("Calling service...", r.Output);
         }
 
         [Fact]

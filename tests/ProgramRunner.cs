@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 
@@ -9,7 +10,7 @@ namespace Tests
     {
         public static readonly string BinDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin"));
 
-        public static (int ExitCode, string Output) Run(string exe, string args, string workDir = null, string stdin = "", int timeoutMs = 60000)
+        public static (int ExitCode, string Output) Run(string exe, string args, string workDir = null, string stdin = "", int timeoutMs = 60000, IDictionary<string, string> env = null)
         {
             var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(BinDir, exe) + "\" " + args)
             {
@@ -20,6 +21,7 @@ namespace Tests
                 WorkingDirectory = workDir ?? BinDir,
             };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            foreach (var v in env ?? new Dictionary<string, string>()) psi.EnvironmentVariables[v.Key] = v.Value;
             using (var p = Process.Start(psi))
             {
                 p.StandardInput.Write(stdin);

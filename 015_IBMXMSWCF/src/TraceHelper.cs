@@ -91,7 +91,14 @@ namespace IBM.XMS.WCF
       // The source must exist before UpdateXmsTraceConfig, which reads its configured attributes
       // and switch level.
       wcfTraceSource_ = new WcfXmsTraceSource(TRACE_SOURCE_NAME);
-      UpdateXmsTraceConfig(wcfTraceSource_);
+      try
+      {
+        UpdateXmsTraceConfig(wcfTraceSource_);
+      }
+      catch (Exception)
+      {
+        // a bad trace setting leaves tracing off, as a bad reload does
+      }
       // The watcher is optional. If the config path is missing or cannot be watched, tracing keeps
       // its start-up settings and never reloads.
       try

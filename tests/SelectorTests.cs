@@ -82,6 +82,13 @@ namespace Tests
         }
 
         [Fact]
+        public void AndOrOfAStringOrNumberIsUnknown()
+        {
+            Assert.Null(Eval("colour AND TRUE"));
+            Assert.Null(Eval("size OR FALSE"));
+        }
+
+        [Fact]
         public void AndBindsTighterThanOr()
         {
             Assert.Equal(true, Eval("colour = 'blue' OR size = 1 AND size = 2"));

@@ -407,9 +407,9 @@ namespace IBM.XMS.Match.Selector.Impl
         public static int ttIndex(System.Object bVal)
         {
             int idx = 2; // unknown
-            if (bVal != null)
+            // A value that is not a Boolean, such as a string or a number, is unknown.
+            if (bVal is System.Boolean)
             {
-                // This cast throws for a non-null value that is not a Boolean.
                 if (((System.Boolean) bVal))
                 {
                     idx = 0;

@@ -29,9 +29,9 @@ namespace IBM.XMS.Impl
             // The extra slot is for bigDestName, which goes at the end of the list.
             System.Collections.IList result = new System.Collections.ArrayList(length + 1);
 
-            // With null or empty data the result is an empty list and bigDestName is not added, so
-            // CorePath, Array and ProducerSIDestAddress would fail on it.
-            if (length > 0)
+            // With null or empty data and a bigDestName the list holds bigDestName alone; with
+            // neither the list is empty.
+            if (length > 0 || bigDestName != null)
             {
                 for (int i = 0; i < length; i++)
                 {

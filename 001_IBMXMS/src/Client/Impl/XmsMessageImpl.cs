@@ -1698,9 +1698,10 @@ namespace IBM.XMS.Client.Impl
 						new Object[] { providerDestString }, null, null, tc);
 				}// This is not a valid destination.
 
-                // This needs theSession_ to be set. The provider version reported by the session
-                // chooses how the destination is built.
-                int queueMgrVersion = theSession_.GetProviderVersion();
+                // The provider version reported by the session chooses how the destination is
+                // built. A message with no session has no version to ask, so it uses its own
+                // provider factory, as for a later version.
+                int queueMgrVersion = (theSession_ != null) ? theSession_.GetProviderVersion() : Int32.MaxValue;
 
                 if (providerDestString.ToLower().StartsWith("queue://"))
 				{

@@ -528,6 +528,48 @@ namespace Tests
             finally { r.stop(); }
         }
 
+        /// <summary>PGM sender that also sends a NAK for its own stream carrying several full OPT_NAK_LIST options.</summary>
+        private class NakListSender : PgmSender
+        {
+            public NakListSender(IPEndPoint d, string t) : base(d, t, gsi: 7) { }
+            public void SendNak(int lists)
+            {
+                var b = new List<byte>();
+                Put16(b, 9); Put16(b, LocalPort); b.Add(NAK); b.Add(0x01); b.Add(0); b.Add(0);
+                Put32(b, 7); Put16(b, LocalPort); Put16(b, 0);
+                Put32(b, 1); b.AddRange(new byte[16]);
+                b.Add(OPT_LENGTH); b.Add(4); Put16(b, 4 + lists * 252);
+                for (int k = 0; k < lists; k++)
+                {
+                    b.Add((byte)(OPT_NAK_LIST | (k == lists - 1 ? 0x80 : 0))); b.Add(252); b.Add(0); b.Add(0);
+                    for (uint i = 0; i < 62; i++) Put32(b, 100 + i);
+                }
+                sock.SendTo(b.ToArray(), dest);
+            }
+        }
+
+        [Fact]
+        public void PgmNakWithSeveralSequenceListsLeavesLaterPacketsFlowing()
+        {
+            int port = FreePort();
+            var l = new Listener();
+            RMReceiver r = Start("PGM_UDP", port, l);
+            try
+            {
+                Assert.True(r.createTopicReceiver("naks", true).setMessageListener(l));
+                using (var s = new NakListSender(Loop(port), "naks"))
+                {
+                    s.Send("before");
+                    Assert.True(l.WaitMessages(1));
+                    s.SendNak(3);
+                    s.Send("after");
+                    Assert.True(l.WaitMessages(2));
+                }
+                Assert.Equal(new[] { "before", "after" }, l.Messages);
+            }
+            finally { r.stop(); }
+        }
+
         // ---- error paths
 
         [Fact]

@@ -3240,7 +3240,7 @@ namespace com_ibm_rmm_receiver
                         opt_tlen = opt_len;
                         num_sqn = (opt_tlen - 4) / 4;
                         ba.IncPos(sizeof(int));
-                        for (j = 0; j < num_sqn; j++)
+                        for (j = 0; j < num_sqn && num_nak_list < sqn_list.Length; j++)
                         {
                             sqn_list[num_nak_list++] = ba.nGetUInt32(buff);
                         }

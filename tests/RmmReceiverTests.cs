@@ -570,6 +570,42 @@ namespace Tests
             finally { r.stop(); }
         }
 
+        /// <summary>PGM sender whose heartbeats, once asked, end their options with a zero-length topic option not flagged last.</summary>
+        private class ZeroLengthOptionSender : PgmSender
+        {
+            public bool Bad;
+            public ZeroLengthOptionSender(IPEndPoint d, string t) : base(d, t) { }
+            protected override byte[] HeartbeatPacket(bool end)
+            {
+                byte[] p = base.HeartbeatPacket(end);
+                if (Bad) { p[52] = OPT_NAMES; p[53] = 0; }
+                return p;
+            }
+        }
+
+        [Fact]
+        public void PgmSpmWithZeroLengthOptionLeavesLaterPacketsFlowing()
+        {
+            int port = FreePort();
+            var l = new Listener();
+            RMReceiver r = Start("PGM_UDP", port, l);
+            try
+            {
+                Assert.True(r.createTopicReceiver("spm", true).setMessageListener(l));
+                using (var s = new ZeroLengthOptionSender(Loop(port), "spm"))
+                {
+                    s.Send("before");
+                    Assert.True(l.WaitMessages(1));
+                    s.Bad = true;
+                    s.SendHeartbeat();
+                    s.Send("after");
+                    Assert.True(l.WaitMessages(2));
+                }
+                Assert.Equal(new[] { "before", "after" }, l.Messages);
+            }
+            finally { r.stop(); }
+        }
+
         // ---- error paths
 
         [Fact]

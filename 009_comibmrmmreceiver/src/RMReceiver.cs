@@ -1682,7 +1682,7 @@ namespace com_ibm_rmm_receiver
                                         ptp.on_event(pst.ev);
                                     }
                                 }
-                            } while ((opt_type & 0x80) == 0);
+                            } while ((opt_type & 0x80) == 0 && ba.GetByte(packet, 1) != 0);
                             break;
                         }
                     default:

@@ -606,6 +606,41 @@ namespace Tests
             finally { r.stop(); }
         }
 
+        /// <summary>PTP sender that also sends a NAK for its own stream: (start, count) pairs.</summary>
+        private class PtpNakSender : PtpSender
+        {
+            public PtpNakSender(IPEndPoint d, string t) : base(d, t) { }
+            public void SendNak(params uint[] pairs)
+            {
+                var b = new List<byte> { 5, 3, 0, 1 };
+                b.AddRange(localAddr); Put16(b, LocalPort);
+                foreach (uint v in pairs) Put32(b, v);
+                sock.SendTo(b.ToArray(), dest);
+            }
+        }
+
+        [Fact]
+        public void PtpNakWithHugeCountLeavesLaterPacketsFlowing()
+        {
+            int port = FreePort();
+            var l = new Listener();
+            RMReceiver r = Start("PTP_UDP", port, l);
+            try
+            {
+                Assert.True(r.createTopicReceiver("count", true).setMessageListener(l));
+                using (var s = new PtpNakSender(Loop(port), "count"))
+                {
+                    s.Send("before");
+                    Assert.True(l.WaitMessages(1));
+                    s.SendNak(1, uint.MaxValue, 2, uint.MaxValue);
+                    s.Send("after");
+                    Assert.True(l.WaitMessages(2));
+                }
+                Assert.Equal(new[] { "before", "after" }, l.Messages);
+            }
+            finally { r.stop(); }
+        }
+
         // ---- error paths
 
         [Fact]

@@ -1916,7 +1916,7 @@ namespace com_ibm_rmm_receiver
                                 while (ba.GetPos() < pkt_end_off)
                                 {
                                     seq = ba.nGetUInt32(packet);
-                                    nseq = ba.nGetUInt32(packet);
+                                    nseq = Math.Min(ba.nGetUInt32(packet), (uint)rInfo.MaxSqnPerNack);
                                     while (nseq-- > 0)
                                     {
                                         if ((pnk = (NackInfo)pst.nakSQ.SQ_get_buff(false, seq, out c_srch)) != null)

@@ -1183,11 +1183,12 @@ namespace IBM.WMQ.WCF
 							}
 							else // non WCF message
 							{
+								Hobj putHobj = null;
 								try
 								{
 									int openOptions = MQC.MQOO_OUTPUT | MQC.MQOO_INPUT_AS_Q_DEF;
 									int objectType = wmqUri_.DestinationType == WmqUri.DestinationType_.Queue ? MQC.MQOT_Q : MQC.MQOT_TOPIC;
-									getHobj = mqConnRsrc.WcfNmqi.AccessQueue(rcvDest_, objectType, 0, openOptions, null, null);
+									putHobj = mqConnRsrc.WcfNmqi.AccessQueue(rcvDest_, objectType, 0, openOptions, null, null);
 
 
 									MQPutMessageOptions pmo = new MQPutMessageOptions();
@@ -1208,8 +1209,8 @@ namespace IBM.WMQ.WCF
 								}
 								finally
 								{
-									if (mqConnRsrc != null && getHobj != null)
-										mqConnRsrc.WcfNmqi.MQClose(getHobj, MQC.MQCO_NONE);
+									if (mqConnRsrc != null && putHobj != null)
+										mqConnRsrc.WcfNmqi.MQClose(putHobj, MQC.MQCO_NONE);
 								}
 
 								Exception poisonException = WmqConnectionManager.HandlePoisonMessage(mqConnRsrc, wmqUri_.QueueManager, rcvDest_, wmqUri_.DestinationType, mqMsg, MQC.MQFB_NONE, transactional_);

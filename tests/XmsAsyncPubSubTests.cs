@@ -76,6 +76,26 @@ namespace Tests
         }
 
         [Fact]
+        public void ListenerConsumerClosed_NextListenerOnTheSessionStillDelivered()
+        {
+            using (IConnection conn = Factory(qm).CreateConnection())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IMessageConsumer first = session.CreateConsumer(session.CreateQueue("Q1"));
+                first.MessageListener = m => { };
+                conn.Start();
+                first.Close();
+                var got = new System.Collections.Concurrent.BlockingCollection<string>();
+                session.CreateConsumer(session.CreateQueue("Q2")).MessageListener = m => got.Add(((ITextMessage)m).Text);
+                ISession sender = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                sender.CreateProducer(sender.CreateQueue("Q2")).Send(sender.CreateTextMessage("still here"));
+                string item;
+                Assert.True(got.TryTake(out item, 10000), "the next listener got nothing");
+                Assert.Equal("still here", item);
+            }
+        }
+
+        [Fact]
         public void ExceptionListener_HearsBrokenConnection()
         {
             using (var own = new QueueManagerFixture())

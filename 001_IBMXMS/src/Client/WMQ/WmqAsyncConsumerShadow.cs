@@ -140,9 +140,6 @@ namespace IBM.XMS.Client.WMQ
 				}
 			}
 
-			// Remove this consumer because it is no longer active
-			helper.RemoveAsyncConsumer();
-
 			// Close subscriptions
 			if (destination.IsTopic)
 			{

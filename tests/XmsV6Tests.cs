@@ -297,6 +297,24 @@ namespace Tests
         }
 
         [Fact]
+        public void BlankSubscriberQueueName_GetsASubscriberQueueOfItsOwn()
+        {
+            IConnectionFactory cf = qm.XmsFactory();
+            cf.SetStringProperty(XMSC.WMQ_PROVIDER_VERSION, "6");
+            cf.SetStringProperty(XMSC.WMQ_BROKER_SUBQ, "");
+            using (IConnection conn = cf.CreateConnection())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination topic = session.CreateTopic("prices/copper");
+                IMessageConsumer consumer = session.CreateConsumer(topic);
+                conn.Start();
+                session.CreateProducer(topic).Send(session.CreateTextMessage("5"));
+                Assert.Equal("5", ((ITextMessage)consumer.Receive(5000)).Text);
+                consumer.Close();
+            }
+        }
+
+        [Fact]
         public void QueueManagerBelowCommandLevel700_ConnectsInV6Mode()
         {
             string definitions = System.IO.Path.GetTempFileName();

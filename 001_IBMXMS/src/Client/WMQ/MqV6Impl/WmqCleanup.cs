@@ -1225,7 +1225,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 
       // If listing the matching queues fails, only the two standard SYSTEM.JMS.ND queues are
       // handled.
-      String[] queues = WmqV6XMSUtil.listMatchingQueues(qmgr, "SYSTEM.JMS.ND.///");
+      String[] queues = WmqV6XMSUtil.listMatchingQueues(qmgr, "SYSTEM.JMS.ND.*");
 
       if (queues == null)
       {

@@ -192,11 +192,11 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 				{
 					if (sub.Durable)
 					{
-						sub.QueueName = "SYSTEM.JMS.D.///";
+						sub.QueueName = "SYSTEM.JMS.D.*";
 					}
 					else
 					{
-						sub.QueueName = "SYSTEM.JMS.ND.///";
+						sub.QueueName = "SYSTEM.JMS.ND.*";
 					}
 				}
 				else if (!sub.QueueName.StartsWith(prefix))

@@ -637,7 +637,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                 // A blank subscriber queue name becomes the default non-durable pattern. Any other
                 // name must start with SYSTEM.JMS.ND., or the call throws.
                 if ((nonDurableSubQ_ != null) && (nonDurableSubQ_.Trim( ) == ""))
-                    nonDurableSubQ_ = "SYSTEM.JMS.ND.///";
+                    nonDurableSubQ_ = "SYSTEM.JMS.ND.*";
                 else if ((nonDurableSubQ_ == null) || (!nonDurableSubQ_.StartsWith("SYSTEM.JMS.ND.") ) )
                 {
                     if( tc.EntryEnabled ) Tr.Exit( tc, "PubSubInitialise() via Exception" );
@@ -680,7 +680,7 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                 // A durable subscriber queue follows the same rules, with the prefix SYSTEM.JMS.D.
                 // and its own default.
                 if ((durableSubQ_ != null) && (durableSubQ_.Trim( ) == ""))
-                    durableSubQ_ = "SYSTEM.JMS.D.///";
+                    durableSubQ_ = "SYSTEM.JMS.D.*";
                 else if ((durableSubQ_ == null) || (!durableSubQ_.StartsWith("SYSTEM.JMS.D.")))
                 {
                     if (tc.EntryEnabled) Tr.Exit(tc, "PubSubInitialise (via Exception)");

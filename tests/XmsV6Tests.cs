@@ -314,6 +314,45 @@ namespace Tests
             }
         }
 
+        private void InhibitGet(string queue, bool inhibit)
+        {
+            var mgr = new IBM.WMQ.MQQueueManager(qm.Name, new System.Collections.Hashtable {
+                { IBM.WMQ.MQC.HOST_NAME_PROPERTY, qm.Host }, { IBM.WMQ.MQC.PORT_PROPERTY, qm.Port },
+                { IBM.WMQ.MQC.CHANNEL_PROPERTY, "SYSTEM.DEF.SVRCONN" } });
+            try
+            {
+                IBM.WMQ.MQQueue q = mgr.AccessQueue(queue, IBM.WMQ.MQC.MQOO_SET);
+                q.Set(new[] { IBM.WMQ.MQC.MQIA_INHIBIT_GET },
+                      new[] { inhibit ? IBM.WMQ.MQC.MQQA_GET_INHIBITED : IBM.WMQ.MQC.MQQA_GET_ALLOWED }, null);
+                q.Close();
+            }
+            finally
+            {
+                mgr.Disconnect();
+            }
+        }
+
+        [Theory]
+        [InlineData("SYSTEM.JMS.REPORT.QUEUE")]          // the broker's reply to the deregister can't be read
+        public void SubscriberClose_CleanupFails_CloseFails(string inhibited)
+        {
+            using (IConnection conn = Connect())
+            {
+                ISession session = conn.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IMessageConsumer consumer = session.CreateConsumer(session.CreateTopic("prices/tin"));
+                conn.Start();
+                InhibitGet(inhibited, true);
+                try
+                {
+                    Assert.ThrowsAny<XMSException>(() => consumer.Close());
+                }
+                finally
+                {
+                    InhibitGet(inhibited, false);
+                }
+            }
+        }
+
         [Fact]
         public void QueueManagerBelowCommandLevel700_ConnectsInV6Mode()
         {

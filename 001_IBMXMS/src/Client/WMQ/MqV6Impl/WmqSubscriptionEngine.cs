@@ -2125,8 +2125,8 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 					{
 						Tr.Debug(tc, "CloseSubscription() : Exception thrown dealing with broker response and subscriber queue cleanup");
 						Tr.Exception(tc, e);
-						throw;
 					}
+					throw;
 				}
 
 				// Only a shared queue is closed here. A non-shared dynamic queue was already

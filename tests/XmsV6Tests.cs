@@ -334,6 +334,7 @@ namespace Tests
 
         [Theory]
         [InlineData("SYSTEM.JMS.REPORT.QUEUE")]          // the broker's reply to the deregister can't be read
+        [InlineData("SYSTEM.JMS.ND.SUBSCRIBER.QUEUE")]   // the subscriber's leftover messages can't be removed
         public void SubscriberClose_CleanupFails_CloseFails(string inhibited)
         {
             using (IConnection conn = Connect())

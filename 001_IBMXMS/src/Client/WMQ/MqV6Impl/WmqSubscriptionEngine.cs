@@ -1997,8 +1997,8 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
 						{
 							Tr.Debug(tc, "CleanupUnconsumedMessages() : Exception caught whilst trying to clean the subscriber queue");
 							Tr.Exception(tc, e);
-							throw;
 						}
+						throw;
 					}
 				}
 

@@ -159,14 +159,14 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
         #endregion consructors
 
         /// <summary>
-        /// The folder is rendered only to check that it can be; its length is not used, and
-        /// strucLength grows by 4 per folder.
+        /// strucLength grows by the folder's 4-byte length prefix and its UTF-8 bytes, padded to a
+        /// multiple of 4 as Write writes them.
         /// </summary>
         internal void    AddFolder(RFH2Folder folder)
         {
-            int folderLen = folder.Render().Length;
+            int folderLen = System.Text.Encoding.UTF8.GetByteCount(folder.Render());
             folders.Add(folder);
-            strucLength = strucLength+ 4;
+            strucLength = strucLength+ 4 + folderLen + 3 - ((folderLen-1) % 4);
         }
 
         private byte[] GetByteArray(string str) {
@@ -354,8 +354,13 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                 }
                 else
                 {
-                    // Without name/value data the header is only the fixed part.
+                    // Without name/value data the header is only the fixed part and the folders.
                     strucLength = MQRFH_STRUC_LENGTH_FIXED_2;
+                }
+                foreach (RFH2Folder folder in folders)
+                {
+                    int folderLen = System.Text.Encoding.UTF8.GetByteCount(folder.Render());
+                    strucLength = strucLength + 4 + folderLen + 3 - ((folderLen-1) % 4);
                 }
 
                 msgEncoding = message.Encoding;
@@ -376,6 +381,15 @@ namespace IBM.XMS.Client.WMQ.MqV6Impl
                     message.WriteInt   (nameValueLength);
                     message.Write      (nValByteArr);
                     // padding is at most 4, well inside the 16 spaces available.
+                    message.Write      (SPACES,0,padding);
+                }
+                // Each folder follows as its own length prefix and data, padded like the name/value data.
+                foreach (RFH2Folder folder in folders)
+                {
+                    byte[] folderBytes = System.Text.Encoding.UTF8.GetBytes(folder.Render());
+                    padding = 3 - ((folderBytes.Length-1) % 4);
+                    message.WriteInt   (folderBytes.Length + padding);
+                    message.Write      (folderBytes);
                     message.Write      (SPACES,0,padding);
                 }
             }

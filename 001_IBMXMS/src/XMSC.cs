@@ -692,8 +692,8 @@ namespace IBM.XMS
         public const string WMQ_PS_DEF_ND_SHARED_QUEUE = "SYSTEM.JMS.ND.SUBSCRIBER.QUEUE";
         public const string WMQ_PS_DEF_D_SHARED_QUEUE = "SYSTEM.JMS.D.SUBSCRIBER.QUEUE";
 
-        public const string WMQ_PS_ND_PREFIX_STAR = "SYSTEM.JMS.ND.///";
-        public const string WMQ_PS_D_PREFIX_STAR = "SYSTEM.JMS.D.///";
+        public const string WMQ_PS_ND_PREFIX_STAR = "SYSTEM.JMS.ND.*";
+        public const string WMQ_PS_D_PREFIX_STAR = "SYSTEM.JMS.D.*";
         /// <summary>
         /// These prefixes end in a dot, so a subscriber-specific suffix can be appended directly.
         /// The matching _STAR constants above are these same prefixes followed by "///".

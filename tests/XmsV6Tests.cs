@@ -316,9 +316,7 @@ namespace Tests
 
         private void InhibitGet(string queue, bool inhibit)
         {
-            var mgr = new IBM.WMQ.MQQueueManager(qm.Name, new System.Collections.Hashtable {
-                { IBM.WMQ.MQC.HOST_NAME_PROPERTY, qm.Host }, { IBM.WMQ.MQC.PORT_PROPERTY, qm.Port },
-                { IBM.WMQ.MQC.CHANNEL_PROPERTY, "SYSTEM.DEF.SVRCONN" } });
+            var mgr = qm.Connect();
             try
             {
                 IBM.WMQ.MQQueue q = mgr.AccessQueue(queue, IBM.WMQ.MQC.MQOO_SET);
